@@ -1,0 +1,279 @@
+// The stand-in Android host itself: the activity stack, the UI thread's message queue, and what
+// the app showed or asked of the device (dialogs, toasts, notifications, outside intents),
+// recorded so that a launcher program or a test can show and answer them.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Views;
+
+namespace Android
+{
+    public static class Host
+    {
+        /// <summary>An intent that left the app (a call, the camera, a file picker, a browser...).</summary>
+        public partial class Sent
+        {
+            public Sent(Context from, Intent intent, Action<Result, Intent> onResult) { From = from; Intent = intent; OnResult = onResult; }
+            public Context From { get; }
+            public Intent Intent { get; }
+            internal Action<Result, Intent> OnResult;
+            public bool WantsResult => OnResult != null;
+            /// <summary>Answers the app as the outside activity would when it returns.</summary>
+            public void Answer(Result result, Intent data = null)
+            {
+                var callback = OnResult; OnResult = null;
+                Run(() => callback?.Invoke(result, data));
+            }
+        }
+
+        public partial class RunningService
+        {
+            public Intent Intent { get; set; }
+            public object Service { get; set; }
+        }
+
+        public static string PackageName { get; set; } = "lt.optimum";
+        public static string DataDir { get; set; } = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Path.GetTempPath(), ".optimum");
+        static Assembly app;
+        public static Assembly App
+        {
+            get => app ??= AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetType("_Microsoft.Android.Resource.Designer.ResourceConstant") != null);
+            set => app = value;
+        }
+
+        public static List<Activity> Activities { get; } = new();
+        public static Activity Top => Activities.LastOrDefault();
+        public static List<Dialog> Dialogs { get; } = new();
+        public static Dialog TopDialog => Dialogs.LastOrDefault();
+        public static List<string> Toasts { get; } = new();
+        public static List<Sent> Intents { get; } = new();
+        public static List<Intent> Broadcasts { get; } = new();
+        public static List<RunningService> Services { get; } = new();
+        public static List<(BroadcastReceiver receiver, IntentFilter filter)> Receivers { get; } = new();
+        public static HashSet<string> DeniedPermissions { get; } = new();
+        public static List<string> RequestedPermissions { get; } = new();
+        public static int? ExitCode { get; private set; }
+        /// <summary>Set when the app threw past its own handlers on the UI thread.</summary>
+        public static List<Exception> Crashes { get; } = new();
+
+        /// <summary>Forgets all state: a freshly installed phone with the given data folder.</summary>
+        public static void Reset(string dataDir)
+        {
+            foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
+            Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
+            Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
+            ExitCode = null;
+            DataDir = dataDir;
+            Directory.CreateDirectory(dataDir);
+            SharedPreferences.ForgetAll();
+            while (queue.TryDequeue(out _)) { }
+            Reset_?.Invoke();
+        }
+
+        /// <summary>Other parts of the stand-in forget their recorded state through this.</summary>
+        public static event Action Reset_;
+
+        // ---- UI thread ----
+        sealed class UiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+            public override SynchronizationContext CreateCopy() => this;
+        }
+        static readonly UiContext ui = new();
+        static readonly ConcurrentQueue<Action> queue = new();
+        static readonly SemaphoreSlim posted = new(0);
+        static Thread uiThread;
+        public static bool OnUiThread => Thread.CurrentThread == uiThread;
+
+        public static void Post(Action action) { queue.Enqueue(action); posted.Release(); }
+
+        /// <summary>Runs an input on the UI thread, then everything it posted, until the app is quiet.</summary>
+        public static void Run(Action action, int quietMs = 300, int maxMs = 120000)
+        {
+            var old = SynchronizationContext.Current;
+            var oldThread = uiThread;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            uiThread = Thread.CurrentThread;
+            try
+            {
+                Execute(action);
+                var until = DateTime.UtcNow.AddMilliseconds(maxMs);
+                while (DateTime.UtcNow < until)
+                {
+                    while (queue.TryDequeue(out var next)) Execute(next);
+                    if (!posted.Wait(quietMs)) break;
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(old);
+                uiThread = oldThread;
+            }
+        }
+
+        static void Execute(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Crashes.Add(e); }
+        }
+
+        // ---- activities ----
+        /// <summary>Starts the activity marked MainLauncher, as the phone's launcher does.</summary>
+        public static Activity Launch(Intent intent = null)
+        {
+            var type = App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            intent ??= new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            intent.Component = new ComponentName(Application.Context, type);
+            Run(() => StartActivity(Application.Context, intent, (Action<Result, Intent>)null));
+            return Top;
+        }
+
+        /// <summary>Opens an intent from outside the app (a link, a dial request), as the system would.</summary>
+        public static void Open(Intent intent) => Run(() => StartActivity(Application.Context, intent, (Action<Result, Intent>)null));
+
+        internal static void StartActivity(Context from, Intent intent, int? requestCode)
+        {
+            Action<Result, Intent> onResult = null;
+            if (requestCode >= 0 && from is Activity caller)
+                onResult = (r, d) => caller.PerformActivityResult(requestCode.Value, r, d);
+            StartActivity(from, intent, onResult);
+        }
+
+        public static void StartActivity(Context from, Intent intent, Action<Result, Intent> onResult)
+        {
+            var type = intent.Component?.Type ?? Resolve(intent);
+            if (type == null || !typeof(Activity).IsAssignableFrom(type))
+            {
+                Intents.Add(new Sent(from, intent, onResult));
+                return;
+            }
+            if ((intent.Flags & ActivityFlags.ClearTask) != 0)
+                foreach (var a in Activities.ToList()) Close(a, false);
+            else if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == type))
+            {
+                var existing = Activities.Last(a => a.GetType() == type);
+                foreach (var a in Activities.Skip(Activities.IndexOf(existing) + 1).ToList()) Close(a, false);
+                existing.Intent = intent;
+                existing.PerformNewIntent(intent);
+                if (!existing.IsResumed) { existing.PerformRestart(); existing.PerformStart(); existing.PerformResume(); }
+                return;
+            }
+            var activity = (Activity)Activator.CreateInstance(type, true);
+            activity.Intent = intent;
+            activity.onResult = onResult;
+            var previous = Top;
+            if (previous != null && previous.IsResumed) previous.PerformPause();
+            Activities.Add(activity);
+            activity.PerformCreate(null);
+            if (!activity.IsFinishing)
+            {
+                activity.PerformStart();
+                activity.PerformResume();
+            }
+        }
+
+        /// <summary>The app activity whose intent filter takes this implicit intent (a deep link, a dial).</summary>
+        static Type Resolve(Intent intent)
+        {
+            if (intent.Action == null) return null;
+            foreach (var t in App.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t)))
+                foreach (var f in t.GetCustomAttributes<IntentFilterAttribute>())
+                {
+                    if (!f.Actions.Contains(intent.Action)) continue;
+                    if (f.DataScheme != null && f.DataScheme != intent.Data?.Scheme) continue;
+                    if (f.DataHost != null && f.DataHost != intent.Data?.Host) continue;
+                    if (f.DataScheme == null && intent.Data != null && intent.Action != Intent.ActionMain) continue;
+                    return t;
+                }
+            return null;
+        }
+
+        internal static void Finish(Activity activity) => Close(activity, true);
+
+        static void Close(Activity activity, bool resumeNext)
+        {
+            if (activity.IsFinishing) return;
+            activity.IsFinishing = true;
+            bool wasTop = Top == activity;
+            if (activity.IsResumed) activity.PerformPause();
+            Activities.Remove(activity);
+            foreach (var d in Dialogs.Where(d => d.Context == activity).ToList()) Dialogs.Remove(d);
+            activity.PerformStop();
+            activity.PerformDestroy();
+            var callback = activity.onResult;
+            activity.onResult = null;
+            callback?.Invoke(activity.resultCode, activity.resultData);
+            if (resumeNext && wasTop && Top != null && !Top.IsResumed && !Top.IsFinishing)
+            {
+                Top.PerformRestart();
+                Top.PerformStart();
+                Top.PerformResume();
+            }
+        }
+
+        internal static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
+        {
+            RequestedPermissions.AddRange(permissions);
+            var results = permissions.Select(p => Granted(p) ? Content.PM.Permission.Granted : Content.PM.Permission.Denied).ToArray();
+            Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results));
+        }
+
+        public static bool Granted(string permission) => !DeniedPermissions.Contains(permission);
+
+        // ---- dialogs, toasts, broadcasts, services ----
+        internal static void ShowDialog(Dialog dialog) { Dialogs.Remove(dialog); Dialogs.Add(dialog); }
+        internal static void DismissDialog(Dialog dialog) => Dialogs.Remove(dialog);
+        public static void Toast(string text) => Toasts.Add(text);
+
+        public static void SendBroadcast(Intent intent)
+        {
+            Broadcasts.Add(intent);
+            foreach (var (receiver, filter) in Receivers.ToList())
+                if (filter.HasAction(intent.Action)) Post(() => receiver.OnReceive(Application.Context, intent));
+            foreach (var t in App.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                var declared = t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action));
+                if (declared || intent.Component?.Type == t)
+                    Post(() => ((BroadcastReceiver)Activator.CreateInstance(t, true)).OnReceive(Application.Context, intent));
+            }
+        }
+
+        internal static ComponentName StartService(Intent intent)
+        {
+            Services.Add(new RunningService { Intent = intent });
+            return intent.Component;
+        }
+
+        internal static void Exit(int status) { ExitCode = status; foreach (var a in Activities.ToList()) Close(a, false); }
+
+        /// <summary>System services by name, made once per phone.</summary>
+        static readonly Dictionary<string, string> serviceTypes = new()
+        {
+            [Context.NotificationService] = "Android.App.NotificationManager",
+            [Context.TelephonyService] = "Android.Telephony.TelephonyManager",
+            [Context.TelecomService] = "Android.Telecom.TelecomManager",
+            [Context.BluetoothService] = "Android.Bluetooth.BluetoothManager",
+            [Context.InputMethodService] = "Android.Views.InputMethods.InputMethodManager",
+            [Context.ConnectivityService] = "Android.Net.ConnectivityManager",
+            [Context.AccountService] = "Android.Accounts.AccountManager",
+            [Context.RoleService] = "Android.App.Roles.RoleManager",
+            [Context.AudioService] = "Android.Media.AudioManager",
+            [Context.VibratorService] = "Android.OS.Vibrator",
+            [Context.WindowService] = "Android.Views.WindowManager",
+        };
+        static readonly Dictionary<string, Java.Lang.Object> services = new();
+        public static Java.Lang.Object GetSystemService(string name)
+        {
+            if (services.TryGetValue(name, out var s)) return s;
+            var type = serviceTypes.TryGetValue(name, out var typeName) ? typeof(Host).Assembly.GetType(typeName) : null;
+            return type == null ? null : services[name] = (Java.Lang.Object)Activator.CreateInstance(type, true);
+        }
+    }
+}
