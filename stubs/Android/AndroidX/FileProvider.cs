@@ -61,7 +61,7 @@ namespace AndroidX.Core.Content
                     "root-path" => "/",
                     "files-path" => context.FilesDir.AbsolutePath,
                     "cache-path" => context.CacheDir.AbsolutePath,
-                    "external-path" => Path.Combine(Android.Host.DataDir, "external"),
+                    "external-path" => Path.Combine(Android.Host.DataDir, "sdcard"), // the shared storage, as Android.OS.Environment.ExternalStorageDirectory
                     "external-files-path" => context.GetExternalFilesDir(null).AbsolutePath,
                     "external-cache-path" => context.ExternalCacheDir.AbsolutePath,
                     _ => null
