@@ -21,7 +21,7 @@ namespace Optimum.Grg.WorkId
             result.Add(new Library.SqlIdEditorSearchColumn<Works.Browse, Works.Detail>(this, "Works.No = {0}"));
             // Also accepts numbers typed with the first GrgTrnTypes prefix and a dash before the
             // work number.
-            result.Add(new Library.SqlIdEditorSearchColumn<Works.Browse, Works.Detail>(this, Arguments("'{0}-' + {1}", Settings.GrgTrnTypes[0], "Works.No = {0}")));
+            result.Add(new Library.SqlIdEditorSearchColumn<Works.Browse, Works.Detail>(this, Library.Tools.Arguments("'{0}-' + {1}", Settings.GrgTrnTypes[0], "Works.No = {0}")));
             result.Add(new Library.SqlIdEditorSearchColumn<Works.Browse, Works.Detail>(this, "Companies.Name = {0}"));
             // The final column falls back to a substring match on the process description when the
             // exact match finds nothing.
@@ -36,11 +36,11 @@ namespace Optimum.Grg.WorkId
         public override string SqlSelect(string sqlWhere)
         {
             var where = "";
-            if (HasValue(SqlWhere)) where += " and " + SqlWhere;
-            if (HasValue(sqlWhere)) where += " and " + sqlWhere;
+            if (Library.Tools.HasValue(SqlWhere)) where += " and " + SqlWhere;
+            if (Library.Tools.HasValue(sqlWhere)) where += " and " + sqlWhere;
             // Only works whose process is in progress are offered; the description is aliased as
             // Name and the company as CmpName.
-            return Arguments
+            return Library.Tools.Arguments
                 (
                     @"
 					select Works.Id, Processes.Description Name, Companies.Name CmpName
@@ -51,7 +51,7 @@ namespace Optimum.Grg.WorkId
 						{1}
 					order by Processes.Description
 				",
-                    ToSql(ToInt(Wrk.PrcStatus.Option.InProgress)),
+                    Library.Tools.ToSql(Library.Tools.ToInt(Wrk.PrcStatus.Option.InProgress)),
                     where
                 );
         }

@@ -27,9 +27,9 @@ namespace Optimum.Grg.Works
         {
             var where = "";
             // The id editor's filter narrows the list only when it holds a value.
-            if (HasValue(SqlIdEditorWhere)) where += " and " + SqlIdEditorWhere;
+            if (Library.Tools.HasValue(SqlIdEditorWhere)) where += " and " + SqlIdEditorWhere;
             // Lists the same in-progress works as the id editor, ordered by process description.
-            return Arguments
+            return Library.Tools.Arguments
             (
                 @"
 					select Works.Id, Processes.Description, Companies.Name
@@ -40,7 +40,7 @@ namespace Optimum.Grg.Works
 						{1}
 					order by Processes.Description
 				",
-                ToSql(ToInt(Wrk.PrcStatus.Option.InProgress)),
+                Library.Tools.ToSql(Library.Tools.ToInt(Wrk.PrcStatus.Option.InProgress)),
                 where
             );
         }

@@ -41,7 +41,7 @@ namespace Optimum.Grg.Works
             /// </summary>
             protected override void SetData(string sqlId)
             {
-                var sql = Arguments
+                var sql = Library.Tools.Arguments
                 (
                     @"
 						select T1.CstCompanyId CompanyId, T3.Name CmpName, T3.Color CmpColor, T2.Description PrcDescription
@@ -60,7 +60,7 @@ namespace Optimum.Grg.Works
                     workId.Value = row["PrcDescription"].ToString();
                     // The company reader gets its id, name and color together, so all three
                     // columns are selected above.
-                    companyId.Value = GetIdValue(row, "CompanyId", "CmpName", "CmpColor");
+                    companyId.Value = Library.Tools.GetIdValue(row, "CompanyId", "CmpName", "CmpColor");
                 }
                 else throw new Library.RecordNotFoundException();
             }

@@ -83,7 +83,7 @@ namespace vallato.Trd.Processes.ArtTransfer
 				string sql;
 				DataRow dr;
 
-				sql = Arguments(@"
+				sql = Tools.Arguments(@"
 						begin try
 							declare @ExcTskNtType dtTskNtType
 
@@ -169,7 +169,7 @@ namespace vallato.Trd.Processes.ArtTransfer
 
 				// A left join on the main barcode keeps goods that have none. Goods with several
 				// main barcodes would appear once for each of them.
-				sql = Arguments(@"
+				sql = Tools.Arguments(@"
 						select T4.BarCode ArtBarCode, T3.FllName ArtFllName, T1.Quantity OrdQuantity
 						from StcTrnVchArticles T1
 							join ArtTransfers T2 on T2.OrdStcTrnVoucherId = T1.StcTrnVoucherId
@@ -199,13 +199,13 @@ namespace vallato.Trd.Processes.ArtTransfer
 					dr = (System.Data.DataRowView)this[position];
 
 					tv = view.FindViewById<Android.Widget.TextView>(Resource.Id.ArtBarCode);
-					tv.Text = ToStr(dr["ArtBarCode"]);
+					tv.Text = Tools.ToStr(dr["ArtBarCode"]);
 
 					tv2 = view.FindViewById<Android.Widget.TextView>(Resource.Id.OrdQuantity);
-					tv2.Text = Format<Optimum.Trd.Quantity.Editor>(ToDecimal(dr["OrdQuantity"]));
+					tv2.Text = Tools.Format<Optimum.Trd.Quantity.Editor>(Tools.ToDecimal(dr["OrdQuantity"]));
 
 					tv3 = view.FindViewById<Android.Widget.TextView>(Resource.Id.ArtFllName);
-					tv3.Text = ToStr(dr["ArtFllName"]);
+					tv3.Text = Tools.ToStr(dr["ArtFllName"]);
 					// The background is reset each time, so a recycled view never keeps another
 					// row's colour.
 					tv3.SetBackgroundColor(Android.Graphics.Color.Transparent);

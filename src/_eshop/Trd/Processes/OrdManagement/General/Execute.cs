@@ -26,10 +26,10 @@ namespace _eshop.Trd.Processes.OrdManagement.General
         {
             base.ProcessSave();
 
-            if (HasValue(SmsMessageTemplate))
+            if (Tools.HasValue(SmsMessageTemplate))
                 SendSmsMessage();
 
-            if (HasValue(EMailMessageTemplate))
+            if (Tools.HasValue(EMailMessageTemplate))
                 SendEMailMessage();
         }
 
@@ -43,14 +43,14 @@ namespace _eshop.Trd.Processes.OrdManagement.General
 
         protected virtual SmsMessage GetSmsMessage()
         {
-			DataRow Row = GetDataRow(
-				Arguments(
+			DataRow Row = Tools.GetDataRow(
+				Tools.Arguments(
 					@"
 					select CstPhone
 					from OrdManagements
 					where ProcessId = {0}
 				",
-					ToSql(processId.Value.Id)
+					Tools.ToSql(processId.Value.Id)
 				),
 				Server
 			);
@@ -63,17 +63,17 @@ namespace _eshop.Trd.Processes.OrdManagement.General
 
         protected virtual MailMessage GetEMailMessage()
         {
-            if (!HasValue(CacheCmpEMail))
+            if (!Tools.HasValue(CacheCmpEMail))
                 throw new Exception(R.xOrganization_module_settings_company_email_is_not_specified);
 
-			DataRow Row = GetDataRow(
-				Arguments(
+			DataRow Row = Tools.GetDataRow(
+				Tools.Arguments(
 					@"
 					select CstFrsName, CstLstName, CstEMail, (select LogEMail from TrdSettings) LogEMail
 					from OrdManagements
 					where ProcessId = {0}
 				",
-					ToSql(processId.Value.Id)
+					Tools.ToSql(processId.Value.Id)
 				),
 				Server
 			);
@@ -86,7 +86,7 @@ namespace _eshop.Trd.Processes.OrdManagement.General
             // Sender is the company from the cached settings; the check above makes sure its
             // address is set.
             Result.From = new MailAddress(CacheCmpEMail, CacheCmpName, System.Text.Encoding.UTF8);
-            Result.To.Add(new MailAddress(Row["CstEMail"].ToString(), Arguments("{0} {1}", Row["CstFrsName"], Row["CstLstName"]), System.Text.Encoding.UTF8));
+            Result.To.Add(new MailAddress(Row["CstEMail"].ToString(), Tools.Arguments("{0} {1}", Row["CstFrsName"], Row["CstLstName"]), System.Text.Encoding.UTF8));
 
             if (Row["LogEMail"] != DBNull.Value)
                 Result.Bcc.Add(new MailAddress(Row["LogEMail"].ToString()));
@@ -164,7 +164,7 @@ end try
 begin catch
 	execute spErrHandler
 end catch
-				".Replace("{0}", ToSql(processId.Value.Id));
+				".Replace("{0}", Tools.ToSql(processId.Value.Id));
 
 			DataRow Row = Server.GetDataRow(Sql);
 

@@ -30,7 +30,7 @@ namespace _eshop.Trd.Processes.OrdManagement.ReceivePaymentOrder
             // carrier store or no supplier, or goods from more than one supplier; only a single
             // supplier with a carrier store gets a purchase order delivered straight to the
             // customer.
-            string Sql = Arguments
+            string Sql = Tools.Arguments
             (
                  @"
 begin try
@@ -69,13 +69,13 @@ begin catch
 	execute spErrHandler
 end catch
 				",
-				ToSql(processId.Value.Id),
-				ToSql(ToInt(PmnMethod.Option.COD)),
-				ToSql(ToInt(DlvMethod.Option.PickUp))
+				Tools.ToSql(processId.Value.Id),
+				Tools.ToSql(Tools.ToInt(PmnMethod.Option.COD)),
+				Tools.ToSql(Tools.ToInt(DlvMethod.Option.PickUp))
             );
 
             // Any result other than 1 picks the direct-delivery route.
-            int Value = ToInt(GetDataCell(Sql, Server)).Value;
+            int Value = Tools.ToInt(Tools.GetDataCell(Sql, Server)).Value;
 
             Route Route;
 

@@ -26,8 +26,8 @@ namespace _eshop.Trd.Processes.OrdManagement.ReserveArticles
         {
             base.ProcessSave();
 
-            bool? Executed = ToBool(GetDataCell(
-                Arguments(@"select Executed from Tasks where Id = {0}", id.SqlValue), Server
+            bool? Executed = Tools.ToBool(Tools.GetDataCell(
+                Tools.Arguments(@"select Executed from Tasks where Id = {0}", id.SqlValue), Server
             ));
 
             // A null Executed value would throw here as well, since Value is read without a check.
@@ -40,7 +40,7 @@ namespace _eshop.Trd.Processes.OrdManagement.ReserveArticles
         /// leaves the task open while the reservations made still commit.
         /// </summary>
         protected override string SqlSave() =>
-            Arguments(
+            Tools.Arguments(
                 @"
 begin try
 	declare @Complete dtBoolean

@@ -25,18 +25,18 @@ namespace _eshop.Trd.Processes.OrdManagement.ShipArticles
         {
 			base.SetData();
 
-            object CrrCode = GetDataCell(
-                Arguments(@"select CrrCode from OrdManagements where ProcessId = {0}", ToSql(processId.Value.Id)), Server
+            object CrrCode = Tools.GetDataCell(
+                Tools.Arguments(@"select CrrCode from OrdManagements where ProcessId = {0}", Tools.ToSql(processId.Value.Id)), Server
             );
 
-            routes[0].Notes.Value = Arguments(R.Deliver_articles_0, CrrCode);
+            routes[0].Notes.Value = Tools.Arguments(R.Deliver_articles_0, CrrCode);
         }
 
         /// <summary>
         /// Base save and the shipping procedure commit together or not at all.
         /// </summary>
         protected override string SqlSave() =>
-            Arguments(
+            Tools.Arguments(
                 @"
 begin try
 	begin transaction

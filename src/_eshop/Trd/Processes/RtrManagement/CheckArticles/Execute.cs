@@ -43,7 +43,7 @@ namespace _eshop.Trd.Processes.RtrManagement.CheckArticles
         /// rolls back both and is reported by the error handler.
         /// </summary>
         protected override string SqlSave() =>
-            Arguments(
+            Tools.Arguments(
                 @"
 begin try
 	begin transaction
@@ -61,7 +61,7 @@ end catch
                 base.SqlSave(),
 				id.SqlValue,
                 storeId.SqlValue,
-				ToSql(Pay)
+				Tools.ToSql(Pay)
             );
 
         #endregion

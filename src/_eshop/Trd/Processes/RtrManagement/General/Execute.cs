@@ -47,21 +47,21 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 
 			// Finds the order-management process this return belongs to; when no row matches, the
 			// field is left unset.
-			DataRow Row = GetDataRow(
-				Arguments(
+			DataRow Row = Tools.GetDataRow(
+				Tools.Arguments(
 					@"
 					select T1.OrdMngProcessId, T2.Description PrcDescription
 					from RtrManagements T1
 						join Processes T2 on T2.Id = T1.ProcessId
 					where T1.ProcessId = {0}
 				",
-					ToSql(processId.Value.Id)
+					Tools.ToSql(processId.Value.Id)
 				),
 				Server
 			);
 
 			if (Row != null)
-				ordMngProcessId.Value = GetIdValue(Row, "OrdMngProcessId", "PrcDescription");
+				ordMngProcessId.Value = Tools.GetIdValue(Row, "OrdMngProcessId", "PrcDescription");
 		}
 
 		/// <summary>
@@ -72,10 +72,10 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 		{
 			base.ProcessSave();
 
-			if (HasValue(SmsMessageTemplate))
+			if (Tools.HasValue(SmsMessageTemplate))
 				SendSmsMessage();
 
-			if (HasValue(EMailMessageTemplate))
+			if (Tools.HasValue(EMailMessageTemplate))
 				SendEMailMessage();
 		}
 
@@ -89,15 +89,15 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 
 		protected virtual SmsMessage GetSmsMessage()
 		{
-			DataRow Row = GetDataRow(
-				Arguments(
+			DataRow Row = Tools.GetDataRow(
+				Tools.Arguments(
 					@"
 					select T2.CstPhone
 					from RtrManagements T1
 						join OrdManagements T2 on T2.ProcessId = T1.OrdMngProcessId
 					where T1.ProcessId = {0}
 				",
-					ToSql(processId.Value.Id)
+					Tools.ToSql(processId.Value.Id)
 				),
 				Server
 			);
@@ -113,18 +113,18 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 		{
 			// The company address is checked before any query, so a missing sender fails without
 			// touching the database.
-			if (!HasValue(CacheCmpEMail))
+			if (!Tools.HasValue(CacheCmpEMail))
 				throw new Exception(R.xOrganization_module_settings_company_email_is_not_specified);
 
-			DataRow Row = GetDataRow(
-				Arguments(
+			DataRow Row = Tools.GetDataRow(
+				Tools.Arguments(
 					@"
 					select T2.CstFrsName, T2.CstLstName, T2.CstEMail, (select LogEMail from TrdSettings) LogEMail
 					from RtrManagements T1
 						join OrdManagements T2 on T2.ProcessId = T1.OrdMngProcessId
 					where T1.ProcessId = {0}
 				",
-					ToSql(processId.Value.Id)
+					Tools.ToSql(processId.Value.Id)
 				),
 				Server
 			);
@@ -137,7 +137,7 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 			Result.From = new MailAddress(CacheCmpEMail, CacheCmpName, System.Text.Encoding.UTF8);
 			// The display name is first and last name joined by one space; a null part leaves just
 			// the other name and the space.
-			Result.To.Add(new MailAddress(Row["CstEMail"].ToString(), Arguments("{0} {1}", Row["CstFrsName"], Row["CstLstName"]), System.Text.Encoding.UTF8));
+			Result.To.Add(new MailAddress(Row["CstEMail"].ToString(), Tools.Arguments("{0} {1}", Row["CstFrsName"], Row["CstLstName"]), System.Text.Encoding.UTF8));
 
 			// The log address is copied in blind copy only when the settings row has one.
 			if (Row["LogEMail"] != DBNull.Value)
@@ -156,8 +156,8 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 		/// </summary>
 		protected string ReplaceTemplate(string template)
 		{
-			DataRow Row = GetDataRow(
-				Arguments(
+			DataRow Row = Tools.GetDataRow(
+				Tools.Arguments(
 					@"
 					select T2.OrderNo, T3.No InvoiceNo, isnull(T4.No, '') ReturningNo
 					from RtrManagements T1
@@ -166,7 +166,7 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 						left join Returnings T4 on T4.Id = T1.ReturningId
 					where T1.ProcessId = {0}
 				",
-					ToSql(processId.Value.Id)
+					Tools.ToSql(processId.Value.Id)
 				),
 				Server
 			);

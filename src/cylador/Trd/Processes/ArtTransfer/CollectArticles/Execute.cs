@@ -17,13 +17,13 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 
 			// Loads the ordered goods of the transfer order linked to this task's process. When
 			// the intent carries no id extra, the id falls back to 0.
-			sql = Arguments(@"
+			sql = Optimum.Library.Tools.Arguments(@"
 					select T1.ArticleId, T1.Quantity
 					from StcTrnVchArticles T1
 						join ArtTransfers T2 on T2.OrdStcTrnVoucherId = T1.StcTrnVoucherId
 						join Tasks T3 on T3.ProcessId = T2.ProcessId
 					where T3.Id = {0}
-				", ToSql(Intent.GetIntExtra(IdExtra, 0)));
+				", Optimum.Library.Tools.ToSql(Intent.GetIntExtra(IdExtra, 0)));
 
 			// Value is read on both columns, so a null ArticleId or Quantity row throws instead of
 			// producing an article.
@@ -52,15 +52,15 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 			for (int i = 0; i < artIssues.Count; i++)
 			{
 				if (!artIssues[i].FllName.HasValue())
-					throw new Exception(Arguments("Prekės, kurios brūkšninis kodas {0} duomenų bazėje nėra.", artIssues[i].BarCode));
+					throw new Exception(Optimum.Library.Tools.Arguments("Prekės, kurios brūkšninis kodas {0} duomenų bazėje nėra.", artIssues[i].BarCode));
 
 				if (artIssues[i].DcmQuantity == 0)
-					throw new Exception(Arguments("Prekės {0} ({1}) dokumente nėra.", artIssues[i].BarCode, artIssues[i].FllName));
+					throw new Exception(Optimum.Library.Tools.Arguments("Prekės {0} ({1}) dokumente nėra.", artIssues[i].BarCode, artIssues[i].FllName));
 
 				// Collecting more than the document quantity is rejected outright. Collecting less
 				// is allowed, but only after the warning below.
 				if (artIssues[i].ClcQuantity > artIssues[i].DcmQuantity)
-					throw new Exception(Arguments("Prekės {0} ({1}) surinktas kiekis didesnis už dokumente numatytą kiekį.", artIssues[i].BarCode, artIssues[i].FllName));
+					throw new Exception(Optimum.Library.Tools.Arguments("Prekės {0} ({1}) surinktas kiekis didesnis už dokumente numatytą kiekį.", artIssues[i].BarCode, artIssues[i].FllName));
 
 				if (artIssues[i].ClcQuantity != artIssues[i].DcmQuantity)
 					exactMatch = false;
@@ -98,14 +98,14 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 			// The '@' inside the SQL text is turned into a line break by the Replace below. When
 			// the transfer has no order, isnull falls back to the voucher number alone and no
 			// second line appears.
-			msg = Arguments("Įrašyto surinkimo perkėlimo orderio numeris {0}.",
-				GetDataCell(Arguments(@" 
+			msg = Optimum.Library.Tools.Arguments("Įrašyto surinkimo perkėlimo orderio numeris {0}.",
+				Optimum.Library.Tools.GetDataCell(Optimum.Library.Tools.Arguments(@" 
 						select isnull(convert(varchar (12), T2.No) + '.@Užsakymo numeris ' + convert(varchar (12), T3.No), T2.No)
 						from ArtTransfers T1
 							join StcTrnVouchers T2 on T2.Id = T1.ClcStcTrnVoucherId
 							left join Orders T3 on T3.Id = T1.OrderId
 						where T1.ProcessId = {0}
-					", ToSql(processId.Value.Id))))
+					", Optimum.Library.Tools.ToSql(processId.Value.Id)), Optimum.Settings.Server))
 					.Replace("@", "\n");
 
 			Optimum.Library.Messaging.ShowInformation(msg, this, base.ProcessLongSaveSuccess);
@@ -123,7 +123,7 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 			// Its unique key on ArticleId rejects two barcodes that map to one article. The
 			// suggested employees table is filled before the transaction opens, and both the
 			// stored procedure and the base save run inside it.
-			return Arguments(@"
+			return Optimum.Library.Tools.Arguments(@"
 					begin try
 						declare @RspEmployeeId dtEmployeeId, @ProcessId dtProcessId
 
@@ -174,7 +174,7 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 					begin catch
 						execute spErrHandler
 					end catch	
-				", base.SqlSave(), SqlArticles, ToSql(Intent.GetIntExtra(IdExtra, 0)), sqlFillSuggestedEmployeesTable);
+				", base.SqlSave(), SqlArticles, Optimum.Library.Tools.ToSql(Intent.GetIntExtra(IdExtra, 0)), sqlFillSuggestedEmployeesTable);
 		}
 
 		/// <summary>
@@ -183,7 +183,7 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 		/// </summary>
 		public static string SqlFillSuggestedEmployeesTable(int processId, int prcTasks)
 		{
-			return Arguments(@"
+			return Optimum.Library.Tools.Arguments(@"
 					insert into #ExcTask_SgsEmployees (PrcTaskId, EmployeeId)
 					select {1}, T4.Id
                     from ArtTransfers T1
@@ -193,7 +193,7 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
                     where T1.ProcessId = {0}
 						and T3.OptionId = 'DefaultStore'
 						and T4.Active = 1
-				", ToSql(processId), ToSql(prcTasks));
+				", Optimum.Library.Tools.ToSql(processId), Optimum.Library.Tools.ToSql(prcTasks));
 		}
 
 		/// <summary>

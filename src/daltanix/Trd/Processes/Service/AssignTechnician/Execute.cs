@@ -69,7 +69,7 @@ namespace daltanix.Trd.Processes.Service.AssignTechnician
 		protected override void SetData()
 		{
 			base.SetData();
-			var dr = Tools.GetDataRow(Arguments(@"
+			var dr = Tools.GetDataRow(Tools.Arguments(@"
 					declare @ProcessId dtProcessId
 
 					select @ProcessId = {0}
@@ -108,7 +108,7 @@ namespace daltanix.Trd.Processes.Service.AssignTechnician
 		/// </summary>
 		protected override string SqlSave()
 		{
-			return Arguments(@"
+			return Tools.Arguments(@"
 					begin try
 						begin transaction
 

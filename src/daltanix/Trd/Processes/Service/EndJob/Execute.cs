@@ -229,7 +229,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 						var temp = new FileToUpload();
 						// The extension is taken from the text after the last dot. A path with no
 						// dot uses its whole text as the extension.
-						temp.Name = Arguments("{0} ({1}).{2}", "Defektas", i++, file.Split('.').Last());
+						temp.Name = Tools.Arguments("{0} ({1}).{2}", "Defektas", i++, file.Split('.').Last());
 						temp.FileInfo = new System.IO.FileInfo(file);
 						fileToUpload = temp;
 					}
@@ -242,7 +242,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 				var file = signatureEditor.Value.First();
 				filesToUpload.Add(new FileToUpload
 				{
-					Name = Arguments("{0}.{1}", "Parašas", file.Split('.').Last()),
+					Name = Tools.Arguments("{0}.{1}", "Parašas", file.Split('.').Last()),
 					FileInfo = new System.IO.FileInfo(file)
 				});
 			}
@@ -265,7 +265,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 		protected override void SetData()
 		{
 			base.SetData();
-			var dr = Tools.GetDataRow(Arguments(@"
+			var dr = Tools.GetDataRow(Tools.Arguments(@"
 					select T2.Id CompanyId, T2.Name CmpName, T2.Color CmpColor, T1.RcvPrsFllName, T1.RcvPrsPhone, T4.Id ProjectId, T4.Name PrjName, T5.Name JobTpName, T1.CarRun, T1.PrbDescription,
 						T1.IntNotes, T4.Address, T4.PstCode, T4.CityId, T6.Name CtName, T1.JobDescription, T1.IntNotes,	(select datediff(mi, InsDtTime, getdate()) from Tasks where Id = {0}) ExcDuration
 					from Services T1
@@ -299,7 +299,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 				// For example, 90 minutes becomes 1.5.
 				executionPage.excDuration.Value = Tools.ToDecimal(dr["ExcDuration"]).Value / 60;
 			}
-			var drArticle = Tools.GetDataTable(Arguments(@"
+			var drArticle = Tools.GetDataTable(Tools.Arguments(@"
 					select T1.ArticleId Id, T2.FllName Code, T2.Code Name, T1.Quantity, T1.Status
 					from SrvArticles T1
 						join Articles T2 on T2.Id = T1.ArticleId
@@ -327,13 +327,13 @@ namespace daltanix.Trd.Processes.Service.EndJob
 			string insertArticles = "";
 			// An empty local table produces no insert statements, and the temp table stays empty.
 			foreach (var i in Optimum.Settings.Sqlite.Table<Trd_Processes_Services_EndJob_Execute_Articles_Row>().AsEnumerable())
-				insertArticles += Arguments(@"
+				insertArticles += Tools.Arguments(@"
 						insert into #SrvEndJobArticles (ArticleId, Quantity, Status)
 						values ({0}, {1}, {2})
 					", i.Id.ToSql(), i.Quantity.ToSql(), i.Status.ToSql());
 			// An existing #SrvEndJobArticles is dropped first, so a reused connection cannot keep
 			// stale rows.
-			return Arguments(@"
+			return Tools.Arguments(@"
 					begin try
 						if object_id('tempdb..#SrvEndJobArticles') is not null
 							drop table #SrvEndJobArticles
@@ -385,7 +385,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 				base.OnPageSelected();
 				if (dirty)
 				{
-					var sql = Arguments(@"
+					var sql = Tools.Arguments(@"
 						with Q (DtTime, JbName, IntNotes) as
 						(
 							select (select top 1 ExcDtTime from Tasks where ProcessId = T1.ProcessId order by Id), T3.Name, T1.IntNotes
