@@ -1,5 +1,6 @@
 using Optimum.Library;
 using Optimum.Trd.Actions;
+using InsertNewOrder = Optimum.Trd.Actions.InsertNewOrder;
 using System.Collections.Generic;
 
 namespace dalnedex.Trd
@@ -18,8 +19,8 @@ namespace dalnedex.Trd
 			// An empty MenuItem closes the group of order-loading actions; the one after the
 			// confectionery actions closes the group of counting and sales actions.
 			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem());
-			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem(typeof(Actions.CountProduction.Execute), (int?)2131165447));
-			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem(typeof(Actions.CollectInvoiceArticles.Execute), (int?)2131165447));
+			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem(typeof(fenvarex.Trd.Actions.CountProduction.Execute), (int?)2131165447));
+			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem(typeof(fenvarex.Trd.Actions.CollectInvoiceArticles.Execute), (int?)2131165447));
 			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem(typeof(Actions.CountConfectionery.Execute), (int?)2131165447));
 			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem(typeof(Actions.SaleConfectionery.Execute), (int?)2131165447));
 			Tools.InsertBeforeMenuItem(menuItems, typeof(InsertNewOrder.Execute), new MenuItem());

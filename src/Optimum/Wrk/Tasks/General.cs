@@ -22,7 +22,7 @@ namespace Optimum.Wrk.Tasks
 			protected DtTime.Reader asgDtTime = new (Texts.date);
 			protected DtTime.Reader schDtTime = new (Texts.date);
 			protected Hours.Reader schDuration = new (Resources2.duration);
-			protected EmployeeId.Reader employeeId = new (Resources2.employeeId);
+			protected Org.EmployeeId.Reader employeeId = new (Resources2.employeeId);
 
             public General() : base(Texts.general) { }
             /// <summary>

@@ -7,6 +7,7 @@ using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
 using Resources2 = Optimum.Wrk.Tasks.Resources2;
+using Reader = Optimum.DtTime.Reader;
 
 
 namespace Optimum.Wrk.Tasks

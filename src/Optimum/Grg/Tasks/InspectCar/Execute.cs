@@ -132,7 +132,7 @@ namespace Optimum.Grg.Tasks.InspectCar
 				foreach (string path in paths)
 				{
 					string name = Tools.Arguments("{0} ({1}).{2}", inpItem.Id, paths.ToList().IndexOf(path) + 1, "jpg");
-					Attachment attachment = new Attachment("Wrk", "Tasks", id.Value.ToString(), name);
+					Library.Attachment attachment = new Library.Attachment("Wrk", "Tasks", id.Value.ToString(), name);
 					attachment.Upload(new FileInfo(path));
 				}
 			}
@@ -271,7 +271,7 @@ order by T1.Name
 				foreach (DataRow row in rows)
 				{
 					Java.IO.File file = Settings.GetNewTemporaryFile(row["Name"].ToString());
-					Attachment attachment = new Attachment(row);
+					Library.Attachment attachment = new Library.Attachment(row);
 					attachment.Download(new FileInfo(file.AbsolutePath));
 					// SQLite-net Get throws if no row has this id. The photo name must therefore
 					// start with the id of an item loaded from the active list.

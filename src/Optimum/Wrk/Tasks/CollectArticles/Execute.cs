@@ -281,7 +281,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
         else
         {
             // 2. jei alternatyvus brūkšninis kodas jau yra atrinktose prekėse, tai prie pagrindinio brūkšninio kodo priskaičiuojama nurodytas kiekis
-            var alternativeRow = Settings.Sqlite.Table<Trd_Actions_CollectArticles_AlternativeArticles_Row>().AsEnumerable().FirstOrDefault(x => x.BarCode == barCode);
+            var alternativeRow = Settings.Sqlite.Table<Trd.Actions.CollectArticles.Execute.Trd_Actions_CollectArticles_AlternativeArticles_Row>().AsEnumerable().FirstOrDefault(x => x.BarCode == barCode);
             if (alternativeRow != null)
             {
                 // An alternative bar code counts as Quantity units of its main bar code. For

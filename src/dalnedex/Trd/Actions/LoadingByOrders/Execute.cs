@@ -189,7 +189,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 						from Q1 T1
 							left join Q2 T2 on T2.ArticleId = T1.ArticleId
 						where T1.Ordered - isnull(T2.Delivered, 0) > 0
-					", Tools.ToSql(Tools.ToInt(row["OrderId"]))), Server)
+					", Tools.ToSql(Tools.ToInt(row["OrderId"]))), Settings.Server)
 					.Rows
 					.OfType<DataRow>()
 					.Select(x => new Optimum.Trd.Actions.CollectDocumentArticles.Execute.DocumentArticle(Tools.ToInt(x["ArticleId"]).Value, Tools.ToDecimal(x["Quantity"]).Value, x["Location"].ToString()))
@@ -326,7 +326,7 @@ Ar tikrai norite baigti surinkimą?", boxQuantity), this, Save2);
 						end catch
 					", sb.ToString(), Tools.ToSql(_employeeId), Tools.ToSql(_orderId));
 
-				Server.Execute(sql);
+				Settings.Server.Execute(sql);
 			}
 
 			protected override void ProcessLongSaveSuccess()

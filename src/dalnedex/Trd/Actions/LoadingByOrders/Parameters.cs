@@ -73,7 +73,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 						begin catch
 							execute spErrHandler
 						end catch
-					", general.date.SqlValue, general.employeeId.SqlValue), Server));
+					", general.date.SqlValue, general.employeeId.SqlValue), Optimum.Settings.Server));
 
 			// A null result is treated the same as 0, so the execute screen never opens with an
 			// empty list.
@@ -92,7 +92,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 			/// Defaults to the employee whose Code matches the SQL login, and the picker only
 			/// offers employees owning a store.
 			/// </summary>
-			public Optimum.Org.EmployeeId.Editor employeeId = new Optimum.Org.EmployeeId.Editor("Darbuotojas") { Value = Tools.ToInt(Tools.GetDataCell("select Id from Employees where Code = suser_sname()", Server)), SqlWhere = "exists (select * from Stores where EmployeeId = Employees.Id)" };
+			public Optimum.Org.EmployeeId.Editor employeeId = new Optimum.Org.EmployeeId.Editor("Darbuotojas") { Value = Tools.ToInt(Tools.GetDataCell("select Id from Employees where Code = suser_sname()", Optimum.Settings.Server)), SqlWhere = "exists (select * from Stores where EmployeeId = Employees.Id)" };
 
 			public General() : base(Texts.general) { }
 

@@ -324,7 +324,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 					begin catch
 						execute spErrHandler
 					end catch
-				", SourceStoreSuffix.ToSql (), DestinationStoreSuffix.ToSql (), ResponsibleEmployeeCode.ToSql (), scSqlArticles, cntPersonId.ToSql (), ((int) InpSource.Option.Scanner).ToSql (), R.xStore_full_code_0_does_not_exist.ToSql (), R.xArticle_bar_code_0_does_not_exist.ToSql (), R.xArticle_with_bar_code_0_collected_quantity_is_negative.ToSql (), R.xEmployee_code_0_does_not_exist.ToSql(), ((int) ClcStatus.Option.Collected).ToSql ());
+				", SourceStoreSuffix.ToSql (), DestinationStoreSuffix.ToSql (), ResponsibleEmployeeCode.ToSql (), scSqlArticles, cntPersonId.ToSql (), ((int) InpSource.Option.Scanner).ToSql (), R.xStore_full_code_0_does_not_exist.ToSql (), R.xArticle_bar_code_0_does_not_exist.ToSql (), R.xArticle_with_bar_code_0_collected_quantity_is_negative.ToSql (), R.xEmployee_code_0_does_not_exist.ToSql(), ((int) Optimum.Trd.ClcStatus.Option.Collected).ToSql ());
 			
 			Settings.Server.Execute (sql);
 		}

@@ -23,6 +23,7 @@ using System.Net.Mail;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Parameters = System.Collections.Generic.Dictionary<string, string>;
+using Attachment = Optimum.Library.Attachment;
 
 namespace zentevan.Trd.Actions.CollectDocumentArticles
 {

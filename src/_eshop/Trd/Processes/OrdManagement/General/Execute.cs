@@ -52,7 +52,7 @@ namespace _eshop.Trd.Processes.OrdManagement.General
 				",
 					Tools.ToSql(processId.Value.Id)
 				),
-				Server
+				Optimum.Settings.Server
 			);
 
             if (Row == null)
@@ -75,7 +75,7 @@ namespace _eshop.Trd.Processes.OrdManagement.General
 				",
 					Tools.ToSql(processId.Value.Id)
 				),
-				Server
+				Optimum.Settings.Server
 			);
 
             if (Row == null)
@@ -166,7 +166,7 @@ begin catch
 end catch
 				".Replace("{0}", Tools.ToSql(processId.Value.Id));
 
-			DataRow Row = Server.GetDataRow(Sql);
+			DataRow Row = Optimum.Settings.Server.GetDataRow(Sql);
 
 			if (Row == null)
 				throw new RecordNotFoundException();

@@ -75,7 +75,7 @@ end catch
             );
 
             // Any result other than 1 picks the direct-delivery route.
-            int Value = Tools.ToInt(Tools.GetDataCell(Sql, Server)).Value;
+            int Value = Tools.ToInt(Tools.GetDataCell(Sql, Optimum.Settings.Server)).Value;
 
             Route Route;
 

@@ -27,7 +27,7 @@ namespace _eshop.Trd.Processes.OrdManagement.ReserveArticles
             base.ProcessSave();
 
             bool? Executed = Tools.ToBool(Tools.GetDataCell(
-                Tools.Arguments(@"select Executed from Tasks where Id = {0}", id.SqlValue), Server
+                Tools.Arguments(@"select Executed from Tasks where Id = {0}", id.SqlValue), Optimum.Settings.Server
             ));
 
             // A null Executed value would throw here as well, since Value is read without a check.

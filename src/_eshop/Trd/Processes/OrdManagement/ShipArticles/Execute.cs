@@ -26,7 +26,7 @@ namespace _eshop.Trd.Processes.OrdManagement.ShipArticles
 			base.SetData();
 
             object CrrCode = Tools.GetDataCell(
-                Tools.Arguments(@"select CrrCode from OrdManagements where ProcessId = {0}", Tools.ToSql(processId.Value.Id)), Server
+                Tools.Arguments(@"select CrrCode from OrdManagements where ProcessId = {0}", Tools.ToSql(processId.Value.Id)), Optimum.Settings.Server
             );
 
             routes[0].Notes.Value = Tools.Arguments(R.Deliver_articles_0, CrrCode);

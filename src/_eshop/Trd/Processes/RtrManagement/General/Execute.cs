@@ -57,7 +57,7 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 				",
 					Tools.ToSql(processId.Value.Id)
 				),
-				Server
+				Optimum.Settings.Server
 			);
 
 			if (Row != null)
@@ -99,7 +99,7 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 				",
 					Tools.ToSql(processId.Value.Id)
 				),
-				Server
+				Optimum.Settings.Server
 			);
 
 			// A return with no linked order throws rather than texting an empty number.
@@ -126,7 +126,7 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 				",
 					Tools.ToSql(processId.Value.Id)
 				),
-				Server
+				Optimum.Settings.Server
 			);
 
 			if (Row == null)
@@ -168,7 +168,7 @@ namespace _eshop.Trd.Processes.RtrManagement.General
 				",
 					Tools.ToSql(processId.Value.Id)
 				),
-				Server
+				Optimum.Settings.Server
 			);
 
 			// The inner join on Invoices means an order without an invoice gives no row and throws
