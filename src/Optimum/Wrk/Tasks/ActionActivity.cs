@@ -47,7 +47,7 @@ namespace Optimum.Wrk.Tasks
 			// exception stops page creation.
 			SetConstructorData();
 
-			return new List<Page>() { general = new General() };
+			return new List<Page>() { (general = new General()) };
 		}
 
 		protected override void SetData() { }

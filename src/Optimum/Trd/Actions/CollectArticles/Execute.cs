@@ -102,7 +102,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 
 		protected override List<Page> CreatePages()
 		{
-			return new List<Page> { general = new General() };
+			return new List<Page> { (general = new General()) };
 		}
 
 		public void Refresh()
@@ -533,9 +533,9 @@ namespace Optimum.Trd.Actions.CollectArticles
 				actions.AddRange(new List<XAction>
 					{
 						new XAction(CollectArticlesStrings.scanWithDeviceCamera, Resource.Drawable.camera, execute.ScanWithDeviceCamera, true),
-						execute.changeScanningSign = new XAction(CollectArticlesStrings.changeScanningSign, Resource.Drawable.plusCircle, execute.ChangeScanningSign),
+						(execute.changeScanningSign = new XAction(CollectArticlesStrings.changeScanningSign, Resource.Drawable.plusCircle, execute.ChangeScanningSign)),
 						new XAction(CollectArticlesStrings.insertArticle, Resource.Drawable.box, execute.InsertArticleAction),
-						execute.switchUnknownArticleFilter = new XAction(CollectArticlesStrings.unknownArticles, Resource.Drawable.questionOutline, execute.SwitchUnknownArticleFilter),
+						(execute.switchUnknownArticleFilter = new XAction(CollectArticlesStrings.unknownArticles, Resource.Drawable.questionOutline, execute.SwitchUnknownArticleFilter)),
 					});
 				return actions;
 			}

@@ -300,7 +300,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 
         protected override List<Library.Page> CreatePages()
         {
-            return new List<Library.Page>() { general = new General() };
+            return new List<Library.Page>() { (general = new General()) };
         }
 
         protected override void SetData()

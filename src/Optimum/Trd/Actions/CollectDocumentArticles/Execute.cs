@@ -1116,10 +1116,10 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 					new List<XAction>
 					{
 						new XAction(R.scanWithDeviceCamera, Resource.Drawable.ic_camera, activity.ScanWithDeviceCamera, true),                        
-						activity.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.ic_add, activity.ChangeScanningSign),
+						(activity.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.ic_add, activity.ChangeScanningSign)),
 						new XAction(R.insertArticle, Resource.Drawable.ic_barcode, activity.InsertArticleAction),
-						activity.switchArticleFilter = new XAction(R.notCollectedArticles, R.Drawables.collectDocumentArticlesFilterNotCollectedArticles, activity.SwitchArticleFilter),
-						activity.switchUnknownArticleFilter = new XAction(R.knownAndUnknownArticles, R.Drawables.collectDocumentArticlesFilterCollectedAndNotCollectedArticles, activity.SwitchUnknownArticleFilter)
+						(activity.switchArticleFilter = new XAction(R.notCollectedArticles, R.Drawables.collectDocumentArticlesFilterNotCollectedArticles, activity.SwitchArticleFilter)),
+						(activity.switchUnknownArticleFilter = new XAction(R.knownAndUnknownArticles, R.Drawables.collectDocumentArticlesFilterCollectedAndNotCollectedArticles, activity.SwitchUnknownArticleFilter))
 					}
 				);
 

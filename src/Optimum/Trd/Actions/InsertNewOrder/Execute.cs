@@ -516,7 +516,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 				return new List<XAction>
 				{
 					new XAction(InsertNewOrderStrings.scanWithDeviceCamera, Resource.Drawable.scanDark, activity.ScanWithDeviceCamera, true),
-					activity.changeScanningSign = new XAction(InsertNewOrderStrings.changeScanningSign, Resource.Drawable.plusSignDark, activity.ChangeScanningSign),
+					(activity.changeScanningSign = new XAction(InsertNewOrderStrings.changeScanningSign, Resource.Drawable.plusSignDark, activity.ChangeScanningSign)),
 					new XAction(InsertNewOrderStrings.insertArticle, Resource.Drawable.addDark, Add)
 				};
 			}

@@ -43,7 +43,7 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
                 return new List<XAction>
                 {
                     new XAction(R.scanWithDeviceCamera,Resource.Drawable.barcode, activity.ScanWithDeviceCamera, true),
-                    activity.changeScanningSign = new XAction(R.changeScanningSign,Resource.Drawable.sign_plus_white, activity.ChangeScanningSign),
+                    (activity.changeScanningSign = new XAction(R.changeScanningSign,Resource.Drawable.sign_plus_white, activity.ChangeScanningSign)),
                     new XAction(R.insertArticle,Resource.Drawable.ic_action_add_article, Add)
                 };
             }

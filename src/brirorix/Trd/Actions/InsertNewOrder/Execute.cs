@@ -526,7 +526,7 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 				Execute activity = (Execute)this.Activity!;
 				return new List<XAction> {
 						new XAction(InsertNewOrderStrings.scanWithDeviceCamera, Resource.Drawable.materialui_barcode_scan, new Action(activity.ScanWithDeviceCamera), true),
-						activity.changeScanningSign = new(InsertNewOrderStrings.changeScanningSign, Resource.Drawable.mui_swap_horiz, new Action(activity.ChangeScanningSign)),
+						(activity.changeScanningSign = new(InsertNewOrderStrings.changeScanningSign, Resource.Drawable.mui_swap_horiz, new Action(activity.ChangeScanningSign))),
 						new XAction(InsertNewOrderStrings.insertArticle, Resource.Drawable.materialui_plus_box_outline, new Action(AddArticle))
 					};
 			}

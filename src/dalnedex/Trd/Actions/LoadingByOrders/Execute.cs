@@ -67,7 +67,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 
 		protected override List<Page> CreatePages()
 		{
-			return new List<Page>() { orders = new Orders() };
+			return new List<Page>() { (orders = new Orders()) };
 		}
 
 		protected override void SetData()

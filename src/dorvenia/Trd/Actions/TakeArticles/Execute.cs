@@ -72,7 +72,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 		               
 		protected override List <Page> CreatePages ()
 		{
-			return new List <Page> {general = new General ()};
+			return new List <Page> {(general = new General ())};
 		}
 
 		public void Refresh ()

@@ -71,7 +71,7 @@ namespace zentevan.Trd.Actions.FullInventory
         protected override System.Collections.Generic.List<Page> CreatePages()
         {
             return new System.Collections.Generic.List<Page>() {
-                general = new General()
+                (general = new General())
             };
         }
 
@@ -594,8 +594,8 @@ namespace zentevan.Trd.Actions.FullInventory
                 var act = (Execute)Activity;
                 ret.AddRange(new List<XAction>() {
           new XAction(FullInventoryResources.scanWithDeviceCamera, Resource.Drawable.camera, act.ScanWithDeviceCamera, true),
-          act.changeScanningSign = new XAction(FullInventoryResources.changeScanningSign, Resource.Drawable.arrowup, act.ChangeScanningSign),
-          act.switchUnknownArticleFilter = new XAction(FullInventoryResources.unknownArticles, Resource.Drawable.validate, act.SwitchUnknownArticleFilter)
+          (act.changeScanningSign = new XAction(FullInventoryResources.changeScanningSign, Resource.Drawable.arrowup, act.ChangeScanningSign)),
+          (act.switchUnknownArticleFilter = new XAction(FullInventoryResources.unknownArticles, Resource.Drawable.validate, act.SwitchUnknownArticleFilter))
         });
                 return ret;
             }
