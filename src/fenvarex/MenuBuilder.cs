@@ -1,4 +1,5 @@
 using Android.Content;
+using Optimum;
 using Optimum.Library;
 using System;
 using System.Collections.Generic;

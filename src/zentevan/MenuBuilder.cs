@@ -1,3 +1,4 @@
+using Optimum;
 using Optimum.Library;
 using System.Collections.Generic;
 using System.Linq;

@@ -24,7 +24,7 @@ namespace Optimum.Library
         {
             // The namespaces are searched in reverse, so the last configured namespace wins.
             // Within one namespace, the first matching type found in this assembly is returned.
-            foreach (var customNamespace in Settings.CustomNamespaces.Reverse())
+            foreach (var customNamespace in Settings.CustomNamespaces.AsEnumerable().Reverse())
             {
                 // The "." suffix lets child namespaces match without also matching unrelated names
                 // that merely share the prefix.

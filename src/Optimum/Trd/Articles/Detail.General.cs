@@ -5,7 +5,7 @@ using System.Data;
 
 namespace Optimum.Trd.Articles;
 
-public partial class Detail
+partial class Detail
 {
 	/// <summary>
 	/// Read-only General tab of the article detail, listing identity, pricing, notes and the active

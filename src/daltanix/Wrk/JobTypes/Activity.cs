@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content.PM;
 using Android.Views;
 using Android.Widget;
+using Optimum;
 using Optimum.Library;
 using System.Collections.Generic;
 

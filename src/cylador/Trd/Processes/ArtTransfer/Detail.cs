@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using Android.App;
 using Android.Content.PM;
+using Optimum;
 using Optimum.Library;
 using Optimum.Bool;
 using Optimum.DocumentNo;

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content.PM;
 using Android.Text;
 using Android.Widget;
+using Optimum;
 using Optimum.Library;
 using Optimum.Wrk.Tasks;
 using System;

@@ -1,0 +1,8 @@
+using _Microsoft.Android.Resource.Designer;
+
+namespace Optimum.Library
+{
+	public class Resource : ResourceConstant
+	{
+	}
+}
