@@ -8,7 +8,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 
 namespace Optimum.Library {
-	enum GroupSeparatorStyle { NoText, TextOnly, ColumnLabels, RadioButton, CheckBox }
 
 	class GroupSeparator: Fragment {
 		View view;
