@@ -61,7 +61,15 @@ namespace Optimum.Library
 	/// </summary>
 	public enum EditFormMode
 	{
-		InsertNew, InsertCopy, Edit
+		InsertNew, InsertCopy, Edit, Insert = InsertNew
+	}
+
+	/// <summary>
+	/// Values of the "EditMode" extra, which EditActivity reads back as EditFormMode.
+	/// </summary>
+	enum EditModes
+	{
+		Insert = (int)EditFormMode.Insert, Update = (int)EditFormMode.Edit
 	}
 
 	/// <summary>

@@ -12,6 +12,8 @@ namespace Optimum.Trd.CntPersons
 	[Activity(ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
 	class Edit : EditActivity, ISave
 	{
+		public enum EditModeEnum { Insert = (int)EditModes.Insert, Update = (int)EditModes.Update }
+
 		General general;
 		Communication communication;
 
