@@ -171,13 +171,13 @@ namespace Optimum.Library {
 		private string File => @"{0}/{1}".Args(Folder, Name);
 
 		private static Server Server => Settings.Server;
-		private static Optimum.Dba.Settings DbaSettings => Library.Settings.DbaSettings;
+		private static Optimum.Dba.Settings DbaSettings => Settings.DbaSettings;
 		/// <summary>
 		/// The name length limit comes from the dtAtcName database type.
 		/// </summary>
 		private static int MaxLength => Settings.DbTypes["dtAtcName"].MaxLength;
-		private int? MaxAttachmentSize => Library.Settings.DbObjects[ObjectId].GetMaxAttachmentSize();
-		private int? MaxAttachmentDimension => Library.Settings.DbObjects[ObjectId].GetMaxAttachmentDimension();
+		private int? MaxAttachmentSize => Settings.DbObjects[ObjectId].GetMaxAttachmentSize();
+		private int? MaxAttachmentDimension => Settings.DbObjects[ObjectId].GetMaxAttachmentDimension();
 
 	}
 

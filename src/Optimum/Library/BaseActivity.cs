@@ -17,7 +17,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Settings = Optimum.Library.Settings;
+using Settings = Optimum.Settings;
 using Object = Java.Lang.Object;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using SearchView = AndroidX.AppCompat.Widget.SearchView;
@@ -316,7 +316,7 @@ abstract class BaseActivity : AppCompatActivity
             // Each child is located by filtering the menu items by the group's category and
             // indexing the result. This must match the order used by GetChildView and
             // GetChildrenCount.
-            if (Settings.InstalledApkVersion < Settings.LatestApkVersion) StartActivity(typeof(Library.CheckForUpdate));
+            if (Settings.InstalledApkVersion < Settings.LatestApkVersion) StartActivity(typeof(Optimum.CheckForUpdate));
             else StartActivity(Settings.MenuItems
                 .Where(x => x.Category == menuAdapter.Categories[e.GroupPosition])
                 .ToList()[e.ChildPosition].ActivityType);
