@@ -114,7 +114,7 @@ namespace Optimum.Library
 
 	internal enum ImageEditorStyle
 	{
-		Photo, Signature
+		Photo, Signature, Image = Photo
 	}
 }
 

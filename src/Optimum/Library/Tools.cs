@@ -231,6 +231,7 @@ namespace Optimum.Library
         public static string ToSql(this string s, string dbTypeName) => s.Left(dbTypeName).ToSql();
 
         public static string Arguments(this string format, params object[] args) => string.Format(format, args);
+        public static string Args(this string format, params object[] args) => string.Format(format, args);
 
         public static void Execute(this string sql, Server targetServer) => targetServer.Execute(sql);
         public static DataSet GetDataSet(this string sql, Server targetServer) => targetServer.GetDataSet(sql);
@@ -512,7 +513,7 @@ namespace Optimum.Library
             return value.Format<T>();
         }
 
-        public static void RunLongAction(Android.App.Activity activity, Action action, Action callBack, Action<Exception> exceptionCallBack)
+        public static void RunLongAction(this Android.App.Activity activity, Action action, Action callBack = null, Action<Exception> exceptionCallBack = null)
         {
             var state = new LongActionState
             {
@@ -550,6 +551,24 @@ namespace Optimum.Library
             public Android.App.Activity activity;
             public Android.App.Dialog progress;
             public Action callBack;
+
+            internal void RunAction()
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception exception)
+                {
+                    // Cancelling makes CompleteLongAction skip the success callback. The exception
+                    // goes to the exception callback, or is shown, on the UI thread.
+                    cts.Cancel();
+                    if (exceptionCallBack != null)
+                        activity.RunOnUiThread(new Action(new ExceptionCallbackState { exception = exception, ActionState = this }.InvokeExceptionCallback));
+                    else
+                        activity.RunOnUiThread(() => Messaging.ShowError(exception));
+                }
+            }
 
             internal void CompleteLongAction(Task task)
             {

@@ -356,5 +356,11 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles {
                 return ResourceManager.GetString("xScanned_document_does_not_exist", resourceCulture);
             }
         }
+        
+        internal static class Drawables {
+            internal static int collectDocumentArticlesFilterNotCollectedArticles => Resource.Drawable.ic_252;
+            internal static int collectDocumentArticlesFilterCollectedAndNotCollectedArticles => Resource.Drawable.ic_253;
+            internal static int collectDocumentArticlesArticlesFilterUnknownArticles => Resource.Mipmap.ic_check;
+        }
     }
 }

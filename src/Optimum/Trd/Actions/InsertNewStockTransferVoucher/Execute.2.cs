@@ -23,6 +23,18 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
             public string Name { get; set; }
             public decimal Quantity { get; set; }
             public decimal PckQuantity { get; set; }
+
+            /// <summary>
+            /// An empty filter matches every row. Otherwise the text is sought in Code or Name
+            /// ignoring case, with null fields treated as empty.
+            /// </summary>
+            public bool MatchFilter(string filterText)
+            {
+                if (string.IsNullOrEmpty(filterText))
+                    return true;
+                return (Code ?? string.Empty).Contains(filterText, System.StringComparison.OrdinalIgnoreCase)
+                    || (Name ?? string.Empty).Contains(filterText, System.StringComparison.OrdinalIgnoreCase);
+            }
         }
 
         #endregion
