@@ -226,8 +226,8 @@ namespace Optimum
 			{
 				base.OnCreate(savedInstanceState);
 				SupportActionBar.DisplayOptions = AndroidX.AppCompat.App.ActionBar.DisplayShowCustom;
-				View actionBarView = LayoutInflater.Inflate(Mbl.Resource.Layout.list_actionbar, null);
-				actionBarView.FindViewById<TextView>(Mbl.Resource.Id.tvTitle).Text = Resx.Optimum.Settings._Settings;
+				View actionBarView = LayoutInflater.Inflate(Resource.Layout.list_actionbar, null);
+				actionBarView.FindViewById<TextView>(Resource.Id.tvTitle).Text = Resx.Optimum.Settings._Settings;
 				SupportActionBar.CustomView = actionBarView;
 				LinearLayout linearLayout = new LinearLayout(this);
 				linearLayout.Id = 999;
@@ -308,10 +308,10 @@ namespace Optimum
 			{
 				var result = base.OnCreateOptionsMenu(menu);
 				var barCodeImportanceMenuItem = menu.Add(0, 1, 0, Resx.Optimum.Settings.scanWithDeviceCamera);
-				barCodeImportanceMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Mbl.Resource.Drawable.barcode, null));
+				barCodeImportanceMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.barcode, null));
 				barCodeImportanceMenuItem.SetShowAsAction(ShowAsAction.Always | ShowAsAction.CollapseActionView);
 				var saveMenuItem = menu.Add(0, 0, 0, Library.Texts.save);
-				saveMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Mbl.Resource.Drawable.save, null));
+				saveMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.save, null));
 				saveMenuItem.SetShowAsAction(ShowAsAction.Always | ShowAsAction.CollapseActionView);
 				return result;
 			}

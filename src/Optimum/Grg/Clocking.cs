@@ -196,7 +196,7 @@ namespace Optimum.Grg
 		protected override System.Collections.Generic.List<XAction> CreateActions()
 		{
 			var actions = base.CreateActions();
-			actions.Add(switchScheduleFilter = new Optimum.Library.XAction(R.todaySchedulesOnly, Optimum.Library.Resource.Drawable.ic_today, SwitchScheduleFilter, ifNotAlwaysShow: false));
+			actions.Add(switchScheduleFilter = new Optimum.Library.XAction(R.todaySchedulesOnly, Optimum.Resource.Drawable.ic_today, SwitchScheduleFilter, ifNotAlwaysShow: false));
 			return actions;
 		}
 
@@ -379,7 +379,7 @@ namespace Optimum.Grg
 			{
 				Where = null;
 				switchScheduleFilter.Text = R.todaySchedulesOnly;
-				switchScheduleFilter.IconId = Optimum.Library.Resource.Drawable.ic_today;
+				switchScheduleFilter.IconId = Optimum.Resource.Drawable.ic_today;
 			}
 			else
 			{
@@ -387,7 +387,7 @@ namespace Optimum.Grg
 				// GetDtTime then returns null.
 				Where = x => x.GetDtTime().Value.Date == DateTime.Today.Date;
 				switchScheduleFilter.Text = R.allDaysSchedules;
-				switchScheduleFilter.IconId = Optimum.Library.Resource.Drawable.ic_calendar;
+				switchScheduleFilter.IconId = Optimum.Resource.Drawable.ic_calendar;
 			}
 			Refresh(false);
 		}

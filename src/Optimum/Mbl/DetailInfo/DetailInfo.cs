@@ -29,10 +29,10 @@ namespace Optimum.Mbl.DetailInfo
 			{
 				// The detail action is offered only when at least one id came back.
 				if (info.CompanyId != null || info.CntPersonId != null || info.EmployeeId != null)
-					actions.Add(new Library.XAction(DetailInfoResources.detail, Library.Resource.Drawable.OptFind, () => Detail(), true));
+					actions.Add(new Library.XAction(DetailInfoResources.detail, Resource.Drawable.OptFind, () => Detail(), true));
 
 				if (Library.Tools.HasValue(info.Phone))
-					actions.Add(new Library.XAction(DetailInfoResources.calling, Library.Resource.Drawable.OptCalling, () => FastCalling(), true));
+					actions.Add(new Library.XAction(DetailInfoResources.calling, Resource.Drawable.OptCalling, () => FastCalling(), true));
 			}
 
 			return actions;
@@ -83,14 +83,14 @@ namespace Optimum.Mbl.DetailInfo
 
 					var line = new Android.Views.View(Activity);
 					line.LayoutParameters = new Android.Widget.LinearLayout.LayoutParams(Android.Widget.LinearLayout.LayoutParams.MatchParent, 1);
-					line.SetBackgroundResource(Library.Resource.Color.BpLine);
+					line.SetBackgroundResource(Resource.Color.BpLine);
 					layout.AddView(line);
 
 					var noteT = new Android.Widget.TextView(Activity);
 					noteT.SetPadding(Library.Tools.Dp2Px(Resources, 16), Library.Tools.Dp2Px(Resources, 16), Library.Tools.Dp2Px(Resources, 16), Library.Tools.Dp2Px(Resources, 16));
 					noteT.Gravity = Android.Views.GravityFlags.Center;
-					noteT.SetBackgroundResource(Library.Resource.Color.InputBackgroundCompact);
-					AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(noteT, Library.Resource.Style.LockerLabel);
+					noteT.SetBackgroundResource(Resource.Color.InputBackgroundCompact);
+					AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(noteT, Resource.Style.LockerLabel);
 					noteT.Text = DetailInfoResources.mDetails_are_from_Optimum_Windows;
 					layout.AddView(noteT);
 
@@ -100,7 +100,7 @@ namespace Optimum.Mbl.DetailInfo
 					{
 						textView1.Visibility = Android.Views.ViewStates.Gone;
 						textView2.Text = DetailInfoResources.mNo_details;
-						textView2.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Library.Resource.Color.LabelColor, null));
+						textView2.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.LabelColor, null));
 						textView2.SetTypeface(null, Android.Graphics.TypefaceStyle.Normal);
 						textView3.Visibility = Android.Views.ViewStates.Gone;
 						textView4.Visibility = Android.Views.ViewStates.Gone;

@@ -49,23 +49,23 @@ namespace Optimum.Mbl.MissedCalls
 		{
 			bool newView = view == null;
 			if (newView)
-				view = LayoutInflater.Inflate(Library.Resource.Layout.MblMissedCallsRow, null);
+				view = LayoutInflater.Inflate(Resource.Layout.MblMissedCallsRow, null);
 
 			var row = this[position];
 
-			var fllNameL = view.FindViewById<Android.Widget.LinearLayout>(Library.Resource.Id.FllNameL);
+			var fllNameL = view.FindViewById<Android.Widget.LinearLayout>(Resource.Id.FllNameL);
 			var color = System.Drawing.Color.White;
 
-			var fllNameT = view.FindViewById<Android.Widget.TextView>(Library.Resource.Id.FllNameT);
+			var fllNameT = view.FindViewById<Android.Widget.TextView>(Resource.Id.FllNameT);
 			fllNameT.Text = row.FllName;
 
-			var cmpNameT = view.FindViewById<Android.Widget.TextView>(Library.Resource.Id.CmpNameT);
+			var cmpNameT = view.FindViewById<Android.Widget.TextView>(Resource.Id.CmpNameT);
 			cmpNameT.Text = null;
 
-			var fncNameT = view.FindViewById<Android.Widget.TextView>(Library.Resource.Id.FncNameT);
+			var fncNameT = view.FindViewById<Android.Widget.TextView>(Resource.Id.FncNameT);
 			fncNameT.Text = null;
 
-			var timeT = view.FindViewById<Android.Widget.TextView>(Library.Resource.Id.TimeT);
+			var timeT = view.FindViewById<Android.Widget.TextView>(Resource.Id.TimeT);
 			timeT.Visibility = Android.Views.ViewStates.Visible;
 			// Date holds Unix epoch milliseconds as text, e.g. "86400000" is 2 Jan 1970 UTC.
 			DateTime time = new DateTime(1970, 1, 1);
@@ -90,7 +90,7 @@ namespace Optimum.Mbl.MissedCalls
 			else
 				timeT.Text = StringResources.Sunday;
 
-			var dateT = view.FindViewById<Android.Widget.TextView>(Library.Resource.Id.DateT);
+			var dateT = view.FindViewById<Android.Widget.TextView>(Resource.Id.DateT);
 			dateT.Text = Library.Tools.Format<Time.Editor>(time_local);
 
 			// Same precedence as DoItemClick: employee, then contact person, then company.
@@ -115,18 +115,18 @@ namespace Optimum.Mbl.MissedCalls
 			}
 
 			var drawable = new Android.Graphics.Drawables.StateListDrawable();
-			drawable.AddState(new[] { Android.Resource.Attribute.StatePressed }, AndroidX.Core.Content.Resources.ResourcesCompat.GetDrawable(Resources, Library.Resource.Color.BpLine, null));
+			drawable.AddState(new[] { Android.Resource.Attribute.StatePressed }, AndroidX.Core.Content.Resources.ResourcesCompat.GetDrawable(Resources, Resource.Color.BpLine, null));
 			drawable.AddState(new int[0], new Android.Graphics.Drawables.ColorDrawable(Library.Tools.ToAndroid(color)));
 			fllNameL.Background = drawable;
 
 			cmpNameT.Visibility = (Library.Tools.HasValue(cmpNameT.Text)) ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
 			fncNameT.Visibility = (Library.Tools.HasValue(fncNameT.Text)) ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
 
-			var call = view.FindViewById<Android.Widget.ImageButton>(Library.Resource.Id.Call);
+			var call = view.FindViewById<Android.Widget.ImageButton>(Resource.Id.Call);
 			call.Visibility = (Library.Tools.HasValue(row.Phone)) ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
 			// The row id is re-tagged on every bind because recycled views keep the handler
 			// attached below.
-			call.SetTag(Library.Resource.Id.Call, row.Id);
+			call.SetTag(Resource.Id.Call, row.Id);
 			// The handler is attached only to newly inflated views. Attaching it again on reuse
 			// would fire it several times per tap.
 			if (newView)
@@ -220,7 +220,7 @@ namespace Optimum.Mbl.MissedCalls
 		{
 			try
 			{
-				int id = Library.Tools.ToInt(((Android.Widget.ImageButton)sender).GetTag(Library.Resource.Id.Call)).Value;
+				int id = Library.Tools.ToInt(((Android.Widget.ImageButton)sender).GetTag(Resource.Id.Call)).Value;
 				// Looks the row up by the id tagged on the button, so it depends on the table not
 				// being rebuilt in between.
 				var row = Settings.Sqlite.Table<Mbl_MissedCalls_Row>().AsEnumerable().First(x => x.Id == id);
@@ -358,7 +358,7 @@ namespace Optimum.Mbl.MissedCalls
 			if (missedCallsRecords.Any() && Instance == null)
 			{
 				var notification = new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context, "OptimumChannel")
-					.SetSmallIcon(Library.Resource.Drawable.icon)
+					.SetSmallIcon(Resource.Drawable.icon)
 					.SetTicker(Library.Tools.Arguments(StringResources.mMissed_calls_0, missedCallsRecords.Count()))
 					.SetContentTitle(Library.Tools.Arguments(StringResources.mMissed_calls_0, missedCallsRecords.Count()))
 					.SetContentText(StringResources.mTap_to_browse)
@@ -401,10 +401,10 @@ namespace Optimum.Mbl.MissedCalls
 			var row = this[position];
 
 			var items = new List<Library.ChoiceDialog.IconItem>();
-			items.Add(new Library.ChoiceDialog.IconItem(StringResources.sendSms, Library.Resource.Drawable.OptSms, () => PhoneService.SendSms(this, row.Phone)));
+			items.Add(new Library.ChoiceDialog.IconItem(StringResources.sendSms, Resource.Drawable.OptSms, () => PhoneService.SendSms(this, row.Phone)));
 			// Deletes only missed entries for this number within the same seven-day window, then
 			// rebuilds the list.
-			items.Add(new Library.ChoiceDialog.IconItem(StringResources.delete, Library.Resource.Drawable.OptClean, () => { if (row.Phone != null) Android.App.Application.Context.ContentResolver.Delete(Android.Provider.CallLog.Calls.ContentUri, Library.Tools.Arguments("{0} = ? and {1} = {2} and {3} >= {4}", Android.Provider.CallLog.Calls.Number, Android.Provider.CallLog.Calls.Type, 3, Android.Provider.CallLog.Calls.Date, (long)(DateTime.Today.AddDays(-6) - new DateTime(1970, 1, 1)).TotalMilliseconds), new[] { row.Phone }); Refresh(); }));
+			items.Add(new Library.ChoiceDialog.IconItem(StringResources.delete, Resource.Drawable.OptClean, () => { if (row.Phone != null) Android.App.Application.Context.ContentResolver.Delete(Android.Provider.CallLog.Calls.ContentUri, Library.Tools.Arguments("{0} = ? and {1} = {2} and {3} >= {4}", Android.Provider.CallLog.Calls.Number, Android.Provider.CallLog.Calls.Type, 3, Android.Provider.CallLog.Calls.Date, (long)(DateTime.Today.AddDays(-6) - new DateTime(1970, 1, 1)).TotalMilliseconds), new[] { row.Phone }); Refresh(); }));
 
 			Library.ChoiceDialog.Show(this, StringResources.actions, null, items);
 		}

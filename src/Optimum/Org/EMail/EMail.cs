@@ -39,7 +39,7 @@ namespace Optimum.Org.EMail
 
 		public List<XAction> GetActions()
 		{
-			if (actions == null) actions = new List<XAction>() { new XAction(R.send, Optimum.Mbl.Resource.Drawable.x32_envelope_send, Send) };
+			if (actions == null) actions = new List<XAction>() { new XAction(R.send, Optimum.Resource.Drawable.x32_envelope_send, Send) };
 			return actions;
 		}
 

@@ -48,8 +48,8 @@ namespace Optimum.Org.Phone
 			if (actions == null)
 			{
 				actions = new List<XAction>();
-				if (sendSms) actions.Add(new XAction(R.sendSms, Optimum.Mbl.Resource.Drawable.x32_cellphone_message, SendSms));
-				if (call) actions.Add(new XAction(R.call, Optimum.Mbl.Resource.Drawable.x32_callTransfer, Call));
+				if (sendSms) actions.Add(new XAction(R.sendSms, Optimum.Resource.Drawable.x32_cellphone_message, SendSms));
+				if (call) actions.Add(new XAction(R.call, Optimum.Resource.Drawable.x32_callTransfer, Call));
 			}
 			return actions;
 		}

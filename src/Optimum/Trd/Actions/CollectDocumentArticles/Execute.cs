@@ -1127,8 +1127,14 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 			}
 		}
 
-		public class Articles : SqliteListFragment<Trd_Actions_CollectDocumentArticles_Articles_Row>
+		public class Articles : SqliteListFragment<Trd_Actions_CollectDocumentArticles_Articles_Row>, IEnumerable<Trd_Actions_CollectDocumentArticles_Articles_Row>
 		{
+			/// <summary>
+			/// Enumerates every counted row of the table, whatever the list filters show.
+			/// </summary>
+			public IEnumerator<Trd_Actions_CollectDocumentArticles_Articles_Row> GetEnumerator() => Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_Articles_Row>().GetEnumerator();
+			System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+
 			/// <summary>
 			/// Dropping the table here makes every screen start with no counted rows.
 			/// </summary>

@@ -440,6 +440,9 @@ namespace zentevan.Trd.Actions.FullInventory
             }
         }
 
+        // A scanned bar code counts as one unit, signed by Sign.
+        private void InsertArticle(string barCode) => InsertArticle(barCode, 1);
+
         /// <summary>
         /// Used by the add quantity dialog, which puts the chosen row's bar code into barCode
         /// before calling this.

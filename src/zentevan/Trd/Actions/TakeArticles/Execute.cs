@@ -606,6 +606,9 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 
 	/******************************************************* InsertArticle ***********************************************************/
 
+	// A scanned bar code counts as one unit, signed by Sign.
+	private void InsertArticle(string barCode) => InsertArticle(barCode, 1);
+
 	private void InsertArticle(decimal quantity)
 	{
 		try
