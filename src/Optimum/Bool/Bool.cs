@@ -10,7 +10,7 @@ namespace Optimum.Bool
     /// </summary>
     internal class Editor : Library.OptionEditor, IDisplayFormattable
     {
-        public Editor(string label, bool readOnly) : base(label, readOnly, Options) { }
+        public Editor(string label, bool readOnly = false) : base(label, readOnly, Options) { }
 
         /// <summary>
         /// No selection maps to null, so "unset" stays separate from false.

@@ -11,7 +11,7 @@ namespace Optimum.Library
     /// </summary>
     internal abstract class DbTextBox : TextBox
     {
-        public DbTextBox(string label, string typeName, bool readOnly) : 
+        public DbTextBox(string label, string typeName, bool readOnly = true) : 
             base(label, Settings.DbTypes[typeName].MaxLength, readOnly)
         { }
     }

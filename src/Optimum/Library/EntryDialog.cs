@@ -40,25 +40,31 @@ namespace Optimum.Library {
 		/// null OK handler. The cancel handler is optional, and without it no cancel button is
 		/// shown.
 		/// </summary>
-		public static void Show(Android.Content.Context context, string title, int? iconId, List<Entry> entries, string okTitle, Action okHandler, Action cancelHandler) {
+		public static void Show(Android.Content.Context context, string title, int? iconId = null, List<Entry> entries = null, string okText = null, Action onOk = null, Action onCancel = null) {
 			if (context == null)
 				throw new ArgumentNullException(nameof(context));
 			if (!title.HasValue())
 				throw new ArgumentNullException(nameof(title));
 			if (entries == null || !entries.Any())
 				throw new ArgumentNullException(nameof(entries));
-			if (!okTitle.HasValue())
-				throw new ArgumentNullException(nameof(okTitle));
-			if (okHandler == null)
-				throw new ArgumentNullException(nameof(okHandler));
+			if (!okText.HasValue())
+				throw new ArgumentNullException(nameof(okText));
+			if (onOk == null)
+				throw new ArgumentNullException(nameof(onOk));
 			_title = title;
 			_iconId = iconId;
 			_entries = entries;
-			_okTitle = okTitle;
-			_okHandler = okHandler;
-			_cancelHandler = cancelHandler;
+			_okTitle = okText;
+			_okHandler = onOk;
+			_cancelHandler = onCancel;
 			context.StartActivity(new Android.Content.Intent(context, typeof(EntryDialog)));
 		}
+
+		public static void Show(Android.Content.Context context, string title, List<Entry> itemsEx, Action save, Action cancel = null) =>
+			Show(context, title, null, itemsEx, Texts.save, save, cancel);
+
+		public static void Show(Android.Content.Context context, string title, List<Entry> entries, string commitLabel, Action commit, Action cancel = null) =>
+			Show(context, title, null, entries, commitLabel, commit, cancel);
 
 		/// <summary>
 		/// Clearing focus first makes a focused editor run its focus-loss handling and commit its

@@ -31,7 +31,7 @@ namespace Optimum.Library {
 		/// Text is required for the TextOnly, RadioButton and CheckBox styles. Labels are required
 		/// for ColumnLabels.
 		/// </summary>
-		public GroupSeparator(GroupSeparatorStyle style, string text, LinearLayout labels) {
+		public GroupSeparator(GroupSeparatorStyle style, string text, LinearLayout labels = null) {
 			if(style != GroupSeparatorStyle.NoText && style != GroupSeparatorStyle.ColumnLabels && !text.HasValue())
 				throw new ArgumentException("style != GroupSeparatorStyle.NoText && style != GroupSeparatorStyle.MultipleTextOnly && !text.HasValue()");
 			if (style == GroupSeparatorStyle.ColumnLabels && labels == null)

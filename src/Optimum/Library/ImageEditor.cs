@@ -69,7 +69,7 @@ namespace Optimum.Library
 
         /// <exception cref="ArgumentNullException"><paramref name="label"/> is null.</exception>
         /// <exception cref="ArgumentException">maxLength.HasValue &amp;&amp; maxLength &lt;= 0.</exception>
-        public ImageEditor(string label, int? maxLength, bool readOnly, ImageEditorStyle style) : this(label, null, maxLength, readOnly, style) { }
+        public ImageEditor(string label, int? maxLength = null, bool readOnly = false, ImageEditorStyle style = ImageEditorStyle.Photo) : this(label, null, maxLength, readOnly, style) { }
 
         /// <exception cref="ArgumentNullException"><paramref name="label"/> is null.</exception>
         /// <exception cref="ArgumentException">maxLength.HasValue &amp;&amp; maxLength &lt;= 0.</exception>

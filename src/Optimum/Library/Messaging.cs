@@ -163,7 +163,7 @@ namespace Optimum.Library
             dlg.Show();
         }
 
-        public static void ShowQuestion(this string message, Context context, Action yesHandler, Action noHandler)
+        public static void ShowQuestion(this string message, Context context, Action yesHandler, Action noHandler = null)
         {
             if (!message.HasValue())
                 throw new ArgumentNullException("message");
@@ -208,7 +208,7 @@ namespace Optimum.Library
             dlg.Show();
         }
 
-        public static void ShowWarningQuestion(this string message, Context context, Action yesHandler, Action noHandler)
+        public static void ShowWarningQuestion(this string message, Context context, Action yesHandler, Action noHandler = null)
         {
             if (!message.HasValue())
                 throw new ArgumentNullException("message");

@@ -22,17 +22,17 @@ class SqlIdEditorFinalSearchColumn<B, D> : IdEditorFinalSearchColumn
 
 	public SqlIdEditorFinalSearchColumn(
 		SqlIdEditor<B, D> idEditor,
-		string sqlWhereExact,
-		string sqlWherePartial
+		string sqlExact,
+		string sqlPattern
 		)
 	{
 		if (idEditor == null) throw new ArgumentNullException(nameof(idEditor));
-		if (!sqlWhereExact.HasValue()) throw new ArgumentNullException(nameof(sqlWhereExact));
-		if (!sqlWherePartial.HasValue()) throw new ArgumentNullException(nameof(sqlWherePartial));
+		if (!sqlExact.HasValue()) throw new ArgumentNullException(nameof(sqlExact));
+		if (!sqlPattern.HasValue()) throw new ArgumentNullException(nameof(sqlPattern));
 
 		this.idEditor = idEditor;
-		this.sqlWhereExact = sqlWhereExact;
-		this.sqlWherePartial = sqlWherePartial;
+		this.sqlWhereExact = sqlExact;
+		this.sqlWherePartial = sqlPattern;
 	}
 
 	#endregion constructor

@@ -20,14 +20,14 @@ class SqlIdEditorSearchColumn<B, D> : IdEditorSearchColumn
 
 	public SqlIdEditorSearchColumn(
 		SqlIdEditor<B, D> idEditor,
-		string sqlWhereExact
+		string sql
 		)
 	{
 		if (idEditor == null) throw new ArgumentNullException(nameof(idEditor));
-		if (!sqlWhereExact.HasValue()) throw new ArgumentNullException(nameof(sqlWhereExact));
+		if (!sql.HasValue()) throw new ArgumentNullException(nameof(sql));
 
 		this.idEditor = idEditor;
-		this.sqlWhereExact = sqlWhereExact;
+		this.sqlWhereExact = sql;
 	}
 
 	#endregion constructor

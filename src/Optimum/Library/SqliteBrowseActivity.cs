@@ -50,7 +50,8 @@ namespace Optimum.Library
         /// </summary>
         /// <param name="getSql">Function with sql of view, because of a Where that can be appended</param>
         /// <param name="divider">Show dividers between rows</param>
-        public SqliteBrowseActivity(Func<string> getSql, bool divider = true)
+        /// <param name="listAllData">Accepted from callers that state it; the list always holds every cached row that Where and the filter text let through</param>
+        public SqliteBrowseActivity(Func<string> getSql, bool divider = true, bool listAllData = true)
         {
             // Errors are shown to the user instead of thrown, so with a null getSql the activity
             // still starts and fails later when the fragment calls SetSql.

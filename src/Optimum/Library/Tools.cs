@@ -451,28 +451,28 @@ namespace Optimum.Library
             return sqlFile;
         }
 
-        public static IdValue GetIdValue(this DataRow row, string idColumnName, string nameColumnName)
+        public static IdValue GetIdValue(this DataRow row, string columnId, string columnName)
         {
             if (row == null)
                 throw new ArgumentNullException("row");
-            if (!idColumnName.HasValue())
-                throw new ArgumentNullException("idColumnName");
-            if (!nameColumnName.HasValue())
-                throw new ArgumentNullException("nameColumnName");
-            return IdValue.Create(row[idColumnName].ToInt(), row[nameColumnName].ToStr(), false);
+            if (!columnId.HasValue())
+                throw new ArgumentNullException("columnId");
+            if (!columnName.HasValue())
+                throw new ArgumentNullException("columnName");
+            return IdValue.Create(row[columnId].ToInt(), row[columnName].ToStr(), false);
         }
 
-        public static IdValue GetIdValue(this DataRow row, string idColumnName, string nameColumnName, string colorColumnName)
+        public static IdValue GetIdValue(this DataRow row, string columnId, string columnName, string columnColor)
         {
             if (row == null)
                 throw new ArgumentNullException("row");
-            if (!idColumnName.HasValue())
-                throw new ArgumentNullException("idColumnName");
-            if (!nameColumnName.HasValue())
-                throw new ArgumentNullException("nameColumnName");
-            if (!colorColumnName.HasValue())
-                throw new ArgumentNullException("colorColumnName");
-            return IdValue.Create(row[idColumnName].ToInt(), row[nameColumnName].ToStr(), row[colorColumnName].ToInt(), false);
+            if (!columnId.HasValue())
+                throw new ArgumentNullException("columnId");
+            if (!columnName.HasValue())
+                throw new ArgumentNullException("columnName");
+            if (!columnColor.HasValue())
+                throw new ArgumentNullException("columnColor");
+            return IdValue.Create(row[columnId].ToInt(), row[columnName].ToStr(), row[columnColor].ToInt(), false);
         }
 
         public static string GetActivityTitle(this Type activityType)

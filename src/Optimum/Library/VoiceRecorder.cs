@@ -55,7 +55,7 @@ namespace Optimum.Library
 
         protected bool storedEnabled;
 
-        public VoiceRecorder(string label, int? maxLength, bool readOnly)
+        public VoiceRecorder(string label, int? maxLength = null, bool readOnly = false)
             : this(label, null, maxLength, readOnly)
         {
         }

@@ -21,9 +21,10 @@ namespace Optimum.Library
 
         /// <summary>
         /// Text must be non-empty and action non-null. Without showInActionBar, it defaults to
-        /// false.
+        /// false. ifNotAlwaysShow is accepted from callers that state it; showInActionBar alone
+        /// places the item.
         /// </summary>
-        public XAction(string text, int iconId, Action action, bool showInActionBar)
+        public XAction(string text, int iconId, Action action, bool showInActionBar = false, bool ifNotAlwaysShow = false)
         {
             if (!text.HasValue())
                 throw new ArgumentNullException("text");

@@ -23,15 +23,16 @@ namespace Optimum.Org.Phone
 		private bool call;
 		private bool sendSms;
 
-		public Editor(string label, bool call, bool sendSms, bool readOnly)
+		public Editor(string label, bool showCallButton, bool showSendSmsButton, bool readOnly = false, bool redValue = false)
 			: base(label, "dtPhone", readOnly)
 		{
 			// At least one action must be enabled, or the field would offer no actions at all.
-			if (!call && !sendSms) throw new ArgumentException("!call && !sendSms");
+			if (!showCallButton && !showSendSmsButton) throw new ArgumentException("!call && !sendSms");
 
-			this.call = call;
-			this.sendSms = sendSms;
+			this.call = showCallButton;
+			this.sendSms = showSendSmsButton;
 			Validate = true;
+			Notable = redValue;
 		}
 
 		public override void ValidateValue()

@@ -2,6 +2,6 @@ namespace Optimum.Org.Phone
 {
 	class Reader : Editor
 	{
-		public Reader(string label, bool call, bool sendSms) : base(label, call, sendSms, true) { }
+		public Reader(string label, bool wnd, bool sms = false) : base(label, wnd, sms, true) { }
 	}
 }

@@ -252,12 +252,12 @@ internal class Detail : DetailActivity
           if (Settings.SaveContacts)
             PhoneService.SaveToPhoneContacts
             (
-              contactName: Tools.ToStr(row["FllName"]),
-              organzation: Tools.ToStr(row["CmpName"]),
-              title: Tools.ToStr(row["FncName"]),
-              phone: Tools.ToStr(row["Phone"]), mobile: Tools.ToStr(row["Mobile"]),
+              displayName: Tools.ToStr(row["FllName"]),
+              companyName: Tools.ToStr(row["CmpName"]),
+              functionName: Tools.ToStr(row["FncName"]),
+              phoneNo: Tools.ToStr(row["Phone"]), mobileNo: Tools.ToStr(row["Mobile"]),
               eMail: Tools.ToStr(row["EMail"]),
-              parameters: Tools.Arguments("CntPersonId={0}", Tools.ToStr(row["Id"]))
+              notes: Tools.Arguments("CntPersonId={0}", Tools.ToStr(row["Id"]))
             );
 
           // Mobile is preferred; the phone number is used only when the mobile is empty. The
@@ -345,12 +345,12 @@ internal class Detail : DetailActivity
           if (Settings.SaveContacts)
             PhoneService.SaveToPhoneContacts
             (
-              contactName: Tools.ToStr(row["FllName"]),
-              organzation: null,
-              title: Tools.ToStr(row["FncName"]),
-              phone: Tools.ToStr(row["Phone"]), mobile: Tools.ToStr(row["Mobile"]),
+              displayName: Tools.ToStr(row["FllName"]),
+              companyName: null,
+              functionName: Tools.ToStr(row["FncName"]),
+              phoneNo: Tools.ToStr(row["Phone"]), mobileNo: Tools.ToStr(row["Mobile"]),
               eMail: Tools.ToStr(row["EMail"]),
-              parameters: Tools.Arguments("EmployeeId={0}", Tools.ToStr(row["EmployeeId"]))
+              notes: Tools.Arguments("EmployeeId={0}", Tools.ToStr(row["EmployeeId"]))
             );
 
           // Mobile is preferred; the phone number is used only when the mobile is empty.

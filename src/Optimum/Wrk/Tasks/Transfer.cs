@@ -46,7 +46,7 @@ namespace Optimum.Wrk.Tasks
         // Limits the employee choices to those fPrcTskEmployees returns for this task, so only
         // eligible employees can be picked.
         newEmployeeId.SqlWhere = Tools.Arguments("Employees.Id in (select EmployeeId from fPrcTskEmployees({0}, null))",
-          Tools.ToSql(((Transfer)Activity).prcTaskId.Id));
+          Tools.ToSql(((Transfer)Activity).prcTaskId.Value.Id));
         AddFragment(new Entry(newEmployeeId));
         AddFragment(new Entry(notes));
       }

@@ -9,9 +9,10 @@ namespace daltanix.Trd.Feedback
 		/// </summary>
 		public static string[] Options = { "Blogai", "Normaliai", "Gerai" };
 
-		public Editor(string label, bool readOnly)
+		public Editor(string label, bool readOnly = false, bool optional = false)
 			: base(label, readOnly, Options)
 		{
+			Optional = optional;
 		}
 	}
 

@@ -648,7 +648,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
 
     protected class Article
     {
-        public Article(int articleId, decimal quantity, string location)
+        public Article(int articleId, decimal quantity, string location = null)
         {
             // Document quantities must be positive. Zero or less throws.
             if (quantity <= 0) throw new ArgumentException("quantity <= 0");
