@@ -23,15 +23,16 @@ namespace Optimum.Org.Phone
 		private bool call;
 		private bool sendSms;
 
-		public Editor(string label, bool call, bool sendSms, bool readOnly)
+		public Editor(string label, bool showCallButton, bool showSendSmsButton, bool readOnly = false, bool redValue = false)
 			: base(label, "dtPhone", readOnly)
 		{
 			// At least one action must be enabled, or the field would offer no actions at all.
-			if (!call && !sendSms) throw new ArgumentException("!call && !sendSms");
+			if (!showCallButton && !showSendSmsButton) throw new ArgumentException("!call && !sendSms");
 
-			this.call = call;
-			this.sendSms = sendSms;
+			this.call = showCallButton;
+			this.sendSms = showSendSmsButton;
 			Validate = true;
+			Notable = redValue;
 		}
 
 		public override void ValidateValue()
@@ -48,8 +49,8 @@ namespace Optimum.Org.Phone
 			if (actions == null)
 			{
 				actions = new List<XAction>();
-				if (sendSms) actions.Add(new XAction(R.sendSms, Optimum.Mbl.Resource.Drawable.x32_cellphone_message, SendSms));
-				if (call) actions.Add(new XAction(R.call, Optimum.Mbl.Resource.Drawable.x32_callTransfer, Call));
+				if (sendSms) actions.Add(new XAction(R.sendSms, Optimum.Resource.Drawable.x32_cellphone_message, SendSms));
+				if (call) actions.Add(new XAction(R.call, Optimum.Resource.Drawable.x32_callTransfer, Call));
 			}
 			return actions;
 		}
