@@ -113,7 +113,7 @@ namespace Optimum.Test
 		{
 			List<XAction> actions = base.CreateActions();
 			// The action only raises a sample error so the error dialog can be checked.
-			actions.Add(new XAction("Gauti SIM", Resource.Drawable.ActionBar.InspectionSiteCertificate, Test2));
+			actions.Add(new XAction("Gauti SIM", Resource.Drawable.ActionBar_InspectionSiteCertificate, Test2));
 			return actions;
 		}
 

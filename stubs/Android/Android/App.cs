@@ -41,7 +41,6 @@ namespace Android.App
         public override Views.LayoutInflater LayoutInflater => new Views.LayoutInflater(this);
         public Window Window { get; } = new Window();
         public WindowManager WindowManager { get; } = new WindowManager();
-        public virtual FragmentManager FragmentManager { get; } = null;
         public virtual ComponentName ComponentName => new ComponentName(this, GetType());
         public View CurrentFocus => null;
         public Application Application => (Application)Application.Context;
@@ -189,5 +188,4 @@ namespace Android.App
         public bool Handled { get; set; }
     }
 
-    public partial class FragmentManager : Java.Lang.Object { }
 }

@@ -22,7 +22,7 @@ namespace Optimum.Org.WwwAddress
             // Built lazily once, so repeated calls return the same list.
             if (actions == null) actions = new List<Library.XAction>()
             {
-                new Library.XAction(R.open, Resource.Drawable.ActionBar.Link, OpenUrl)
+                new Library.XAction(R.open, Resource.Drawable.ActionBar_Link, OpenUrl)
             };
             return actions;
         }

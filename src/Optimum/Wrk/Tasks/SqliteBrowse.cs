@@ -311,7 +311,7 @@ namespace Optimum.Wrk.Tasks
 			return view;
 		}
 
-		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent? data)
+		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Android.App.Result resultCode, Intent? data)
 		{
 			try
 			{
