@@ -132,6 +132,13 @@ namespace Android.Views
         protected virtual void OnDraw(Graphics.Canvas canvas) { }
         public virtual void Draw(Graphics.Canvas canvas) => OnDraw(canvas);
         protected void SetMeasuredDimension(int width, int height) { Width = width; Height = height; }
+        /// <summary>The host lays a view out at a size; a change of size reaches OnSizeChanged.</summary>
+        public void Layout(int l, int t, int r, int b)
+        {
+            int ow = Width, oh = Height;
+            Width = r - l; Height = b - t;
+            if (Width != ow || Height != oh) OnSizeChanged(Width, Height, ow, oh);
+        }
 
         /// <summary>The state the host shows for this view (text, checked, ...), or null.</summary>
         public virtual string DescribeState() => null;
