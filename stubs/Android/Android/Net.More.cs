@@ -4,7 +4,7 @@ namespace Android.Net
 {
     public enum ConnectivityType { Mobile = 0, Wifi = 1, MobileMms = 2, MobileSupl = 3, MobileDun = 4, MobileHipri = 5, Wimax = 6, Bluetooth = 7, Dummy = 8, Ethernet = 9, Vpn = 17 }
 
-    public partial class Uri
+    public partial class Uri : OS.IParcelable
     {
         public static Uri FromParts(string scheme, string ssp, string fragment) =>
             new Uri(scheme + ":" + Encode(ssp) + (fragment == null ? "" : "#" + Encode(fragment)));

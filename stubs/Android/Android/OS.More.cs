@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.OS extras: shared storage folders (under the host's data folder),
-// Handler/Looper posting to the host's UI thread, the vibrator, and Bundle.Empty.
+// SystemClock, Handler/Looper posting to the host's UI thread, the vibrator, and Bundle.Empty.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +34,12 @@ namespace Android.OS
             Directory.CreateDirectory(path);
             return new Java.IO.File(path.TrimEnd('/', '\\'));
         }
+    }
+
+    public static partial class SystemClock
+    {
+        public static long ElapsedRealtime() => System.Environment.TickCount64;
+        public static long UptimeMillis() => System.Environment.TickCount64;
     }
 
     public sealed partial class Looper : Java.Lang.Object
