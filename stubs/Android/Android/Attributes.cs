@@ -128,6 +128,7 @@ namespace Android.Content.PM
                 VersionName = $"{version.Major}.{version.Minor}.{Math.Max(version.Build, 0)}",
                 VersionCode = version.Major * 10000 + version.Minor * 100 + Math.Max(version.Build, 0),
                 LongVersionCode = version.Major * 10000 + version.Minor * 100 + Math.Max(version.Build, 0),
+                Signatures = new[] { new Signature(Convert.ToHexString(name?.GetPublicKey() ?? Array.Empty<byte>()).ToLowerInvariant()) },
             };
         }
         public bool HasSystemFeature(string name) => true;
@@ -163,4 +164,25 @@ namespace Android.Runtime
     }
 
     public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+}
+
+namespace Android.Content.PM
+{
+    public partial class Signature : Java.Lang.Object
+    {
+        readonly string chars;
+        public Signature(string chars) { this.chars = chars; }
+        public string ToCharsString() => chars;
+    }
+
+    public partial class PackageInfo
+    {
+        public Signature[] Signatures { get; set; }
+    }
+
+    public partial class PackageManager
+    {
+        /// <summary>The stand-in reads no APK archive: like Android for a file it cannot parse, it answers null.</summary>
+        public PackageInfo GetPackageArchiveInfo(string archiveFilePath, PackageInfoFlags flags) => null;
+    }
 }

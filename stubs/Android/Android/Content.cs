@@ -135,6 +135,7 @@ namespace Android.Content
         public ComponentName Component { get; set; }
         public ActivityFlags Flags { get; set; }
         public List<string> Categories { get; } = new();
+        public ClipData ClipData { get; set; }
         Bundle extras;
         public Bundle Extras => extras;
         Bundle Bag => extras ??= new Bundle();
@@ -180,6 +181,20 @@ namespace Android.Content
         public static Intent CreateChooser(Intent target, string title) => target;
 
         public override string ToString() => $"Intent {{ act={Action} dat={Data} typ={Type} cmp={Component?.ClassName} }}";
+    }
+
+    /// <summary>Several items handed back at once (a multiple file pick).</summary>
+    public partial class ClipData : Java.Lang.Object
+    {
+        readonly List<Item> items = new();
+        public ClipData(params Net.Uri[] uris) { foreach (var u in uris) items.Add(new Item(u)); }
+        public int ItemCount => items.Count;
+        public Item GetItemAt(int index) => items[index];
+        public partial class Item : Java.Lang.Object
+        {
+            public Item(Net.Uri uri) { Uri = uri; }
+            public Net.Uri Uri { get; }
+        }
     }
 
     public interface IDialogInterface

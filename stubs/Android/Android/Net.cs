@@ -21,7 +21,7 @@ namespace Android.Net
         public string SchemeSpecificPart => Decode(EncodedSchemeSpecificPart);
         public string EncodedSchemeSpecificPart { get { var s = SchemeEnd < 0 ? text : text.Substring(SchemeEnd + 1); var h = s.IndexOf('#'); return h < 0 ? s : s.Substring(0, h); } }
         bool Hierarchical => EncodedSchemeSpecificPart.StartsWith("/");
-        string Authority => EncodedSchemeSpecificPart.StartsWith("//") ? new string(EncodedSchemeSpecificPart.Substring(2).TakeWhile(c => c != '/' && c != '?' && c != '#').ToArray()) : null;
+        public string Authority => EncodedSchemeSpecificPart.StartsWith("//") ? new string(EncodedSchemeSpecificPart.Substring(2).TakeWhile(c => c != '/' && c != '?' && c != '#').ToArray()) : null;
         public string Host { get { var a = Authority; if (a == null) return null; a = a.Substring(a.IndexOf('@') + 1); var c = a.LastIndexOf(':'); return c < 0 ? a : a.Substring(0, c); } }
         public int Port { get { var a = Authority; var c = a?.LastIndexOf(':') ?? -1; return c < 0 ? -1 : int.TryParse(a.Substring(c + 1), out var p) ? p : -1; } }
         public string EncodedPath
