@@ -231,6 +231,7 @@ namespace Optimum.Library
         public static string ToSql(this string s, string dbTypeName) => s.Left(dbTypeName).ToSql();
 
         public static string Arguments(this string format, params object[] args) => string.Format(format, args);
+        public static string Args(this string format, params object[] args) => string.Format(format, args);
 
         public static void Execute(this string sql, Server targetServer) => targetServer.Execute(sql);
         public static DataSet GetDataSet(this string sql, Server targetServer) => targetServer.GetDataSet(sql);
@@ -450,28 +451,28 @@ namespace Optimum.Library
             return sqlFile;
         }
 
-        public static IdValue GetIdValue(this DataRow row, string idColumnName, string nameColumnName)
+        public static IdValue GetIdValue(this DataRow row, string columnId, string columnName)
         {
             if (row == null)
                 throw new ArgumentNullException("row");
-            if (!idColumnName.HasValue())
-                throw new ArgumentNullException("idColumnName");
-            if (!nameColumnName.HasValue())
-                throw new ArgumentNullException("nameColumnName");
-            return IdValue.Create(row[idColumnName].ToInt(), row[nameColumnName].ToStr(), false);
+            if (!columnId.HasValue())
+                throw new ArgumentNullException("columnId");
+            if (!columnName.HasValue())
+                throw new ArgumentNullException("columnName");
+            return IdValue.Create(row[columnId].ToInt(), row[columnName].ToStr(), false);
         }
 
-        public static IdValue GetIdValue(this DataRow row, string idColumnName, string nameColumnName, string colorColumnName)
+        public static IdValue GetIdValue(this DataRow row, string columnId, string columnName, string columnColor)
         {
             if (row == null)
                 throw new ArgumentNullException("row");
-            if (!idColumnName.HasValue())
-                throw new ArgumentNullException("idColumnName");
-            if (!nameColumnName.HasValue())
-                throw new ArgumentNullException("nameColumnName");
-            if (!colorColumnName.HasValue())
-                throw new ArgumentNullException("colorColumnName");
-            return IdValue.Create(row[idColumnName].ToInt(), row[nameColumnName].ToStr(), row[colorColumnName].ToInt(), false);
+            if (!columnId.HasValue())
+                throw new ArgumentNullException("columnId");
+            if (!columnName.HasValue())
+                throw new ArgumentNullException("columnName");
+            if (!columnColor.HasValue())
+                throw new ArgumentNullException("columnColor");
+            return IdValue.Create(row[columnId].ToInt(), row[columnName].ToStr(), row[columnColor].ToInt(), false);
         }
 
         public static string GetActivityTitle(this Type activityType)
@@ -512,7 +513,7 @@ namespace Optimum.Library
             return value.Format<T>();
         }
 
-        public static void RunLongAction(Android.App.Activity activity, Action action, Action callBack, Action<Exception> exceptionCallBack)
+        public static void RunLongAction(this Android.App.Activity activity, Action action, Action callBack = null, Action<Exception> exceptionCallBack = null)
         {
             var state = new LongActionState
             {
@@ -550,6 +551,24 @@ namespace Optimum.Library
             public Android.App.Activity activity;
             public Android.App.Dialog progress;
             public Action callBack;
+
+            internal void RunAction()
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception exception)
+                {
+                    // Cancelling makes CompleteLongAction skip the success callback. The exception
+                    // goes to the exception callback, or is shown, on the UI thread.
+                    cts.Cancel();
+                    if (exceptionCallBack != null)
+                        activity.RunOnUiThread(new Action(new ExceptionCallbackState { exception = exception, ActionState = this }.InvokeExceptionCallback));
+                    else
+                        activity.RunOnUiThread(() => Messaging.ShowError(exception));
+                }
+            }
 
             internal void CompleteLongAction(Task task)
             {

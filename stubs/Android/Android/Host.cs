@@ -39,7 +39,7 @@ namespace Android
         }
 
         public static string PackageName { get; set; } = "lt.optimum";
-        public static string DataDir { get; set; } = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Path.GetTempPath(), ".optimum");
+        public static string DataDir { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         static Assembly app;
         public static Assembly App
         {

@@ -71,7 +71,7 @@ namespace zentevan.Trd.Actions.FullInventory
         protected override System.Collections.Generic.List<Page> CreatePages()
         {
             return new System.Collections.Generic.List<Page>() {
-                general = new General()
+                (general = new General())
             };
         }
 
@@ -440,6 +440,9 @@ namespace zentevan.Trd.Actions.FullInventory
             }
         }
 
+        // A scanned bar code counts as one unit, signed by Sign.
+        private void InsertArticle(string barCode) => InsertArticle(barCode, 1);
+
         /// <summary>
         /// Used by the add quantity dialog, which puts the chosen row's bar code into barCode
         /// before calling this.
@@ -594,8 +597,8 @@ namespace zentevan.Trd.Actions.FullInventory
                 var act = (Execute)Activity;
                 ret.AddRange(new List<XAction>() {
           new XAction(FullInventoryResources.scanWithDeviceCamera, Resource.Drawable.camera, act.ScanWithDeviceCamera, true),
-          act.changeScanningSign = new XAction(FullInventoryResources.changeScanningSign, Resource.Drawable.arrowup, act.ChangeScanningSign),
-          act.switchUnknownArticleFilter = new XAction(FullInventoryResources.unknownArticles, Resource.Drawable.validate, act.SwitchUnknownArticleFilter)
+          (act.changeScanningSign = new XAction(FullInventoryResources.changeScanningSign, Resource.Drawable.arrowup, act.ChangeScanningSign)),
+          (act.switchUnknownArticleFilter = new XAction(FullInventoryResources.unknownArticles, Resource.Drawable.validate, act.SwitchUnknownArticleFilter))
         });
                 return ret;
             }
