@@ -1,5 +1,6 @@
 // Stand-in for AndroidX.Core.Content.FileProvider: maps a file to content://AUTHORITY/NAME/PATH and
-// back, by the <paths> xml that the app's provider names in its FILE_PROVIDER_PATHS meta-data.
+// back, by the <paths> xml that the app's provider names in its FILE_PROVIDER_PATHS meta-data; as a
+// content provider it answers a file's name, size and type, and deletes it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,14 +9,37 @@ using System.Reflection;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content;
+using Android.Database;
 
 namespace AndroidX.Core.Content
 {
-    public partial class FileProvider : Java.Lang.Object
+    public partial class FileProvider : ContentProvider
     {
         const string MetaDataFileProviderPaths = "android.support.FILE_PROVIDER_PATHS";
 
         public FileProvider() { }
+
+        public override bool OnCreate() => true;
+
+        public override ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            var file = GetFileForUri(uri);
+            var columns = (projection ?? new[] { "_display_name", "_size" }).Where(c => c is "_display_name" or "_size").ToArray();
+            var cursor = new MatrixCursor(columns);
+            cursor.AddRow(columns.Select(c => c == "_size" ? (object)file.Length() : file.Name).ToArray());
+            return cursor;
+        }
+
+        public override string GetType(Android.Net.Uri uri)
+        {
+            var name = GetFileForUri(uri).Name;
+            var dot = name.LastIndexOf('.');
+            return (dot < 0 ? null : Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(name.Substring(dot + 1))) ?? "application/octet-stream";
+        }
+
+        public override Android.Net.Uri Insert(Android.Net.Uri uri, ContentValues values) => throw new NotSupportedException("No external inserts");
+        public override int Update(Android.Net.Uri uri, ContentValues values, string selection, string[] selectionArgs) => throw new NotSupportedException("No external updates");
+        public override int Delete(Android.Net.Uri uri, string selection, string[] selectionArgs) => GetFileForUri(uri).Delete() ? 1 : 0;
 
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
         {
