@@ -1,2 +1,28 @@
-// Start: does the Android launcher's part for the app (filled in once src/ builds).
-System.Console.WriteLine("Optimum");
+// Start: does the phone launcher's part for the app on the stand-in Android host. It starts the
+// activity marked MainLauncher with HOME as the app's data folder, shows the screen as text, then
+// reads input lines (tap ID, type ID TEXT, item ID N, dialog BUTTON, back, quit) and shows the
+// screen after each. It adds nothing to the app.
+using System.Reflection;
+using Android;
+
+Host.App = Assembly.Load("Optimum");
+Host.DataDir = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+Directory.CreateDirectory(Host.DataDir);
+Host.Launch();
+Console.WriteLine(Host.Screen());
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    line = line.Trim();
+    if (line.Length == 0) continue;
+    if (line == "quit") break;
+    try
+    {
+        Host.Input(line);
+    }
+    catch (Exception e)
+    {
+        Console.WriteLine("! " + e.Message);
+    }
+    Console.WriteLine(Host.Screen());
+}

@@ -109,8 +109,9 @@ namespace Android.App
         {
             if (!IsResumed || IsFinishing) return;
             optionsMenu = new Menu(this);
-            if (OnCreateOptionsMenu(optionsMenu)) OnPrepareOptionsMenu(optionsMenu);
+            if (OnCreateOptionsMenu(optionsMenu)) { DispatchOptionsMenu(optionsMenu); OnPrepareOptionsMenu(optionsMenu); }
         }
+        internal virtual void DispatchOptionsMenu(Menu menu) { }
         public virtual MenuInflater MenuInflater => new MenuInflater();
         public void RequestPermissions(string[] permissions, int requestCode) => Host.RequestPermissions(this, permissions, requestCode);
         public bool ShouldShowRequestPermissionRationale(string permission) => false;

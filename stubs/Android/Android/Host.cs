@@ -68,7 +68,7 @@ namespace Android
             foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
             Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
             Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
-            ExitCode = null;
+            ExitCode = null; OpenMenu = null;
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
             SharedPreferences.ForgetAll();
@@ -249,6 +249,23 @@ namespace Android
         {
             Services.Add(new RunningService { Intent = intent });
             return intent.Component;
+        }
+
+        /// <summary>The sub-menu the user opened from the action bar, shown until an item is tapped.</summary>
+        public static Menu OpenMenu { get; set; }
+
+        /// <summary>A tap on an options-menu item: its listener, else its sub-menu opens, else the activity and its fragments handle it.</summary>
+        public static bool TapMenuItem(MenuItem item)
+        {
+            if (!item.IsVisible || !item.IsEnabled) return false;
+            OpenMenu = null;
+            if (item.InvokeClickListener()) return true;
+            if (item.HasSubMenu) { OpenMenu = (Menu)item.SubMenu; return true; }
+            var activity = Top;
+            if (activity == null) return false;
+            if (activity.OnOptionsItemSelected(item)) return true;
+            return activity is AndroidX.Fragment.App.FragmentActivity fa
+                && fa.SupportFragmentManager.AllAttached().Any(f => f.HasOptionsMenu && f.OnOptionsItemSelected(item));
         }
 
         internal static void Exit(int status) { ExitCode = status; foreach (var a in Activities.ToList()) Close(a, false); }

@@ -419,12 +419,14 @@ namespace Android.Views
         bool HasVisibleItems { get; }
         void Clear();
         void RemoveItem(int id);
+        bool PerformIdentifierAction(int id, int flags);
     }
 
     public interface ISubMenu : IMenu
     {
         IMenuItem Item { get; }
         ISubMenu SetIcon(int iconRes);
+        ISubMenu SetIcon(Graphics.Drawables.Drawable icon);
         ISubMenu SetHeaderTitle(string title);
     }
 
@@ -503,6 +505,9 @@ namespace Android.Views
         public void Clear() => items.Clear();
         public void RemoveItem(int id) => items.RemoveAll(x => x.ItemId == id);
         public ISubMenu SetIcon(int iconRes) { Item?.SetIcon(iconRes); return this; }
+        public ISubMenu SetIcon(Graphics.Drawables.Drawable icon) { Item?.SetIcon(icon); return this; }
+        /// <summary>Taps the item with this id, as the app's own code asks (e.g. to open an overflow sub-menu).</summary>
+        public bool PerformIdentifierAction(int id, int flags) => FindItem(id) is MenuItem item && Host.TapMenuItem(item);
         public ISubMenu SetHeaderTitle(string title) { HeaderTitle = title; return this; }
         public IEnumerable<MenuItem> All() => items.SelectMany(x => x.subMenu == null ? new[] { x } : new[] { x }.Concat(x.subMenu.All()));
     }

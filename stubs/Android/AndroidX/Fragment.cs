@@ -24,8 +24,14 @@ namespace AndroidX.Fragment.App
 
         internal override void PerformResume()
         {
+            SupportFragmentManager.ExecutePendingTransactions();
             base.PerformResume();
             foreach (var f in SupportFragmentManager.AllAttached().ToList()) f.PerformResume();
+        }
+
+        internal override void DispatchOptionsMenu(Menu menu)
+        {
+            foreach (var f in SupportFragmentManager.AllAttached().Where(f => f.HasOptionsMenu).ToList()) f.OnCreateOptionsMenu(menu, MenuInflater);
         }
 
         internal override void PerformPause()
@@ -75,7 +81,7 @@ namespace AndroidX.Fragment.App
         public View RequireView() => View ?? throw new InvalidOperationException("Fragment " + this + " has no view.");
         public string GetString(int resId) => Resources.GetString(resId);
         public void SetHasOptionsMenu(bool value) => HasOptionsMenu = value;
-        public bool HasOptionsMenu { get; private set; }
+        public bool HasOptionsMenu { get; set; }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -162,7 +168,23 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.Id == id);
         public Fragment FindFragmentByTag(string tag) => fragments.LastOrDefault(f => f.Tag == tag);
-        public bool ExecutePendingTransactions() => false;
+        readonly List<Action> pending = new();
+        internal void Enqueue(List<Action> ops)
+        {
+            pending.AddRange(ops);
+            Android.Host.Post(() => ExecutePendingTransactions());
+        }
+
+        /// <summary>Runs committed transactions now, as Android does on the next turn of the UI thread.</summary>
+        public bool ExecutePendingTransactions()
+        {
+            if (pending.Count == 0) return false;
+            var ops = pending.ToList();
+            pending.Clear();
+            foreach (var op in ops) op();
+            foreach (var f in fragments.ToList()) f.children?.ExecutePendingTransactions();
+            return true;
+        }
         public void PopBackStack() { }
         public bool PopBackStackImmediate() => false;
         public int BackStackEntryCount => 0;
@@ -218,10 +240,10 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction SetTransition(int transit) => this;
         public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
         public FragmentTransaction SetReorderingAllowed(bool value) => this;
-        public int Commit() { foreach (var op in ops) op(); ops.Clear(); return 0; }
+        public int Commit() { manager.Enqueue(ops.ToList()); ops.Clear(); return 0; }
         public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => Commit();
-        public void CommitNowAllowingStateLoss() => Commit();
+        public void CommitNow() { foreach (var op in ops.ToList()) op(); ops.Clear(); }
+        public void CommitNowAllowingStateLoss() => CommitNow();
     }
 }
 
