@@ -1,0 +1,479 @@
+// Stand-in for Mono.Android's Android.Widget adapters and adapter views: lists ask their adapter for
+// item views (after the current UI message, as a layout pass would), keep them as children, show
+// their empty view, and raise their item events when the host taps or long-presses an item.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public interface IAdapter
+    {
+        int Count { get; }
+        bool HasStableIds { get; }
+        bool IsEmpty { get; }
+        int ViewTypeCount { get; }
+        Java.Lang.Object GetItem(int position);
+        long GetItemId(int position);
+        int GetItemViewType(int position);
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
+
+    public interface IListAdapter : IAdapter
+    {
+        bool AreAllItemsEnabled();
+        bool IsEnabled(int position);
+    }
+
+    public interface ISpinnerAdapter : IAdapter
+    {
+        View GetDropDownView(int position, View convertView, ViewGroup parent);
+    }
+
+    /// <summary>Lets a view hear of its adapter's NotifyDataSetChanged (Android's DataSetObserver).</summary>
+    internal interface IObservableAdapter
+    {
+        event Action Changed;
+    }
+
+    public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter, IObservableAdapter
+    {
+        public BaseAdapter() { }
+        public abstract int Count { get; }
+        public abstract Java.Lang.Object GetItem(int position);
+        public abstract long GetItemId(int position);
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+        public virtual bool HasStableIds => false;
+        public virtual bool IsEmpty => Count == 0;
+        public virtual int ViewTypeCount => 1;
+        public virtual int GetItemViewType(int position) => 0;
+        public virtual bool AreAllItemsEnabled() => true;
+        public virtual bool IsEnabled(int position) => true;
+        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
+
+        event Action changed;
+        event Action IObservableAdapter.Changed { add => changed += value; remove => changed -= value; }
+        public virtual void NotifyDataSetChanged() => changed?.Invoke();
+        public virtual void NotifyDataSetInvalidated() => changed?.Invoke();
+    }
+
+    public abstract partial class BaseAdapter<T> : BaseAdapter
+    {
+        public abstract T this[int position] { get; }
+        public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.FromValue(this[position]);
+    }
+
+    public interface IFilterable
+    {
+        Filter Filter { get; }
+    }
+
+    public partial class FilterResults : Java.Lang.Object
+    {
+        public int Count { get; set; }
+        /// <summary>Any value (Android takes a Java object; arrays pass as they are here).</summary>
+        public object Values { get; set; }
+    }
+
+    /// <summary>Filters on the caller's behalf: PerformFiltering now, PublishResults after the current UI message.</summary>
+    public abstract partial class Filter : Java.Lang.Object
+    {
+        protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
+        protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
+        protected void PublishResults(string constraint, FilterResults results) => PublishResults(constraint == null ? null : new Java.Lang.String(constraint), results);
+        public virtual string ConvertResultToString(Java.Lang.Object resultValue) => resultValue?.ToString() ?? "";
+
+        public void InvokeFilter(string constraint) => InvokeFilter(constraint, null);
+        public void InvokeFilter(Java.Lang.ICharSequence constraint) => InvokeFilter(constraint?.ToString(), null);
+        internal void InvokeFilter(string constraint, Action<int> completed)
+        {
+            var text = constraint == null ? null : new Java.Lang.String(constraint);
+            var results = PerformFiltering(text);
+            Host.Post(() => { PublishResults(text, results); completed?.Invoke(results?.Count ?? -1); });
+        }
+    }
+
+    /// <summary>A view whose children are the item views its adapter gives.</summary>
+    public abstract partial class AdapterView : ViewGroup
+    {
+        public const int InvalidPosition = -1;
+        IAdapter adapter;
+        View emptyView;
+        bool layoutPosted;
+        readonly List<int> itemTypes = new();
+        protected AdapterView(Context context) : base(context) { }
+
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
+        public IOnItemClickListener OnItemClickListener { get; set; }
+        public IOnItemLongClickListener OnItemLongClickListener { get; set; }
+        public IOnItemSelectedListener OnItemSelectedListener { get; set; }
+
+        internal IAdapter RawAdapter
+        {
+            get => adapter;
+            set
+            {
+                if (adapter is IObservableAdapter o) o.Changed -= DataSetChanged;
+                adapter = value;
+                if (adapter is IObservableAdapter n) n.Changed += DataSetChanged;
+                DataSetChanged();
+            }
+        }
+
+        public int Count => adapter?.Count ?? 0;
+        public Java.Lang.Object GetItemAtPosition(int position) => adapter == null || position < 0 ? null : adapter.GetItem(position);
+        public long GetItemIdAtPosition(int position) => adapter == null || position < 0 ? InvalidPosition : adapter.GetItemId(position);
+
+        /// <summary>Shown instead of this view while the adapter is empty.</summary>
+        public View EmptyView
+        {
+            get => emptyView;
+            set { emptyView = value; UpdateEmptyStatus(); }
+        }
+
+        void UpdateEmptyStatus()
+        {
+            if (emptyView == null) return;
+            bool empty = adapter == null || adapter.IsEmpty;
+            emptyView.Visibility = empty ? ViewStates.Visible : ViewStates.Gone;
+            Visibility = empty ? ViewStates.Gone : ViewStates.Visible;
+        }
+
+        internal virtual void DataSetChanged()
+        {
+            UpdateEmptyStatus();
+            if (layoutPosted) return;
+            layoutPosted = true;
+            Host.Post(() => { if (layoutPosted) LayoutItems(); });
+        }
+
+        /// <summary>Asks the adapter for every item view (recycling the old ones) and keeps them as children.</summary>
+        internal void LayoutItems()
+        {
+            layoutPosted = false;
+            var old = Children.ToList();
+            var oldTypes = itemTypes.ToList();
+            RemoveAllViews();
+            itemTypes.Clear();
+            if (adapter == null) return;
+            for (int i = 0; i < adapter.Count; i++)
+            {
+                int type = adapter.GetItemViewType(i);
+                var convert = i < old.Count && oldTypes[i] == type ? old[i] : null;
+                base.AddView(adapter.GetView(i, convert, this) ?? new View(Context), -1);
+                itemTypes.Add(type);
+            }
+        }
+
+        /// <summary>The item views as the list shows them (the host reads and taps these).</summary>
+        public IEnumerable<View> ItemViews()
+        {
+            if (layoutPosted || ChildCount != Count) LayoutItems();
+            return Children.ToList();
+        }
+
+        View ItemView(int position) => ItemViews().ElementAtOrDefault(position);
+
+        /// <summary>A tap on an item: the item click listener and event.</summary>
+        public virtual bool PerformItemClick(View view, int position, long id)
+        {
+            bool handled = OnItemClickListener != null || ItemClick != null;
+            OnItemClickListener?.OnItemClick(this, view, position, id);
+            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            return handled;
+        }
+        public bool PerformItemClick(int position) => PerformItemClick(ItemView(position), position, GetItemIdAtPosition(position));
+
+        /// <summary>A long press on an item.</summary>
+        public virtual bool PerformItemLongClick(View view, int position, long id)
+        {
+            if (OnItemLongClickListener != null) return OnItemLongClickListener.OnItemLongClick(this, view, position, id);
+            if (ItemLongClick == null) return false;
+            var args = new ItemLongClickEventArgs(true, this, view, position, id);
+            ItemLongClick(this, args);
+            return args.Handled;
+        }
+        public bool PerformItemLongClick(int position) => PerformItemLongClick(ItemView(position), position, GetItemIdAtPosition(position));
+
+        public int SelectedItemPosition { get; private set; } = InvalidPosition;
+        public Java.Lang.Object SelectedItem => GetItemAtPosition(SelectedItemPosition);
+        public long SelectedItemId => GetItemIdAtPosition(SelectedItemPosition);
+        /// <summary>Selects an item and raises ItemSelected, as a tap in a spinner's list does.</summary>
+        public virtual void SetSelection(int position)
+        {
+            if (position == SelectedItemPosition) return;
+            SelectedItemPosition = position;
+            if (position < 0 || position >= Count)
+            {
+                OnItemSelectedListener?.OnNothingSelected(this);
+                NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
+                return;
+            }
+            var view = ItemView(position);
+            OnItemSelectedListener?.OnItemSelected(this, view, position, SelectedItemId);
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, view, position, SelectedItemId));
+        }
+
+        public interface IOnItemClickListener { void OnItemClick(AdapterView parent, View view, int position, long id); }
+        public interface IOnItemLongClickListener { bool OnItemLongClick(AdapterView parent, View view, int position, long id); }
+        public interface IOnItemSelectedListener
+        {
+            void OnItemSelected(AdapterView parent, View view, int position, long id);
+            void OnNothingSelected(AdapterView parent);
+        }
+
+        public partial class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+        public partial class ItemLongClickEventArgs : EventArgs
+        {
+            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) { Handled = handled; Parent = parent; View = view; Position = position; Id = id; }
+            public bool Handled { get; set; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+        public partial class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+        public partial class NothingSelectedEventArgs : EventArgs
+        {
+            public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; }
+            public AdapterView Parent { get; }
+        }
+    }
+
+    public abstract partial class AdapterView<T> : AdapterView where T : class, IAdapter
+    {
+        protected AdapterView(Context context) : base(context) { }
+        public virtual T Adapter { get => (T)RawAdapter; set => RawAdapter = value; }
+    }
+
+    public abstract partial class AbsListView : AdapterView<IListAdapter>
+    {
+        protected AbsListView(Context context) : base(context) { }
+        public void SmoothScrollToPosition(int position) { }
+
+        public new partial class LayoutParams : ViewGroup.LayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+        }
+    }
+
+    public partial class ListView : AbsListView
+    {
+        public ListView(Context context) : base(context) { }
+        public ListView(Context context, IAttributeSet attrs) : base(context) { }
+        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context) { }
+    }
+
+    public enum StretchMode { NoStretch = 0, StretchSpacing = 1, StretchColumnWidth = 2, StretchSpacingUniform = 3 }
+
+    public partial class GridView : AbsListView
+    {
+        public GridView(Context context) : base(context) { }
+        public GridView(Context context, IAttributeSet attrs) : base(context) { }
+
+        public int NumColumns { get; set; } = 1;
+        public StretchMode StretchMode { get; set; } = StretchMode.StretchColumnWidth;
+        public void SetColumnWidth(int width) { }
+        public void SetHorizontalSpacing(int spacing) { }
+        public void SetVerticalSpacing(int spacing) { }
+    }
+
+    public interface IExpandableListAdapter
+    {
+        int GroupCount { get; }
+        bool HasStableIds { get; }
+        bool IsEmpty { get; }
+        int GetChildrenCount(int groupPosition);
+        Java.Lang.Object GetGroup(int groupPosition);
+        Java.Lang.Object GetChild(int groupPosition, int childPosition);
+        long GetGroupId(int groupPosition);
+        long GetChildId(int groupPosition, int childPosition);
+        View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent);
+        View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent);
+        bool IsChildSelectable(int groupPosition, int childPosition);
+    }
+
+    public abstract partial class BaseExpandableListAdapter : Java.Lang.Object, IExpandableListAdapter, IObservableAdapter
+    {
+        public BaseExpandableListAdapter() { }
+        public abstract int GroupCount { get; }
+        public abstract bool HasStableIds { get; }
+        public virtual bool IsEmpty => GroupCount == 0;
+        public abstract int GetChildrenCount(int groupPosition);
+        public abstract Java.Lang.Object GetGroup(int groupPosition);
+        public abstract Java.Lang.Object GetChild(int groupPosition, int childPosition);
+        public abstract long GetGroupId(int groupPosition);
+        public abstract long GetChildId(int groupPosition, int childPosition);
+        public abstract View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent);
+        public abstract View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent);
+        public abstract bool IsChildSelectable(int groupPosition, int childPosition);
+
+        event Action changed;
+        event Action IObservableAdapter.Changed { add => changed += value; remove => changed -= value; }
+        public virtual void NotifyDataSetChanged() => changed?.Invoke();
+        public virtual void NotifyDataSetInvalidated() => changed?.Invoke();
+    }
+
+    /// <summary>A list of groups that expand to show their children; its items are the visible group and child rows.</summary>
+    public partial class ExpandableListView : ListView
+    {
+        readonly HashSet<int> expanded = new();
+        public ExpandableListView(Context context) : base(context) { }
+        public ExpandableListView(Context context, IAttributeSet attrs) : base(context) { }
+
+        public event EventHandler<ChildClickEventArgs> ChildClick;
+        public event EventHandler<GroupClickEventArgs> GroupClick;
+        public event EventHandler<GroupExpandEventArgs> GroupExpand;
+        public event EventHandler<GroupCollapseEventArgs> GroupCollapse;
+
+        public IExpandableListAdapter ExpandableListAdapter { get; private set; }
+        public void SetAdapter(IExpandableListAdapter adapter)
+        {
+            ExpandableListAdapter = adapter;
+            expanded.Clear();
+            Adapter = adapter == null ? null : new Connector(this, adapter);
+        }
+        public void SetGroupIndicator(Graphics.Drawables.Drawable drawable) { }
+        public void SetSelectedGroup(int groupPosition) { }
+
+        public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
+        public bool ExpandGroup(int groupPosition) => ExpandGroup(groupPosition, false);
+        public bool ExpandGroup(int groupPosition, bool animate)
+        {
+            if (!expanded.Add(groupPosition)) return false;
+            ((Connector)Adapter)?.NotifyDataSetChanged();
+            GroupExpand?.Invoke(this, new GroupExpandEventArgs(groupPosition));
+            return true;
+        }
+        public bool CollapseGroup(int groupPosition)
+        {
+            if (!expanded.Remove(groupPosition)) return false;
+            ((Connector)Adapter)?.NotifyDataSetChanged();
+            GroupCollapse?.Invoke(this, new GroupCollapseEventArgs(groupPosition));
+            return true;
+        }
+
+        /// <summary>A tap on a visible row: a group row expands or collapses, a child row raises ChildClick.</summary>
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            var (group, child) = ((Connector)Adapter).Rows[position];
+            if (child < 0)
+            {
+                var args = new GroupClickEventArgs(true, this, view, group, id);
+                if (GroupClick != null) { GroupClick(this, args); if (args.Handled) return true; }
+                if (IsGroupExpanded(group)) CollapseGroup(group); else ExpandGroup(group);
+                return true;
+            }
+            if (ChildClick == null) return false;
+            var e = new ChildClickEventArgs(true, this, view, group, child, id);
+            ChildClick(this, e);
+            return e.Handled;
+        }
+
+        /// <summary>The host taps child row (group, child), expanding the group first if need be.</summary>
+        public bool PerformChildClick(int groupPosition, int childPosition)
+        {
+            ExpandGroup(groupPosition);
+            return PerformItemClick(((Connector)Adapter).Rows.IndexOf((groupPosition, childPosition)));
+        }
+
+        /// <summary>The visible rows as one flat list (what ListView shows for an expandable adapter).</summary>
+        sealed class Connector : BaseAdapter
+        {
+            readonly ExpandableListView list;
+            readonly IExpandableListAdapter adapter;
+            public Connector(ExpandableListView list, IExpandableListAdapter adapter)
+            {
+                this.list = list; this.adapter = adapter;
+                if (adapter is IObservableAdapter o) o.Changed += NotifyDataSetChanged;
+            }
+            public List<(int group, int child)> Rows
+            {
+                get
+                {
+                    var rows = new List<(int, int)>();
+                    for (int g = 0; g < adapter.GroupCount; g++)
+                    {
+                        rows.Add((g, -1));
+                        if (list.IsGroupExpanded(g))
+                            for (int c = 0, n = adapter.GetChildrenCount(g); c < n; c++) rows.Add((g, c));
+                    }
+                    return rows;
+                }
+            }
+            public override int Count => Rows.Count;
+            public override bool IsEmpty => adapter.IsEmpty;
+            public override int GetItemViewType(int position) => Rows[position].child < 0 ? 0 : 1;
+            public override Java.Lang.Object GetItem(int position)
+            {
+                var (g, c) = Rows[position];
+                return c < 0 ? adapter.GetGroup(g) : adapter.GetChild(g, c);
+            }
+            public override long GetItemId(int position)
+            {
+                var (g, c) = Rows[position];
+                return c < 0 ? adapter.GetGroupId(g) : adapter.GetChildId(g, c);
+            }
+            public override View GetView(int position, View convertView, ViewGroup parent)
+            {
+                var rows = Rows;
+                var (g, c) = rows[position];
+                return c < 0
+                    ? adapter.GetGroupView(g, list.IsGroupExpanded(g), convertView, parent)
+                    : adapter.GetChildView(g, c, position + 1 == rows.Count || rows[position + 1].child < 0, convertView, parent);
+            }
+        }
+
+        public partial class ChildClickEventArgs : EventArgs
+        {
+            public ChildClickEventArgs(bool handled, ExpandableListView parent, View clickedView, int groupPosition, int childPosition, long id)
+            { Handled = handled; Parent = parent; ClickedView = clickedView; GroupPosition = groupPosition; ChildPosition = childPosition; Id = id; }
+            public bool Handled { get; set; }
+            public ExpandableListView Parent { get; }
+            public View ClickedView { get; }
+            public int GroupPosition { get; }
+            public int ChildPosition { get; }
+            public long Id { get; }
+        }
+        public partial class GroupClickEventArgs : EventArgs
+        {
+            public GroupClickEventArgs(bool handled, ExpandableListView parent, View clickedView, int groupPosition, long id)
+            { Handled = handled; Parent = parent; ClickedView = clickedView; GroupPosition = groupPosition; Id = id; }
+            public bool Handled { get; set; }
+            public ExpandableListView Parent { get; }
+            public View ClickedView { get; }
+            public int GroupPosition { get; }
+            public long Id { get; }
+        }
+        public partial class GroupExpandEventArgs : EventArgs
+        {
+            public GroupExpandEventArgs(int groupPosition) { GroupPosition = groupPosition; }
+            public int GroupPosition { get; }
+        }
+        public partial class GroupCollapseEventArgs : EventArgs
+        {
+            public GroupCollapseEventArgs(int groupPosition) { GroupPosition = groupPosition; }
+            public int GroupPosition { get; }
+        }
+    }
+}
