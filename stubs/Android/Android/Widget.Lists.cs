@@ -282,6 +282,7 @@ namespace Android.Widget
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context) { }
         public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context) { }
+        public Graphics.Drawables.Drawable Divider { get; set; }
     }
 
     public enum StretchMode { NoStretch = 0, StretchSpacing = 1, StretchColumnWidth = 2, StretchSpacingUniform = 3 }

@@ -52,12 +52,23 @@ namespace Android.Widget
         public bool SelectAllOnFocus { get; private set; }
         public bool SingleLine { get; private set; }
         public int MaxLines { get; set; } = int.MaxValue;
+        public int MinLines { get; set; }
         public string Error { get; set; }
+        public Content.Res.ColorStateList TextColors { get; private set; }
+        public float TextSize { get; set; } = 14;
+        public bool AllCaps { get; private set; }
+        public int CompoundDrawablePadding { get; set; }
+        public int[] CompoundDrawableIds { get; private set; } = new int[4];
 
         public void SetSelectAllOnFocus(bool value) => SelectAllOnFocus = value;
         public void SetSingleLine() => SetSingleLine(true);
         public void SetSingleLine(bool value) { SingleLine = value; if (value) MaxLines = 1; }
         public void SetMaxLines(int value) => MaxLines = value;
+        public void SetMinLines(int value) => MinLines = value;
+        public void SetTextColor(Graphics.Color color) => TextColors = Content.Res.ColorStateList.ValueOf(color);
+        public void SetTextColor(Content.Res.ColorStateList colors) => TextColors = colors;
+        public void SetAllCaps(bool value) => AllCaps = value;
+        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) => CompoundDrawableIds = new[] { left, top, right, bottom };
         public void SetLines(int value) => MaxLines = value;
         public void SetFilters(IInputFilter[] value) => filters = value ?? Array.Empty<IInputFilter>();
         public IInputFilter[] GetFilters() => filters;
@@ -115,7 +126,7 @@ namespace Android.Widget
             return args.Handled;
         }
 
-        public override string DescribeState() => text;
+        public override string DescribeState() => AllCaps ? text.ToUpper() : text;
 
         public enum BufferType { Normal, Spannable, Editable }
 
@@ -229,6 +240,7 @@ namespace Android.Widget
         public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
 
         public int ImageResource { get; private set; }
+        public int ImageAlpha { get; set; } = 255;
         public Graphics.Drawables.Drawable Drawable { get; private set; }
         public void SetImageResource(int resId) { ImageResource = resId; Drawable = null; }
         public void SetImageDrawable(Graphics.Drawables.Drawable drawable) { Drawable = drawable; ImageResource = drawable?.ResourceId ?? 0; }
