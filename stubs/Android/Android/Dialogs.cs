@@ -22,7 +22,6 @@ namespace Android.App
         EventHandler<DialogClickEventArgs> itemHandler;
 
         protected AlertDialog(Context context) : base(context) { }
-        protected AlertDialog(Context context, int themeResId) : base(context) { }
 
         public string Message { get; private set; }
         public int IconId { get; private set; }
@@ -32,12 +31,10 @@ namespace Android.App
 
         public void SetMessage(string message) => Message = message;
         public void SetIcon(int resId) => IconId = resId;
-        public void SetIcon(Graphics.Drawables.Drawable icon) => IconId = icon?.ResourceId ?? 0;
         public void SetView(View view) => content = view;
 
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, text, handler);
-        public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Neutral, text, handler);
         public void SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
         {
             buttons[which] = (text, handler);
@@ -57,7 +54,6 @@ namespace Android.App
             };
             return buttonViews[which] = b;
         }
-        public Button GetButton(int whichButton) => GetButton((DialogButtonType)whichButton);
 
         /// <summary>The host presses a button by kind or by its text.</summary>
         public bool Press(DialogButtonType which) => GetButton(which)?.PerformClick() ?? false;
@@ -74,15 +70,10 @@ namespace Android.App
         public partial class Builder : Java.Lang.Object
         {
             readonly AlertDialog dialog;
-            public Builder(Context context) { Context = context; dialog = new AlertDialog(context); }
-            public Builder(Context context, int themeResId) : this(context) { }
-            public Context Context { get; }
+            public Builder(Context context) { dialog = new AlertDialog(context); }
 
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
-            public Builder SetTitle(int resId) { dialog.SetTitle(resId); return this; }
             public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
-            public Builder SetMessage(int resId) { dialog.SetMessage(Context.Resources.GetString(resId)); return this; }
-            public Builder SetIcon(int resId) { dialog.SetIcon(resId); return this; }
             public Builder SetView(View view) { dialog.SetView(view); return this; }
             public Builder SetCancelable(bool value) { dialog.SetCancelable(value); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(DialogButtonType.Positive, text, handler); return this; }

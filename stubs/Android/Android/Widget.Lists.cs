@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 
 namespace Android.Widget
@@ -13,9 +12,7 @@ namespace Android.Widget
     public interface IAdapter
     {
         int Count { get; }
-        bool HasStableIds { get; }
         bool IsEmpty { get; }
-        int ViewTypeCount { get; }
         Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         int GetItemViewType(int position);
@@ -24,40 +21,28 @@ namespace Android.Widget
 
     public interface IListAdapter : IAdapter
     {
-        bool AreAllItemsEnabled();
         bool IsEnabled(int position);
     }
 
-    public interface ISpinnerAdapter : IAdapter
-    {
-        View GetDropDownView(int position, View convertView, ViewGroup parent);
-    }
-
-    /// <summary>Lets a view hear of its adapter's NotifyDataSetChanged (Android's DataSetObserver).</summary>
+    /// <summary>Lets a list hear of its adapter's NotifyDataSetChanged (Android's DataSetObserver).</summary>
     internal interface IObservableAdapter
     {
         event Action Changed;
     }
 
-    public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter, IObservableAdapter
+    public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, IObservableAdapter
     {
-        public BaseAdapter() { }
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual bool HasStableIds => false;
         public virtual bool IsEmpty => Count == 0;
-        public virtual int ViewTypeCount => 1;
         public virtual int GetItemViewType(int position) => 0;
-        public virtual bool AreAllItemsEnabled() => true;
         public virtual bool IsEnabled(int position) => true;
-        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
 
         event Action changed;
         event Action IObservableAdapter.Changed { add => changed += value; remove => changed -= value; }
         public virtual void NotifyDataSetChanged() => changed?.Invoke();
-        public virtual void NotifyDataSetInvalidated() => changed?.Invoke();
     }
 
     public abstract partial class BaseAdapter<T> : BaseAdapter
@@ -78,21 +63,18 @@ namespace Android.Widget
         public object Values { get; set; }
     }
 
-    /// <summary>Filters on the caller's behalf: PerformFiltering now, PublishResults after the current UI message.</summary>
+    /// <summary>Filters for an auto-complete box: PerformFiltering at once, PublishResults after the current UI message.</summary>
     public abstract partial class Filter : Java.Lang.Object
     {
         protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
         protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
         protected void PublishResults(string constraint, FilterResults results) => PublishResults(constraint == null ? null : new Java.Lang.String(constraint), results);
-        public virtual string ConvertResultToString(Java.Lang.Object resultValue) => resultValue?.ToString() ?? "";
 
-        public void InvokeFilter(string constraint) => InvokeFilter(constraint, null);
-        public void InvokeFilter(Java.Lang.ICharSequence constraint) => InvokeFilter(constraint?.ToString(), null);
         internal void InvokeFilter(string constraint, Action<int> completed)
         {
             var text = constraint == null ? null : new Java.Lang.String(constraint);
             var results = PerformFiltering(text);
-            Host.Post(() => { PublishResults(text, results); completed?.Invoke(results?.Count ?? -1); });
+            Host.Post(() => { PublishResults(text, results); completed?.Invoke(results?.Count ?? 0); });
         }
     }
 
@@ -108,11 +90,6 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
-        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
-        public IOnItemClickListener OnItemClickListener { get; set; }
-        public IOnItemLongClickListener OnItemLongClickListener { get; set; }
-        public IOnItemSelectedListener OnItemSelectedListener { get; set; }
 
         internal IAdapter RawAdapter
         {
@@ -125,10 +102,6 @@ namespace Android.Widget
                 DataSetChanged();
             }
         }
-
-        public int Count => adapter?.Count ?? 0;
-        public Java.Lang.Object GetItemAtPosition(int position) => adapter == null || position < 0 ? null : adapter.GetItem(position);
-        public long GetItemIdAtPosition(int position) => adapter == null || position < 0 ? InvalidPosition : adapter.GetItemId(position);
 
         /// <summary>Shown instead of this view while the adapter is empty.</summary>
         public View EmptyView
@@ -145,7 +118,7 @@ namespace Android.Widget
             Visibility = empty ? ViewStates.Gone : ViewStates.Visible;
         }
 
-        internal virtual void DataSetChanged()
+        void DataSetChanged()
         {
             UpdateEmptyStatus();
             if (layoutPosted) return;
@@ -153,8 +126,9 @@ namespace Android.Widget
             Host.Post(() => { if (layoutPosted) LayoutItems(); });
         }
 
-        /// <summary>Asks the adapter for every item view (recycling the old ones) and keeps them as children.</summary>
-        internal void LayoutItems()
+        /// <summary>Asks the adapter for every item view (handing back the old view of the same type to reuse)
+        /// and keeps them as children.</summary>
+        void LayoutItems()
         {
             layoutPosted = false;
             var old = Children.ToList();
@@ -172,60 +146,29 @@ namespace Android.Widget
         }
 
         /// <summary>The item views as the list shows them (the host reads and taps these).</summary>
-        public IEnumerable<View> ItemViews()
+        public IReadOnlyList<View> ItemViews()
         {
-            if (layoutPosted || ChildCount != Count) LayoutItems();
+            if (layoutPosted || ChildCount != (adapter?.Count ?? 0)) LayoutItems();
             return Children.ToList();
         }
 
-        View ItemView(int position) => ItemViews().ElementAtOrDefault(position);
-
-        /// <summary>A tap on an item: the item click listener and event.</summary>
+        /// <summary>A tap on item n (as the host does it): ItemClick, if the adapter enables the item.</summary>
+        public bool PerformItemClick(int position) => PerformItemClick(ItemViews()[position], position, adapter.GetItemId(position));
         public virtual bool PerformItemClick(View view, int position, long id)
         {
-            bool handled = OnItemClickListener != null || ItemClick != null;
-            OnItemClickListener?.OnItemClick(this, view, position, id);
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
-            return handled;
+            if (adapter is IListAdapter l && !l.IsEnabled(position)) return false;
+            if (ItemClick == null) return false;
+            ItemClick(this, new ItemClickEventArgs(this, view, position, id));
+            return true;
         }
-        public bool PerformItemClick(int position) => PerformItemClick(ItemView(position), position, GetItemIdAtPosition(position));
 
-        /// <summary>A long press on an item.</summary>
-        public virtual bool PerformItemLongClick(View view, int position, long id)
+        /// <summary>A long press on item n: ItemLongClick.</summary>
+        public bool PerformItemLongClick(int position)
         {
-            if (OnItemLongClickListener != null) return OnItemLongClickListener.OnItemLongClick(this, view, position, id);
-            if (ItemLongClick == null) return false;
-            var args = new ItemLongClickEventArgs(true, this, view, position, id);
+            if (adapter is IListAdapter l && !l.IsEnabled(position) || ItemLongClick == null) return false;
+            var args = new ItemLongClickEventArgs(true, this, ItemViews()[position], position, adapter.GetItemId(position));
             ItemLongClick(this, args);
             return args.Handled;
-        }
-        public bool PerformItemLongClick(int position) => PerformItemLongClick(ItemView(position), position, GetItemIdAtPosition(position));
-
-        public int SelectedItemPosition { get; private set; } = InvalidPosition;
-        public Java.Lang.Object SelectedItem => GetItemAtPosition(SelectedItemPosition);
-        public long SelectedItemId => GetItemIdAtPosition(SelectedItemPosition);
-        /// <summary>Selects an item and raises ItemSelected, as a tap in a spinner's list does.</summary>
-        public virtual void SetSelection(int position)
-        {
-            if (position == SelectedItemPosition) return;
-            SelectedItemPosition = position;
-            if (position < 0 || position >= Count)
-            {
-                OnItemSelectedListener?.OnNothingSelected(this);
-                NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
-                return;
-            }
-            var view = ItemView(position);
-            OnItemSelectedListener?.OnItemSelected(this, view, position, SelectedItemId);
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, view, position, SelectedItemId));
-        }
-
-        public interface IOnItemClickListener { void OnItemClick(AdapterView parent, View view, int position, long id); }
-        public interface IOnItemLongClickListener { bool OnItemLongClick(AdapterView parent, View view, int position, long id); }
-        public interface IOnItemSelectedListener
-        {
-            void OnItemSelected(AdapterView parent, View view, int position, long id);
-            void OnNothingSelected(AdapterView parent);
         }
 
         public partial class ItemClickEventArgs : EventArgs
@@ -245,31 +188,20 @@ namespace Android.Widget
             public int Position { get; }
             public long Id { get; }
         }
-        public partial class ItemSelectedEventArgs : EventArgs
-        {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
-        }
-        public partial class NothingSelectedEventArgs : EventArgs
-        {
-            public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; }
-            public AdapterView Parent { get; }
-        }
     }
 
     public abstract partial class AdapterView<T> : AdapterView where T : class, IAdapter
     {
         protected AdapterView(Context context) : base(context) { }
-        public virtual T Adapter { get => (T)RawAdapter; set => RawAdapter = value; }
+        public T Adapter { get => (T)RawAdapter; set => RawAdapter = value; }
     }
 
+    /// <summary>Nothing scrolls here: the host sees every item.</summary>
     public abstract partial class AbsListView : AdapterView<IListAdapter>
     {
         protected AbsListView(Context context) : base(context) { }
         public void SmoothScrollToPosition(int position) { }
+        public void SetSelection(int position) { }
 
         public new partial class LayoutParams : ViewGroup.LayoutParams
         {
@@ -280,8 +212,6 @@ namespace Android.Widget
     public partial class ListView : AbsListView
     {
         public ListView(Context context) : base(context) { }
-        public ListView(Context context, IAttributeSet attrs) : base(context) { }
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context) { }
         public Graphics.Drawables.Drawable Divider { get; set; }
     }
 
@@ -290,7 +220,6 @@ namespace Android.Widget
     public partial class GridView : AbsListView
     {
         public GridView(Context context) : base(context) { }
-        public GridView(Context context, IAttributeSet attrs) : base(context) { }
 
         public int NumColumns { get; set; } = 1;
         public StretchMode StretchMode { get; set; } = StretchMode.StretchColumnWidth;
@@ -316,7 +245,6 @@ namespace Android.Widget
 
     public abstract partial class BaseExpandableListAdapter : Java.Lang.Object, IExpandableListAdapter, IObservableAdapter
     {
-        public BaseExpandableListAdapter() { }
         public abstract int GroupCount { get; }
         public abstract bool HasStableIds { get; }
         public virtual bool IsEmpty => GroupCount == 0;
@@ -332,83 +260,70 @@ namespace Android.Widget
         event Action changed;
         event Action IObservableAdapter.Changed { add => changed += value; remove => changed -= value; }
         public virtual void NotifyDataSetChanged() => changed?.Invoke();
-        public virtual void NotifyDataSetInvalidated() => changed?.Invoke();
     }
 
-    /// <summary>A list of groups that expand to show their children; its items are the visible group and child rows.</summary>
+    /// <summary>A list of groups that expand to show their children. Its items (ItemViews, PerformItemClick)
+    /// are the rows on show: each group, followed by its children while it is expanded.</summary>
     public partial class ExpandableListView : ListView
     {
         readonly HashSet<int> expanded = new();
         public ExpandableListView(Context context) : base(context) { }
-        public ExpandableListView(Context context, IAttributeSet attrs) : base(context) { }
 
         public event EventHandler<ChildClickEventArgs> ChildClick;
-        public event EventHandler<GroupClickEventArgs> GroupClick;
-        public event EventHandler<GroupExpandEventArgs> GroupExpand;
-        public event EventHandler<GroupCollapseEventArgs> GroupCollapse;
 
         public IExpandableListAdapter ExpandableListAdapter { get; private set; }
         public void SetAdapter(IExpandableListAdapter adapter)
         {
             ExpandableListAdapter = adapter;
             expanded.Clear();
-            Adapter = adapter == null ? null : new Connector(this, adapter);
+            Adapter = adapter == null ? null : new Rows(this, adapter);
         }
         public void SetGroupIndicator(Graphics.Drawables.Drawable drawable) { }
         public void SetSelectedGroup(int groupPosition) { }
 
         public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
-        public bool ExpandGroup(int groupPosition) => ExpandGroup(groupPosition, false);
-        public bool ExpandGroup(int groupPosition, bool animate)
+        public bool ExpandGroup(int groupPosition)
         {
             if (!expanded.Add(groupPosition)) return false;
-            ((Connector)Adapter)?.NotifyDataSetChanged();
-            GroupExpand?.Invoke(this, new GroupExpandEventArgs(groupPosition));
+            (Adapter as Rows)?.NotifyDataSetChanged();
             return true;
         }
         public bool CollapseGroup(int groupPosition)
         {
             if (!expanded.Remove(groupPosition)) return false;
-            ((Connector)Adapter)?.NotifyDataSetChanged();
-            GroupCollapse?.Invoke(this, new GroupCollapseEventArgs(groupPosition));
+            (Adapter as Rows)?.NotifyDataSetChanged();
             return true;
         }
 
-        /// <summary>A tap on a visible row: a group row expands or collapses, a child row raises ChildClick.</summary>
+        /// <summary>A tap on a row: a group row expands or collapses, a child row raises ChildClick.</summary>
         public override bool PerformItemClick(View view, int position, long id)
         {
-            var (group, child) = ((Connector)Adapter).Rows[position];
-            if (child < 0)
-            {
-                var args = new GroupClickEventArgs(true, this, view, group, id);
-                if (GroupClick != null) { GroupClick(this, args); if (args.Handled) return true; }
-                if (IsGroupExpanded(group)) CollapseGroup(group); else ExpandGroup(group);
-                return true;
-            }
+            var (group, child) = ((Rows)Adapter).All[position];
+            if (child < 0) return IsGroupExpanded(group) ? CollapseGroup(group) : ExpandGroup(group);
             if (ChildClick == null) return false;
             var e = new ChildClickEventArgs(true, this, view, group, child, id);
             ChildClick(this, e);
             return e.Handled;
         }
 
-        /// <summary>The host taps child row (group, child), expanding the group first if need be.</summary>
+        /// <summary>The host taps child row (group, child), expanding the group first if it is collapsed.</summary>
         public bool PerformChildClick(int groupPosition, int childPosition)
         {
             ExpandGroup(groupPosition);
-            return PerformItemClick(((Connector)Adapter).Rows.IndexOf((groupPosition, childPosition)));
+            return PerformItemClick(((Rows)Adapter).All.IndexOf((groupPosition, childPosition)));
         }
 
-        /// <summary>The visible rows as one flat list (what ListView shows for an expandable adapter).</summary>
-        sealed class Connector : BaseAdapter
+        /// <summary>The rows on show as one flat list adapter.</summary>
+        sealed class Rows : BaseAdapter
         {
             readonly ExpandableListView list;
             readonly IExpandableListAdapter adapter;
-            public Connector(ExpandableListView list, IExpandableListAdapter adapter)
+            public Rows(ExpandableListView list, IExpandableListAdapter adapter)
             {
                 this.list = list; this.adapter = adapter;
                 if (adapter is IObservableAdapter o) o.Changed += NotifyDataSetChanged;
             }
-            public List<(int group, int child)> Rows
+            public List<(int group, int child)> All
             {
                 get
                 {
@@ -422,22 +337,27 @@ namespace Android.Widget
                     return rows;
                 }
             }
-            public override int Count => Rows.Count;
+            public override int Count => All.Count;
             public override bool IsEmpty => adapter.IsEmpty;
-            public override int GetItemViewType(int position) => Rows[position].child < 0 ? 0 : 1;
+            public override int GetItemViewType(int position) => All[position].child < 0 ? 0 : 1;
+            public override bool IsEnabled(int position)
+            {
+                var (g, c) = All[position];
+                return c < 0 || adapter.IsChildSelectable(g, c);
+            }
             public override Java.Lang.Object GetItem(int position)
             {
-                var (g, c) = Rows[position];
+                var (g, c) = All[position];
                 return c < 0 ? adapter.GetGroup(g) : adapter.GetChild(g, c);
             }
             public override long GetItemId(int position)
             {
-                var (g, c) = Rows[position];
+                var (g, c) = All[position];
                 return c < 0 ? adapter.GetGroupId(g) : adapter.GetChildId(g, c);
             }
             public override View GetView(int position, View convertView, ViewGroup parent)
             {
-                var rows = Rows;
+                var rows = All;
                 var (g, c) = rows[position];
                 return c < 0
                     ? adapter.GetGroupView(g, list.IsGroupExpanded(g), convertView, parent)
@@ -455,26 +375,6 @@ namespace Android.Widget
             public int GroupPosition { get; }
             public int ChildPosition { get; }
             public long Id { get; }
-        }
-        public partial class GroupClickEventArgs : EventArgs
-        {
-            public GroupClickEventArgs(bool handled, ExpandableListView parent, View clickedView, int groupPosition, long id)
-            { Handled = handled; Parent = parent; ClickedView = clickedView; GroupPosition = groupPosition; Id = id; }
-            public bool Handled { get; set; }
-            public ExpandableListView Parent { get; }
-            public View ClickedView { get; }
-            public int GroupPosition { get; }
-            public long Id { get; }
-        }
-        public partial class GroupExpandEventArgs : EventArgs
-        {
-            public GroupExpandEventArgs(int groupPosition) { GroupPosition = groupPosition; }
-            public int GroupPosition { get; }
-        }
-        public partial class GroupCollapseEventArgs : EventArgs
-        {
-            public GroupCollapseEventArgs(int groupPosition) { GroupPosition = groupPosition; }
-            public int GroupPosition { get; }
         }
     }
 }
