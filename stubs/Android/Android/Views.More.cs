@@ -51,23 +51,6 @@ namespace Android.Views
         }
     }
 
-    [Flags]
-    public enum MenuPerformFlags { None = 0, PerformNoClose = 1, AlwaysPerformClose = 2 }
-
-    /// <summary>Menu members the app calls beyond the core IMenu/ISubMenu.</summary>
-    public static partial class MenuExtensions
-    {
-        public static ISubMenu SetIcon(this ISubMenu menu, Drawable icon) { menu.Item?.SetIcon(icon); return menu; }
-
-        /// <summary>Runs the item's action as a tap would (an item with a sub-menu only opens it).</summary>
-        public static bool PerformIdentifierAction(this IMenu menu, int id, MenuPerformFlags flags)
-        {
-            if (menu.FindItem(id) is not MenuItem item || !item.IsEnabled) return false;
-            if (item.HasSubMenu) return true;
-            return item.InvokeClickListener() || item.Menu.Context is App.Activity a && a.OnOptionsItemSelected(item);
-        }
-    }
-
     public partial class Window
     {
         public void SetType(WindowManagerTypes type) => Attributes.Type = type;

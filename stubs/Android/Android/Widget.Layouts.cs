@@ -12,6 +12,12 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
 
+        /// <summary>The orientation that the app's layouts set.</summary>
+        static LinearLayout() => LayoutInflater.Inflated += (view, a) =>
+        {
+            if (view is LinearLayout l && a.TryGetValue("orientation", out var o)) l.Orientation = o == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
+        };
+
         public Orientation Orientation { get; set; }
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;

@@ -54,10 +54,12 @@ namespace Android.Widget
         /// and raises the before, on and after change events.</summary>
         internal void Replace(int start, int end, string value, bool typed)
         {
+            if (typed && start == end && value.Length == 0) return;
             var dest = new SpannedString(typed ? text : "");
             foreach (var f in filters)
                 if (f.FilterFormatted(new Java.Lang.String(value), 0, value.Length, dest, typed ? start : 0, typed ? end : 0) is { } o)
                     value = o.ToString();
+            if (typed && start == end && value.Length == 0) return;
             BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(text, start, end - start, value.Length));
             text = text.Substring(0, start) + value + text.Substring(end);
             selectionStart = selectionEnd = start + value.Length;
@@ -147,6 +149,7 @@ namespace Android.Widget
     {
         IListAdapter adapter;
         Filter filter;
+        bool blockCompletion;
         public AutoCompleteTextView(Context context) : base(context) { AfterTextChanged += (s, e) => TextEdited(); }
 
         public int Threshold { get; set; } = 2;
@@ -161,7 +164,7 @@ namespace Android.Widget
 
         void TextEdited()
         {
-            if (filter == null) return;
+            if (filter == null || blockCompletion) return;
             if (Text.Length >= Threshold) filter.InvokeFilter(Text, count => IsPopupShowing = count > 0 && IsFocused);
             else { IsPopupShowing = false; filter.InvokeFilter(null, null); }
         }
@@ -177,7 +180,9 @@ namespace Android.Widget
         public void PerformCompletion(int position)
         {
             IsPopupShowing = false;
-            Text = adapter.GetItem(position)?.ToString();
+            blockCompletion = true;
+            try { Text = adapter.GetItem(position)?.ToString(); }
+            finally { blockCompletion = false; }
         }
     }
 
@@ -277,15 +282,5 @@ namespace Android.Widget
         public ToastLength Duration { get; set; }
         public View View { get; set; }
         public void Show() => Host.Toast(text ?? string.Join(" ", View?.SelfAndDescendants().OfType<TextView>().Where(t => t.IsShown).Select(t => t.Text) ?? Array.Empty<string>()));
-    }
-
-    static class WidgetAttributes
-    {
-        /// <summary>The plain attributes that the app's layouts set on widgets.</summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Register() => LayoutInflater.Inflated += (view, a) =>
-        {
-            if (view is LinearLayout l && a.TryGetValue("orientation", out var o)) l.Orientation = o == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
-        };
     }
 }
