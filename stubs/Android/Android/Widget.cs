@@ -30,7 +30,14 @@ namespace Android.Widget
             set => Replace(0, text.Length, value ?? "", false);
         }
         public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Start;
-        public InputTypes InputType { get; set; } = InputTypes.ClassText;
+        /// <summary>Setting the input type makes the box single-line unless it is multi-line text, as on Android.</summary>
+        public InputTypes InputType
+        {
+            get => inputType;
+            set { inputType = value; SingleLine = !IsText || (value & InputTypes.TextFlagMultiLine) == 0; }
+        }
+        internal InputTypes inputType;
+        bool IsText => ((int)inputType & 0xf) == (int)InputTypes.ClassText;
         public ImeAction ImeOptions { get; set; }
         public bool SelectAllOnFocus { get; private set; }
         public bool SingleLine { get; private set; }
@@ -42,7 +49,11 @@ namespace Android.Widget
         public int[] CompoundDrawableIds { get; private set; } = new int[4];
 
         public void SetSelectAllOnFocus(bool value) => SelectAllOnFocus = value;
-        public void SetSingleLine(bool value) => SingleLine = value;
+        public void SetSingleLine(bool value)
+        {
+            SingleLine = value;
+            if (IsText) inputType = value ? inputType & ~InputTypes.TextFlagMultiLine : inputType | InputTypes.TextFlagMultiLine;
+        }
         public void SetMinLines(int value) => MinLines = value;
         public void SetTextColor(Graphics.Color color) => TextColors = Content.Res.ColorStateList.ValueOf(color);
         public void SetTextColor(Content.Res.ColorStateList colors) => TextColors = colors;
@@ -71,10 +82,14 @@ namespace Android.Widget
         public void OnEditorAction(ImeAction actionCode)
         {
             if (RaiseEditorAction(actionCode, null)) return;
-            if (actionCode != ImeAction.Next && actionCode != ImeAction.Previous) return;
+            if (actionCode == ImeAction.Next || actionCode == ImeAction.Previous) MoveFocus(actionCode == ImeAction.Next ? 1 : -1);
+        }
+
+        /// <summary>Gives the focus to the next (or previous) view in the screen that takes it in touch mode.</summary>
+        internal void MoveFocus(int step)
+        {
             var views = RootView.SelfAndDescendants().Where(v => v == this || v.Focusable && v.FocusableInTouchMode && v.Enabled && v.IsShown).ToList();
-            int i = views.IndexOf(this) + (actionCode == ImeAction.Next ? 1 : -1);
-            if (i >= 0 && i < views.Count) views[i].RequestFocus();
+            views.ElementAtOrDefault(views.IndexOf(this) + step)?.RequestFocus();
         }
 
         internal bool RaiseEditorAction(ImeAction actionCode, KeyEvent e)
@@ -85,7 +100,10 @@ namespace Android.Widget
             return args.Handled;
         }
 
-        public override string DescribeState() => AllCaps ? text.ToUpperInvariant() : text;
+        /// <summary>The text as shown: a password as dots.</summary>
+        public override string DescribeState() =>
+            IsText && ((int)inputType & 0xff0) == (int)InputTypes.TextVariationPassword ? new string('\u2022', text.Length)
+            : AllCaps ? text.ToUpperInvariant() : text;
 
         public partial class EditorActionEventArgs : EventArgs
         {
@@ -99,7 +117,12 @@ namespace Android.Widget
     /// <summary>An edit box: the host types into it by setting Text, or by key events while it has the focus.</summary>
     public partial class EditText : TextView
     {
-        public EditText(Context context) : base(context) { FocusableInTouchMode = true; }
+        bool enterDown;
+        public EditText(Context context) : base(context)
+        {
+            FocusableInTouchMode = true;
+            inputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine;
+        }
 
         public void SelectAll() { selectionStart = 0; selectionEnd = Text.Length; }
 
@@ -118,16 +141,16 @@ namespace Android.Widget
             return base.PerformClick();
         }
 
-        /// <summary>A typed key: a character replaces the selection, Del deletes, Enter is an editor action
-        /// (or a new line in a multi-line box).</summary>
+        /// <summary>A typed key: a character replaces the selection, Del deletes. Enter goes to the EditorAction
+        /// handlers first; a multi-line box then takes a new line, a single-line one keeps it for the key's release.</summary>
         public override bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
             if (!Enabled) return false;
             int start = selectionStart, end = selectionEnd;
             if (keyCode == Keycode.Enter || keyCode == Keycode.NumpadEnter)
             {
-                if (RaiseEditorAction(ImeAction.ImeNull, e)) return true;
-                if (SingleLine || (InputType & InputTypes.TextFlagMultiLine) == 0) return false;
+                if (enterDown = RaiseEditorAction(ImeAction.ImeNull, e)) return true;
+                if (SingleLine) return true;
                 Replace(start, end, "\n", true);
                 return true;
             }
@@ -140,6 +163,16 @@ namespace Android.Widget
             var c = e.Characters ?? (e.UnicodeChar > 0 ? ((char)e.UnicodeChar).ToString() : null);
             if (string.IsNullOrEmpty(c) || char.IsControl(c[0])) return false;
             Replace(start, end, c, true);
+            return true;
+        }
+
+        /// <summary>Enter released in a single-line box: the EditorAction handlers that took the press, else
+        /// the focus moves on to the next box.</summary>
+        public override bool OnKeyUp(Keycode keyCode, KeyEvent e)
+        {
+            if (!Enabled || !SingleLine || keyCode != Keycode.Enter && keyCode != Keycode.NumpadEnter) return false;
+            if (enterDown) { enterDown = false; if (RaiseEditorAction(ImeAction.ImeNull, e)) return true; }
+            MoveFocus(1);
             return true;
         }
     }
