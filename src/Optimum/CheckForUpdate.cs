@@ -29,7 +29,7 @@ namespace Optimum
                     layout.SetGravity(GravityFlags.CenterHorizontal | GravityFlags.CenterVertical);
                     layout.SetPadding(Library.Tools.Dp2Px(Resources, 16), 0, Library.Tools.Dp2Px(Resources, 16), 0);
                     layout.Orientation = Orientation.Vertical;
-                    layout.SetBackgroundColor(Library.Colors.PageBackgroundCompact.ToAndroid());
+                    layout.SetBackgroundColor(Library.Tools.ToAndroid(Library.Colors.PageBackgroundCompact));
 
                     var image = new ImageView(Activity);
                     // Bottom padding keeps the icon visually separated from the message below it.

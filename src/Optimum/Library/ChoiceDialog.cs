@@ -252,6 +252,8 @@ namespace Optimum.Library
             new ChoiceDialog(context);
         }
 
+        public static void Show(Context context, string title, List<IconItem> items) => Show(context, title, null, items);
+
         public static void Show(Context context, string title, int? iconId, List<IconItem> items)
         {
             if (!title.HasValue()) throw new ArgumentNullException(nameof(title));

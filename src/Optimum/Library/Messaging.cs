@@ -126,7 +126,7 @@ namespace Optimum.Library
             dlg.Show();
         }
 
-        public static void ShowWarningInformation(this string message, Context context, Action okHandler)
+        public static void ShowWarningInformation(this string message, Context context, Action okHandler = null)
         {
             if (!message.HasValue())
                 throw new ArgumentNullException("message");

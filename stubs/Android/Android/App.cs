@@ -42,7 +42,8 @@ namespace Android.App
         public Window Window { get; } = new Window();
         public WindowManager WindowManager { get; } = new WindowManager();
         public virtual ComponentName ComponentName => new ComponentName(this, GetType());
-        public View CurrentFocus => null;
+        public View CurrentFocus => content?.SelfAndDescendants().FirstOrDefault(v => v.IsFocused);
+        public void SetFinishOnTouchOutside(bool value) { }
         public Application Application => (Application)Application.Context;
         public View ContentView => content;
         public Menu OptionsMenu => optionsMenu;
@@ -69,8 +70,8 @@ namespace Android.App
             if (keyCode == Keycode.Back) { OnBackPressed(); return true; }
             return false;
         }
-        public virtual bool DispatchKeyEvent(KeyEvent e) =>
-            e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
+        public virtual bool DispatchKeyEvent(KeyEvent e) => CurrentFocus?.DispatchKeyEvent(e) == true
+            || (e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e));
         public virtual void OnConfigurationChanged(Content.Res.Configuration newConfig) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
         public virtual void OnWindowFocusChanged(bool hasFocus) { }

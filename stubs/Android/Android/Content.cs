@@ -73,7 +73,8 @@ namespace Android.Content
     public partial class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(Context context) { }
+        public ContextWrapper(Context context) { BaseContext = context; }
+        public Context BaseContext { get; }
     }
 
     public partial class ComponentName : Java.Lang.Object

@@ -5,14 +5,14 @@ namespace Android.Graphics
 {
     public partial struct Color
     {
-        readonly int argb;
+        int argb;
         public Color(int argb) { this.argb = argb; }
         public Color(int r, int g, int b) : this(255, r, g, b) { }
         public Color(int a, int r, int g, int b) { argb = (a << 24) | ((r & 255) << 16) | ((g & 255) << 8) | (b & 255); }
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
+        public byte A { get => (byte)(argb >> 24); set => argb = (argb & 0x00ffffff) | (value << 24); }
+        public byte R { get => (byte)(argb >> 16); set => argb = (int)((argb & 0xff00ffff) | (uint)(value << 16)); }
+        public byte G { get => (byte)(argb >> 8); set => argb = (int)((argb & 0xffff00ff) | (uint)(value << 8)); }
+        public byte B { get => (byte)argb; set => argb = (int)((argb & 0xffffff00) | value); }
         public int ToArgb() => argb;
         public static implicit operator int(Color c) => c.argb;
         public static Color Argb(int a, int r, int g, int b) => new Color(a, r, g, b);

@@ -14,7 +14,7 @@ using Android.Views;
 
 namespace Android
 {
-    public static class Host
+    public static partial class Host
     {
         /// <summary>An intent that left the app (a call, the camera, a file picker, a browser...).</summary>
         public partial class Sent
@@ -204,7 +204,7 @@ namespace Android
             bool wasTop = Top == activity;
             if (activity.IsResumed) activity.PerformPause();
             Activities.Remove(activity);
-            foreach (var d in Dialogs.Where(d => d.Context == activity).ToList()) Dialogs.Remove(d);
+            foreach (var d in Dialogs.Where(d => d.Context == activity || (d.Context as ContextWrapper)?.BaseContext == activity).ToList()) Dialogs.Remove(d);
             activity.PerformStop();
             activity.PerformDestroy();
             var callback = activity.onResult;
@@ -284,6 +284,7 @@ namespace Android
             [Context.AudioService] = "Android.Media.AudioManager",
             [Context.VibratorService] = "Android.OS.Vibrator",
             [Context.WindowService] = "Android.Views.WindowManager",
+            [Context.LayoutInflaterService] = "Android.Views.LayoutInflater",
         };
         static readonly Dictionary<string, Java.Lang.Object> services = new();
         public static Java.Lang.Object GetSystemService(string name)

@@ -230,7 +230,7 @@ namespace Android.Views
     public partial class ContextThemeWrapper : ContextWrapper
     {
         public ContextThemeWrapper() { }
-        public ContextThemeWrapper(Context context, int themeResId) { }
+        public ContextThemeWrapper(Context context, int themeResId) : base(context) { }
         public virtual void SetTheme(int resId) { }
     }
 

@@ -84,3 +84,15 @@ namespace Android.Widget
         public void Stop() => IsRunning = false;
     }
 }
+
+namespace Android.Widget
+{
+    /// <summary>Stand-in for Android.Widget.MediaController: a play-control bar that is shown or hidden.</summary>
+    public partial class MediaController : FrameLayout
+    {
+        public MediaController(Content.Context context) : base(context) { }
+        public bool IsShowing { get; private set; }
+        public virtual void Show() => IsShowing = true;
+        public virtual void Hide() => IsShowing = false;
+    }
+}

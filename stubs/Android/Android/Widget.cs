@@ -12,6 +12,9 @@ namespace Android.Widget
 {
     public partial class TextView : View
     {
+        public Graphics.Typeface Typeface { get; private set; }
+        public Graphics.TypefaceStyle TypefaceStyle { get; private set; }
+        public void SetTypeface(Graphics.Typeface typeface, Graphics.TypefaceStyle style) { Typeface = typeface; TypefaceStyle = style; }
         string text = "";
         IInputFilter[] filters = Array.Empty<IInputFilter>();
         internal int selectionStart, selectionEnd;
@@ -233,6 +236,8 @@ namespace Android.Widget
 
     public partial class ImageView : View
     {
+        public Graphics.Bitmap Bitmap { get; private set; }
+        public void SetImageBitmap(Graphics.Bitmap bitmap) { Bitmap = bitmap; Drawable = null; ImageResource = 0; }
         public ImageView(Context context) : base(context) { }
 
         public int ImageResource { get; private set; }

@@ -33,7 +33,7 @@ namespace Optimum.Org.WwwAddress
             if (this.Value.HasValue())
             {
                 Intent intent = new Intent(Intent.ActionView);
-                intent.SetData(Uri.Parse(Tools.Arguments("http://{0}", this.Value)));
+                intent.SetData(Android.Net.Uri.Parse(Tools.Arguments("http://{0}", this.Value)));
                 StartActivity(intent);
             }
         }

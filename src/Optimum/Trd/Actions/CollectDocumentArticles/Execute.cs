@@ -1050,7 +1050,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 		/// <summary>
 		/// Throws when the context or title is missing or the item list is empty.
 		/// </summary>
-		public static void Show(Context context, String title, Int32? documentType, String documentNo, List<DocumentArticle> items, Action<Execute> validateHandler, Action saveHandler, Action cancelHandler)
+		public static void Show(Context context, String title, Int32? documentType, String documentNo, List<DocumentArticle> items, Action<Execute> validateHandler, Action saveHandler, Action cancelHandler = null)
 		{
 			if (context == null)
 				throw new ArgumentNullException(nameof(context));

@@ -1,0 +1,194 @@
+// The stand-in host's screen and input: shows what the phone shows as text, and takes the user's
+// taps, typing, list picks, dialog buttons and Back, as a launcher program or a test gives them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+using AndroidX.AppCompat.App;
+using AndroidX.Preference;
+
+namespace Android
+{
+    public static partial class Host
+    {
+        static int toastsShown, intentsShown, crashesShown;
+
+        static string IdName(View v) => v.Id > 0 ? Content.Res.Resources.System.IdName(v.Id) : null;
+
+        /// <summary>The screen as text: the activity on top, its views, the open dialog, and new toasts, intents and crashes.</summary>
+        public static string Screen()
+        {
+            var sb = new StringBuilder();
+            var a = Top;
+            if (a == null) sb.AppendLine("(no activity)");
+            else
+            {
+                var bar = (a as AppCompatActivity)?.SupportActionBar?.DescribeState() ?? a.Title;
+                sb.AppendLine($"== {a.GetType().FullName}" + (string.IsNullOrEmpty(bar) ? "" : $" \"{bar}\""));
+                var items = a.OptionsMenu?.Items.Where(x => x.IsVisible).Select(x => x.Title).ToList();
+                if (items?.Count > 0) sb.AppendLine("menu: " + string.Join(" | ", items));
+                if (OpenMenu != null) sb.AppendLine("open menu: " + string.Join(" | ", OpenMenu.Items.Where(x => x.IsVisible).Select(x => x.Title)));
+                if (a.ContentView != null) Describe(sb, a.ContentView, 1);
+            }
+            foreach (var d in Dialogs.ToList())
+            {
+                sb.AppendLine($"-- dialog{(string.IsNullOrEmpty(d.Title) ? "" : $" \"{d.Title}\"")}");
+                if (d is AlertDialog ad)
+                {
+                    if (!string.IsNullOrEmpty(ad.Message)) sb.AppendLine("  " + ad.Message);
+                    for (int i = 0; i < ad.Items.Count; i++) sb.AppendLine($"  #{i} {ad.Items[i]}");
+                    if (ad.Buttons.Count > 0) sb.AppendLine("  buttons: " + string.Join(" | ", ad.Buttons.Values));
+                }
+                if (d.ContentView != null) Describe(sb, d.ContentView, 1);
+            }
+            foreach (var t in Toasts.Skip(toastsShown)) sb.AppendLine("toast: " + t);
+            foreach (var s in Intents.Skip(intentsShown)) sb.AppendLine("sent: " + s.Intent);
+            foreach (var c in Crashes.Skip(crashesShown)) sb.AppendLine("crash: " + c.GetType().Name + ": " + c.Message);
+            toastsShown = Toasts.Count; intentsShown = Intents.Count; crashesShown = Crashes.Count;
+            return sb.ToString().TrimEnd();
+        }
+
+        static void Describe(StringBuilder sb, View v, int depth)
+        {
+            if (v.Visibility != ViewStates.Visible) return;
+            var state = v.DescribeState();
+            var name = IdName(v);
+            bool group = v is ViewGroup;
+            if (!group || name != null || state != null)
+            {
+                sb.Append(new string(' ', depth * 2)).Append(name ?? "-").Append(' ').Append(v.GetType().Name);
+                if (!string.IsNullOrEmpty(state)) sb.Append(": ").Append(state.Replace("\n", " / "));
+                sb.AppendLine();
+                depth++;
+            }
+            if (v is AdapterView av)
+            {
+                var items = av.ItemViews();
+                for (int i = 0; i < items.Count; i++)
+                {
+                    var texts = items[i].SelfAndDescendants().Where(x => x.IsShown).Select(x => x.DescribeState()).Where(x => !string.IsNullOrEmpty(x));
+                    sb.Append(new string(' ', depth * 2)).Append('#').Append(i).Append(' ').AppendLine(string.Join(" | ", texts));
+                }
+                return;
+            }
+            if (v is ViewGroup g)
+                foreach (var c in g.Children.ToList()) Describe(sb, c, depth);
+        }
+
+        static IEnumerable<View> Visible(View root) =>
+            root == null || root.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+            : new[] { root }.Concat(root is ViewGroup g ? g.Children.ToList().SelectMany(Visible) : Enumerable.Empty<View>());
+
+        /// <summary>The view the user means by ID: its id name, a preference key, or the text it shows; the open dialog first.</summary>
+        public static View Find(string id)
+        {
+            var roots = new List<View>();
+            if (TopDialog?.ContentView != null) roots.Add(TopDialog.ContentView);
+            if (Top?.ContentView != null) roots.Add(Top.ContentView);
+            var views = roots.SelectMany(Visible).ToList();
+            return views.FirstOrDefault(v => IdName(v) == id)
+                ?? views.FirstOrDefault(v => v is PreferenceView p && (p.Preference.Key == id || p.Preference.Title == id))
+                ?? views.FirstOrDefault(v => v is TextView t && t.Text == id)
+                ?? views.FirstOrDefault(v => v.DescribeState() == id);
+        }
+
+        /// <summary>One line of user input: tap ID, type ID TEXT, item ID N, dialog BUTTON, back.</summary>
+        public static void Input(string line)
+        {
+            var parts = line.Trim().Split(' ', 2);
+            var rest = parts.Length > 1 ? parts[1] : "";
+            switch (parts[0])
+            {
+                case "tap": Run(() => Tap(rest)); break;
+                case "type":
+                    var t = rest.Split(' ', 2);
+                    Run(() => Type(t[0], t.Length > 1 ? t[1] : ""));
+                    break;
+                case "item":
+                    var it = rest.Split(' ');
+                    Run(() => Item(it[0], int.Parse(it[1])));
+                    break;
+                case "dialog": Run(() => PressDialog(rest)); break;
+                case "back": Run(Back); break;
+                default: throw new ArgumentException("Unknown input: " + line);
+            }
+        }
+
+        public static void Tap(string id)
+        {
+            if (id == "home" && Top is AppCompatActivity ac && ac.SupportActionBar?.TapHome() == true) return;
+            var menu = (OpenMenu?.All() ?? Enumerable.Empty<MenuItem>()).Concat(Top?.OptionsMenu?.All() ?? Enumerable.Empty<MenuItem>());
+            var view = Find(id);
+            if (view == null)
+            {
+                var item = menu.FirstOrDefault(x => x.IsVisible && (x.Title == id || x.ItemId.ToString() == id))
+                    ?? throw new ArgumentException("Nothing to tap: " + id);
+                TapMenuItem(item);
+                return;
+            }
+            if (!view.Enabled) return;
+            // A tap reaches the nearest view that handles it; in a list that is the list's item.
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.Parent is AdapterView av && v is not AdapterView)
+                {
+                    if (v.PerformClick()) return;
+                    av.PerformItemClick(av.IndexOfChild(v));
+                    return;
+                }
+                if (v.PerformClick()) return;
+            }
+        }
+
+        public static void Type(string id, string text)
+        {
+            var view = Find(id) ?? throw new ArgumentException("Nothing to type into: " + id);
+            if (view is PreferenceView p) { p.Preference.UserInput(text); return; }
+            if (view is not EditText e) throw new ArgumentException(id + " takes no text");
+            e.RequestFocus();
+            e.Text = text;
+        }
+
+        /// <summary>Types characters as key presses, as a hardware scanner does.</summary>
+        public static void Keys(string text)
+        {
+            foreach (var ch in text)
+            {
+                var (code, shift) = KeyEvent.ForChar(ch);
+                var meta = shift ? MetaKeyStates.ShiftOn : MetaKeyStates.None;
+                Top?.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, code) { MetaState = meta });
+                Top?.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, code) { MetaState = meta });
+            }
+        }
+
+        public static void Item(string id, int n)
+        {
+            if ((id == "dialog" || Find(id) == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(n); return; }
+            if (Find(id) is not AdapterView av) throw new ArgumentException("No list: " + id);
+            av.PerformItemClick(n);
+        }
+
+        public static void PressDialog(string button)
+        {
+            if (TopDialog is not AlertDialog d) throw new ArgumentException("No dialog with buttons is open");
+            if (d.Press(button)) return;
+            if (Enum.TryParse<Content.DialogButtonType>(button, true, out var kind) && d.Press(kind)) return;
+            var i = d.Items.ToList().IndexOf(button);
+            if (i < 0) throw new ArgumentException("No button or item " + button);
+            d.PressItem(i);
+        }
+
+        public static void Back()
+        {
+            if (TopDialog != null) { TopDialog.OnBackPressed(); return; }
+            if (OpenMenu != null) { OpenMenu = null; return; }
+            var a = Top;
+            if (a == null) return;
+            if (!a.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Back))) { }
+            a.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back));
+        }
+    }
+}
