@@ -108,7 +108,8 @@ namespace Android
                 while (DateTime.UtcNow < until)
                 {
                     while (queue.TryDequeue(out var next)) Execute(next);
-                    if (!posted.Wait(quietMs)) break;
+                    // A user waits while a progress spinner shows: the app is working in the background.
+                    if (!posted.Wait(quietMs) && !Busy) break;
                 }
             }
             finally
@@ -117,6 +118,8 @@ namespace Android
                 uiThread = oldThread;
             }
         }
+
+        static bool Busy => Dialogs.Any(d => d.IsShowing && d.ContentView?.SelfAndDescendants().Any(v => v is Widget.ProgressBar) == true);
 
         static void Execute(Action action)
         {
@@ -152,6 +155,7 @@ namespace Android
             if (type == null || !typeof(Activity).IsAssignableFrom(type))
             {
                 Intents.Add(new Sent(from, intent, onResult));
+                if (onResult != null && IsDialerRequest(intent)) AskDefaultDialer(from);
                 return;
             }
             if ((intent.Flags & ActivityFlags.ClearTask) != 0)
@@ -194,6 +198,18 @@ namespace Android
                 }
             return null;
         }
+
+        static bool IsDialerRequest(Intent intent) => intent.Action == Telecom.TelecomManager.ActionChangeDefaultDialer
+            || intent.Action == Android.App.Roles.RoleManager.ActionRequestRole && intent.GetStringExtra(Android.App.Roles.RoleManager.ExtraRoleName) == Android.App.Roles.RoleManager.RoleDialer;
+
+        /// <summary>The phone's own question whether the app may be the default phone app; its buttons answer the request.</summary>
+        static void AskDefaultDialer(Context from) =>
+            new AlertDialog.Builder(from)
+                .SetTitle("Set as your default phone app?")
+                .SetPositiveButton("Set as default", (s, e) => Device.Phone.AnswerDefaultDialerRequest(true))
+                .SetNegativeButton("Cancel", (s, e) => Device.Phone.AnswerDefaultDialerRequest(false))
+                .SetCancelable(false)
+                .Show();
 
         internal static void Finish(Activity activity) => Close(activity, true);
 

@@ -55,7 +55,7 @@ namespace Android
         {
             if (v.Visibility != ViewStates.Visible) return;
             var state = v.DescribeState();
-            var name = IdName(v);
+            var name = IdName(v) ?? (v as PreferenceView)?.Preference.Key;
             bool group = v is ViewGroup;
             if (!group || name != null || state != null)
             {
@@ -100,21 +100,19 @@ namespace Android
         {
             var parts = line.Trim().Split(' ', 2);
             var rest = parts.Length > 1 ? parts[1] : "";
-            switch (parts[0])
+            Exception wrong = null;
+            Action input = parts[0] switch
             {
-                case "tap": Run(() => Tap(rest)); break;
-                case "type":
-                    var t = rest.Split(' ', 2);
-                    Run(() => Type(t[0], t.Length > 1 ? t[1] : ""));
-                    break;
-                case "item":
-                    var it = rest.Split(' ');
-                    Run(() => Item(it[0], int.Parse(it[1])));
-                    break;
-                case "dialog": Run(() => PressDialog(rest)); break;
-                case "back": Run(Back); break;
-                default: throw new ArgumentException("Unknown input: " + line);
-            }
+                "tap" => () => Tap(rest),
+                "type" => () => { var t = rest.Split(' ', 2); Type(t[0], t.Length > 1 ? t[1] : ""); },
+                "item" => () => { var t = rest.Split(' '); Item(t[0], int.Parse(t[1])); },
+                "dialog" => () => PressDialog(rest),
+                "back" => Back,
+                _ => throw new ArgumentException("Unknown input: " + line)
+            };
+            // A line that names nothing on the screen is the user's mistake, not the app's crash.
+            Run(() => { try { input(); } catch (ArgumentException e) when (e.TargetSite?.DeclaringType == typeof(Host)) { wrong = e; } });
+            if (wrong != null) throw wrong;
         }
 
         public static void Tap(string id)
