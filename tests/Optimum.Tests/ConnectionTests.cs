@@ -1,0 +1,65 @@
+using System.Text;
+using Android;
+using Android.Content;
+using Android.Graphics;
+using Optimum.Library;
+using ZXing.Mobile;
+
+namespace Optimum.Tests;
+
+/// <summary>How the Settings screen takes the connection values: typed, scanned from a QR key, or from a deep link.</summary>
+public class ConnectionTests : Phone
+{
+    static string Encoded(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+    static Bitmap QrCode(string text)
+    {
+        var data = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write(text);
+        var bitmap = Bitmap.CreateBitmap(data.Width, data.Height, Bitmap.Config.Argb8888);
+        for (int y = 0; y < data.Height; y++)
+            for (int x = 0; x < data.Width; x++)
+            {
+                int i = (y * data.Width + x) * 4;
+                bitmap.SetPixel(x, y, unchecked((int)0xff000000) | data.Pixels[i + 2] << 16 | data.Pixels[i + 1] << 8 | data.Pixels[i]);
+            }
+        return bitmap;
+    }
+
+    [Fact]
+    public void TypedServerNameIsStoredEncodedAndReadBackPlain()
+    {
+        Host.Launch();
+        Host.Input("type serverName erp.example.lan:1500");
+
+        var stored = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Host.Top).GetString("serverName", null);
+        Assert.Equal("#" + Encoded("erp.example.lan:1500"), stored);
+        Assert.Equal("erp.example.lan:1500", Settings.ServerName);
+        Assert.Equal("plain-host", Crypto.DecryptServerName("plain-host"));
+    }
+
+    [Fact]
+    public void ScannedQrKeyFillsTheConnection()
+    {
+        Host.Launch();
+        MobileBarcodeScanner.ShowToCamera(QrCode(Encoded("localhost;ERP;field;secret"))); 
+        Host.Input("tap Scan with device camera");
+
+        Assert.Equal("localhost", Settings.ServerName);
+        Assert.Equal("ERP", Settings.DatabaseName);
+        Assert.Equal("field", Settings.Username);
+        Assert.Equal("secret", Settings.Password);
+    }
+
+    [Fact]
+    public void DeepLinkFillsTheConnectionAndTriesIt()
+    {
+        Host.Open(new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://vendor.example/" + Encoded("7;1433;ERP;field;secret;en"))));
+
+        Assert.IsType<Settings>(Host.Top);
+        Assert.Equal("d7.vendor.example:1433", Settings.ServerName);
+        Assert.Equal("ERP", Settings.DatabaseName);
+        Assert.Equal("field", Settings.Username);
+        Assert.Equal("secret", Settings.Password);
+        Assert.NotEmpty(Host.Toasts);
+    }
+}
