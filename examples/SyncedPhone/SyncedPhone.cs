@@ -69,9 +69,21 @@ public static partial class SyncedPhone
             db.InsertOrReplace(new UsrObject { ObjectId = id, VwData = true, InsData = true, UpdData = true, DltData = true, VwAttachments = true, InsAttachments = true, DltAttachments = true });
         db.CreateTable<Wrk.Tasks.AddableAttachment>();
         db.CreateTable<Wrk.Tasks.UploadableAttachment>();
-        foreach (var fill in Lists) fill(db);
+        AddTasks(db);
+        AddClockings(db);
+        AddTrips(db);
+        AddCompanies(db);
+        AddCntPersons(db);
+        AddEmployees(db);
+        AddOther(db);
     }
 
-    /// <summary>The cached lists' rows, each list adding its own.</summary>
-    static readonly List<Action<SQLite.SQLiteConnection>> Lists = new();
+    // The cached lists' rows, each list in its own file.
+    static partial void AddTasks(SQLite.SQLiteConnection db);
+    static partial void AddClockings(SQLite.SQLiteConnection db);
+    static partial void AddTrips(SQLite.SQLiteConnection db);
+    static partial void AddCompanies(SQLite.SQLiteConnection db);
+    static partial void AddCntPersons(SQLite.SQLiteConnection db);
+    static partial void AddEmployees(SQLite.SQLiteConnection db);
+    static partial void AddOther(SQLite.SQLiteConnection db);
 }
