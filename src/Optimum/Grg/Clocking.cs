@@ -406,7 +406,7 @@ namespace Optimum.Grg
 			string reasons = Tools.ToStr(Tools.GetDataCell(Tools.Arguments("select Value from PrcTskParameters where PrcTaskId = {0} and Name = {1}", Tools.ToSql(prcTaskId), Tools.ToSql(ParameterName)), Settings.Server));
 			// A missing or empty Reasons parameter stops the call dialog before it opens.
 			if (!Tools.HasValue(reasons))
-				throw new Exception(Tools.Arguments(Optimum.Wrk.Tasks.Resources2.xCustom_parameter_0_is_not_specified, ParameterName));
+				throw new Exception(Tools.Arguments(Optimum.Wrk.Tasks.R.xCustom_parameter_0_is_not_specified, ParameterName));
 			// Reasons are stored as one comma-separated value. Empty items are dropped, so "A,,B"
 			// gives two options.
 			return reasons.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();

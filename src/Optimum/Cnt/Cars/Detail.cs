@@ -14,10 +14,10 @@ namespace Optimum.Cnt.Cars
     {
         protected class General : Library.DetailPage
         {
-            private CarRegistrationNo.Reader registrationNo = new CarRegistrationNo.Reader(Resources2.registrationNo);
-            private CarMark.Reader mark = new CarMark.Reader(Resources2.mark);
-            private FlCnsTypeId.Reader dflFlCnsTypeId = new FlCnsTypeId.Reader(Resources2.dflFlCnsTypeId);
-            private FlTypeId.Reader dflFlTypeId = new FlTypeId.Reader(Resources2.dflFlTypeId);
+            private CarRegistrationNo.Reader registrationNo = new CarRegistrationNo.Reader(R.registrationNo);
+            private CarMark.Reader mark = new CarMark.Reader(R.mark);
+            private FlCnsTypeId.Reader dflFlCnsTypeId = new FlCnsTypeId.Reader(R.dflFlCnsTypeId);
+            private FlTypeId.Reader dflFlTypeId = new FlTypeId.Reader(R.dflFlTypeId);
             private Optimum.Active.Reader active = new Optimum.Active.Reader(Library.Texts.active);
 
             public General() : base(Library.Texts.general)
@@ -85,7 +85,7 @@ namespace Optimum.Cnt.Cars
                     view.FindViewById<TextView>(Resource.Id.flTypeName).Text = Library.Tools.ToStr(row["FlTpName"]);
                     // For a norm of 8.5, the row shows "8.5" followed by a space and the measure
                     // text.
-                    view.FindViewById<TextView>(Resource.Id.norm).Text = Library.Tools.Arguments("{0} {1}", row["Norm"], Resources2.norm_Measure);
+                    view.FindViewById<TextView>(Resource.Id.norm).Text = Library.Tools.Arguments("{0} {1}", row["Norm"], R.norm_Measure);
 
                     return view;
                 }
@@ -93,7 +93,7 @@ namespace Optimum.Cnt.Cars
 
             private MySqlListFragment list = new MySqlListFragment();
 
-            public Norms() : base(Resources2._Norms)
+            public Norms() : base(R._Norms)
             {
             }
 

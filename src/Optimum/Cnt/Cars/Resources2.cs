@@ -9,7 +9,7 @@ namespace Optimum.Cnt.Cars {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources2 {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -20,7 +20,7 @@ namespace Optimum.Cnt.Cars {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources2() {
+        internal R() {
         }
         
         /// <summary>
@@ -34,7 +34,7 @@ namespace Optimum.Cnt.Cars {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The base name must match the embedded resource name of the R resource file
                     // in this assembly, or every string lookup returns null.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Cnt.Cars.R", typeof(Resources2).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Cnt.Cars.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

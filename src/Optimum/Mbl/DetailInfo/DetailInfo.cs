@@ -29,10 +29,10 @@ namespace Optimum.Mbl.DetailInfo
 			{
 				// The detail action is offered only when at least one id came back.
 				if (info.CompanyId != null || info.CntPersonId != null || info.EmployeeId != null)
-					actions.Add(new Library.XAction(DetailInfoResources.detail, Resource.Drawable.OptFind, () => Detail(), true));
+					actions.Add(new Library.XAction(R.detail, Resource.Drawable.OptFind, () => Detail(), true));
 
 				if (Library.Tools.HasValue(info.Phone))
-					actions.Add(new Library.XAction(DetailInfoResources.calling, Resource.Drawable.OptCalling, () => FastCalling(), true));
+					actions.Add(new Library.XAction(R.calling, Resource.Drawable.OptCalling, () => FastCalling(), true));
 			}
 
 			return actions;
@@ -91,7 +91,7 @@ namespace Optimum.Mbl.DetailInfo
 					noteT.Gravity = Android.Views.GravityFlags.Center;
 					noteT.SetBackgroundResource(Resource.Color.InputBackgroundCompact);
 					AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(noteT, Resource.Style.LockerLabel);
-					noteT.Text = DetailInfoResources.mDetails_are_from_Optimum_Windows;
+					noteT.Text = R.mDetails_are_from_Optimum_Windows;
 					layout.AddView(noteT);
 
 					// With no info, only the "no details" text remains, in normal weight and label
@@ -99,7 +99,7 @@ namespace Optimum.Mbl.DetailInfo
 					if (info == null)
 					{
 						textView1.Visibility = Android.Views.ViewStates.Gone;
-						textView2.Text = DetailInfoResources.mNo_details;
+						textView2.Text = R.mNo_details;
 						textView2.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.LabelColor, null));
 						textView2.SetTypeface(null, Android.Graphics.TypefaceStyle.Normal);
 						textView3.Visibility = Android.Views.ViewStates.Gone;
@@ -132,7 +132,7 @@ namespace Optimum.Mbl.DetailInfo
 							// wording.
 							textView4.Visibility = Android.Views.ViewStates.Gone;
 							noteT.SetBackgroundColor(Library.Tools.ToAndroid(Library.Colors.RedBackground));
-							noteT.Text = DetailInfoResources.mDetails_are_from_Optimum_Windows_without_phone;
+							noteT.Text = R.mDetails_are_from_Optimum_Windows_without_phone;
 						}
 					}
 				}

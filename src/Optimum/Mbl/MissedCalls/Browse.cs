@@ -76,19 +76,19 @@ namespace Optimum.Mbl.MissedCalls
 			if (time_local.Date == DateTime.Today)
 				timeT.Visibility = Android.Views.ViewStates.Gone;
 			else if (time_local.DayOfWeek == DayOfWeek.Monday)
-				timeT.Text = StringResources.Monday;
+				timeT.Text = R.Monday;
 			else if (time_local.DayOfWeek == DayOfWeek.Tuesday)
-				timeT.Text = StringResources.Tuesday;
+				timeT.Text = R.Tuesday;
 			else if (time_local.DayOfWeek == DayOfWeek.Wednesday)
-				timeT.Text = StringResources.Wednesday;
+				timeT.Text = R.Wednesday;
 			else if (time_local.DayOfWeek == DayOfWeek.Thursday)
-				timeT.Text = StringResources.Thursday;
+				timeT.Text = R.Thursday;
 			else if (time_local.DayOfWeek == DayOfWeek.Friday)
-				timeT.Text = StringResources.Friday;
+				timeT.Text = R.Friday;
 			else if (time_local.DayOfWeek == DayOfWeek.Saturday)
-				timeT.Text = StringResources.Saturday;
+				timeT.Text = R.Saturday;
 			else
-				timeT.Text = StringResources.Sunday;
+				timeT.Text = R.Sunday;
 
 			var dateT = view.FindViewById<Android.Widget.TextView>(Resource.Id.DateT);
 			dateT.Text = Library.Tools.Format<Time.Editor>(time_local);
@@ -164,7 +164,7 @@ namespace Optimum.Mbl.MissedCalls
 				id = row.CompanyId;
 			}
 			else
-				throw new Exception(StringResources.xUnknownNumber);
+				throw new Exception(R.xUnknownNumber);
 
 			var intent = new Android.Content.Intent(this, activityType);
 			intent.PutExtra("Id", id);
@@ -359,9 +359,9 @@ namespace Optimum.Mbl.MissedCalls
 			{
 				var notification = new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context, "OptimumChannel")
 					.SetSmallIcon(Resource.Drawable.icon)
-					.SetTicker(Library.Tools.Arguments(StringResources.mMissed_calls_0, missedCallsRecords.Count()))
-					.SetContentTitle(Library.Tools.Arguments(StringResources.mMissed_calls_0, missedCallsRecords.Count()))
-					.SetContentText(StringResources.mTap_to_browse)
+					.SetTicker(Library.Tools.Arguments(R.mMissed_calls_0, missedCallsRecords.Count()))
+					.SetContentTitle(Library.Tools.Arguments(R.mMissed_calls_0, missedCallsRecords.Count()))
+					.SetContentText(R.mTap_to_browse)
 					.SetAutoCancel(true)
 					.SetNumber(missedCallsRecords.Count())
 					.SetContentIntent(Android.App.PendingIntent.GetActivity(Android.App.Application.Context, 0, new Android.Content.Intent(Android.App.Application.Context, typeof(Browse)).SetFlags(Android.Content.ActivityFlags.ClearTask), Android.App.PendingIntentFlags.Immutable))
@@ -401,12 +401,12 @@ namespace Optimum.Mbl.MissedCalls
 			var row = this[position];
 
 			var items = new List<Library.ChoiceDialog.IconItem>();
-			items.Add(new Library.ChoiceDialog.IconItem(StringResources.sendSms, Resource.Drawable.OptSms, () => PhoneService.SendSms(this, row.Phone)));
+			items.Add(new Library.ChoiceDialog.IconItem(R.sendSms, Resource.Drawable.OptSms, () => PhoneService.SendSms(this, row.Phone)));
 			// Deletes only missed entries for this number within the same seven-day window, then
 			// rebuilds the list.
-			items.Add(new Library.ChoiceDialog.IconItem(StringResources.delete, Resource.Drawable.OptClean, () => { if (row.Phone != null) Android.App.Application.Context.ContentResolver.Delete(Android.Provider.CallLog.Calls.ContentUri, Library.Tools.Arguments("{0} = ? and {1} = {2} and {3} >= {4}", Android.Provider.CallLog.Calls.Number, Android.Provider.CallLog.Calls.Type, 3, Android.Provider.CallLog.Calls.Date, (long)(DateTime.Today.AddDays(-6) - new DateTime(1970, 1, 1)).TotalMilliseconds), new[] { row.Phone }); Refresh(); }));
+			items.Add(new Library.ChoiceDialog.IconItem(R.delete, Resource.Drawable.OptClean, () => { if (row.Phone != null) Android.App.Application.Context.ContentResolver.Delete(Android.Provider.CallLog.Calls.ContentUri, Library.Tools.Arguments("{0} = ? and {1} = {2} and {3} >= {4}", Android.Provider.CallLog.Calls.Number, Android.Provider.CallLog.Calls.Type, 3, Android.Provider.CallLog.Calls.Date, (long)(DateTime.Today.AddDays(-6) - new DateTime(1970, 1, 1)).TotalMilliseconds), new[] { row.Phone }); Refresh(); }));
 
-			Library.ChoiceDialog.Show(this, StringResources.actions, null, items);
+			Library.ChoiceDialog.Show(this, R.actions, null, items);
 		}
 
 		private class Calls_Row

@@ -24,10 +24,10 @@ namespace Optimum.Trd.CntPersons
 		{
 			#region Parameters
 
-			Optimum.FllName.Reader fllName = new Optimum.FllName.Reader(ResourceStrings.fllName);
-			Optimum.Trd.CompanyId.Reader companyId = new Optimum.Trd.CompanyId.Reader(ResourceStrings.companyId);
-			Optimum.Trd.CntPrsFunctionId.Reader cntPrsFunctionId = new Optimum.Trd.CntPrsFunctionId.Reader(ResourceStrings.cntPrsFunctionId);
-			Optimum.Trd.CntPrsGroupId.Reader cntPrsGroupId = new Optimum.Trd.CntPrsGroupId.Reader(ResourceStrings.cntPrsGroupId);
+			Optimum.FllName.Reader fllName = new Optimum.FllName.Reader(R.fllName);
+			Optimum.Trd.CompanyId.Reader companyId = new Optimum.Trd.CompanyId.Reader(R.companyId);
+			Optimum.Trd.CntPrsFunctionId.Reader cntPrsFunctionId = new Optimum.Trd.CntPrsFunctionId.Reader(R.cntPrsFunctionId);
+			Optimum.Trd.CntPrsGroupId.Reader cntPrsGroupId = new Optimum.Trd.CntPrsGroupId.Reader(R.cntPrsGroupId);
 			Optimum.Notes.Reader notes = new Optimum.Notes.Reader(Texts.notes);
 			Optimum.Active.Reader active = new Optimum.Active.Reader(Texts.active);
 
@@ -90,14 +90,14 @@ namespace Optimum.Trd.CntPersons
 			/// <summary>
 			/// Phone and mobile are built with different flags; fax uses a reader with no action.
 			/// </summary>
-			Optimum.Org.Phone.Reader phone = new Optimum.Org.Phone.Reader(ResourceStrings.phone, true, false);
-			Optimum.Org.Phone.NoActionReader fax = new Optimum.Org.Phone.NoActionReader(ResourceStrings.fax);
-			Optimum.Org.Phone.Reader mobile = new Optimum.Org.Phone.Reader(ResourceStrings.mobile, true, true);
-			Optimum.Org.EMail.Reader eMail = new Optimum.Org.EMail.Reader(ResourceStrings.eMail);
+			Optimum.Org.Phone.Reader phone = new Optimum.Org.Phone.Reader(R.phone, true, false);
+			Optimum.Org.Phone.NoActionReader fax = new Optimum.Org.Phone.NoActionReader(R.fax);
+			Optimum.Org.Phone.Reader mobile = new Optimum.Org.Phone.Reader(R.mobile, true, true);
+			Optimum.Org.EMail.Reader eMail = new Optimum.Org.EMail.Reader(R.eMail);
 
 			#endregion
 
-			public Communication() : base(ResourceStrings._Communication) { }
+			public Communication() : base(R._Communication) { }
 
 			protected override void CreatePage()
 			{

@@ -25,9 +25,9 @@ namespace Optimum.Trd.CntPersons
 
 				// The title is set after base.OnResume so that Mode is already known.
 				if (Mode == EditFormMode.InsertNew)
-					CustomTitle(ResourceStrings.insertNewContactPerson);
+					CustomTitle(R.insertNewContactPerson);
 				else
-					CustomTitle(ResourceStrings.editContactPerson);
+					CustomTitle(R.editContactPerson);
 
 			}
 			catch (Exception ex)
@@ -112,16 +112,16 @@ namespace Optimum.Trd.CntPersons
 		{
 			#region Parameters
 
-			public Optimum.FrsName.Editor frsName = new Optimum.FrsName.Editor(ResourceStrings.frsName);
-			public Optimum.LstName.Editor lstName = new Optimum.LstName.Editor(ResourceStrings.lstName);
+			public Optimum.FrsName.Editor frsName = new Optimum.FrsName.Editor(R.frsName);
+			public Optimum.LstName.Editor lstName = new Optimum.LstName.Editor(R.lstName);
 			/// <summary>
 			/// Addressee, company, function and notes may be left empty; first name, last name and
 			/// group have no Optional flag.
 			/// </summary>
-			public Optimum.Trd.Addressee.Editor addressee = new Optimum.Trd.Addressee.Editor(ResourceStrings.addressee) { Optional = true };
-			public Optimum.Trd.CompanyId.Editor companyId = new Optimum.Trd.CompanyId.Editor(ResourceStrings.companyId) { Optional = true };
-			public Optimum.Trd.CntPrsFunctionId.Editor cntPrsFunctionId = new Optimum.Trd.CntPrsFunctionId.Editor(ResourceStrings.cntPrsFunctionId) { Optional = true };
-			public Optimum.Trd.CntPrsGroupId.Editor cntPrsGroupId = new Optimum.Trd.CntPrsGroupId.Editor(ResourceStrings.cntPrsGroupId);
+			public Optimum.Trd.Addressee.Editor addressee = new Optimum.Trd.Addressee.Editor(R.addressee) { Optional = true };
+			public Optimum.Trd.CompanyId.Editor companyId = new Optimum.Trd.CompanyId.Editor(R.companyId) { Optional = true };
+			public Optimum.Trd.CntPrsFunctionId.Editor cntPrsFunctionId = new Optimum.Trd.CntPrsFunctionId.Editor(R.cntPrsFunctionId) { Optional = true };
+			public Optimum.Trd.CntPrsGroupId.Editor cntPrsGroupId = new Optimum.Trd.CntPrsGroupId.Editor(R.cntPrsGroupId);
 			public Optimum.Notes.Editor notes = new Optimum.Notes.Editor(Texts.notes) { Optional = true };
 			/// <summary>
 			/// Active is built with false as its second argument.
@@ -154,14 +154,14 @@ namespace Optimum.Trd.CntPersons
 			/// All communication fields are optional, so a contact may be saved without any number;
 			/// the list then hides its call button.
 			/// </summary>
-			public Optimum.Org.Phone.Editor phone = new Optimum.Org.Phone.Editor(ResourceStrings.phone, true, false, false) { Optional = true };
-			public Optimum.Org.Phone.Editor fax = new Optimum.Org.Phone.Editor(ResourceStrings.fax, true, false, false) { Optional = true };
-			public Optimum.Org.Phone.Editor mobile = new Optimum.Org.Phone.Editor(ResourceStrings.mobile, true, false, false) { Optional = true };
-			public Optimum.Org.EMail.Editor eMail = new Optimum.Org.EMail.Editor(ResourceStrings.eMail, false) { Optional = true };
+			public Optimum.Org.Phone.Editor phone = new Optimum.Org.Phone.Editor(R.phone, true, false, false) { Optional = true };
+			public Optimum.Org.Phone.Editor fax = new Optimum.Org.Phone.Editor(R.fax, true, false, false) { Optional = true };
+			public Optimum.Org.Phone.Editor mobile = new Optimum.Org.Phone.Editor(R.mobile, true, false, false) { Optional = true };
+			public Optimum.Org.EMail.Editor eMail = new Optimum.Org.EMail.Editor(R.eMail, false) { Optional = true };
 
 			#endregion
 
-			public Communication() : base(ResourceStrings._Communication) { }
+			public Communication() : base(R._Communication) { }
 
 			protected override void CreatePage()
 			{

@@ -156,7 +156,7 @@ namespace Optimum.Trd.CntPersons
                     });
                 }));
 
-            ChoiceDialog.Show(this, ResourceStrings.actions, null, l);
+            ChoiceDialog.Show(this, R.actions, null, l);
         }
 
         void call_Click(object sender, EventArgs e)

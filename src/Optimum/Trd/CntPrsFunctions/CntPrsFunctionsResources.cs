@@ -5,14 +5,14 @@ namespace Optimum.Trd.CntPrsFunctions {
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class CntPrsFunctionsResources {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal CntPrsFunctionsResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace Optimum.Trd.CntPrsFunctions {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // This string must match the embedded resource name, or every lookup fails at
                     // run time.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.CntPrsFunctions.R", typeof(CntPrsFunctionsResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.CntPrsFunctions.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -5,14 +5,14 @@ namespace Optimum.Trd.CntPrsGroups {
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class CntPrsGroupsResources {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal CntPrsGroupsResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace Optimum.Trd.CntPrsGroups {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // This string must match the embedded resource name, or every lookup fails at
                     // run time.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.CntPrsGroups.R", typeof(CntPrsGroupsResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.CntPrsGroups.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -5,7 +5,7 @@ namespace Optimum.Trd.Companies {
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class CompaniesResources {
+    internal class R {
         
         /// <summary>
         /// Created on first use by ResourceManager and reused for every later lookup.
@@ -18,7 +18,7 @@ namespace Optimum.Trd.Companies {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal CompaniesResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -33,7 +33,7 @@ namespace Optimum.Trd.Companies {
                     // The base name must match the embedded resource name; renaming the namespace
                     // or the .resx without changing this string makes every lookup fail at run
                     // time.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.Companies.R", typeof(CompaniesResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.Companies.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -46,11 +46,11 @@ internal class Detail : DetailActivity
   protected class General : Optimum.Library.DetailPage
   {
     Org.CmpCode.Reader      code = new(Texts.code);
-    Org.CmpCode.Reader      vatCode = new(CompaniesResources.vatCode);
-    Org.CmpName.Reader      name = new(CompaniesResources.name);
-    Trd.IndBranchId.Reader  indBranchId = new(CompaniesResources.indBranchId);
-    Trd.CstGroupId.Reader   cstGroupId = new(CompaniesResources.cstGroupId);
-    Trd.SplGroupId.Reader   splGroupId = new(CompaniesResources.splGroupId);
+    Org.CmpCode.Reader      vatCode = new(R.vatCode);
+    Org.CmpName.Reader      name = new(R.name);
+    Trd.IndBranchId.Reader  indBranchId = new(R.indBranchId);
+    Trd.CstGroupId.Reader   cstGroupId = new(R.cstGroupId);
+    Trd.SplGroupId.Reader   splGroupId = new(R.splGroupId);
     Optimum.Notes.Reader    notes = new(Texts.notes);
     Optimum.Bool.Reader     active = new(Texts.active);
 
@@ -107,32 +107,32 @@ internal class Detail : DetailActivity
   protected class Address : Optimum.Library.DetailPage
   {
     Org.Address.Reader        address;
-		Org.PstCode.Reader        pstCode = new(CompaniesResources.pstCode);
-    Org.CityId.Reader         cityId = new(CompaniesResources.cityId);
-    Org.Phone.Reader          phone = new(CompaniesResources.phone, wnd: true);
-    Org.Phone.NoActionReader  fax = new(CompaniesResources.fax);
-    Org.Phone.Reader          mobile = new(CompaniesResources.mobile, wnd: true, sms: true);
-    Org.EMail.Reader          eMail = new(CompaniesResources.eMail);
-    Org.WwwAddress.Reader     wwwAddress = new(CompaniesResources.wwwAddress);
+		Org.PstCode.Reader        pstCode = new(R.pstCode);
+    Org.CityId.Reader         cityId = new(R.cityId);
+    Org.Phone.Reader          phone = new(R.phone, wnd: true);
+    Org.Phone.NoActionReader  fax = new(R.fax);
+    Org.Phone.Reader          mobile = new(R.mobile, wnd: true, sms: true);
+    Org.EMail.Reader          eMail = new(R.eMail);
+    Org.WwwAddress.Reader     wwwAddress = new(R.wwwAddress);
 
 
-    public Address() : base(CompaniesResources._Address) {}
+    public Address() : base(R._Address) {}
 
 
     protected override void CreatePage()
     {
       // Created here, not at field initialisation, because it is given the postal code and city
       // readers, which exist only as fields.
-      address = new Org.Address.Reader(CompaniesResources.address, pstCode, cityId);
+      address = new Org.Address.Reader(R.address, pstCode, cityId);
 
       AddFragment(new Entry(address));
       AddFragment(new Entry(pstCode));
       AddFragment(new Entry(cityId));
-      AddFragment(new GroupSeparator(CompaniesResources.telephony));
+      AddFragment(new GroupSeparator(R.telephony));
       AddFragment(new Entry(phone));
       AddFragment(new Entry(fax));
       AddFragment(new Entry(mobile));
-      AddFragment(new GroupSeparator(CompaniesResources.web));
+      AddFragment(new GroupSeparator(R.web));
       AddFragment(new Entry(eMail));
       AddFragment(new Entry(wwwAddress));
     }
@@ -169,7 +169,7 @@ internal class Detail : DetailActivity
   {
 		private MySqlListFragment list = new();
 
-    public CntPersons() : base(CompaniesResources._CntPersons) {}
+    public CntPersons() : base(R._CntPersons) {}
     
 
     protected override void CreatePage()
@@ -285,7 +285,7 @@ internal class Detail : DetailActivity
   {
 		private MySqlListFragment list = new();
 
-    public CntEmployees() : base(CompaniesResources._CntEmployees) {}
+    public CntEmployees() : base(R._CntEmployees) {}
 
 
     protected override void CreatePage()
@@ -375,26 +375,26 @@ internal class Detail : DetailActivity
 
   protected class Debt : Optimum.Library.DetailPage
   {
-    Ldg.CurrencyId.Reader   currencyId = new(CompaniesResources.currencyId);
-    Ldg.Amount.Reader       dbtLimit = new(CompaniesResources.dbtLimit);
-    Ldg.Amount.Reader       crdLimit = new(CompaniesResources.crdLimit);
+    Ldg.CurrencyId.Reader   currencyId = new(R.currencyId);
+    Ldg.Amount.Reader       dbtLimit = new(R.dbtLimit);
+    Ldg.Amount.Reader       crdLimit = new(R.crdLimit);
     /// <summary>
     /// Notable marks the total debt as the figure to emphasise on this page.
     /// </summary>
-    Ldg.AmountDC.Reader     debt = new(CompaniesResources.debt) { Notable = true };
-    Ldg.AmountDC.Reader     cstDebt = new(CompaniesResources.cstDebt);
-    Ldg.AmountDC.Reader     cstPrepayment = new(CompaniesResources.cstPrepayment);
-    Ldg.AmountDC.Reader     splDebt = new(CompaniesResources.splDebt);
-    Ldg.AmountDC.Reader     splPrepayment = new(CompaniesResources.splPrepayment);
-    Ldg.AmountDC.Reader     cstOverdue = new(CompaniesResources.cstOverdue);
-    Ldg.AmountDC.Reader     splOverdue = new(CompaniesResources.splOverdue);
-    Mny.BankId.Reader       bnkCorrespondentId = new(CompaniesResources.bnkCorrespondentId);
-    Mny.BnkAccountNo.Reader bnkCrsAccountNo = new(CompaniesResources.bnkCrsAccountNo);
-    Mny.BankId.Reader       bankId = new(CompaniesResources.bankId);
-    Mny.BnkAccountNo.Reader bnkAccountNo = new(CompaniesResources.bnkAccountNo);
+    Ldg.AmountDC.Reader     debt = new(R.debt) { Notable = true };
+    Ldg.AmountDC.Reader     cstDebt = new(R.cstDebt);
+    Ldg.AmountDC.Reader     cstPrepayment = new(R.cstPrepayment);
+    Ldg.AmountDC.Reader     splDebt = new(R.splDebt);
+    Ldg.AmountDC.Reader     splPrepayment = new(R.splPrepayment);
+    Ldg.AmountDC.Reader     cstOverdue = new(R.cstOverdue);
+    Ldg.AmountDC.Reader     splOverdue = new(R.splOverdue);
+    Mny.BankId.Reader       bnkCorrespondentId = new(R.bnkCorrespondentId);
+    Mny.BnkAccountNo.Reader bnkCrsAccountNo = new(R.bnkCrsAccountNo);
+    Mny.BankId.Reader       bankId = new(R.bankId);
+    Mny.BnkAccountNo.Reader bnkAccountNo = new(R.bnkAccountNo);
 
 
-    public Debt() : base(CompaniesResources._Debt) {}
+    public Debt() : base(R._Debt) {}
 
 
     protected override void CreatePage()
@@ -406,13 +406,13 @@ internal class Detail : DetailActivity
       AddFragment(new Entry(debt));
       AddFragment(new Entry(cstOverdue));
       AddFragment(new Entry(splOverdue));
-      AddFragment(new GroupSeparator(CompaniesResources.cstDebt));
+      AddFragment(new GroupSeparator(R.cstDebt));
       AddFragment(new Entry(cstDebt));
       AddFragment(new Entry(cstPrepayment));
-      AddFragment(new GroupSeparator(CompaniesResources.splDebt));
+      AddFragment(new GroupSeparator(R.splDebt));
       AddFragment(new Entry(splDebt));
       AddFragment(new Entry(splPrepayment));
-      AddFragment(new GroupSeparator(CompaniesResources.bankId));
+      AddFragment(new GroupSeparator(R.bankId));
       AddFragment(new Entry(bnkCorrespondentId));
       AddFragment(new Entry(bnkCrsAccountNo));
       AddFragment(new GroupSeparator());
@@ -496,7 +496,7 @@ internal class Detail : DetailActivity
   {
 		private MySqlListFragment list = new();
 
-    public SlsArticles() : base(CompaniesResources._SlsArticles) {}
+    public SlsArticles() : base(R._SlsArticles) {}
 
 
     protected override void CreatePage()
@@ -511,7 +511,7 @@ internal class Detail : DetailActivity
       tv.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 7);
       AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv, Android.Resource.Style.TextAppearanceMedium);
       tv.SetAllCaps(true);
-      tv.Text = CompaniesResources.artCode;
+      tv.Text = R.artCode;
       tv.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
       lay.AddView(tv);
 
@@ -519,7 +519,7 @@ internal class Detail : DetailActivity
       tv1.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 7);
       AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv1, Android.Resource.Style.TextAppearanceMedium);
       tv1.SetAllCaps(true);
-      tv1.Text = CompaniesResources.slsUntPrice;
+      tv1.Text = R.slsUntPrice;
       tv1.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
       lay.AddView(tv1);
 
@@ -527,7 +527,7 @@ internal class Detail : DetailActivity
 			tv2.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 5);
 			AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv2, Android.Resource.Style.TextAppearanceMedium);
       tv2.SetAllCaps(true);
-      tv2.Text = CompaniesResources.discount;
+      tv2.Text = R.discount;
       tv2.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
 			lay.AddView(tv2);
 
@@ -535,7 +535,7 @@ internal class Detail : DetailActivity
 			tv3.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 4);
 			AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv3, Android.Resource.Style.TextAppearanceMedium);
       tv3.SetAllCaps(true);
-      tv3.Text = CompaniesResources.margin;
+      tv3.Text = R.margin;
       tv3.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
 			lay.AddView(tv3);
 
@@ -585,7 +585,7 @@ internal class Detail : DetailActivity
   {
 		private MySqlListFragment list = new();
 
-    public SlsArtGroups() : base(CompaniesResources._SlsArtGroups) {}
+    public SlsArtGroups() : base(R._SlsArtGroups) {}
 
 
     protected override void CreatePage()
@@ -600,7 +600,7 @@ internal class Detail : DetailActivity
       tv.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 14);
       AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv, Android.Resource.Style.TextAppearanceMedium);
       tv.SetAllCaps(true);
-      tv.Text = CompaniesResources.artCode;
+      tv.Text = R.artCode;
       tv.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
       lay.AddView(tv);
 
@@ -608,7 +608,7 @@ internal class Detail : DetailActivity
       tv2.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 5);
       AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv2, Android.Resource.Style.TextAppearanceMedium);
       tv2.SetAllCaps(true);
-      tv2.Text = CompaniesResources.discount;
+      tv2.Text = R.discount;
       tv2.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
 			lay.AddView(tv2);
 
@@ -616,7 +616,7 @@ internal class Detail : DetailActivity
 			tv3.LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 4);
 			AndroidX.Core.Widget.TextViewCompat.SetTextAppearance(tv3, Android.Resource.Style.TextAppearanceMedium);
       tv3.SetAllCaps(true);
-      tv3.Text = CompaniesResources.margin;
+      tv3.Text = R.margin;
       tv3.SetTextColor(AndroidX.Core.Content.Resources.ResourcesCompat.GetColorStateList(Resources, Resource.Color.textMedium, null));
 			lay.AddView(tv3);
 

@@ -35,10 +35,10 @@ namespace Optimum.Wrk.Tasks
 		protected bool prlPrcJoin;
 		protected bool? forExecutedTask;
 
-		protected Wrk.TaskId.Reader id = new Wrk.TaskId.Reader(Resources2.task);
-		protected Wrk.ProcedureId.Reader procedureId = new Wrk.ProcedureId.Reader(Resources2.procedureId);
-		protected Wrk.ProcessId.Reader processId = new Wrk.ProcessId.Reader(Resources2.processId);
-		protected Wrk.PrcTaskId.Reader prcTaskId = new Wrk.PrcTaskId.Reader(Resources2.task);
+		protected Wrk.TaskId.Reader id = new Wrk.TaskId.Reader(R.task);
+		protected Wrk.ProcedureId.Reader procedureId = new Wrk.ProcedureId.Reader(R.procedureId);
+		protected Wrk.ProcessId.Reader processId = new Wrk.ProcessId.Reader(R.processId);
+		protected Wrk.PrcTaskId.Reader prcTaskId = new Wrk.PrcTaskId.Reader(R.task);
 		protected Optimum.Notes.Reader notes = new Optimum.Notes.Reader(Texts.notes);
 
 		protected override List<Page> CreatePages()
@@ -109,10 +109,10 @@ namespace Optimum.Wrk.Tasks
 						// The Executed flag is checked before any field is assigned, so a task in
 						// the wrong state leaves the readers empty.
 						if (forExecutedTask == false && Tools.ToBool(row["Executed"]).Value)
-							throw new Exception(Resources2.xTask_is_done);
+							throw new Exception(R.xTask_is_done);
 
 						if (forExecutedTask == true && !Tools.ToBool(row["Executed"]).Value)
-							throw new Exception(Resources2.xTask_is_not_done);
+							throw new Exception(R.xTask_is_not_done);
 					}
 
 					id.Value = Tools.ToInt(row[IdExtra]);
@@ -143,10 +143,10 @@ namespace Optimum.Wrk.Tasks
 					if (forExecutedTask != null)
 					{
 						if (forExecutedTask == false && Tools.ToBool(row.Executed).Value)
-							throw new Exception(Resources2.xTask_is_done);
+							throw new Exception(R.xTask_is_done);
 
 						if (forExecutedTask == true && !Tools.ToBool(row.Executed).Value)
-							throw new Exception(Resources2.xTask_is_not_done);
+							throw new Exception(R.xTask_is_not_done);
 					}
 
 					id.Value = row.Id;
@@ -191,14 +191,14 @@ namespace Optimum.Wrk.Tasks
 			var key = keys.FirstOrDefault(x => !values.Keys.Contains(x));
 
 			if (key.HasValue())
-				throw new Exception(Tools.Arguments(Resources2.xCustom_parameter_0_is_not_specified, key));
+				throw new Exception(Tools.Arguments(R.xCustom_parameter_0_is_not_specified, key));
 
 			// Every server row must match a declared property. An extra name is rejected, not
 			// ignored.
 			key = values.Keys.FirstOrDefault(x => !keys.Contains(x));
 
 			if (key.HasValue())
-				throw new Exception(Tools.Arguments(Resources2.xCustom_parameter_0_is_specified_but_not_defined, key));
+				throw new Exception(Tools.Arguments(R.xCustom_parameter_0_is_specified_but_not_defined, key));
 
 			foreach (var x in keys)
 			{
@@ -209,7 +209,7 @@ namespace Optimum.Wrk.Tasks
 				{
 					// Only string properties may receive an empty value.
 					if ((property.PropertyType != typeof(string)) && !value.HasValue())
-						throw new Exception(Resources2.xCustom_parameters_contain_empty_values);
+						throw new Exception(R.xCustom_parameters_contain_empty_values);
 
 					if (property.PropertyType == typeof(string))
 						property.SetValue(this, Tools.ToStr(value));
@@ -222,13 +222,13 @@ namespace Optimum.Wrk.Tasks
 					else if (property.PropertyType == typeof(DateTime))
 						property.SetValue(this, Tools.ToDateTime(value, true).Value);
 					else
-						throw new Exception(Tools.Arguments(Resources2.xType_0_is_not_supported, property.PropertyType.FullName));
+						throw new Exception(Tools.Arguments(R.xType_0_is_not_supported, property.PropertyType.FullName));
 				}
 				catch (Exception ex)
 				{
 					// The innermost message is kept and the parameter name is added, so the user
 					// sees which parameter failed.
-					throw new Exception($"{Messaging.InnermostException(ex).Message}\n\n{Tools.Arguments(Resources2.xError_processing_custom_parameter_0, x)}");
+					throw new Exception($"{Messaging.InnermostException(ex).Message}\n\n{Tools.Arguments(R.xError_processing_custom_parameter_0, x)}");
 				}
 			}
 

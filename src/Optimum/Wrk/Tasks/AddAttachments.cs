@@ -52,7 +52,7 @@ namespace Optimum.Wrk.Tasks
 
 			// The error is shown but the screen still opens with an empty attachments page.
 			if (!attachments.Any())
-				Messaging.ShowError(new Exception(Resources2.xTask_has_no_room_for_attachments));
+				Messaging.ShowError(new Exception(R.xTask_has_no_room_for_attachments));
 
 			pages.Insert(0, attachmentsPage = new Attachments());
 
@@ -81,7 +81,7 @@ namespace Optimum.Wrk.Tasks
 		#region Attachments
 		private class Attachments : Page
 		{
-			public Attachments() : base(Resources2.attachments) { }
+			public Attachments() : base(R.attachments) { }
 
 			protected override void CreatePage()
 			{
@@ -103,7 +103,7 @@ namespace Optimum.Wrk.Tasks
 					{
 						// A slot whose name contains the localized word for signature opens in
 						// signature style.
-						var style = (x.Name.ToLower().Contains(Resources2.signature)) ? ImageEditorStyle.Signature : ImageEditorStyle.Image;
+						var style = (x.Name.ToLower().Contains(R.signature)) ? ImageEditorStyle.Signature : ImageEditorStyle.Image;
 
 						if (x.Single)
 							x.Editor = new ImageEditor(x.Name, x.Extension.ToLower(), 1, false, style) { Optional = !x.Required };

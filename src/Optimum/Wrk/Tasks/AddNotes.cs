@@ -36,7 +36,7 @@ namespace Optimum.Wrk.Tasks
 		{
 			public Notes.Editor notes = new Optimum.Notes.Editor(Texts.notes);
 
-			public AddNotesPage() : base(Resources2.addNotes) { }
+			public AddNotesPage() : base(R.addNotes) { }
 
 			protected override void CreatePage()
 			{

@@ -127,7 +127,7 @@ namespace Optimum.Wrk.Tasks
 			// When routes exist, at least one must be checked. A route with no group separator
 			// always counts as checked.
 			if (routes.Any() && !routes.Exists(x => x.Checked))
-				throw new Exception(Resources2.xNo_selected_routes);
+				throw new Exception(R.xNo_selected_routes);
 
 			// The upload list is rebuilt on every validation, so a retried save does not upload
 			// the same files twice.
@@ -343,7 +343,7 @@ namespace Optimum.Wrk.Tasks
 			var result = TryGetRoute(routes, searchFor, searchBy);
 
 			if (result == null)
-				throw new Exception(Tools.Arguments(Resources2.xRoute_0_does_not_exist, searchFor));
+				throw new Exception(Tools.Arguments(R.xRoute_0_does_not_exist, searchFor));
 
 			return result;
 		}
@@ -368,7 +368,7 @@ namespace Optimum.Wrk.Tasks
 		{
 			// Any of the other Www_ parameters needs Www_Name to be set.
 			if (!Tools.HasValue(Www_Name) && (Tools.HasValue(Www_Notes) || Tools.HasValue(Www_Attachments) || Tools.HasValue(Www_Action)))
-				throw new Exception(Resources2.xAutomation_parameter_Www_Name_is_not_specified_thogh_other_Www_parameters_are_specified);
+				throw new Exception(R.xAutomation_parameter_Www_Name_is_not_specified_thogh_other_Www_parameters_are_specified);
 		}
 
 		[TaskParameter("2")]
@@ -394,11 +394,11 @@ namespace Optimum.Wrk.Tasks
 
 		protected class Execution: Page
 		{
-			public Hours.Editor excDuration = new Hours.Editor(Resources2.duration);
+			public Hours.Editor excDuration = new Hours.Editor(R.duration);
 			public Notes.Editor notes = new Notes.Editor(Optimum.Library.Texts.notes);
 
 			public Execution():
-				base(Resources2.execution)
+				base(R.execution)
 			{
 			}
 
@@ -416,7 +416,7 @@ namespace Optimum.Wrk.Tasks
 		class Attachments: Page
 		{
 			public Attachments():
-				base(Resources2.attachments)
+				base(R.attachments)
 			{
 			}
 
@@ -436,7 +436,7 @@ namespace Optimum.Wrk.Tasks
 					{
 						// A name that contains the signature text opens the signature style. The
 						// match ignores case on the name only.
-						var editorStyle = i.Name.ToLower().Contains(Resources2.signature) ? ImageEditorStyle.Signature : ImageEditorStyle.Photo;
+						var editorStyle = i.Name.ToLower().Contains(R.signature) ? ImageEditorStyle.Signature : ImageEditorStyle.Photo;
 
 						if (i.Single)
 							i.Editor = new ImageEditor(i.Name, i.Extension.ToLower(), 1, false, editorStyle) { Optional = !i.Required };
@@ -451,7 +451,7 @@ namespace Optimum.Wrk.Tasks
 		class Routes: Page
 		{
 			public Routes():
-				base(Resources2.route)
+				base(R.route)
 			{
 			}
 
@@ -502,14 +502,14 @@ namespace Optimum.Wrk.Tasks
 						groupSeparator.CheckedChanged += groupSeparator_CheckedChanged;
 					}
 
-				dstPrcTaskId = new Wrk.PrcTaskId.Reader(Resources2.task);
+				dstPrcTaskId = new Wrk.PrcTaskId.Reader(R.task);
 				dstPrcTaskId.Value = IdValue.Create(prcTaskId, prcTskName, prcTskColor);
 
-				dlnDtTime = new DtTime.Editor(Resources2.dlnDtTime);
+				dlnDtTime = new DtTime.Editor(R.dlnDtTime);
 				dlnDtTime.Optional = true;
 				dlnDtTime.Enabled = empAsgMethod == Wrk.EmpAsgMethod.Option.Manual;
 
-				employeeId = new Org.EmployeeId.Editor(Resources2.employeeId);
+				employeeId = new Org.EmployeeId.Editor(R.employeeId);
 				employeeId.Enabled = empAsgMethod == Wrk.EmpAsgMethod.Option.Manual;
 				employeeId.SqlWhere += Tools.Arguments(@"Employees.Id in (select EmployeeId from fPrcTskEmployees({0}, null))", Tools.ToSql(prcTaskId));
 

@@ -12,17 +12,17 @@ namespace Optimum.Wrk.Tasks
 	{
         protected class General : DetailPage
         {
-			protected TaskId.Reader sourceId = new (Resources2.sourceId);
+			protected TaskId.Reader sourceId = new (R.sourceId);
 			protected TaskId.NativeReader id = new(Texts.no);
-			protected  ProcedureId.Reader procedureId = new (Resources2.procedureId);
-			protected ProcessId.Reader processId = new (Resources2.processId);
-			protected PrcTaskId.Reader prcTaskId = new (Resources2.task);
+			protected  ProcedureId.Reader procedureId = new (R.procedureId);
+			protected ProcessId.Reader processId = new (R.processId);
+			protected PrcTaskId.Reader prcTaskId = new (R.task);
 			protected DtTime.Reader insDtTime = new (Texts.date);
-			protected DtTime.Reader dlnDtTime = new (Resources2.dlnDtTime);
+			protected DtTime.Reader dlnDtTime = new (R.dlnDtTime);
 			protected DtTime.Reader asgDtTime = new (Texts.date);
 			protected DtTime.Reader schDtTime = new (Texts.date);
-			protected Hours.Reader schDuration = new (Resources2.duration);
-			protected Org.EmployeeId.Reader employeeId = new (Resources2.employeeId);
+			protected Hours.Reader schDuration = new (R.duration);
+			protected Org.EmployeeId.Reader employeeId = new (R.employeeId);
 
             public General() : base(Texts.general) { }
             /// <summary>
@@ -31,7 +31,7 @@ namespace Optimum.Wrk.Tasks
             /// </summary>
             protected override void CreatePage()
 			{
-				AddFragment(new GroupSeparator(Resources2.task));
+				AddFragment(new GroupSeparator(R.task));
 				AddFragment(new Entry(sourceId));
 				AddFragment(new Entry(id));
 
@@ -44,11 +44,11 @@ namespace Optimum.Wrk.Tasks
 				AddFragment(new Entry(insDtTime));
 				AddFragment(new Entry(dlnDtTime));
 
-				AddFragment(new GroupSeparator(Resources2.assignment));
+				AddFragment(new GroupSeparator(R.assignment));
 				AddFragment(new Entry(asgDtTime));
 				AddFragment(new Entry(employeeId));
 
-				AddFragment(new GroupSeparator(Resources2.schedule));
+				AddFragment(new GroupSeparator(R.schedule));
 				AddFragment(new Entry(schDtTime));
 				AddFragment(new Entry(schDuration));
 			}

@@ -6,14 +6,14 @@ namespace Optimum.Wrk.Tasks {
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 	[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-	internal class Resources2 {
+	internal class R {
 		
 		private static global::System.Resources.ResourceManager resourceMan;
 		
 		private static global::System.Globalization.CultureInfo resourceCulture;
 		
 		[global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-		internal Resources2() {
+		internal R() {
 		}
 		
 		[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
@@ -26,7 +26,7 @@ namespace Optimum.Wrk.Tasks {
 					// The base name must match the embedded resource's manifest name. If the
 					// resource file is renamed or moved, every property below returns null instead
 					// of throwing.
-					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Wrk.Tasks.R", typeof(Resources2).Assembly);
+					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Wrk.Tasks.R", typeof(R).Assembly);
 					resourceMan = temp;
 				}
 				return resourceMan;

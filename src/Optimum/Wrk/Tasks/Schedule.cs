@@ -6,7 +6,7 @@ using Optimum.Time;
 using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
-using Resources2 = Optimum.Wrk.Tasks.Resources2;
+using Resources2 = Optimum.Wrk.Tasks.R;
 using Reader = Optimum.DtTime.Reader;
 
 

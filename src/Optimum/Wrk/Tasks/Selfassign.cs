@@ -3,7 +3,7 @@ using Optimum.Library;
 using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
-using Resources2 = Optimum.Wrk.Tasks.Resources2;
+using Resources2 = Optimum.Wrk.Tasks.R;
 
 
 namespace Optimum.Wrk.Tasks

@@ -88,7 +88,7 @@ namespace Optimum.Wrk.Tasks
 					return null;
 			}
 		}
-		public static List<string> FullGroupsList = new List<string>() { Resources2.today, Resources2.thisWeek, Resources2.later };
+		public static List<string> FullGroupsList = new List<string>() { R.today, R.thisWeek, R.later };
 		const string IntentNewTasksOnly = "IntentNewTasksOnly";
 		const string ContactsCustomNamespace = "Optimum.Trd.Processes.Contacts";
 		const string ContactsPlanCustomNamespace = "Optimum.Trd.Processes.Contacts.Plan";
@@ -162,7 +162,7 @@ namespace Optimum.Wrk.Tasks
 				// tasks.
 				if (Intent.GetBooleanExtra(IntentNewTasksOnly, false))
 				{
-					switchTaskFilter.Text = Resources2.newTasks;
+					switchTaskFilter.Text = R.newTasks;
 					SwitchTaskFilter();
 					Intent.RemoveExtra(IntentNewTasksOnly);
 				}
@@ -272,7 +272,7 @@ namespace Optimum.Wrk.Tasks
 			if (dt.HasValue && dt.Value.Date != DateTime.Today)
 				datePart.Text = Tools.Format<Date.Editor>(dt);
 			else
-				datePart.Text = Resources2.today;
+				datePart.Text = R.today;
 			// The time part is shown only when the date carries a time other than midnight. A
 			// value at exactly 00:00 is treated as date-only.
 			if (dt.HasValue && dt.Value != dt.Value.Date)
@@ -327,8 +327,8 @@ namespace Optimum.Wrk.Tasks
 		protected override List<XAction> CreateActions()
 		{
 			var result = base.CreateActions();
-			result.Add(switchTaskFilter = new XAction(Resources2.newTasks, Resource.Drawable.task_show, new Action(SwitchTaskFilter)));
-			result.Add(new XAction(Resources2.scanDocument, Resource.Drawable.barcodeblue, new Action(ScanWithDeviceCamera)));
+			result.Add(switchTaskFilter = new XAction(R.newTasks, Resource.Drawable.task_show, new Action(SwitchTaskFilter)));
+			result.Add(new XAction(R.scanDocument, Resource.Drawable.barcodeblue, new Action(ScanWithDeviceCamera)));
 			// Only procedures that allow manual start become menu actions. The title shown on the
 			// menu is also used as the dialog title.
 			result.AddRange(StartableProcedures.Where(x => x.MnlPrcStart).Select(x => new XAction(Tools.Arguments("{0} - {1}", x.Name, x.FirstTaskName), Resource.Drawable.startProcess, new Action(() => { StartProcess(x.Id, Tools.Arguments("{0} - {1}", x.Name, x.FirstTaskName), x.FirstTaskCstNamespace); }))).ToList());
@@ -352,16 +352,16 @@ namespace Optimum.Wrk.Tasks
 			var item = this[position];
 			List<ChoiceDialog.IconItem> items = new();
 			if (CanExecuteTask(item.CstNamespace))
-				items.Add(new ChoiceDialog.IconItem(Resources2.execute, Resource.Drawable.execute, () => Module.StartCustomExecuteActivity(this, item.Id, item.CstNamespace)));
-			items.Add(new ChoiceDialog.IconItem(Resources2.selfassign, Resource.Drawable.dateDeadline, () => Module.StartCustomActionActivity<Selfassign>(this, item.Id, item.CstNamespace)));
-			items.Add(new ChoiceDialog.IconItem(Resources2.transfer, Resource.Drawable.transfer, () => Module.StartCustomActionActivity<Transfer>(this, item.Id, item.CstNamespace)));
-			items.Add(new ChoiceDialog.IconItem(Resources2.schedule, Resource.Drawable.calendarX, () => Module.StartCustomActionActivity<Schedule>(this, item.Id, item.CstNamespace)));
-			items.Add(new ChoiceDialog.IconItem(Resources2.addNotes, Resource.Drawable.addNotes, () => Module.StartCustomActionActivity<AddNotes>(this, item.Id, item.CstNamespace)));
+				items.Add(new ChoiceDialog.IconItem(R.execute, Resource.Drawable.execute, () => Module.StartCustomExecuteActivity(this, item.Id, item.CstNamespace)));
+			items.Add(new ChoiceDialog.IconItem(R.selfassign, Resource.Drawable.dateDeadline, () => Module.StartCustomActionActivity<Selfassign>(this, item.Id, item.CstNamespace)));
+			items.Add(new ChoiceDialog.IconItem(R.transfer, Resource.Drawable.transfer, () => Module.StartCustomActionActivity<Transfer>(this, item.Id, item.CstNamespace)));
+			items.Add(new ChoiceDialog.IconItem(R.schedule, Resource.Drawable.calendarX, () => Module.StartCustomActionActivity<Schedule>(this, item.Id, item.CstNamespace)));
+			items.Add(new ChoiceDialog.IconItem(R.addNotes, Resource.Drawable.addNotes, () => Module.StartCustomActionActivity<AddNotes>(this, item.Id, item.CstNamespace)));
 			// The add-attachments action is offered only when RefreshAddableAttachments found an
 			// open slot for this task.
 			if (Settings.Sqlite.Table<AddableAttachment>().Any(x => x.TaskId == item.Id))
-				items.Add(new ChoiceDialog.IconItem(Resources2.addAttachments, Resource.Drawable.addDocs, () => Module.StartCustomActionActivity<AddAttachments>(this, item.Id, item.CstNamespace)));
-			ChoiceDialog.Show(this, Resources2.actions, null, items);
+				items.Add(new ChoiceDialog.IconItem(R.addAttachments, Resource.Drawable.addDocs, () => Module.StartCustomActionActivity<AddAttachments>(this, item.Id, item.CstNamespace)));
+			ChoiceDialog.Show(this, R.actions, null, items);
 		}
 
 		private async void ScanWithDeviceCamera()
@@ -394,7 +394,7 @@ namespace Optimum.Wrk.Tasks
 			if (index <= 0 || !Settings.TrdTrnTypes.Contains(barcode.Substring(0, index)))
 			{
 				searchMenuItem.CollapseActionView();
-				throw new Exception(Resources2.xBar_code_document_type_is_not_specified);
+				throw new Exception(R.xBar_code_document_type_is_not_specified);
 			}
 			if (!searchMenuItem.IsActionViewExpanded)
 				searchMenuItem.ExpandActionView();
@@ -404,10 +404,10 @@ namespace Optimum.Wrk.Tasks
 
 		private void SwitchTaskFilter()
 		{
-			if (switchTaskFilter.Text == Resources2.allTasks)
+			if (switchTaskFilter.Text == R.allTasks)
 			{
 				Where = null;
-				switchTaskFilter.Text = Resources2.newTasks;
+				switchTaskFilter.Text = R.newTasks;
 				switchTaskFilter.IconId = Resource.Drawable.task_show;
 				// Returning to all tasks clears the notification markers on the server, so the
 				// same tasks are not reported as new again.
@@ -417,7 +417,7 @@ namespace Optimum.Wrk.Tasks
 			{
 				// The new-tasks filter keeps only rows whose cached copy has Notifications == 1.
 				Where = x => Settings.Sqlite.Table<Wrk_Tasks_Row>().AsEnumerable().Any(y => y.Id == x.Id && x.Notifications == 1);
-				switchTaskFilter.Text = Resources2.allTasks;
+				switchTaskFilter.Text = R.allTasks;
 				switchTaskFilter.IconId = Resource.Drawable.task_hide;
 			}
 		}
@@ -475,7 +475,7 @@ namespace Optimum.Wrk.Tasks
 				// Tasks without a custom namespace ask for a description first; custom ones start
 				// at once. In both cases the method waits until the activity has been launched.
 				if (!Tools.HasValue(cstNamespace))
-					EntryDialog.Show(this, dialogTitle, Resource.Drawable.startProcessDialog, new List<Entry>() { new(prcDescription) }, Resources2.okButton, strProcess, null);
+					EntryDialog.Show(this, dialogTitle, Resource.Drawable.startProcessDialog, new List<Entry>() { new(prcDescription) }, R.okButton, strProcess, null);
 				else
 					strProcess();
 				await tcs.Task;
@@ -552,9 +552,9 @@ end catch
 				{
 					var notification = new NotificationCompat.Builder(Application.Context, "OptimumChannel")
 						.SetSmallIcon(Resource.Drawable.tasks)
-						.SetTicker(Tools.Arguments(Resources2.mNew_tasks_0, notifications.Count()))
-						.SetContentTitle(Tools.Arguments(Resources2.mNew_tasks_0, notifications.Count()))
-						.SetContentText(Resources2.mTap_to_browse)
+						.SetTicker(Tools.Arguments(R.mNew_tasks_0, notifications.Count()))
+						.SetContentTitle(Tools.Arguments(R.mNew_tasks_0, notifications.Count()))
+						.SetContentText(R.mTap_to_browse)
 						.SetAutoCancel(true)
 						.SetNumber(notifications.Count())
 						.SetContentIntent(PendingIntent.GetActivity(Application.Context, 0, new Intent(Application.Context, typeof(SqliteBrowse)).SetFlags(ActivityFlags.ClearTask).PutExtra(IntentNewTasksOnly, true), PendingIntentFlags.Immutable)).Build();

@@ -33,11 +33,11 @@ namespace Optimum.Wrk.Tasks
     private class TransferPage : Page
     {
 
-      public Org.EmployeeId.Editor newEmployeeId = new Org.EmployeeId.Editor(Resources2.employeeId) { Optional = true };
+      public Org.EmployeeId.Editor newEmployeeId = new Org.EmployeeId.Editor(R.employeeId) { Optional = true };
       public Notes.Editor notes = new Notes.Editor(Texts.notes) { Optional = true };
 
       public TransferPage()
-        : base(Resources2.transfer)
+        : base(R.transfer)
       {
       }
 

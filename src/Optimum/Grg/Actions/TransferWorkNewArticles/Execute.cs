@@ -81,7 +81,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
                 // Each answer callback runs only for the first row, so the save starts once rather
                 // than once per dialog. Answers given for other rows only add to the exclusion
                 // list.
-                foreach (var article in articles) Messaging.ShowWarningQuestion(Tools.Arguments(TransferNewArticlesResources.mArticle_0_already_exists_in_specified_job, article["ArtFllName"]), this,
+                foreach (var article in articles) Messaging.ShowWarningQuestion(Tools.Arguments(R.mArticle_0_already_exists_in_specified_job, article["ArtFllName"]), this,
                     () => { if (article == articles.First()) ProcessLongSave(); },
                     () => 
                     {
@@ -95,7 +95,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
                                 // If every collected row has been excluded, nothing would be left
                                 // to transfer, so the save stops with an error.
                                 if (notTransferable.Count() == Settings.Sqlite.Table<Trd.Actions.CollectArticles.Execute.Trd_Actions_CollectArticles_Articles_Row>().Count())
-                                    throw new Exception(TransferNewArticlesResources.xNo_transferable_article_specified);
+                                    throw new Exception(R.xNo_transferable_article_specified);
 
                                 ProcessLongSave();
                             }  
@@ -159,7 +159,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
         protected override void ProcessLongSaveSuccess()
         {
             _saveHandler?.Invoke();
-            Messaging.ShowToast(TransferNewArticlesResources.mNew_articles_transferred_to_work_successfully);
+            Messaging.ShowToast(R.mNew_articles_transferred_to_work_successfully);
             Finish();
         }
     }

@@ -71,7 +71,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
         {
             var actions = new List<XAction>()
             {
-                new XAction(TransferNewArticlesResources.scanWithDeviceCamera,Resource.Drawable.scan,ScanWithDeviceCamera, true)
+                new XAction(R.scanWithDeviceCamera,Resource.Drawable.scan,ScanWithDeviceCamera, true)
             };
             actions.AddRange(base.CreateActions());
             return actions;
@@ -147,9 +147,9 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
                         ValidateSave();
                         ShowExecute();
                     }
-                    else throw new Exception(TransferNewArticlesResources.xSpecified_job_number_does_not_exist);
+                    else throw new Exception(R.xSpecified_job_number_does_not_exist);
                 }
-                else throw new Exception(TransferNewArticlesResources.xBar_code_document_type_is_not_specified_or_is_invalid);
+                else throw new Exception(R.xBar_code_document_type_is_not_specified_or_is_invalid);
             }
             catch (Exception ex)
             {
@@ -165,8 +165,8 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
 
         protected class General : Page
         {
-            public WorkId.Editor workId = new WorkId.Editor(TransferNewArticlesResources.workId);
-            public Trd.StoreId.Editor storeId = new Trd.StoreId.Editor(TransferNewArticlesResources.storeId);
+            public WorkId.Editor workId = new WorkId.Editor(R.workId);
+            public Trd.StoreId.Editor storeId = new Trd.StoreId.Editor(R.storeId);
 
             public General() : base(Texts.general) { }
 

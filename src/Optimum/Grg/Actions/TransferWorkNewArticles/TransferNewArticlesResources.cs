@@ -10,7 +10,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class TransferNewArticlesResources
+    internal class R
     {
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
         private static global::System.Globalization.CultureInfo resourceCulture;
 
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal TransferNewArticlesResources()
+        internal R()
         {
         }
 
@@ -39,7 +39,7 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
                 {
                     // The base name must match the namespace and R.resx name, or lookups find
                     // nothing.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Grg.Actions.TransferWorkNewArticles.R", typeof(TransferNewArticlesResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Grg.Actions.TransferWorkNewArticles.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

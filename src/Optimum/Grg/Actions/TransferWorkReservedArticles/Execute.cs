@@ -58,7 +58,7 @@ namespace Optimum.Grg.Actions.TransferWorkReservedArticles {
     protected override void ProcessLongSaveSuccess() {
       // The caller's save handler runs before the toast and before the screen closes.
       saveHandler?.Invoke();
-      Messaging.ShowToast(TransferReservedArticlesResources.mReserved_articles_transferred_to_work_successfully);
+      Messaging.ShowToast(R.mReserved_articles_transferred_to_work_successfully);
       Finish();
     }
 
@@ -126,7 +126,7 @@ namespace Optimum.Grg.Actions.TransferWorkReservedArticles {
     }
 
     protected override List<XAction> CreateActions() {
-      var result = new List<XAction>() { new XAction(TransferReservedArticlesResources.scanWithDeviceCamera, Resource.Drawable.src_Optimum_Grg_CommonDataSources_Actions_TransferWorkReservedArticles_barcode, ScanWithDeviceCamera, true) };
+      var result = new List<XAction>() { new XAction(R.scanWithDeviceCamera, Resource.Drawable.src_Optimum_Grg_CommonDataSources_Actions_TransferWorkReservedArticles_barcode, ScanWithDeviceCamera, true) };
       result.AddRange(base.CreateActions());
       return result;
     }
@@ -184,12 +184,12 @@ namespace Optimum.Grg.Actions.TransferWorkReservedArticles {
           }
           else {
             general.workId.Clear();
-            throw new Exception(TransferReservedArticlesResources.xSpecified_job_number_does_not_exist);
+            throw new Exception(R.xSpecified_job_number_does_not_exist);
           }
         }
         else {
           general.workId.Clear();
-          throw new Exception(TransferReservedArticlesResources.xBar_code_document_type_is_not_specified_or_is_invalid);
+          throw new Exception(R.xBar_code_document_type_is_not_specified_or_is_invalid);
         }
       }
       catch (Exception error) {
@@ -212,7 +212,7 @@ namespace Optimum.Grg.Actions.TransferWorkReservedArticles {
       var items = Tools.GetDataTable(sqlSelect, Settings.Server).Rows.OfType<DataRow>().Select(x =>
         new CollectDocumentArticles.Execute.DocumentArticle(x["ArticleId"].ToInt().Value, x["Quantity"].ToDecimal().Value, x["Location"].ToString())).ToList();
       if ((items != null) && items.Any())
-        Execute.Show(this, TransferReservedArticlesResources.transferReservedArticles, general.workId.Value.Value, items, null, SetData, null);
+        Execute.Show(this, R.transferReservedArticles, general.workId.Value.Value, items, null, SetData, null);
       else {
         // Focus is reset on the UI thread because a camera scan may finish off it, and then the
         // error is raised.
@@ -221,7 +221,7 @@ namespace Optimum.Grg.Actions.TransferWorkReservedArticles {
           general.workId.View.ClearFocus();
           general.workId.View.RequestFocus();
         });
-        throw new Exception(TransferReservedArticlesResources.xSpecified_job_has_no_reserved_articles);
+        throw new Exception(R.xSpecified_job_has_no_reserved_articles);
       }
     }
 
@@ -241,7 +241,7 @@ namespace Optimum.Grg.Actions.TransferWorkReservedArticles {
     }
 
     protected class General: Page {
-      public WorkId.Editor workId = new WorkId.Editor(TransferReservedArticlesResources.workId);
+      public WorkId.Editor workId = new WorkId.Editor(R.workId);
       
       public General(): base(Texts.general) {}
 

@@ -109,7 +109,7 @@ namespace Optimum.Grg.Tasks.InspectCar
 				 where x.CrnRating == 3
 				 select x).FirstOrDefault();
 			if (notDone != null)
-				throw new Exception(Tools.Arguments(InspectCarResources.xInspection_operation_0_1_is_not_done, notDone.Code, notDone.Name));
+				throw new Exception(Tools.Arguments(R.xInspection_operation_0_1_is_not_done, notDone.Code, notDone.Name));
 			// The network check comes after the rating check, so an unrated item is reported even
 			// when offline. Saving needs the network because ProcessSave uploads photos.
 			if (!Settings.NetworkConnected)
@@ -292,9 +292,9 @@ order by T1.Name
 		{
 			ChoiceDialog.Show(this, row.Code + " " + row.Name, null,
 				new List<ChoiceDialog.IconItem> {
-					new ChoiceDialog.IconItem(InspectCarResources.rating0, Resource.Drawable.ic_mood_24px, UpdateCrnRating0),
-					new ChoiceDialog.IconItem(InspectCarResources.rating1, Resource.Drawable.ic_sentiment_dissatisfied_24px, UpdateCrnRating1),
-					new ChoiceDialog.IconItem(InspectCarResources.rating2, Resource.Drawable.ic_error_outline_24px, UpdateCrnRating2)
+					new ChoiceDialog.IconItem(R.rating0, Resource.Drawable.ic_mood_24px, UpdateCrnRating0),
+					new ChoiceDialog.IconItem(R.rating1, Resource.Drawable.ic_sentiment_dissatisfied_24px, UpdateCrnRating1),
+					new ChoiceDialog.IconItem(R.rating2, Resource.Drawable.ic_error_outline_24px, UpdateCrnRating2)
 				},
 				row.CrnRating);
 		}
@@ -309,7 +309,7 @@ order by T1.Name
 
 		void SelectItem2()
 		{
-			dialogPhotos = new ImageEditor(InspectCarResources.photos)
+			dialogPhotos = new ImageEditor(R.photos)
 			{ 
 				Optional = true,
 				Value = new List<string>(Tools.HasValue(row.CrnPhotos) ? row.CrnPhotos.Split(';').ToArray() : new string[0])
@@ -361,7 +361,7 @@ order by T1.Name
 			public InpItems inpItems = new InpItems();
 
 			public Inspection():
-				base(InspectCarResources.inspection)
+				base(R.inspection)
 			{
 			}
 
@@ -595,9 +595,9 @@ order by T1.Name
 				((Execute)Activity).row = row;
 				ChoiceDialog.Show(Activity, row.Code + " " + row.Name, null,
 					new List<ChoiceDialog.IconItem> {
-						new ChoiceDialog.IconItem(InspectCarResources.rating0, Resource.Drawable.ic_mood_24px, ((Execute)Activity).UpdateCrnRating0),
-						new ChoiceDialog.IconItem(InspectCarResources.rating1, Resource.Drawable.ic_sentiment_dissatisfied_24px, ((Execute)Activity).UpdateCrnRating1),
-						new ChoiceDialog.IconItem(InspectCarResources.rating2, Resource.Drawable.ic_error_outline_24px, ((Execute)Activity).UpdateCrnRating2)
+						new ChoiceDialog.IconItem(R.rating0, Resource.Drawable.ic_mood_24px, ((Execute)Activity).UpdateCrnRating0),
+						new ChoiceDialog.IconItem(R.rating1, Resource.Drawable.ic_sentiment_dissatisfied_24px, ((Execute)Activity).UpdateCrnRating1),
+						new ChoiceDialog.IconItem(R.rating2, Resource.Drawable.ic_error_outline_24px, ((Execute)Activity).UpdateCrnRating2)
 					},
 					row.CrnRating);
 			}
@@ -608,9 +608,9 @@ order by T1.Name
 				((Execute)Activity).row = row;
 				ChoiceDialog.Show(Activity, row.Code + " " + row.Name, null,
 					new List<ChoiceDialog.IconItem> {
-						new ChoiceDialog.IconItem(InspectCarResources.rating, Resource.Drawable.ic_error_outline_24px, ((Execute)Activity).SelectItem0),
+						new ChoiceDialog.IconItem(R.rating, Resource.Drawable.ic_error_outline_24px, ((Execute)Activity).SelectItem0),
 						new ChoiceDialog.IconItem(Texts.notes, Resource.Drawable.ic_notes_24px, ((Execute)Activity).SelectItem1),
-						new ChoiceDialog.IconItem(InspectCarResources.photos, Resource.Drawable.ic_add_a_photo_24px, ((Execute)Activity).SelectItem2)
+						new ChoiceDialog.IconItem(R.photos, Resource.Drawable.ic_add_a_photo_24px, ((Execute)Activity).SelectItem2)
 					});
 			}
 
@@ -626,7 +626,7 @@ order by T1.Name
 					{
 						((Execute)Activity).row = inpItem;
 						((Execute)Activity).dialogNotes = new Notes.Editor(Texts.notes, true) { Optional = true, Value = inpItem.PrvNotes };
-						((Execute)Activity).dialogPhotos = new ImageEditor(InspectCarResources.photos, null, true)
+						((Execute)Activity).dialogPhotos = new ImageEditor(R.photos, null, true)
 						{
 							Optional = true,
 							Value = new List<string>(Tools.HasValue(inpItem.PrvPhotos) ? inpItem.PrvPhotos.Split(';').ToArray() : new string[0])
@@ -636,7 +636,7 @@ order by T1.Name
 						// back.
 						EntryDialog.Show(Activity, inpItem.Code + " " + inpItem.Name + " (" + Tools.ToDateTime(inpItem.InsDtTime).Value.ToString(System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern) + ")", null,
 							new List<Entry> { new Entry(((Execute)Activity).dialogNotes), new Entry(((Execute)Activity).dialogPhotos) },
-							InspectCarResources.close, () => { });
+							R.close, () => { });
 					}
 				}
 				catch (Exception error)

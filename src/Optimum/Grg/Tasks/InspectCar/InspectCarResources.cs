@@ -8,7 +8,7 @@ namespace Optimum.Grg.Tasks.InspectCar {
 	/// </summary>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-	internal class InspectCarResources {
+	internal class R {
 		/// <summary>
 		/// Created on first read of ResourceManager and reused for every lookup after that.
 		/// </summary>
@@ -20,7 +20,7 @@ namespace Optimum.Grg.Tasks.InspectCar {
 		/// </summary>
 		private static global::System.Globalization.CultureInfo resourceCulture;
 		
-		internal InspectCarResources() {
+		internal R() {
 		}
 		
 		/// <summary>
@@ -34,7 +34,7 @@ namespace Optimum.Grg.Tasks.InspectCar {
 				if (object.ReferenceEquals(resourceMan, null)) {
 					// The base name must match the embedded resource name, or every property below
 					// returns null.
-					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Grg.Tasks.InspectCar.R", typeof(InspectCarResources).Assembly);
+					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Grg.Tasks.InspectCar.R", typeof(R).Assembly);
 					resourceMan = temp;
 				}
 				return resourceMan;

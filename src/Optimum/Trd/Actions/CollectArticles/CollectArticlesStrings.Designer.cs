@@ -8,13 +8,13 @@ namespace Optimum.Trd.Actions.CollectArticles {
     ///</summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class CollectArticlesStrings {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
-        internal CollectArticlesStrings() {
+        internal R() {
         }
         
         /// <summary>
@@ -24,7 +24,7 @@ namespace Optimum.Trd.Actions.CollectArticles {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.Actions.CollectArticles.R", typeof(CollectArticlesStrings).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.Actions.CollectArticles.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

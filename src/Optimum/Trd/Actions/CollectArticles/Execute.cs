@@ -66,7 +66,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 		{
 			try
 			{
-				Messaging.ShowQuestion(CollectArticlesStrings.mAre_you_sure_you_want_to_cancel_collect_articles, this, base.OnBackPressed);
+				Messaging.ShowQuestion(R.mAre_you_sure_you_want_to_cancel_collect_articles, this, base.OnBackPressed);
 			}
 			catch (Exception ex)
 			{
@@ -212,7 +212,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 		protected override void ProcessLongSaveSuccess()
 		{
 			base.ProcessLongSaveSuccess();
-			Messaging.ShowToast(CollectArticlesStrings.mBar_codes_were_saved_to_server_successfully);
+			Messaging.ShowToast(R.mBar_codes_were_saved_to_server_successfully);
 		}
 
 		protected string SqlArticles
@@ -436,11 +436,11 @@ namespace Optimum.Trd.Actions.CollectArticles
 
 		private void InsertArticleAction()
 		{
-			Trd.ArticleId.Editor articleId = new Trd.ArticleId.Editor(CollectArticlesStrings.article)
+			Trd.ArticleId.Editor articleId = new Trd.ArticleId.Editor(R.article)
 				{
 					SqlWhere = "Articles.Product = 1",
 				};
-			EntryDialog.Show(this, CollectArticlesStrings.insertArticle, itemsEx: new List<Entry> { new Entry(articleId) }, save: () => InsertArticleAction(articleId.Value));
+			EntryDialog.Show(this, R.insertArticle, itemsEx: new List<Entry> { new Entry(articleId) }, save: () => InsertArticleAction(articleId.Value));
 		}
 
 		private void InsertArticleAction(int? articleId)
@@ -454,7 +454,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 				if (Tools.HasValue(barCode))
 					InsertArticle(barCode, 1);
 				else
-					throw new Exception(CollectArticlesStrings.xArticle_bar_code_is_not_specified);
+					throw new Exception(R.xArticle_bar_code_is_not_specified);
 			}
 			catch (Exception ex)
 			{
@@ -500,13 +500,13 @@ namespace Optimum.Trd.Actions.CollectArticles
 			{
 				general.articles.Where = x => !Tools.HasValue(x.FllName);
 				switchUnknownArticleFilter.IconId = Resource.Drawable.questionMarkCircle;
-				switchUnknownArticleFilter.Text = CollectArticlesStrings.knownAndUnknownArticles;
+				switchUnknownArticleFilter.Text = R.knownAndUnknownArticles;
 			}
 			else
 			{
 				general.articles.Where = null;
 				switchUnknownArticleFilter.IconId = Resource.Drawable.questionOutline;
-				switchUnknownArticleFilter.Text = CollectArticlesStrings.unknownArticles;
+				switchUnknownArticleFilter.Text = R.unknownArticles;
 			}
 			InvalidateOptionsMenu();
 			general.articles.Refresh(false);
@@ -532,10 +532,10 @@ namespace Optimum.Trd.Actions.CollectArticles
 				List<XAction> actions = base.CreateActions();
 				actions.AddRange(new List<XAction>
 					{
-						new XAction(CollectArticlesStrings.scanWithDeviceCamera, Resource.Drawable.camera, execute.ScanWithDeviceCamera, true),
-						(execute.changeScanningSign = new XAction(CollectArticlesStrings.changeScanningSign, Resource.Drawable.plusCircle, execute.ChangeScanningSign)),
-						new XAction(CollectArticlesStrings.insertArticle, Resource.Drawable.box, execute.InsertArticleAction),
-						(execute.switchUnknownArticleFilter = new XAction(CollectArticlesStrings.unknownArticles, Resource.Drawable.questionOutline, execute.SwitchUnknownArticleFilter)),
+						new XAction(R.scanWithDeviceCamera, Resource.Drawable.camera, execute.ScanWithDeviceCamera, true),
+						(execute.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.plusCircle, execute.ChangeScanningSign)),
+						new XAction(R.insertArticle, Resource.Drawable.box, execute.InsertArticleAction),
+						(execute.switchUnknownArticleFilter = new XAction(R.unknownArticles, Resource.Drawable.questionOutline, execute.SwitchUnknownArticleFilter)),
 					});
 				return actions;
 			}
@@ -609,7 +609,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 				}
 				else
 				{
-					tvArtName.Text = CollectArticlesStrings.mArticle_does_not_exist;
+					tvArtName.Text = R.mArticle_does_not_exist;
 					tvArtName.SetBackgroundColor(Colors.RedBackground.ToAndroid());
 				}
 				return view;
@@ -619,7 +619,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 			{
 				int? articleId = Tools.ToInt(Tools.GetDataCell(Tools.Arguments("select ArticleId from ArtBarCodes where BarCode = {0} and Main = 1", Tools.ToSql(this[position].Name)), Settings.Server));
 				if (!articleId.HasValue)
-					throw new Exception(CollectArticlesStrings.xArticle_does_not_exist);
+					throw new Exception(R.xArticle_does_not_exist);
 				Android.Content.Intent intent = new Android.Content.Intent(Activity, typeof(Trd.Articles.Detail));
 				intent.PutExtra("Id", articleId.Value);
 				StartActivity(intent);
@@ -628,26 +628,26 @@ namespace Optimum.Trd.Actions.CollectArticles
 			protected override void DoItemLongClick(int position)
 			{
                 List<ChoiceDialog.IconItem> iconItems = new List<ChoiceDialog.IconItem>();
-				iconItems.Add(new ChoiceDialog.IconItem(CollectArticlesStrings.editLastQuantity, Resource.Drawable.changeQuantity, () => EditLastQuantity(position)));
-				iconItems.Add(new ChoiceDialog.IconItem(CollectArticlesStrings.addQuantity, Resource.Drawable.quantity, () => EditTotalQuantity(position)));
+				iconItems.Add(new ChoiceDialog.IconItem(R.editLastQuantity, Resource.Drawable.changeQuantity, () => EditLastQuantity(position)));
+				iconItems.Add(new ChoiceDialog.IconItem(R.addQuantity, Resource.Drawable.quantity, () => EditTotalQuantity(position)));
 				if (Settings.AvailableAssignBarCode && !Tools.HasValue(this[position].FllName))
-					iconItems.Add(new ChoiceDialog.IconItem(CollectArticlesStrings.assignBarCode, Resource.Drawable.changeQuantity, () => AssignBarCode(position)));
-				ChoiceDialog.Show(Activity, CollectArticlesStrings.actions, null, iconItems);
+					iconItems.Add(new ChoiceDialog.IconItem(R.assignBarCode, Resource.Drawable.changeQuantity, () => AssignBarCode(position)));
+				ChoiceDialog.Show(Activity, R.actions, null, iconItems);
 			}
 
 			private void EditLastQuantity(int position)
 			{
 				Trd_Actions_CollectArticles_Articles_Row row = this[position];
 				Execute execute = (Execute)Activity;
-				Trd.Quantity.Editor quantity = new Trd.Quantity.Editor(CollectArticlesStrings.quantity)
+				Trd.Quantity.Editor quantity = new Trd.Quantity.Editor(R.quantity)
 					{
 						Value = execute.lastQuantity,
 					};
 				// Only the row scanned last can be edited, because the edit reverses lastQuantity,
 				// which belongs to that row alone.
 				if (execute.lastRow == null || row.Name != execute.lastRow.Name)
-					throw new Exception(CollectArticlesStrings.xOnly_last_scanned_article_quantity_could_be_changed);
-				EntryDialog.Show(Activity, CollectArticlesStrings.editLastQuantity, itemsEx: new List<Entry> { new Entry(quantity) }, save: () => execute.UpdateLastArticle(quantity.Value.Value));
+					throw new Exception(R.xOnly_last_scanned_article_quantity_could_be_changed);
+				EntryDialog.Show(Activity, R.editLastQuantity, itemsEx: new List<Entry> { new Entry(quantity) }, save: () => execute.UpdateLastArticle(quantity.Value.Value));
 			}
 
 			private void EditTotalQuantity(int position)
@@ -655,26 +655,26 @@ namespace Optimum.Trd.Actions.CollectArticles
 				int quantity = 1;
 				Trd_Actions_CollectArticles_Articles_Row row = this[position];
 				Execute execute = (Execute)Activity;
-                Trd.Quantity.Editor quantityText = new Trd.Quantity.Editor(CollectArticlesStrings.quantity)
+                Trd.Quantity.Editor quantityText = new Trd.Quantity.Editor(R.quantity)
                     {
                         Value = quantity,
                     };
 				// The code is held in the shared buffer until the dialog closes; cancelling clears
 				// it so the next hardware scan starts empty.
 				execute.barCode = row.Name;
-                EntryDialog.Show(Activity, CollectArticlesStrings.addQuantity, itemsEx: new List<Entry> { new Entry(quantityText) }, save: () => execute.InsertArticle(quantityText.Value.Value), cancel: () => execute.barCode = string.Empty);
+                EntryDialog.Show(Activity, R.addQuantity, itemsEx: new List<Entry> { new Entry(quantityText) }, save: () => execute.InsertArticle(quantityText.Value.Value), cancel: () => execute.barCode = string.Empty);
 			}
 
 			private void AssignBarCode(int position)
 			{
 				int quantity = 1;
 				((Execute)Activity).barCode = this[position].Name;
-				Trd.ArticleId.Editor articleId = new Trd.ArticleId.Editor(CollectArticlesStrings.article);
+				Trd.ArticleId.Editor articleId = new Trd.ArticleId.Editor(R.article);
 				Trd.Quantity.Editor quantityText = new Trd.Quantity.Editor("Kiekis")
 					{
 						Value = quantity,
 					};
-				EntryDialog.Show(Activity, CollectArticlesStrings.assignBarCode, itemsEx: new List<Entry> { new Entry(articleId), new Entry(quantityText) }, save: () => AssignBarCode(articleId.Value, articleId.Name, quantityText.Value.Value),
+				EntryDialog.Show(Activity, R.assignBarCode, itemsEx: new List<Entry> { new Entry(articleId), new Entry(quantityText) }, save: () => AssignBarCode(articleId.Value, articleId.Name, quantityText.Value.Value),
 					cancel: () => ((Execute)Activity).barCode = string.Empty);
 			}
 

@@ -92,7 +92,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 			base.ValidateSave();
 			// Saving requires at least one article line in the local SQLite table.
 			if (Settings.Sqlite.Table<Trd_Actions_InsertNewOrder_Execute_Articles_Row>().Count() == 0)
-				throw new Exception(InsertNewOrderStrings.xNo_articles);
+				throw new Exception(R.xNo_articles);
 		}
 
 		protected override void ProcessSave()
@@ -190,7 +190,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 		protected override void ProcessLongSaveSuccess()
 		{
 			base.ProcessLongSaveSuccess();
-			Messaging.ShowToast(InsertNewOrderStrings.mOrder_saved_successfully);
+			Messaging.ShowToast(R.mOrder_saved_successfully);
 			StartActivity(new Intent(this, typeof(Execute)));
 			Finish();
 		}
@@ -214,7 +214,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 				FirstOrDefault();
 
 			if (article == null)
-				throw new Exception(InsertNewOrderStrings.xSpecified_article_bar_code_does_not_exist);
+				throw new Exception(R.xSpecified_article_bar_code_does_not_exist);
 
 			// Scanned quantity is multiplied by the bar code's own quantity and by Sign. For
 			// example, 2 scans of a carton code with Quantity 6 in minus mode give -1 * 2 * 6 =
@@ -259,7 +259,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 				// Pricing for a new line needs the customer, so scanning before a customer is
 				// chosen fails here and nothing is inserted.
 				if (general.cstCompanyId.HasValue == false)
-					throw new Exception(InsertNewOrderStrings.xCustomerIsNotSpecified);
+					throw new Exception(R.xCustomerIsNotSpecified);
 
 				// spTrdDflSlsPrice returns the default unit price, discount, VAT tariff and
 				// extended price for today, this customer, this article and the signed quantity.
@@ -276,14 +276,14 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 				// Without a unit price the line is not added. Discount and VAT tariff are read
 				// with .Value below, so a null from the server throws there.
 				if (untPrice.HasValue == false)
-					throw new Exception(InsertNewOrderStrings.xUnitPriceIsNotSpecified);
+					throw new Exception(R.xUnitPriceIsNotSpecified);
 
 				price = qty * untPrice.Value * (1 - discount.Value);
 
 				// The store check comes after the server price lookup, so a missing store still
 				// costs one round trip before the error.
 				if (general.storeId.HasValue == false)
-					throw new Exception(InsertNewOrderStrings.xStoreIsNotSpecified);
+					throw new Exception(R.xStoreIsNotSpecified);
 
 				Settings.Sqlite.Insert(new Trd_Actions_InsertNewOrder_Execute_Articles_Row
 				{
@@ -408,13 +408,13 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 			/// <summary>
 			/// Only companies that belong to a customer group can be chosen as the customer.
 			/// </summary>
-			public Trd.CompanyId.Editor cstCompanyId = new Trd.CompanyId.Editor(InsertNewOrderStrings.customer) { SqlWhere = "Companies.CstGroupId is not null" };
-			public Trd.CntPersonId.Editor cntPersonId = new Trd.CntPersonId.Editor(InsertNewOrderStrings.contactPerson) { Optional = true };
-			public SmlNotes.Editor reference = new SmlNotes.Editor(InsertNewOrderStrings.reference) { Optional = true };
+			public Trd.CompanyId.Editor cstCompanyId = new Trd.CompanyId.Editor(R.customer) { SqlWhere = "Companies.CstGroupId is not null" };
+			public Trd.CntPersonId.Editor cntPersonId = new Trd.CntPersonId.Editor(R.contactPerson) { Optional = true };
+			public SmlNotes.Editor reference = new SmlNotes.Editor(R.reference) { Optional = true };
 			public Notes.Editor notes = new Notes.Editor(Optimum.Library.Texts.notes) { Optional = true };
-			public Org.DepartmentId.Editor departmentId = new Org.DepartmentId.Editor(InsertNewOrderStrings.department) { Optional = true };
-			public Org.ProjectId.Editor projectId = new Org.ProjectId.Editor(InsertNewOrderStrings.project) { Optional = true };
-			public Trd.StoreId.Editor storeId = new Trd.StoreId.Editor(InsertNewOrderStrings.store);
+			public Org.DepartmentId.Editor departmentId = new Org.DepartmentId.Editor(R.department) { Optional = true };
+			public Org.ProjectId.Editor projectId = new Org.ProjectId.Editor(R.project) { Optional = true };
+			public Trd.StoreId.Editor storeId = new Trd.StoreId.Editor(R.store);
 			public Bool.Editor active = new Bool.Editor(Optimum.Library.Texts.active, false);
 
 			public General()
@@ -484,7 +484,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 		protected class Articles : Library.SubtableEditPage<Trd_Actions_InsertNewOrder_Execute_Articles_Row, ArticlesEdit>
 		{
 			public Articles()
-				: base(InsertNewOrderStrings.articles, InsertNewOrderStrings.mInsert_new_order_article, InsertNewOrderStrings.mCopy_order_article, InsertNewOrderStrings.mEdit_order_article)
+				: base(R.articles, R.mInsert_new_order_article, R.mCopy_order_article, R.mEdit_order_article)
 			{
 			}
 
@@ -515,9 +515,9 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 
 				return new List<XAction>
 				{
-					new XAction(InsertNewOrderStrings.scanWithDeviceCamera, Resource.Drawable.scanDark, activity.ScanWithDeviceCamera, true),
-					(activity.changeScanningSign = new XAction(InsertNewOrderStrings.changeScanningSign, Resource.Drawable.plusSignDark, activity.ChangeScanningSign)),
-					new XAction(InsertNewOrderStrings.insertArticle, Resource.Drawable.addDark, Add)
+					new XAction(R.scanWithDeviceCamera, Resource.Drawable.scanDark, activity.ScanWithDeviceCamera, true),
+					(activity.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.plusSignDark, activity.ChangeScanningSign)),
+					new XAction(R.insertArticle, Resource.Drawable.addDark, Add)
 				};
 			}
 		}
@@ -606,15 +606,15 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 
 			protected class General : Library.Page
 			{
-				public Trd.ArticleId.Editor articleId = new Trd.ArticleId.Editor(InsertNewOrderStrings.article);
-				public Trd.Quantity.Editor quantity = new Trd.Quantity.Editor(InsertNewOrderStrings.quantity);
-				public Trd.Quantity.Editor pckQuantity = new Trd.Quantity.Editor(InsertNewOrderStrings.quantity);
-				public Trd.SlsUntPrice.Editor untPrice = new Trd.SlsUntPrice.Editor(InsertNewOrderStrings.unitPrice);
-				public Trd.Discount.Editor discount = new Trd.Discount.Editor(InsertNewOrderStrings.discount);
-				public Ldg.Amount.Editor price = new Ldg.Amount.Editor(InsertNewOrderStrings.amount, true);
-				public VatTariff.Editor vatTariff = new VatTariff.Editor(InsertNewOrderStrings.vatTariff);
-				public Ldg.Amount.Editor extPrice = new Ldg.Amount.Editor(InsertNewOrderStrings.extendedPrice) { Notable = true };
-				public Date.Editor dlvDate = new Date.Editor(InsertNewOrderStrings.deliveryDate);
+				public Trd.ArticleId.Editor articleId = new Trd.ArticleId.Editor(R.article);
+				public Trd.Quantity.Editor quantity = new Trd.Quantity.Editor(R.quantity);
+				public Trd.Quantity.Editor pckQuantity = new Trd.Quantity.Editor(R.quantity);
+				public Trd.SlsUntPrice.Editor untPrice = new Trd.SlsUntPrice.Editor(R.unitPrice);
+				public Trd.Discount.Editor discount = new Trd.Discount.Editor(R.discount);
+				public Ldg.Amount.Editor price = new Ldg.Amount.Editor(R.amount, true);
+				public VatTariff.Editor vatTariff = new VatTariff.Editor(R.vatTariff);
+				public Ldg.Amount.Editor extPrice = new Ldg.Amount.Editor(R.extendedPrice) { Notable = true };
+				public Date.Editor dlvDate = new Date.Editor(R.deliveryDate);
 				public Notes.Editor notes = new Notes.Editor(Optimum.Library.Texts.notes) { Optional = true };
 
 				public General() : base(Optimum.Library.Texts.general)
@@ -910,13 +910,13 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 
 		protected class Totals : Optimum.Library.Page
 		{
-			public Optimum.Count.Reader positionCount = new Optimum.Count.Reader(InsertNewOrderStrings.positionCount);
-			public Trd.Quantity.Reader quantity = new Trd.Quantity.Reader(InsertNewOrderStrings.quantity);
-			public Ldg.Amount.Reader price = new Ldg.Amount.Reader(InsertNewOrderStrings.price);
-			public Ldg.Amount.Reader vat = new Ldg.Amount.Reader(InsertNewOrderStrings.vat);
-			public Ldg.Amount.Reader extPrice = new Ldg.Amount.Reader(InsertNewOrderStrings.extPrice) { Notable = true };
+			public Optimum.Count.Reader positionCount = new Optimum.Count.Reader(R.positionCount);
+			public Trd.Quantity.Reader quantity = new Trd.Quantity.Reader(R.quantity);
+			public Ldg.Amount.Reader price = new Ldg.Amount.Reader(R.price);
+			public Ldg.Amount.Reader vat = new Ldg.Amount.Reader(R.vat);
+			public Ldg.Amount.Reader extPrice = new Ldg.Amount.Reader(R.extPrice) { Notable = true };
 
-			public Totals() : base(InsertNewOrderStrings.totals)
+			public Totals() : base(R.totals)
 			{
 			}
 

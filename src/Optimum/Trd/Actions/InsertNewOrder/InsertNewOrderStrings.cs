@@ -9,7 +9,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class InsertNewOrderStrings {
+    internal class R {
         /// <summary>
         /// Created on first use of ResourceManager and kept for every later lookup.
         /// </summary>
@@ -22,7 +22,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal InsertNewOrderStrings() {
+        internal R() {
         }
         
         /// <summary>
@@ -37,7 +37,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder {
                     // The base name must match the embedded resource name. If the .resx is moved
                     // or renamed without rebuilding, every property below returns null instead of
                     // text.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.Actions.InsertNewOrder.R", typeof(InsertNewOrderStrings).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Trd.Actions.InsertNewOrder.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

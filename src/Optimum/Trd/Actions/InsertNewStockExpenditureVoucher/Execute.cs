@@ -93,8 +93,8 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 			/// This hides the two expenditure types set in TrdSettings. With isnull, an unset
 			/// setting compares against 0 and excludes nothing.
 			/// </summary>
-			public StcExpTypeId.Editor stcExpTypeId = new StcExpTypeId.Editor(Resources2.stcExpTypeId) { SqlWhere = "StcExpTypes.Id <> (select isnull(InvStcExpTypeId, 0) from TrdSettings) and Id <> (select isnull(PrcRtrStcExpTypeId, 0) from TrdSettings)" };
-			public StoreId.Editor storeId = new StoreId.Editor(Resources2.store);
+			public StcExpTypeId.Editor stcExpTypeId = new StcExpTypeId.Editor(R.stcExpTypeId) { SqlWhere = "StcExpTypes.Id <> (select isnull(InvStcExpTypeId, 0) from TrdSettings) and Id <> (select isnull(PrcRtrStcExpTypeId, 0) from TrdSettings)" };
+			public StoreId.Editor storeId = new StoreId.Editor(R.store);
 			public Notes.Editor notes = new Notes.Editor(Texts.notes) { Optional = true };
 
 			#endregion
@@ -121,7 +121,7 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 		{
 			#region Interface
 
-			public Articles() : base(Resources2.articles, Resources2.mInsert_stock_expenditure_voucher_article, Resources2.mCopy_stock_expenditure_voucher_article, Resources2.mEdit_stock_expenditure_voucher_article) { }
+			public Articles() : base(R.articles, R.mInsert_stock_expenditure_voucher_article, R.mCopy_stock_expenditure_voucher_article, R.mEdit_stock_expenditure_voucher_article) { }
 
 			#endregion
 
@@ -147,9 +147,9 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 				Execute activity = (Execute)Activity;
 				return
 				[
-					new XAction(Resources2.scanWithDeviceCamera, Resource.Drawable.Camera_icon, activity.ScanWithDeviceCamera, true),
-					activity.changeScanningSign = new XAction(Resources2.changeScanningSign, Resource.Drawable.Exposure_plus_1_icon, activity.ChangeScanningSign),
-					new XAction(Resources2.insertArticle, Resource.Drawable.Add_icon, Add),
+					new XAction(R.scanWithDeviceCamera, Resource.Drawable.Camera_icon, activity.ScanWithDeviceCamera, true),
+					activity.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.Exposure_plus_1_icon, activity.ChangeScanningSign),
+					new XAction(R.insertArticle, Resource.Drawable.Add_icon, Add),
 				];
 			}
 
@@ -168,9 +168,9 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 				/// <summary>
 				/// Only articles flagged as products can be chosen.
 				/// </summary>
-				public ArticleId.Editor articleId = new ArticleId.Editor(Resources2.article) { SqlWhere = "Articles.Product = 1" };			
-				public Quantity.Editor quantity = new Quantity.Editor(Resources2.quantity);
-				public Quantity.Editor pckQuantity = new Quantity.Editor(Resources2.quantity);
+				public ArticleId.Editor articleId = new ArticleId.Editor(R.article) { SqlWhere = "Articles.Product = 1" };			
+				public Quantity.Editor quantity = new Quantity.Editor(R.quantity);
+				public Quantity.Editor pckQuantity = new Quantity.Editor(R.quantity);
 
 				#endregion
 
@@ -289,7 +289,7 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 			// Lines live in the local SQLite table, not in the page, so the check counts that
 			// table.
 			if (Settings.Sqlite.Table<Trd_Actions_InsertNewStockExpenditureVoucher_Execute_Articles_Row>().Count() == 0)
-				throw new Exception(Resources2.xNo_articles);
+				throw new Exception(R.xNo_articles);
 		}
 
 		protected override void ProcessSave()
@@ -374,7 +374,7 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 		protected override void ProcessLongSaveSuccess()
 		{
 			base.ProcessLongSaveSuccess();
-			Messaging.ShowToast(Resources2.mStock_expenditure_voucher_saved_successfully);
+			Messaging.ShowToast(R.mStock_expenditure_voucher_saved_successfully);
 			// After a save, a new instance of this screen starts with an empty state for the next
 			// voucher.
 			StartActivity(new Intent(this, typeof(Execute)));
@@ -401,7 +401,7 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 				.Rows.OfType<DataRow>().Select(x => new { ArticleId = Tools.ToInt(x["ArticleId"]).Value, Code = Tools.ToStr(x["Code"]), Name = Tools.ToStr(x["FllName"]), Quantity = Tools.ToDecimal(x["Quantity"]).Value, PckQuantity = Tools.ToDecimal(x["PckQuantity"]).Value }).FirstOrDefault();
 
 			if (article == null)
-				throw new Exception(Resources2.xSpecified_article_bar_code_does_not_exist);
+				throw new Exception(R.xSpecified_article_bar_code_does_not_exist);
 			else
 			{
 				// The change per scan is Sign times the scanned quantity times the Quantity of the

@@ -219,7 +219,7 @@ end catch
 	{
 		base.ProcessLongSaveSuccess();
 
-		Messaging.ShowToast(ResourceStrings.mArticle_location_saved_successfully);
+		Messaging.ShowToast(R.mArticle_location_saved_successfully);
 	}
 
 	private async void ScanWithDeviceCamera()
@@ -259,7 +259,7 @@ end catch
 			if (articleId != null)
 				general.articleId.GoNext();
 			else
-				throw new Exception(ResourceStrings.xSpecified_article_bar_code_does_not_exist);
+				throw new Exception(R.xSpecified_article_bar_code_does_not_exist);
 		}
 		else
 			if (barcode.Contains(Separator))
@@ -268,7 +268,7 @@ end catch
 			{
 				general.location.ClearValue();
 
-				throw new Exception(ResourceStrings.xBar_code_store_is_not_specified);
+				throw new Exception(R.xBar_code_store_is_not_specified);
 			}
 	}
 

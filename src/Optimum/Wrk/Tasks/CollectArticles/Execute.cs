@@ -61,7 +61,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
     {
         try
         {
-            Messaging.ShowQuestion(ArticleCollectionStrings.mAre_you_sure_you_want_to_cancel, this, () =>
+            Messaging.ShowQuestion(R.mAre_you_sure_you_want_to_cancel, this, () =>
             {
                 try
                 {
@@ -99,11 +99,11 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
 
         if (ShowArticles)
         {
-            actions.Add(new XAction(ArticleCollectionStrings.scanWithDeviceCamera, Resource.Mipmap.ic_scanner, ScanWithDeviceCamera, true));
-            actions.Add(changeScanningSign = new XAction(ArticleCollectionStrings.changeScanningSign, Resource.Mipmap.ic_scanner_change, ChangeScanningSign));
-            actions.Add(new XAction(ArticleCollectionStrings.insertArticle, Resource.Mipmap.ic_add, InsertArticleAction));
-            actions.Add(switchArticleFilter = new XAction(ArticleCollectionStrings.notCollectedArticles, Resource.Drawable.ic_252, SwitchArticleFilter));
-            actions.Add(switchUnknownArticleFilter = new XAction(ArticleCollectionStrings.knownAndUnknownArticles, Resource.Drawable.ic_253, SwitchUnknownArticleFilter));
+            actions.Add(new XAction(R.scanWithDeviceCamera, Resource.Mipmap.ic_scanner, ScanWithDeviceCamera, true));
+            actions.Add(changeScanningSign = new XAction(R.changeScanningSign, Resource.Mipmap.ic_scanner_change, ChangeScanningSign));
+            actions.Add(new XAction(R.insertArticle, Resource.Mipmap.ic_add, InsertArticleAction));
+            actions.Add(switchArticleFilter = new XAction(R.notCollectedArticles, Resource.Drawable.ic_252, SwitchArticleFilter));
+            actions.Add(switchUnknownArticleFilter = new XAction(R.knownAndUnknownArticles, Resource.Drawable.ic_253, SwitchUnknownArticleFilter));
         }
 
         return actions;
@@ -211,16 +211,16 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
             for (int i = 0; i < collectedArticles.Count; i++)
             {
                 if (!Tools.HasValue(collectedArticles[i].FllName))
-                    throw new Exception(Tools.Arguments(ArticleCollectionStrings.xArticle_bar_code_0_does_not_exist, collectedArticles[i].BarCode));
+                    throw new Exception(Tools.Arguments(R.xArticle_bar_code_0_does_not_exist, collectedArticles[i].BarCode));
 
                 if (collectedArticles[i].DcmQuantity == 0)
-                    throw new Exception(Tools.Arguments(ArticleCollectionStrings.xArticle_0_1_is_not_specified_in_collection_list, collectedArticles[i].BarCode, collectedArticles[i].FllName));
+                    throw new Exception(Tools.Arguments(R.xArticle_0_1_is_not_specified_in_collection_list, collectedArticles[i].BarCode, collectedArticles[i].FllName));
 
                 if (collectedArticles[i].ClcQuantity > collectedArticles[i].DcmQuantity)
-                    throw new Exception(Tools.Arguments(ArticleCollectionStrings.xArticle_0_1_collected_quantity_is_larger_than_specified_in_collection_list, collectedArticles[i].BarCode, collectedArticles[i].FllName));
+                    throw new Exception(Tools.Arguments(R.xArticle_0_1_collected_quantity_is_larger_than_specified_in_collection_list, collectedArticles[i].BarCode, collectedArticles[i].FllName));
 
                 if (collectedArticles[i].ClcQuantity < collectedArticles[i].DcmQuantity)
-                    throw new Exception(Tools.Arguments(ArticleCollectionStrings.xArticle_0_1_collected_quantity_is_less_than_specified_in_collection_list, collectedArticles[i].BarCode, collectedArticles[i].FllName));
+                    throw new Exception(Tools.Arguments(R.xArticle_0_1_collected_quantity_is_less_than_specified_in_collection_list, collectedArticles[i].BarCode, collectedArticles[i].FllName));
             }
         }
 
@@ -506,8 +506,8 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
 
     void InsertArticleAction()
     {
-        Trd.ArticleId.Editor articleId = new(ArticleCollectionStrings.article);
-        EntryDialog.Show(this, ArticleCollectionStrings.insertArticle, null, [new Entry(articleId)], Texts.save, () => InsertArticleAction(articleId.Value), null);
+        Trd.ArticleId.Editor articleId = new(R.article);
+        EntryDialog.Show(this, R.insertArticle, null, [new Entry(articleId)], Texts.save, () => InsertArticleAction(articleId.Value), null);
     }
 
     void InsertArticleAction(int? articleId)
@@ -520,7 +520,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
             if (Tools.HasValue(barCode))
                 InsertArticle(barCode, 1);
             else
-                throw new Exception(ArticleCollectionStrings.xArticle_bar_code_is_not_specified);
+                throw new Exception(R.xArticle_bar_code_is_not_specified);
         }
         catch (Exception exception)
         {
@@ -564,27 +564,27 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
     {
         // The action's Text stands for the current mode, and the Text shown names the mode it
         // switches to. Each filter combines its state with the state of the other filter.
-        if (switchArticleFilter.Text == ArticleCollectionStrings.collectedAndNotCollectedArticles)
+        if (switchArticleFilter.Text == R.collectedAndNotCollectedArticles)
         {
-            if (switchUnknownArticleFilter.Text == ArticleCollectionStrings.knownAndUnknownArticles)
+            if (switchUnknownArticleFilter.Text == R.knownAndUnknownArticles)
                 collect.articles.Where = x => !Tools.HasValue(x.FllName);
             else
                 collect.articles.Where = null;
 
             switchArticleFilter.IconId = Resource.Drawable.ic_252;
-            switchArticleFilter.Text = ArticleCollectionStrings.notCollectedArticles;
+            switchArticleFilter.Text = R.notCollectedArticles;
         }
         else
         {
             // Both filters on: only unknown rows that are not fully collected.
-            if (switchUnknownArticleFilter.Text == ArticleCollectionStrings.knownAndUnknownArticles)
+            if (switchUnknownArticleFilter.Text == R.knownAndUnknownArticles)
                 collect.articles.Where = x => x.DcmQuantity != x.ClcQuantity && !Tools.HasValue(x.FllName);
             else
                 // tik nepilnai surinktos ir nesurinktos prekės
                 collect.articles.Where = x => x.DcmQuantity != x.ClcQuantity;
 
             switchArticleFilter.IconId = Resource.Drawable.ic_253;
-            switchArticleFilter.Text = ArticleCollectionStrings.collectedAndNotCollectedArticles;
+            switchArticleFilter.Text = R.collectedAndNotCollectedArticles;
         }
 
         InvalidateOptionsMenu();
@@ -593,9 +593,9 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
 
     void SwitchUnknownArticleFilter()
     {
-        if (switchUnknownArticleFilter.Text == ArticleCollectionStrings.knownAndUnknownArticles)
+        if (switchUnknownArticleFilter.Text == R.knownAndUnknownArticles)
         {
-            if (switchArticleFilter.Text == ArticleCollectionStrings.collectedAndNotCollectedArticles)
+            if (switchArticleFilter.Text == R.collectedAndNotCollectedArticles)
                 // tik nepilnai surinktos ir nesurinktos prekės
                 collect.articles.Where = x => x.DcmQuantity != x.ClcQuantity;
             else
@@ -603,17 +603,17 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
                 collect.articles.Where = null;
 
             switchUnknownArticleFilter.IconId = Resource.Mipmap.ic_check;
-            switchUnknownArticleFilter.Text = ArticleCollectionStrings.unknownArticles;
+            switchUnknownArticleFilter.Text = R.unknownArticles;
         }
         else
         {
-            if (switchArticleFilter.Text == ArticleCollectionStrings.collectedAndNotCollectedArticles)
+            if (switchArticleFilter.Text == R.collectedAndNotCollectedArticles)
                 collect.articles.Where = x => x.DcmQuantity != x.ClcQuantity && !Tools.HasValue(x.FllName);
             else
                 collect.articles.Where = x => !Tools.HasValue(x.FllName);
 
             switchUnknownArticleFilter.IconId = Resource.Drawable.ic_253;
-            switchUnknownArticleFilter.Text = ArticleCollectionStrings.knownAndUnknownArticles;
+            switchUnknownArticleFilter.Text = R.knownAndUnknownArticles;
         }
 
         InvalidateOptionsMenu();
@@ -666,7 +666,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
     {
         public Articles articles = new();
 
-        public Collect() : base(ArticleCollectionStrings.collect) { }
+        public Collect() : base(R.collect) { }
 
         protected override void CreatePage() { AddFragment(articles); }
     }
@@ -790,7 +790,7 @@ from Q2
             }
             else
             {
-                textView.Text = ArticleCollectionStrings.mArticle_does_not_exist;
+                textView.Text = R.mArticle_does_not_exist;
                 textView.SetBackgroundColor(Colors.RedBackground.ToAndroid());
             }
 
@@ -804,7 +804,7 @@ from Q2
             int? articleId = Tools.ToInt(Tools.GetDataCell(Tools.Arguments("select ArticleId from ArtBarCodes where BarCode = {0} and Main = 1", Tools.ToSql(this[position].BarCode)), Settings.Server));
 
             if (!articleId.HasValue)
-                throw new Exception(ArticleCollectionStrings.xArticle_does_not_exist);
+                throw new Exception(R.xArticle_does_not_exist);
 
             Android.Content.Intent intent = new(Activity, typeof(Trd.Articles.Detail));
             intent.PutExtra(nameof(Wrk_Tasks_CollectArticles_Articles_Row.Id), articleId.Value);
@@ -815,28 +815,28 @@ from Q2
         {
             List<ChoiceDialog.IconItem> choiceDialogItems = [];
 
-            choiceDialogItems.Add(new ChoiceDialog.IconItem(ArticleCollectionStrings.editLastQuantity, Resource.Mipmap.ic_edit, () => EditLastQuantity(position)));
+            choiceDialogItems.Add(new ChoiceDialog.IconItem(R.editLastQuantity, Resource.Mipmap.ic_edit, () => EditLastQuantity(position)));
 
-            choiceDialogItems.Add(new ChoiceDialog.IconItem(ArticleCollectionStrings.addQuantity, Resource.Mipmap.ic_add, () => EditTotalQuantity(position)));
+            choiceDialogItems.Add(new ChoiceDialog.IconItem(R.addQuantity, Resource.Mipmap.ic_add, () => EditTotalQuantity(position)));
 
             // Assigning is offered for unknown rows and for known rows that lack a bar code.
             if (Settings.AvailableAssignBarCode && (!Tools.HasValue(this[position].FllName) || (Tools.HasValue(this[position].FllName) && !Tools.HasValue(this[position].BarCode))))
-                choiceDialogItems.Add(new ChoiceDialog.IconItem(ArticleCollectionStrings.assignBarCode, Resource.Mipmap.ic_edit, () => AssignBarCode(position)));
+                choiceDialogItems.Add(new ChoiceDialog.IconItem(R.assignBarCode, Resource.Mipmap.ic_edit, () => AssignBarCode(position)));
 
-            ChoiceDialog.Show(Activity, ArticleCollectionStrings.actions, null, choiceDialogItems);
+            ChoiceDialog.Show(Activity, R.actions, null, choiceDialogItems);
         }
 
         void EditLastQuantity(int position)
         {
             Wrk_Tasks_CollectArticles_Articles_Row row = this[position];
             Execute execute = (Execute)Activity;
-            Trd.Quantity.Editor quantity = new(ArticleCollectionStrings.quantity) { Value = execute.lastQuantity };
+            Trd.Quantity.Editor quantity = new(R.quantity) { Value = execute.lastQuantity };
 
             // Only the row from the last insert can be edited, because lastQuantity belongs to it.
             if (execute.lastRow == null || row.BarCode != execute.lastRow.BarCode)
-                throw new Exception(ArticleCollectionStrings.xOnly_last_scanned_article_quantity_could_be_changed);
+                throw new Exception(R.xOnly_last_scanned_article_quantity_could_be_changed);
 
-            EntryDialog.Show(Activity, ArticleCollectionStrings.editLastQuantity, null, [new Entry(quantity)], Texts.save, () => execute.UpdateLastArticle(quantity.Value.Value), null);
+            EntryDialog.Show(Activity, R.editLastQuantity, null, [new Entry(quantity)], Texts.save, () => execute.UpdateLastArticle(quantity.Value.Value), null);
         }
 
         void EditTotalQuantity(int position)
@@ -846,16 +846,16 @@ from Q2
             {
                 Wrk_Tasks_CollectArticles_Articles_Row row = this[position];
                 Execute execute = (Execute)Activity;
-                Trd.Quantity.Editor quantityEntry = new(ArticleCollectionStrings.quantity) { Value = quantity };
+                Trd.Quantity.Editor quantityEntry = new(R.quantity) { Value = quantity };
 
                 // execute.barCode is borrowed as the target for the dialog. Cancel clears it, and
                 // InsertArticle clears it in finally.
                 execute.barCode = row.BarCode;
 
                 if (Tools.HasValue(execute.barCode))
-                    EntryDialog.Show(Activity, ArticleCollectionStrings.addQuantity, null, [new Entry(quantityEntry)], Texts.save, () => execute.InsertArticle(quantityEntry.Value.Value), () => execute.barCode = string.Empty);
+                    EntryDialog.Show(Activity, R.addQuantity, null, [new Entry(quantityEntry)], Texts.save, () => execute.InsertArticle(quantityEntry.Value.Value), () => execute.barCode = string.Empty);
                 else
-                    EntryDialog.Show(Activity, ArticleCollectionStrings.addQuantity, null, [new Entry(quantityEntry)], Texts.save, () => execute.InsertArticleWithoutBarCode(row.FllName, quantityEntry.Value.Value), () => execute.barCode = string.Empty);
+                    EntryDialog.Show(Activity, R.addQuantity, null, [new Entry(quantityEntry)], Texts.save, () => execute.InsertArticleWithoutBarCode(row.FllName, quantityEntry.Value.Value), () => execute.barCode = string.Empty);
             }
         }
 
@@ -866,14 +866,14 @@ from Q2
             if (Tools.HasValue(this[position].BarCode))
             {
                 ((Execute)Activity).barCode = this[position].BarCode;
-                Trd.ArticleId.Editor articleId = new(ArticleCollectionStrings.article);
-                Trd.Quantity.Editor quantityEntry = new(ArticleCollectionStrings.quantity) { Value = quantity };
-                EntryDialog.Show(Activity, ArticleCollectionStrings.assignBarCode, null, [new Entry(articleId), new Entry(quantityEntry)], Texts.save, () => AssignBarCode(articleId.Value, Tools.Arguments("{0}{1}", Tools.HasValue(articleId.Code) ? Tools.Arguments("{0} - ", articleId.Code) : "", articleId.Name), quantityEntry.Value.Value), () => ((Execute)Activity).barCode = string.Empty);
+                Trd.ArticleId.Editor articleId = new(R.article);
+                Trd.Quantity.Editor quantityEntry = new(R.quantity) { Value = quantity };
+                EntryDialog.Show(Activity, R.assignBarCode, null, [new Entry(articleId), new Entry(quantityEntry)], Texts.save, () => AssignBarCode(articleId.Value, Tools.Arguments("{0}{1}", Tools.HasValue(articleId.Code) ? Tools.Arguments("{0} - ", articleId.Code) : "", articleId.Name), quantityEntry.Value.Value), () => ((Execute)Activity).barCode = string.Empty);
             }
             else
             {
-                Trd.ArtBarCode.Editor artBarCode = new(ArticleCollectionStrings.barCode);
-                EntryDialog.Show(Activity, ArticleCollectionStrings.assignBarCode, null, [new Entry(artBarCode)], Texts.save, () => AssignBarCode(artBarCode.Value, this[position].FllName), null);
+                Trd.ArtBarCode.Editor artBarCode = new(R.barCode);
+                EntryDialog.Show(Activity, R.assignBarCode, null, [new Entry(artBarCode)], Texts.save, () => AssignBarCode(artBarCode.Value, this[position].FllName), null);
             }
         }
 

@@ -2,14 +2,14 @@ namespace Optimum.Wrk.Tasks.CollectArticles;
 
 [System.CodeDom.Compiler.GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal class ArticleCollectionStrings {
+internal class R {
     
     private static global::System.Resources.ResourceManager resourceMan;
     
     private static global::System.Globalization.CultureInfo resourceCulture;
 
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-    internal ArticleCollectionStrings() {
+    internal R() {
     }
 
     /// <summary>
@@ -19,7 +19,7 @@ internal class ArticleCollectionStrings {
     internal static global::System.Resources.ResourceManager ResourceManager {
         get {
             if ((resourceMan == null)) {
-                global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Wrk.Tasks.CollectArticles.R", typeof(ArticleCollectionStrings).Assembly);
+                global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Wrk.Tasks.CollectArticles.R", typeof(R).Assembly);
                 resourceMan = temp;
             }
             return resourceMan;

@@ -13,7 +13,7 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 	using System.Linq;
 	using System.Threading;
 	using Xamarin.Essentials;
-	using InsertNewOrderStrings = Optimum.Trd.Actions.InsertNewOrder.InsertNewOrderStrings;
+	using InsertNewOrderStrings = Optimum.Trd.Actions.InsertNewOrder.R;
 	using ZXing.Mobile;
 
 	[Activity(ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation)]

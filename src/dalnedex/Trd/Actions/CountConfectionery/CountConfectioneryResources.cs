@@ -12,7 +12,7 @@ namespace dalnedex.Trd.Actions.CountConfectionery
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 	[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-	internal class CountConfectioneryResources {
+	internal class R {
 		
 		private static global::System.Resources.ResourceManager resourceMan;
 		
@@ -22,7 +22,7 @@ namespace dalnedex.Trd.Actions.CountConfectionery
 		private static global::System.Globalization.CultureInfo resourceCulture;
 		
 		[global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-		internal CountConfectioneryResources() {
+		internal R() {
 		}
 		
 		/// <summary>
@@ -36,7 +36,7 @@ namespace dalnedex.Trd.Actions.CountConfectionery
 				if (object.ReferenceEquals(resourceMan, null)) {
 					// The manifest resource name uses the "Optimum.Custom" prefix, not this
 					// namespace; both must be renamed together or every lookup fails.
-					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.CountConfectionery.R", typeof(CountConfectioneryResources).Assembly);
+					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.CountConfectionery.R", typeof(R).Assembly);
 					resourceMan = temp;
 				}
 				return resourceMan;

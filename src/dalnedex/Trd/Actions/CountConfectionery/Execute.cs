@@ -44,7 +44,7 @@ namespace dalnedex.Trd.Actions.CountConfectionery
 
             // An empty local table stops the save before any confirmation or server call.
             if (Settings.Sqlite.Table<Trd_Actions_CollectArticles_Articles_Row>().Count() == 0)
-                throw new Exception(CountConfectioneryResources.xNo_articles);
+                throw new Exception(R.xNo_articles);
 
             // The box count shown is boxQuantity, which can differ from the sum of the stored
             // quantities when a scan's quantity is edited afterwards.
@@ -242,7 +242,7 @@ namespace dalnedex.Trd.Actions.CountConfectionery
             // Runs only after a successful save; the count, the local rows and the list are
             // cleared together so the next count starts from zero.
             boxQuantity = 0;
-            Messaging.ShowToast(CountConfectioneryResources.mStock_receipt_voucher_saved_successfully);
+            Messaging.ShowToast(R.mStock_receipt_voucher_saved_successfully);
 
             Settings.Sqlite.DeleteAll<Trd_Actions_CollectArticles_Articles_Row>();
             general.articles.Refresh(false);

@@ -136,7 +136,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 		{
 			public OrdList ordList;
 
-			public Orders() : base(Resources2._Execute) { }
+			public Orders() : base(R._Execute) { }
 
 			protected override void CreatePage()
 			{
@@ -198,7 +198,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 				// An order with nothing outstanding raises an error instead of opening an empty
 				// collection screen.
 				if (documentArticles != null && documentArticles.Any())
-					OrdArticles.Show(Activity, Resources2._Execute, ((Execute)Activity).employeeId.Value, Tools.ToInt(row["OrderId"]).Value, documentArticles, null, SaveSuccessCallBack, null);
+					OrdArticles.Show(Activity, R._Execute, ((Execute)Activity).employeeId.Value, Tools.ToInt(row["OrderId"]).Value, documentArticles, null, SaveSuccessCallBack, null);
 				else
 					throw new Exception("Dokumentas neegzistuoja arba jame nėra prekių.");
 			}

@@ -9,14 +9,14 @@ namespace dalnedex.Trd.Actions.LoadingByOrders {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal partial class Resources2 {
+    internal partial class R {
         
         private static System.Resources.ResourceManager resourceMan;
         
         private static System.Globalization.CultureInfo resourceCulture;
         
         [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources2() {
+        internal R() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders {
         internal static System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    System.Resources.ResourceManager temp = new System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.LoadingByOrders.R", typeof(Resources2).Assembly);
+                    System.Resources.ResourceManager temp = new System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.LoadingByOrders.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -17,7 +17,7 @@ namespace dalnedex.Trd.Actions.ReturnToStore
 	{
 		protected override void OnCreate(global::Android.OS.Bundle bundle)
 		{
-			_title = ReturnToStoreResources._Execute;
+			_title = R._Execute;
 			_items = Tools.GetDataTable(@"
 					begin try
 						declare @EmployeeId dtEmployeeId, @EmpStoreId dtStoreId

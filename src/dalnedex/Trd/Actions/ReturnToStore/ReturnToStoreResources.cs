@@ -9,7 +9,7 @@ namespace dalnedex.Trd.Actions.ReturnToStore {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class ReturnToStoreResources {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -19,7 +19,7 @@ namespace dalnedex.Trd.Actions.ReturnToStore {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal ReturnToStoreResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -32,7 +32,7 @@ namespace dalnedex.Trd.Actions.ReturnToStore {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The base name must equal the manifest resource name, including the ".R"
                     // suffix. A mismatch makes every lookup fail.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.ReturnToStore.R", typeof(ReturnToStoreResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.ReturnToStore.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

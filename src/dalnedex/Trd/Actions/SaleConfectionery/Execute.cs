@@ -55,7 +55,7 @@ namespace dalnedex.Trd.Actions.SaleConfectionery
             base.ValidateSave();
 
             if (Settings.Sqlite.Table<Trd_Actions_CollectArticles_Articles_Row>().Count() == 0)
-                throw new Exception(SaleConfectioneryResources.xNo_articles);
+                throw new Exception(R.xNo_articles);
 
             Messaging.ShowWarningQuestion(Tools.Arguments("Nuskanuotų dėžučių skaičius: {0}.\r\n\r\nAr tikrai norite įrašyti?", boxQuantity), this, Save2, null);
         }
@@ -136,7 +136,7 @@ namespace dalnedex.Trd.Actions.SaleConfectionery
                 decimal quantity = Tools.ToDecimal(row["Quantity"]).Value;
                 Optimum.Trd.Module.DflSlsPrice(DateTime.Today, companyId, articleId, quantity, out decimal? untPrice, out decimal? discount, out decimal? vatTariff, out decimal? extPrice);
                 if (!untPrice.HasValue)
-                    throw new Exception(Optimum.Trd.Actions.InsertNewOrder.InsertNewOrderStrings.xUnitPriceIsNotSpecified);
+                    throw new Exception(Optimum.Trd.Actions.InsertNewOrder.R.xUnitPriceIsNotSpecified);
 
                 if (sb.Length == 0)
                     sb.Append(Tools.Arguments("select {0} ArticleId, {1} Quantity, {2} UntPrice, {3} Discount, {4} VatTariff, {5} ExtPrice",
@@ -260,7 +260,7 @@ namespace dalnedex.Trd.Actions.SaleConfectionery
             // The count, the local rows and the list are cleared together so the next sale starts
             // from zero; the customer stays chosen.
             boxQuantity = 0;
-            Messaging.ShowToast(SaleConfectioneryResources.mInvoice_saved_successfully);
+            Messaging.ShowToast(R.mInvoice_saved_successfully);
 
             Settings.Sqlite.DeleteAll<Trd_Actions_CollectArticles_Articles_Row>();
             general.articles.Refresh(false);
@@ -280,11 +280,11 @@ namespace dalnedex.Trd.Actions.SaleConfectionery
         /// </summary>
         private class Customer : Page
         {
-            public Optimum.Trd.CompanyId.Editor cstCompanyId = new Optimum.Trd.CompanyId.Editor(SaleConfectioneryResources.cstCompanyId) { SqlWhere = "Companies.CstGroupId is not null" };
-            public Optimum.Notes.Reader dlvAddress = new Optimum.Notes.Reader(SaleConfectioneryResources.dlvAddress);
+            public Optimum.Trd.CompanyId.Editor cstCompanyId = new Optimum.Trd.CompanyId.Editor(R.cstCompanyId) { SqlWhere = "Companies.CstGroupId is not null" };
+            public Optimum.Notes.Reader dlvAddress = new Optimum.Notes.Reader(R.dlvAddress);
 
             public Customer()
-                : base(SaleConfectioneryResources.cstCompanyId)
+                : base(R.cstCompanyId)
             {
                 cstCompanyId.ValueChanged += cstCompanyId_ValueChanged;
             }

@@ -9,7 +9,7 @@ namespace dalnedex.Trd.Actions.SaleConfectionery {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class SaleConfectioneryResources {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -20,7 +20,7 @@ namespace dalnedex.Trd.Actions.SaleConfectionery {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal SaleConfectioneryResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -35,7 +35,7 @@ namespace dalnedex.Trd.Actions.SaleConfectionery {
                     // The base name must match the embedded resource's manifest name, which
                     // carries a prefix and ends in ".R" rather than following this class's
                     // namespace. If the two differ, every lookup fails at runtime.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.SaleConfectionery.R", typeof(SaleConfectioneryResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.dalnedex.Trd.Actions.SaleConfectionery.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

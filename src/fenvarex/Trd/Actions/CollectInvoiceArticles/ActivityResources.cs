@@ -9,14 +9,14 @@ namespace fenvarex.Trd.Actions.CollectInvoiceArticles {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class ActivityResources {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal ActivityResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -30,7 +30,7 @@ namespace fenvarex.Trd.Actions.CollectInvoiceArticles {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The base name must match the embedded .resources name, or every string
                     // lookup returns null.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.CollectInvoiceArticles.R", typeof(ActivityResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.CollectInvoiceArticles.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

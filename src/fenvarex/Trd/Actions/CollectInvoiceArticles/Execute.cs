@@ -117,7 +117,7 @@ namespace fenvarex.Trd.Actions.CollectInvoiceArticles
 		{
 			public CmpList cmpList;
 
-			public Companies() : base(ActivityResources._Execute) { }
+			public Companies() : base(R._Execute) { }
 
 			protected override void CreatePage()
 			{
@@ -185,7 +185,7 @@ namespace fenvarex.Trd.Actions.CollectInvoiceArticles
 				// are read again from the clicked row at that time, and ProjectId stays nullable
 				// so a company-level voucher is matched.
 				if (items != null && items.Any())
-					ClcArticles.Show(Activity, ActivityResources._Execute, items, null, () => Tools.RunLongAction(Activity, () => Settings.Server.Execute(SqlSave(Tools.ToInt(row["CompanyId"]).Value, Tools.ToInt(row["ProjectId"]))), SaveSuccessCallBack, null), null);
+					ClcArticles.Show(Activity, R._Execute, items, null, () => Tools.RunLongAction(Activity, () => Settings.Server.Execute(SqlSave(Tools.ToInt(row["CompanyId"]).Value, Tools.ToInt(row["ProjectId"]))), SaveSuccessCallBack, null), null);
 				else
 					throw new Exception("Dokumentas neegzistuoja arba jame nėra prekių.");
 			}

@@ -5,7 +5,7 @@ namespace fenvarex.Trd.Actions.CountProduction {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class CountProductionResources {
+    internal class R {
         
         /// <summary>
         /// Created lazily on first access and cached for every later lookup.
@@ -18,7 +18,7 @@ namespace fenvarex.Trd.Actions.CountProduction {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal CountProductionResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -30,7 +30,7 @@ namespace fenvarex.Trd.Actions.CountProduction {
                 // Not locked: a race can only build a duplicate equivalent manager.
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // Must match the embedded .resx manifest name, or lookups return null.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.CountProduction.R", typeof(CountProductionResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.CountProduction.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -9,7 +9,7 @@ namespace fenvarex.Trd.Actions.CountSpoilage {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class CountSpoilageResources {
+    internal class R {
         
         /// <summary>
         /// Created lazily on first access and cached for every later lookup.
@@ -22,7 +22,7 @@ namespace fenvarex.Trd.Actions.CountSpoilage {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal CountSpoilageResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -34,7 +34,7 @@ namespace fenvarex.Trd.Actions.CountSpoilage {
                 // Not locked: concurrent first calls may each create a manager, which is harmless.
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // Must match the embedded .resx manifest name, or lookups return null.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.CountSpoilage.R", typeof(CountSpoilageResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.CountSpoilage.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -9,7 +9,7 @@ namespace fenvarex.Trd.Actions.SetArticleLocation {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class SetArticleLocationResources {
+    internal class R {
         
         /// <summary>
         /// Created lazily on first access and cached for every later lookup.
@@ -22,7 +22,7 @@ namespace fenvarex.Trd.Actions.SetArticleLocation {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal SetArticleLocationResources() {
+        internal R() {
         }
         
         /// <summary>
@@ -36,7 +36,7 @@ namespace fenvarex.Trd.Actions.SetArticleLocation {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The manifest name must match the embedded .resx name exactly, or every
                     // lookup returns null.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.SetArticleLocation.R", typeof(SetArticleLocationResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.SetArticleLocation.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -9,14 +9,14 @@ namespace fenvarex.Trd.Actions.TransferProductionToStore {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources2 {
+    internal class R {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources2() {
+        internal R() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace fenvarex.Trd.Actions.TransferProductionToStore {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.TransferProductionToStore.R", typeof(Resources2).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.fenvarex.Trd.Actions.TransferProductionToStore.R", typeof(R).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -113,7 +113,7 @@ namespace zenrania.Trd.Actions.InsertNewOrder
 		/// </summary>
 		protected override void ProcessLongSaveSuccess()
 		{
-			Optimum.Library.Messaging.ShowToast(Optimum.Trd.Actions.InsertNewOrder.InsertNewOrderStrings.mOrder_saved_successfully);
+			Optimum.Library.Messaging.ShowToast(Optimum.Trd.Actions.InsertNewOrder.R.mOrder_saved_successfully);
 			StartActivity(new Android.Content.Intent(this, typeof(Execute)));
 			Finish();
 		}

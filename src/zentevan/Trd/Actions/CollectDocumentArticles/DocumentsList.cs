@@ -36,11 +36,11 @@ namespace zentevan.Trd.Actions.CollectDocumentArticles
 
 			//---------------------------------------------------------------------------------------------------------
 			if (Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_DocumentsList_Row>().AsEnumerable().Where(x => x.Checked == 1).Select(x => x.No).Distinct().Count() > 1)
-				throw new Exception(CollectDocumentArticlesResources.xMarked_more_than_one_document);
+				throw new Exception(R.xMarked_more_than_one_document);
 
 			//---------------------------------------------------------------------------------------------------------
 			if (Parameters.DocumentCollected(documentType, Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_DocumentsList_Row>().AsEnumerable().Where(x => x.Checked == 1).Select(x => x.No).FirstOrDefault()))
-				throw new Exception(CollectDocumentArticlesResources.xSelected_document_is_collected);
+				throw new Exception(R.xSelected_document_is_collected);
 		}
 
 		protected override void ShowExecute(string sql)

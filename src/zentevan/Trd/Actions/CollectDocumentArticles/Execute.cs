@@ -65,13 +65,13 @@ namespace zentevan.Trd.Actions.CollectDocumentArticles
 			}
 
 			if (!validated)
-				throw new Exception(CollectDocumentArticlesResources.xCollected_articles_or_quantity_do_not_match_document);
+				throw new Exception(R.xCollected_articles_or_quantity_do_not_match_document);
 
 			// Runs only after validation passed. The server script itself rejects an unknown
 			// number or an already collected document.
 			Tools.Execute(SqlUpdateCollected(documentType.Value, documentNo), Settings.Server);
 
-			Messaging.ShowInformation(CollectDocumentArticlesResources.mDocument_is_marked_as_collected, this, ProcessLongSaveSuccess);
+			Messaging.ShowInformation(R.mDocument_is_marked_as_collected, this, ProcessLongSaveSuccess);
 		}
 
 		/// <summary>
@@ -302,11 +302,11 @@ end catch
 					"
 			, Tools.ToSql(documentType)
 			, Tools.ToSql(scnDocumentNo)
-			, Tools.ToSql(CollectDocumentArticlesResources.xScanned_invoice_no_does_not_exist)
-			, Tools.ToSql(CollectDocumentArticlesResources.xScanned_invoice_is_collected)
-			, Tools.ToSql(CollectDocumentArticlesResources.xScanned_stock_receipt_voucher_no_does_not_exist)
-			, Tools.ToSql(CollectDocumentArticlesResources.xScanned_stock_receipt_voucher_is_collected)
-			, Tools.ToSql(CollectDocumentArticlesResources.xSelected_document_is_not_invoice_and_not_stock_receipt_voucher)
+			, Tools.ToSql(R.xScanned_invoice_no_does_not_exist)
+			, Tools.ToSql(R.xScanned_invoice_is_collected)
+			, Tools.ToSql(R.xScanned_stock_receipt_voucher_no_does_not_exist)
+			, Tools.ToSql(R.xScanned_stock_receipt_voucher_is_collected)
+			, Tools.ToSql(R.xSelected_document_is_not_invoice_and_not_stock_receipt_voucher)
 			, Tools.ToSql(Tools.ToInt(Optimum.Trd.ClcStatus.Option.Collected)));
 		}
 
@@ -330,7 +330,7 @@ end catch
 			/// Konstruktorius.
 			/// </summary>
 			/// <param name="execute"></param>
-			public AttachmentsPage(Execute execute) : base(CollectDocumentArticlesResources._Attachments)
+			public AttachmentsPage(Execute execute) : base(R._Attachments)
 			{
 				// Launchers are registered in the constructor because activity result registration
 				// must happen before the page is started.
@@ -602,7 +602,7 @@ end catch
 				string picturePath = Optimum.Library.ImageEditor.GetPathFromUri(Activity, uri);
 
 				if (!System.IO.File.Exists(picturePath))
-					throw new Exception(CollectDocumentArticlesResources.xFile_could_not_be_found);
+					throw new Exception(R.xFile_could_not_be_found);
 
 				return picturePath;
 			}
@@ -622,7 +622,7 @@ end catch
 					Value = pictureName.Split('.')[0]
 				};
 
-				EntryDialog.Show(Activity, CollectDocumentArticlesResources.saveAttachment, Resource.Drawable.CloudUpload, new List<Optimum.Library.Entry>()
+				EntryDialog.Show(Activity, R.saveAttachment, Resource.Drawable.CloudUpload, new List<Optimum.Library.Entry>()
 				{
 					new Optimum.Library.Entry(name)
 				}, Texts.save, () => 
@@ -648,7 +648,7 @@ end catch
 						}
 						else
 						{
-							Messaging.ShowToast(CollectDocumentArticlesResources.xName_is_not_specified);
+							Messaging.ShowToast(R.xName_is_not_specified);
 							// An empty name shows a toast and re-opens the same dialog, so a photo
 							// is never uploaded without a name.
 							ShowPhotoNameDialog(pictureName);
@@ -676,7 +676,7 @@ end catch
 					Value = pictureName.Split('/').Last().Split('.')[0]
 				};
 
-				EntryDialog.Show(Activity, CollectDocumentArticlesResources.saveAttachment, Resource.Drawable.CloudUpload, new List<Optimum.Library.Entry>()
+				EntryDialog.Show(Activity, R.saveAttachment, Resource.Drawable.CloudUpload, new List<Optimum.Library.Entry>()
 				{
 					new Optimum.Library.Entry(name)
 				}, Texts.save, () =>
@@ -702,7 +702,7 @@ end catch
 						}
 						else
 						{
-							Messaging.ShowToast(CollectDocumentArticlesResources.xName_is_not_specified);
+							Messaging.ShowToast(R.xName_is_not_specified);
 							// The retry is not awaited here; the outer task is completed from the
 							// retry's continuation, so the caller keeps waiting until a name is
 							// finally given.
@@ -739,7 +739,7 @@ end catch
 
 					DataRowView dr = this[position];
 					view.FindViewById<TextView>(Resource.Id.name).Text = Tools.ToStr(dr["Name"]);
-					view.FindViewById<TextView>(Resource.Id.sizeKb).Text = Tools.Arguments("{0} ({1})", dr["SizeKb"], CollectDocumentArticlesResources.kb);
+					view.FindViewById<TextView>(Resource.Id.sizeKb).Text = Tools.Arguments("{0} ({1})", dr["SizeKb"], R.kb);
 					// DtTime comes from a left join and can be null for files with no log entry,
 					// and .Value then throws.
 					view.FindViewById<TextView>(Resource.Id.date).Text = Tools.ToDateTime(dr["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);

@@ -16,7 +16,7 @@ namespace zentevan.Trd.Actions.CollectDocumentArticles
 			// The collected check runs before the line query, so a collected invoice or voucher
 			// never opens its lines and the scanned number is kept.
 			if (DocumentCollected(general.documentType.Value.Value, general.documentNo.Value))
-				throw new Exception(zentevan.Trd.Actions.CollectDocumentArticles.CollectDocumentArticlesResources.xScanned_document_is_collected);
+				throw new Exception(zentevan.Trd.Actions.CollectDocumentArticles.R.xScanned_document_is_collected);
 
 			// ArticleId and Quantity must be non-null in every row, because each is read with
 			// .Value.

@@ -160,7 +160,7 @@ namespace zentevan.Trd.Actions.FullInventory
             base.ValidateSave();
             // Submitting an empty count is refused.
             if (Settings.Sqlite.Table<ArticlesRow>().Count() == 0)
-                throw new Exception(FullInventoryResources.xNo_articles);
+                throw new Exception(R.xNo_articles);
         }
 
         protected override void ProcessSave()
@@ -228,14 +228,14 @@ namespace zentevan.Trd.Actions.FullInventory
 					begin catch
 						execute spErrHandler
 					end catch
-				", sqlCollectedArticles, Tools.ToSql(CstInvProcedureCode), Tools.ToSql(cntPersonId), Tools.ToSql(FullInventoryResources.xArticle_bar_code_does_not_exist_0), Tools.ToSql(FullInventoryResources.xArticle_with_bar_code_0_collected_quantity_is_negative));
+				", sqlCollectedArticles, Tools.ToSql(CstInvProcedureCode), Tools.ToSql(cntPersonId), Tools.ToSql(R.xArticle_bar_code_does_not_exist_0), Tools.ToSql(R.xArticle_with_bar_code_0_collected_quantity_is_negative));
             Settings.Server.Execute(sqlInsert);
         }
 
         protected override void ProcessLongSaveSuccess()
         {
             base.ProcessLongSaveSuccess();
-            Messaging.ShowToast(FullInventoryResources.mFact_articles_list_saved_successfully);
+            Messaging.ShowToast(R.mFact_articles_list_saved_successfully);
             // The count is cleared only after the save succeeds.
             Settings.Sqlite.DeleteAll<ArticlesRow>();
             general.articles.Refresh(false);
@@ -534,13 +534,13 @@ namespace zentevan.Trd.Actions.FullInventory
             {
                 general.articles.Where = null;
                 switchUnknownArticleFilter.IconId = Resource.Drawable.validate;
-                switchUnknownArticleFilter.Text = FullInventoryResources.unknownArticles;
+                switchUnknownArticleFilter.Text = R.unknownArticles;
             }
             else
             {
                 general.articles.Where = x => !Tools.HasValue(x.FllName);
                 switchUnknownArticleFilter.IconId = Resource.Drawable.validateyell;
-                switchUnknownArticleFilter.Text = FullInventoryResources.knownAndUnknownArticles;
+                switchUnknownArticleFilter.Text = R.knownAndUnknownArticles;
             }
             // The menu is rebuilt so the new icon and text are shown.
             InvalidateOptionsMenu();
@@ -596,9 +596,9 @@ namespace zentevan.Trd.Actions.FullInventory
                 var ret = base.CreateActions();
                 var act = (Execute)Activity;
                 ret.AddRange(new List<XAction>() {
-          new XAction(FullInventoryResources.scanWithDeviceCamera, Resource.Drawable.camera, act.ScanWithDeviceCamera, true),
-          (act.changeScanningSign = new XAction(FullInventoryResources.changeScanningSign, Resource.Drawable.arrowup, act.ChangeScanningSign)),
-          (act.switchUnknownArticleFilter = new XAction(FullInventoryResources.unknownArticles, Resource.Drawable.validate, act.SwitchUnknownArticleFilter))
+          new XAction(R.scanWithDeviceCamera, Resource.Drawable.camera, act.ScanWithDeviceCamera, true),
+          (act.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.arrowup, act.ChangeScanningSign)),
+          (act.switchUnknownArticleFilter = new XAction(R.unknownArticles, Resource.Drawable.validate, act.SwitchUnknownArticleFilter))
         });
                 return ret;
             }
@@ -670,7 +670,7 @@ namespace zentevan.Trd.Actions.FullInventory
                 }
                 else
                 {
-                    textViewFllName.Text = FullInventoryResources.mArticle_does_not_exist;
+                    textViewFllName.Text = R.mArticle_does_not_exist;
                     textViewFllName.SetBackgroundColor(Colors.RedBackground.ToAndroid());
                 }
                 return view;
@@ -679,21 +679,21 @@ namespace zentevan.Trd.Actions.FullInventory
             protected override void DoItemLongClick(int position)
             {
                 var items = new List<ChoiceDialog.IconItem>();
-                items.Add(new ChoiceDialog.IconItem(FullInventoryResources.editLastQuantity, Resource.Drawable.edit, () => EditLastQuantity(position)));
-                items.Add(new ChoiceDialog.IconItem(FullInventoryResources.addQuantity, Resource.Drawable.plusf, () => EditTotalQuantity(position)));
-                ChoiceDialog.Show(Activity, FullInventoryResources.actions, items: items);
+                items.Add(new ChoiceDialog.IconItem(R.editLastQuantity, Resource.Drawable.edit, () => EditLastQuantity(position)));
+                items.Add(new ChoiceDialog.IconItem(R.addQuantity, Resource.Drawable.plusf, () => EditTotalQuantity(position)));
+                ChoiceDialog.Show(Activity, R.actions, items: items);
             }
 
             private void EditLastQuantity(int position)
             {
                 var item = this[position];
                 var act = (Execute)Activity;
-                var edtQuantity = new Editor(FullInventoryResources.quantity) { Value = act.lastQuantity };
+                var edtQuantity = new Editor(R.quantity) { Value = act.lastQuantity };
                 // Only the last scanned row can be edited because lastQuantity belongs only to
                 // that scan.
                 if (act.lastRow == null || item.Name != act.lastRow.Name)
-                    throw new System.Exception(FullInventoryResources.xOnly_last_scanned_article_quantity_could_be_changed);
-                EntryDialog.Show(Activity, FullInventoryResources.editLastQuantity, entries: new System.Collections.Generic.List<Entry>() { new Entry(edtQuantity) }, okText: Texts.save, onOk: () => act.UpdateLastArticle(edtQuantity.Value.Value)
+                    throw new System.Exception(R.xOnly_last_scanned_article_quantity_could_be_changed);
+                EntryDialog.Show(Activity, R.editLastQuantity, entries: new System.Collections.Generic.List<Entry>() { new Entry(edtQuantity) }, okText: Texts.save, onOk: () => act.UpdateLastArticle(edtQuantity.Value.Value)
                 );
             }
 
@@ -705,10 +705,10 @@ namespace zentevan.Trd.Actions.FullInventory
                 {
                     var item = this[position];
                     var act = (Execute)Activity;
-                    var edtQuantity = new Editor(FullInventoryResources.quantity) { Value = quantity };
+                    var edtQuantity = new Editor(R.quantity) { Value = quantity };
                     act.barCode = item.Name;
                     // Cancelling clears the bar code put into the buffer for this dialog.
-                    EntryDialog.Show(Activity, FullInventoryResources.addQuantity, entries: new System.Collections.Generic.List<Entry>() { new Entry(edtQuantity) }, okText: Texts.save, onOk: () => act.InsertArticle(edtQuantity.Value.Value), onCancel: () => act.barCode = string.Empty
+                    EntryDialog.Show(Activity, R.addQuantity, entries: new System.Collections.Generic.List<Entry>() { new Entry(edtQuantity) }, okText: Texts.save, onOk: () => act.InsertArticle(edtQuantity.Value.Value), onCancel: () => act.barCode = string.Empty
                 );
                 }
             }

@@ -6,7 +6,7 @@ namespace zentevan.Trd.Actions.FullInventory
 {
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-	internal class FullInventoryResources {
+	internal class R {
 		
 		private static global::System.Resources.ResourceManager resourceMan;
 		
@@ -17,7 +17,7 @@ namespace zentevan.Trd.Actions.FullInventory
 		private static global::System.Globalization.CultureInfo resourceCulture;
 		
 		[global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-		internal FullInventoryResources() {
+		internal R() {
 		}
 		
 		[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
@@ -29,7 +29,7 @@ namespace zentevan.Trd.Actions.FullInventory
 					// The resource base name must match the embedded resource's manifest name
 					// exactly. If it does not, every getter below throws
 					// MissingManifestResourceException at first use, not at build time.
-					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.zentevan.Trd.Actions.FullInventory.R", typeof(FullInventoryResources).Assembly);
+					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Optimum.Custom.zentevan.Trd.Actions.FullInventory.R", typeof(R).Assembly);
 					resourceMan = temp;
 				}
 				return resourceMan;

@@ -172,7 +172,7 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 	{
 		base.ValidateSave();
 		if (Settings.Sqlite.Table<CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row>().Count() == 0)
-			throw new Exception(TakeArticlesResources.xNo_articles);
+			throw new Exception(R.xNo_articles);
 	}
 
 	protected override void ProcessSave()
@@ -328,7 +328,7 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 						execute spErrHandler
 					end catch
 				"
-				, SourceStoreSuffix.ToSql(), DestinationStoreSuffix.ToSql(), ResponsibleEmployeeCode.ToSql(), sqlCollectedArticles, cntPersonId.ToSql(), Tools.ToInt(InpSource.Option.Scanner).ToSql(), TakeArticlesResources.xStore_full_code_0_does_not_exist.ToSql(), TakeArticlesResources.xArticle_bar_code_0_does_not_exist.ToSql(), TakeArticlesResources.xArticle_with_bar_code_0_collected_quantity_is_negative.ToSql(), TakeArticlesResources.xEmployee_code_0_does_not_exist.ToSql(), Tools.ToInt(Optimum.Trd.ClcStatus.Option.Collected).ToSql()
+				, SourceStoreSuffix.ToSql(), DestinationStoreSuffix.ToSql(), ResponsibleEmployeeCode.ToSql(), sqlCollectedArticles, cntPersonId.ToSql(), Tools.ToInt(InpSource.Option.Scanner).ToSql(), R.xStore_full_code_0_does_not_exist.ToSql(), R.xArticle_bar_code_0_does_not_exist.ToSql(), R.xArticle_with_bar_code_0_collected_quantity_is_negative.ToSql(), R.xEmployee_code_0_does_not_exist.ToSql(), Tools.ToInt(Optimum.Trd.ClcStatus.Option.Collected).ToSql()
 			);
 
 		// Any raiserror in the script goes through spErrHandler, so a missing store, an unknown
@@ -341,7 +341,7 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 	{
 		base.ProcessLongSaveSuccess();
 
-		Messaging.ShowToast(TakeArticlesResources.mStock_transfer_voucher_saved_successfully);
+		Messaging.ShowToast(R.mStock_transfer_voucher_saved_successfully);
 
 		// The local counts are cleared only after the server save succeeded.
 		Settings.Sqlite.DeleteAll<CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row>();
@@ -708,14 +708,14 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 			general.articles.Where = null;
 
 			switchUnknownArticleFilter.IconId = Resource.Drawable.warning;
-			switchUnknownArticleFilter.Text = TakeArticlesResources.unknownArticles;
+			switchUnknownArticleFilter.Text = R.unknownArticles;
 		}
 		else
 		{
 			general.articles.Where = (CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row x) => !Tools.HasValue(x.FllName);
 
 			switchUnknownArticleFilter.IconId = Resource.Drawable.warningSelected;
-			switchUnknownArticleFilter.Text = TakeArticlesResources.knownAndUnknownArticles;
+			switchUnknownArticleFilter.Text = R.knownAndUnknownArticles;
 		}
 
 		// The menu is rebuilt so the new icon and text appear.
@@ -761,9 +761,9 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 			list.AddRange
 			(
 				[
-					new XAction(TakeArticlesResources.scanWithDeviceCamera, Resource.Drawable.camera, activity.ScanWithDeviceCamera, true),
-					activity.changeScanningSign = new XAction(TakeArticlesResources.changeScanningSign, Resource.Drawable.changePositiveScanningSign, activity.ChangeScanningSign),
-					activity.switchUnknownArticleFilter = new XAction(TakeArticlesResources.unknownArticles, Resource.Drawable.warning, activity.SwitchUnknownArticleFilter)
+					new XAction(R.scanWithDeviceCamera, Resource.Drawable.camera, activity.ScanWithDeviceCamera, true),
+					activity.changeScanningSign = new XAction(R.changeScanningSign, Resource.Drawable.changePositiveScanningSign, activity.ChangeScanningSign),
+					activity.switchUnknownArticleFilter = new XAction(R.unknownArticles, Resource.Drawable.warning, activity.SwitchUnknownArticleFilter)
 				]
 			);
 
@@ -848,7 +848,7 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 			}
 			else
 			{
-				text.Text = TakeArticlesResources.mArticle_does_not_exist;
+				text.Text = R.mArticle_does_not_exist;
 				text.SetBackgroundColor(Colors.RedBackground.ToAndroid());
 			}
 
@@ -859,11 +859,11 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 		{
 			var items = new List<ChoiceDialog.IconItem>();
 
-			items.Add(new ChoiceDialog.IconItem(TakeArticlesResources.editLastQuantity, Resource.Drawable.edit, () => EditLastQuantity(position)));
+			items.Add(new ChoiceDialog.IconItem(R.editLastQuantity, Resource.Drawable.edit, () => EditLastQuantity(position)));
 
-			items.Add(new ChoiceDialog.IconItem(TakeArticlesResources.addQuantity, Resource.Drawable.quantity, () => EditTotalQuantity(position)));
+			items.Add(new ChoiceDialog.IconItem(R.addQuantity, Resource.Drawable.quantity, () => EditTotalQuantity(position)));
 
-			ChoiceDialog.Show(Activity, TakeArticlesResources.actions, null, items);
+			ChoiceDialog.Show(Activity, R.actions, null, items);
 		}
 
 		private void EditLastQuantity(int position)
@@ -871,14 +871,14 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 			CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row article = this[position];
 			var activity = (Execute)Activity;
 
-			var quantity = new Optimum.Trd.Quantity.Editor(TakeArticlesResources.quantity) { Value = activity.lastQuantity };
+			var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = activity.lastQuantity };
 
 			// Only the last scanned row can be edited, because UpdateLastArticle works on lastRow
 			// and lastQuantity.
 			if (activity.lastRow == null || article.Name != activity.lastRow.Name)
-				throw new Exception(TakeArticlesResources.xOnly_last_scanned_article_quantity_could_be_changed);
+				throw new Exception(R.xOnly_last_scanned_article_quantity_could_be_changed);
 
-			EntryDialog.Show(Activity, TakeArticlesResources.editLastQuantity, null, (List<Entry>)[new(quantity)], Texts.save, () => activity.UpdateLastArticle(quantity.Value.Value));
+			EntryDialog.Show(Activity, R.editLastQuantity, null, (List<Entry>)[new(quantity)], Texts.save, () => activity.UpdateLastArticle(quantity.Value.Value));
 		}
 
 		private void EditTotalQuantity(int position)
@@ -889,13 +889,13 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 				CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row article = this[position];
 				var activity = (Execute)Activity;
 
-				var quantity = new Optimum.Trd.Quantity.Editor(TakeArticlesResources.quantity) { Value = sign };
+				var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = sign };
 
 				// The row's bar code is put into the scanner buffer so the dialog adds its
 				// quantity as a new scan; cancelling clears the buffer.
 				activity.barCode = article.Name;
 
-				EntryDialog.Show(Activity, TakeArticlesResources.addQuantity, null, (List<Entry>)[new(quantity)], Texts.save, () => activity.InsertArticle(quantity.Value.Value), () => activity.barCode = string.Empty);
+				EntryDialog.Show(Activity, R.addQuantity, null, (List<Entry>)[new(quantity)], Texts.save, () => activity.InsertArticle(quantity.Value.Value), () => activity.barCode = string.Empty);
 			}
 		}
 	}

@@ -72,7 +72,7 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 			// On a mismatch, Save2 is called only from the warning dialog, so the save waits for
 			// the user to confirm.
 			if (!exactMatch)
-				Optimum.Library.Messaging.ShowWarningQuestion(Resources2.mArticles_list_have_inaccuracy, this, Save2);
+				Optimum.Library.Messaging.ShowWarningQuestion(R.mArticles_list_have_inaccuracy, this, Save2);
 			else
 				Save2();
 		}

@@ -141,7 +141,7 @@ class Execute : Optimum.Wrk.Tasks.CollectArticles.Execute
 		// Only a difference between scanned and collected asks the user to confirm. An
 		// ordered-versus-collected difference changes the route without a prompt.
 		if (chr_QuantitiesGroups.Any(x => x.RcvQuantity != x.ClcQuantity))
-			Messaging.ShowWarningQuestion(Resources2.mArticles_list_have_inaccuracy, this, Save2);
+			Messaging.ShowWarningQuestion(R.mArticles_list_have_inaccuracy, this, Save2);
 		else
 			Save2();
 	}

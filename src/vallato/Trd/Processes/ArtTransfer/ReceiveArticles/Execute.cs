@@ -165,7 +165,7 @@ namespace vallato.Trd.Processes.ArtTransfer.ReceiveArticles
 			// Only a collected versus received difference asks the user first; the warning's
 			// callback is Save2, so accepting continues the save.
 			if (grouped.Any(x => x.RcvQuantity != x.ClcQuantity))
-				Library.Messaging.ShowWarningQuestion(ResourceStrings.mArticles_list_have_inaccuracy, this, Save2);
+				Library.Messaging.ShowWarningQuestion(R.mArticles_list_have_inaccuracy, this, Save2);
 			else
 				Save2();
 		}
