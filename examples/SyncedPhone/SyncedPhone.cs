@@ -50,6 +50,7 @@ public static partial class SyncedPhone
         prefs.PutBoolean("useMobileNetwork", true);
         prefs.PutString("autorefreshInterval", Settings.DefaultAutorefreshInterval);
         prefs.PutBoolean("defaultPhoneAppChecked", true);
+        prefs.PutBoolean("serverCorrect", true);
         prefs.PutString("cacheCmpName", "Example Ltd");
         prefs.Commit();
 

@@ -274,7 +274,7 @@ namespace Android.Views
         {
             Type type;
             if (name.Contains('.'))
-                type = typeof(View).Assembly.GetType(string.Join(".", name.Split('.').Select(Pascal)))
+                type = typeof(View).Assembly.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
                     ?? Host.App?.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<Runtime.RegisterAttribute>()?.Name == name)
                     ?? Host.App?.GetType(name);
             else
@@ -286,7 +286,6 @@ namespace Android.Views
                 : (View)type.GetConstructor(flags, new[] { typeof(Context), typeof(Util.IAttributeSet) }).Invoke(new object[] { Context, null });
         }
 
-        static string Pascal(string s) => s.Length == 0 ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
     }
 
     public partial class Window : Java.Lang.Object
