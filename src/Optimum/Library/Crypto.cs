@@ -78,7 +78,7 @@ public static class Crypto
 	/// Takes both Base64 alphabets, with or without padding; returns null when the text is not
 	/// Base64 of UTF-8 text.
 	/// </summary>
-	private static string Decode(string text)
+	internal static string Decode(string text)
 	{
 		if (!text.HasValue())
 			return null;
