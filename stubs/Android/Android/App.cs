@@ -77,8 +77,9 @@ namespace Android.App
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
         // The host drives the lifecycle through these.
-        internal void PerformCreate(Bundle state) { OnCreate(state); OnPostCreate(state); }
-        internal void PerformStart() => OnStart();
+        internal void PerformCreate(Bundle state) => OnCreate(state);
+        internal virtual void PerformStart() => OnStart();
+        internal void PerformPostCreate(Bundle state) => OnPostCreate(state);
         internal virtual void PerformResume() { IsResumed = true; OnResume(); OnPostResume(); InvalidateOptionsMenu(); }
         internal virtual void PerformPause() { IsResumed = false; OnPause(); }
         internal void PerformStop() => OnStop();

@@ -68,7 +68,7 @@ namespace Android
             foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
             Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
             Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
-            ExitCode = null; OpenMenu = null;
+            ExitCode = null; OpenMenu = null; starting = 0;
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
             SharedPreferences.ForgetAll();
@@ -158,9 +158,12 @@ namespace Android
                 if (onResult != null && IsDialerRequest(intent)) AskDefaultDialer(from);
                 return;
             }
-            // As on a phone, the activity starts once the current message is handled.
-            Post(() => Start(type, intent, onResult));
+            // As on Android, the new activity comes up on a later turn of the UI thread, after the caller's code has run.
+            starting++;
+            Post(() => { starting--; Start(type, intent, onResult); });
         }
+
+        static int starting;
 
         static void Start(Type type, Intent intent, Action<Result, Intent> onResult)
         {
@@ -185,6 +188,7 @@ namespace Android
             if (!activity.IsFinishing)
             {
                 activity.PerformStart();
+                activity.PerformPostCreate(null);
                 activity.PerformResume();
             }
         }
@@ -239,7 +243,7 @@ namespace Android
             var callback = activity.onResult;
             activity.onResult = null;
             callback?.Invoke(activity.resultCode, activity.resultData);
-            if (resumeNext && wasTop && Top != null && !Top.IsResumed && !Top.IsFinishing)
+            if (resumeNext && wasTop && starting == 0 && Top != null && !Top.IsResumed && !Top.IsFinishing)
             {
                 Top.PerformRestart();
                 Top.PerformStart();
