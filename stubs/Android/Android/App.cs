@@ -77,8 +77,10 @@ namespace Android.App
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
         // The host drives the lifecycle through these.
-        internal void PerformCreate(Bundle state) { OnCreate(state); OnPostCreate(state); }
-        internal void PerformStart() => OnStart();
+        internal void PerformCreate(Bundle state) => OnCreate(state);
+        /// <summary>After OnStart, as on a phone: start-up is complete.</summary>
+        internal void PerformPostCreate(Bundle state) => OnPostCreate(state);
+        internal virtual void PerformStart() => OnStart();
         internal virtual void PerformResume() { IsResumed = true; OnResume(); OnPostResume(); InvalidateOptionsMenu(); }
         internal virtual void PerformPause() { IsResumed = false; OnPause(); }
         internal void PerformStop() => OnStop();

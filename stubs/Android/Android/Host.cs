@@ -185,6 +185,7 @@ namespace Android
             if (!activity.IsFinishing)
             {
                 activity.PerformStart();
+                activity.PerformPostCreate(null);
                 activity.PerformResume();
             }
         }
