@@ -1,4 +1,5 @@
 using Android;
+using Android.Content;
 
 namespace Optimum.Tests;
 
@@ -13,5 +14,49 @@ public class StartTests : Phone
         var screen = Host.Screen();
         Assert.Contains("Server name: Not set", screen);
         Assert.Contains("Autorefresh interval: 1 day", screen);
+    }
+
+    [Fact]
+    public void SyncedStartOpensTheFirstMenuItem()
+    {
+        SyncedPhone.Prepare(Home);
+
+        Host.Launch();
+
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void SyncedStartReopensTheLastMenuScreen()
+    {
+        SyncedPhone.Prepare(Home);
+        Settings.CurrentMenuItem = typeof(Trd.Companies.SqliteBrowse).FullName;
+
+        Host.Launch();
+
+        Assert.IsType<Trd.Companies.SqliteBrowse>(Assert.Single(Host.Activities));
+    }
+
+    [Fact]
+    public void DialLinkPlacesTheCallThroughThePhoneAppAndCloses()
+    {
+        SyncedPhone.Prepare(Home);
+
+        Host.Open(new Intent("android.intent.action.DIAL", Android.Net.Uri.Parse("tel:+370 600 00001")));
+
+        var sent = Assert.Single(Host.Intents).Intent;
+        Assert.Equal(Intent.ActionCall, sent.Action);
+        Assert.Equal("tel:+37060000001", sent.Data.ToString());
+        Assert.Empty(Host.Activities);
+    }
+
+    [Fact]
+    public void DialWithoutNumberStartsNormally()
+    {
+        Host.Open(new Intent("android.intent.action.DIAL"));
+
+        Assert.IsType<Settings>(Host.Top);
+        Assert.Empty(Host.Intents);
     }
 }
