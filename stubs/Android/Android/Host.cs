@@ -68,7 +68,7 @@ namespace Android
             foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
             Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
             Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
-            ExitCode = null; OpenMenu = null;
+            ExitCode = null; OpenMenu = null; toastsShown = intentsShown = crashesShown = 0;
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
             SharedPreferences.ForgetAll();
