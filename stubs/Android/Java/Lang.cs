@@ -51,11 +51,31 @@ namespace Java.Lang
         public int Length() => Value.Length;
     }
 
-    public sealed partial class Integer : Boxed<int>
+    /// <summary>As Mono.Android's, an Integer converts (IConvertible), so Convert.ToInt32 takes it.</summary>
+    public sealed partial class Integer : Boxed<int>, IConvertible
     {
         public Integer(int value) : base(value) { }
         public static Integer ValueOf(int value) => new Integer(value);
         public int IntValue() => Value;
+
+        IConvertible C => Value;
+        public TypeCode GetTypeCode() => TypeCode.Int32;
+        public bool ToBoolean(IFormatProvider p) => C.ToBoolean(p);
+        public byte ToByte(IFormatProvider p) => C.ToByte(p);
+        public char ToChar(IFormatProvider p) => C.ToChar(p);
+        public DateTime ToDateTime(IFormatProvider p) => C.ToDateTime(p);
+        public decimal ToDecimal(IFormatProvider p) => C.ToDecimal(p);
+        public double ToDouble(IFormatProvider p) => C.ToDouble(p);
+        public short ToInt16(IFormatProvider p) => C.ToInt16(p);
+        public int ToInt32(IFormatProvider p) => Value;
+        public long ToInt64(IFormatProvider p) => Value;
+        public sbyte ToSByte(IFormatProvider p) => C.ToSByte(p);
+        public float ToSingle(IFormatProvider p) => Value;
+        public string ToString(IFormatProvider p) => C.ToString(p);
+        public object ToType(Type t, IFormatProvider p) => C.ToType(t, p);
+        public ushort ToUInt16(IFormatProvider p) => C.ToUInt16(p);
+        public uint ToUInt32(IFormatProvider p) => C.ToUInt32(p);
+        public ulong ToUInt64(IFormatProvider p) => C.ToUInt64(p);
     }
 
     public sealed partial class Boolean : Boxed<bool>
