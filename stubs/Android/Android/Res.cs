@@ -168,7 +168,8 @@ namespace Android.Content.Res
         public global::Android.Graphics.Drawables.Drawable GetDrawable(int id)
         {
             Load();
-            if (!byId.ContainsKey(id)) throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+            // The framework's own drawables (package 0x01, e.g. a theme's selectable background) are on every phone.
+            if (!byId.ContainsKey(id) && id >> 24 != 0x01) throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
             int color = 0;
             try { color = GetColorValue(id); } catch (Exception) { }
             return new global::Android.Graphics.Drawables.ColorDrawable(new global::Android.Graphics.Color(color)) { ResourceId = id };
