@@ -68,7 +68,6 @@ namespace Android
             foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
             Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
             Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
-
             ExitCode = null; OpenMenu = null; starting = 0; toastsShown = intentsShown = crashesShown = 0;
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
