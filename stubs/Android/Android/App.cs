@@ -77,8 +77,9 @@ namespace Android.App
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
         // The host drives the lifecycle through these.
-        internal void PerformCreate(Bundle state) { OnCreate(state); OnPostCreate(state); }
-        internal void PerformStart() => OnStart();
+        internal void PerformCreate(Bundle state) => OnCreate(state);
+        internal virtual void PerformStart() => OnStart();
+        internal void PerformPostCreate(Bundle state) => OnPostCreate(state);
         internal virtual void PerformResume() { IsResumed = true; OnResume(); OnPostResume(); InvalidateOptionsMenu(); }
         internal virtual void PerformPause() { IsResumed = false; OnPause(); }
         internal void PerformStop() => OnStop();
@@ -104,8 +105,9 @@ namespace Android.App
         public void FinishAndRemoveTask() => Finish();
         public bool MoveTaskToBack(bool nonRoot) => true;
         public void Recreate() { }
-        public void RunOnUiThread(Action action) => Host.Post(action);
-        public void RunOnUiThread(Java.Lang.IRunnable action) => Host.Post(action.Run);
+        // On the UI thread the action runs at once, as Android does; from other threads it is posted.
+        public void RunOnUiThread(Action action) { if (Host.OnUiThread) action(); else Host.Post(action); }
+        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
         public void InvalidateOptionsMenu()
         {
             if (!IsResumed || IsFinishing) return;

@@ -68,7 +68,7 @@ namespace Android
             foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
             Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
             Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
-            ExitCode = null; OpenMenu = null;
+            ExitCode = null; OpenMenu = null; starting = 0;
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
             SharedPreferences.ForgetAll();
@@ -158,6 +158,15 @@ namespace Android
                 if (onResult != null && IsDialerRequest(intent)) AskDefaultDialer(from);
                 return;
             }
+            // As on Android, the new activity comes up on a later turn of the UI thread, after the caller's code has run.
+            starting++;
+            Post(() => { starting--; Start(type, intent, onResult); });
+        }
+
+        static int starting;
+
+        static void Start(Type type, Intent intent, Action<Result, Intent> onResult)
+        {
             if ((intent.Flags & ActivityFlags.ClearTask) != 0)
                 foreach (var a in Activities.ToList()) Close(a, false);
             else if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == type))
@@ -179,6 +188,7 @@ namespace Android
             if (!activity.IsFinishing)
             {
                 activity.PerformStart();
+                activity.PerformPostCreate(null);
                 activity.PerformResume();
             }
         }
@@ -211,11 +221,17 @@ namespace Android
                 .SetCancelable(false)
                 .Show();
 
-        internal static void Finish(Activity activity) => Close(activity, true);
+        internal static void Finish(Activity activity)
+        {
+            if (activity.IsFinishing) return;
+            activity.IsFinishing = true;
+            // As on Android, the activity goes on a later turn of the UI thread.
+            Post(() => Close(activity, true));
+        }
 
         static void Close(Activity activity, bool resumeNext)
         {
-            if (activity.IsFinishing) return;
+            if (!Activities.Contains(activity)) return;
             activity.IsFinishing = true;
             bool wasTop = Top == activity;
             if (activity.IsResumed) activity.PerformPause();
@@ -226,7 +242,7 @@ namespace Android
             var callback = activity.onResult;
             activity.onResult = null;
             callback?.Invoke(activity.resultCode, activity.resultData);
-            if (resumeNext && wasTop && Top != null && !Top.IsResumed && !Top.IsFinishing)
+            if (resumeNext && wasTop && starting == 0 && Top != null && !Top.IsResumed && !Top.IsFinishing)
             {
                 Top.PerformRestart();
                 Top.PerformStart();

@@ -22,6 +22,13 @@ namespace AndroidX.Fragment.App
         FragmentManager fragments;
         public FragmentManager SupportFragmentManager => fragments ??= new FragmentManager(this, null);
 
+        // Fragments committed in OnCreate are up (views made) once the activity starts, before OnPostCreate.
+        internal override void PerformStart()
+        {
+            SupportFragmentManager.ExecutePendingTransactions();
+            base.PerformStart();
+        }
+
         internal override void PerformResume()
         {
             SupportFragmentManager.ExecutePendingTransactions();
