@@ -367,7 +367,8 @@ namespace Android.Views
                 Keycode.Enter => '\n', Keycode.Tab => '\t', Keycode.Star => '*', Keycode.Pound => '#', _ => 0
             };
         }
-        public char DisplayLabel => (char)GetUnicodeChar(0);
+        // The character printed on the key: capital letters, as on Android's keymaps.
+        public char DisplayLabel => char.ToUpperInvariant((char)GetUnicodeChar(0));
         public char Number => (char)GetUnicodeChar(0);
 
         /// <summary>The key that types character c (for the host's hardware-scanner input), or Unknown.</summary>
