@@ -297,7 +297,7 @@ namespace Android
             if (activity == null) return false;
             if (activity.OnOptionsItemSelected(item)) return true;
             return activity is AndroidX.Fragment.App.FragmentActivity fa
-                && fa.SupportFragmentManager.AllAttached().Any(f => f.HasOptionsMenu && f.OnOptionsItemSelected(item));
+                && fa.SupportFragmentManager.AllAttached().Any(f => f.HasOptionsMenu && f.MenuVisible && f.OnOptionsItemSelected(item));
         }
 
         internal static void Exit(int status) { ExitCode = status; foreach (var a in Activities.ToList()) Close(a, false); }

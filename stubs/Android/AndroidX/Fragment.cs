@@ -38,7 +38,7 @@ namespace AndroidX.Fragment.App
 
         internal override void DispatchOptionsMenu(Menu menu)
         {
-            foreach (var f in SupportFragmentManager.AllAttached().Where(f => f.HasOptionsMenu).ToList()) f.OnCreateOptionsMenu(menu, MenuInflater);
+            foreach (var f in SupportFragmentManager.AllAttached().Where(f => f.HasOptionsMenu && f.MenuVisible).ToList()) f.OnCreateOptionsMenu(menu, MenuInflater);
         }
 
         internal override void PerformPause()
@@ -88,7 +88,11 @@ namespace AndroidX.Fragment.App
         public View RequireView() => View ?? throw new InvalidOperationException("Fragment " + this + " has no view.");
         public string GetString(int resId) => Resources.GetString(resId);
         public void SetHasOptionsMenu(bool value) => HasOptionsMenu = value;
-        public bool HasOptionsMenu { get; set; }
+        // As on Android, a shown fragment whose menu comes or goes has its activity's options menu made again.
+        bool hasOptionsMenu, menuVisible = true;
+        public bool HasOptionsMenu { get => hasOptionsMenu; set { if (hasOptionsMenu == value) return; hasOptionsMenu = value; if (IsAdded && !IsHidden) Activity.InvalidateOptionsMenu(); } }
+        public bool MenuVisible => menuVisible;
+        public void SetMenuVisibility(bool value) { if (menuVisible == value) return; menuVisible = value; if (hasOptionsMenu && IsAdded && !IsHidden) Activity.InvalidateOptionsMenu(); }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }

@@ -217,7 +217,20 @@ namespace AndroidX.Fragment.App
             var fragment = manager.FindFragmentByTag(name);
             if (fragment != null) transaction.Attach(fragment);
             else transaction.Add(container.Id, fragment = GetItem(position), name);
+            // Only the page on screen (the primary item) shows its options menu.
+            if (fragment != primary) { fragment.SetMenuVisibility(false); fragment.UserVisibleHint = false; }
             return fragment;
+        }
+
+        Fragment primary;
+        public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
+        {
+            var fragment = (Fragment)@object;
+            if (fragment == primary) return;
+            if (primary != null) { primary.SetMenuVisibility(false); primary.UserVisibleHint = false; }
+            fragment.SetMenuVisibility(true);
+            fragment.UserVisibleHint = true;
+            primary = fragment;
         }
 
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)
