@@ -172,6 +172,8 @@ namespace Android
             var activity = (Activity)Activator.CreateInstance(type, true);
             activity.Intent = intent;
             activity.onResult = onResult;
+            // Started for a result: the starting activity is its caller (Activity.CallingActivity).
+            if (onResult != null) activity.caller = from as Activity;
             var previous = Top;
             if (previous != null && previous.IsResumed) previous.PerformPause();
             Activities.Add(activity);
