@@ -158,6 +158,12 @@ namespace Android
                 if (onResult != null && IsDialerRequest(intent)) AskDefaultDialer(from);
                 return;
             }
+            // As on a phone, the activity starts once the current message is handled.
+            Post(() => Start(type, intent, onResult));
+        }
+
+        static void Start(Type type, Intent intent, Action<Result, Intent> onResult)
+        {
             if ((intent.Flags & ActivityFlags.ClearTask) != 0)
                 foreach (var a in Activities.ToList()) Close(a, false);
             else if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == type))
@@ -211,11 +217,18 @@ namespace Android
                 .SetCancelable(false)
                 .Show();
 
-        internal static void Finish(Activity activity) => Close(activity, true);
+        /// <summary>As on a phone, a finished activity goes once the current message is handled: code that finishes
+        /// the activities of a list while going through it sees the list unchanged.</summary>
+        internal static void Finish(Activity activity)
+        {
+            if (activity.IsFinishing) return;
+            activity.IsFinishing = true;
+            Post(() => Close(activity, true));
+        }
 
         static void Close(Activity activity, bool resumeNext)
         {
-            if (activity.IsFinishing) return;
+            if (!Activities.Contains(activity)) return;
             activity.IsFinishing = true;
             bool wasTop = Top == activity;
             if (activity.IsResumed) activity.PerformPause();
