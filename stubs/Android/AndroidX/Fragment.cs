@@ -179,9 +179,13 @@ namespace AndroidX.Fragment.App
         public bool ExecutePendingTransactions()
         {
             if (pending.Count == 0) return false;
-            var ops = pending.ToList();
-            pending.Clear();
-            foreach (var op in ops) op();
+            // As Android's, it runs until nothing is pending: fragments committed by fragments coming up come up too.
+            while (pending.Count > 0)
+            {
+                var ops = pending.ToList();
+                pending.Clear();
+                foreach (var op in ops) op();
+            }
             foreach (var f in fragments.ToList()) f.children?.ExecutePendingTransactions();
             return true;
         }
