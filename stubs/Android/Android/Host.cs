@@ -160,12 +160,12 @@ namespace Android
             }
             // As on Android, the new activity comes up on a later turn of the UI thread, after the caller's code has run.
             starting++;
-            Post(() => { starting--; Start(type, intent, onResult); });
+            Post(() => { starting--; Start(from, type, intent, onResult); });
         }
 
         static int starting;
 
-        static void Start(Type type, Intent intent, Action<Result, Intent> onResult)
+        static void Start(Context from, Type type, Intent intent, Action<Result, Intent> onResult)
         {
             if ((intent.Flags & ActivityFlags.ClearTask) != 0)
                 foreach (var a in Activities.ToList()) Close(a, false);
