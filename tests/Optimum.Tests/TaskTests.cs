@@ -45,6 +45,9 @@ public class TaskTests : Phone
         return views.Skip(views.FindIndex(x => x is TextView t && t is not EditText && t.Text == label)).OfType<EditText>().First();
     }
 
+    /// <summary>Types into a text box as the user does: it takes the focus, and keeps the text when the focus leaves.</summary>
+    static void Type(EditText box, string text) => Host.Run(() => { box.RequestFocus(); box.Text = text; });
+
     [Fact]
     public void TaskListShowsCachedTasksGroupedAndNarrowsThemBySearchOrScan()
     {
@@ -73,23 +76,123 @@ public class TaskTests : Phone
     }
 
     [Fact]
-    public void Scratch()
+    public void TaskOpensItsCustomNamespacesScreenOrTheBase()
     {
         Host.Input("tap Today (1/2)");
-        Console.Error.WriteLine(Host.Screen());
-        Host.Input("tap Actions");
-        Console.Error.WriteLine(Host.Screen());
-        MobileBarcodeScanner.ShowToCamera(Barcode("SF-42"));
-        Host.Input("tap Scan document");
-        Console.Error.WriteLine(Host.Screen());
+        Host.Input("tap Register request");
+        Assert.IsType<weltazo.Trd.Processes.Sale.RegisterRequest.Detail>(Host.Top);
+        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+
+        Host.Back();
+        Host.Input("tap Approve invoice");
+        Assert.Equal(typeof(Wrk.Tasks.Detail), Host.Top.GetType());
+
+        Host.Back();
+        Host.Run(() => Tasks.PerformItemLongClick(1));
+        Assert.DoesNotContain("Execute", Host.Screen());
+        Host.Back();
+        Host.Input("tap Later (0/1)");
+        Act(3, "Execute");
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
+        Assert.Contains("toast: Custom type _eshop.Trd.Processes.OrdManagement.General does not exist.", Host.Screen());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void ExecuteOpensForTheTaskAndReadsItsRoutesFromTheServer()
+    {
+        Act(0, "Execute");
+
+        Assert.IsType<Wrk.Tasks.Execute>(Host.Top);
+        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+    }
+
+    [Fact]
+    public void SelfassignTakesNotesAndSavesToTheServer()
+    {
         Device.Network.Type = null;
+        Act(0, "Self-assign");
+        Assert.IsType<Wrk.Tasks.Selfassign>(Host.Top);
+        Assert.Equal("Invoice INV-42 from Example Ltd", Field("Process").Text);
+
+        Type(Field("Notes"), "I take it");
+        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
+        Host.Input("tap Save");
+        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+        Assert.IsType<Wrk.Tasks.Selfassign>(Host.Top);
+    }
+
+    [Fact]
+    public void TransferLooksUpTheNewEmployeeAndSavesOnTheServer()
+    {
+        Device.Network.Type = null;
+        Act(0, "Transfer");
+        Assert.IsType<Wrk.Tasks.Transfer>(Host.Top);
+
+        Type(Field("Notes"), "Please take over");
+        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
+        Type(Field("Employee"), "EMP7");
+        Host.Input("tap Save");
+        // The employee's code is looked up on the server, then the transfer is saved there.
+        Assert.Equal(2, Host.Toasts.Count(x => x.StartsWith(NoServer)));
+    }
+
+    [Fact]
+    public void ScheduleOpensForTheTaskAndReadsItsTimesFromTheServer()
+    {
+        Act(0, "Schedule");
+
+        Assert.IsType<Wrk.Tasks.Schedule>(Host.Top);
+        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+    }
+
+    [Fact]
+    public void AddNotesRequiresNotesAndSavesThemToTheServer()
+    {
+        Device.Network.Type = null;
+        Act(0, "Add notes");
+        Assert.IsType<Wrk.Tasks.AddNotes>(Host.Top);
+
+        Host.Input("tap Save");
+        Assert.Contains("Field Notes has no value.", Host.Screen());
+        Type(Field("Notes"), "Amount checked");
+        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
+        Host.Input("tap Save");
+        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+    }
+
+    [Fact]
+    public void AddAttachmentsQueuesTheTaskPhotoForUpload()
+    {
+        Device.Network.Type = null;
+        Host.Input("tap Today (1/2)");
+        Host.Run(() => Tasks.PerformItemLongClick(1));
+        Assert.DoesNotContain("Add attachments", Host.Screen());
+        Host.Back();
         Act(0, "Add attachments");
+        Assert.IsType<Wrk.Tasks.AddAttachments>(Host.Top);
+
         var tiles = Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First(x => x is not ListView).ItemViews();
         Host.Run(() => tiles[0].PerformClick());
-        Console.Error.WriteLine(Host.Screen());
-        foreach (var i in Host.Intents) Console.Error.WriteLine(i.Intent + " " + string.Join(",", i.Intent.Extras?.KeySet() ?? new List<string>()));
-        Host.Intents.Last().Answer(Result.Ok);
-        Console.Error.WriteLine(Host.Screen());
-        foreach (var c in Host.Crashes) Console.Error.WriteLine(c);
+        var camera = Host.Intents.Last();
+        Assert.Equal(Android.Provider.MediaStore.ActionImageCapture, camera.Intent.Action);
+        camera.Answer(Result.Ok);
+        Host.Input("tap Save");
+
+        var queued = Assert.Single(Settings.Sqlite.Table<Wrk.Tasks.UploadableAttachment>().ToList());
+        Assert.Equal((1001, "Photo"), (queued.TaskId, queued.Name));
+        Assert.StartsWith(Settings.TemporaryFolder.AbsolutePath, queued.FileName);
+    }
+
+    [Fact]
+    public void ProcessReaderOpensTheProcessFromTheServer()
+    {
+        Device.Network.Type = null;
+        Act(0, "Add notes");
+        var views = Host.Top.ContentView.SelfAndDescendants().ToList();
+        var detail = views.Skip(views.IndexOf(Field("Process"))).OfType<Button>().First();
+        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
+        Host.Run(() => detail.PerformClick());
+        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
     }
 }
