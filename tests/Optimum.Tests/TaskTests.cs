@@ -58,6 +58,7 @@ public class TaskTests : Phone
         Assert.Contains("| Check the amount | Invoice INV-42 from Example Ltd | Approve invoice | Invoice approval", screen);
         Assert.Contains("This week (0/1)", screen);
         Assert.Contains("Later (0/1)", screen);
+        Assert.Equal(Resource.Drawable.priorityHigh, Tasks.ItemViews()[0].FindViewById<ImageView>(Resource.Id.imageViewPriority).ImageResource);
 
         Host.Input("tap Search");
         Host.Run(() => Host.Top.OptionsMenu.All().Select(x => x.ActionView).OfType<SearchView>().First().SetQuery("acme", false));
