@@ -180,6 +180,8 @@ public class TaskTests : Phone
         camera.Answer(Result.Ok);
         Host.Input("tap Save");
 
+        // The photo is queued before the save reaches for the server, which here is out of reach.
+        Assert.Contains("No network available.", Host.Toasts);
         var queued = Assert.Single(Settings.Sqlite.Table<Wrk.Tasks.UploadableAttachment>().ToList());
         Assert.Equal((1001, "Photo"), (queued.TaskId, queued.Name));
         Assert.StartsWith(Settings.TemporaryFolder.AbsolutePath, queued.FileName);
@@ -194,6 +196,8 @@ public class TaskTests : Phone
         var detail = views.Skip(views.IndexOf(Field("Process"))).OfType<Button>().First();
         Device.Network.Type = Android.Net.ConnectivityType.Wifi;
         Host.Run(() => detail.PerformClick());
+        // The process's custom namespace is read from the server before its screen opens.
         Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+        Assert.IsType<Wrk.Tasks.AddNotes>(Host.Top);
     }
 }
