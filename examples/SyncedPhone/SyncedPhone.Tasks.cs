@@ -4,7 +4,8 @@ public static partial class SyncedPhone
 {
     /// <summary>
     /// Cached workflow tasks: two for today (one notified, one with a customer namespace's own
-    /// detail screen), one in the week's group, one next month; plus an open photo slot on task 1001 and a document type for scanned barcodes.
+    /// detail screen), one in the week's group, one later (its namespace has only an abstract
+    /// Execute); plus an open photo slot on task 1001 and a document type for scanned barcodes.
     /// </summary>
     static partial void AddTasks(SQLite.SQLiteConnection db)
     {
