@@ -104,8 +104,9 @@ namespace Android.App
         public void FinishAndRemoveTask() => Finish();
         public bool MoveTaskToBack(bool nonRoot) => true;
         public void Recreate() { }
-        public void RunOnUiThread(Action action) => Host.Post(action);
-        public void RunOnUiThread(Java.Lang.IRunnable action) => Host.Post(action.Run);
+        // On the UI thread the action runs at once; from another thread it is posted.
+        public void RunOnUiThread(Action action) { if (Host.OnUiThread) action(); else Host.Post(action); }
+        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
         public void InvalidateOptionsMenu()
         {
             if (!IsResumed || IsFinishing) return;
