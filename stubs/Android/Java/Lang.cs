@@ -51,11 +51,31 @@ namespace Java.Lang
         public int Length() => Value.Length;
     }
 
-    public sealed partial class Integer : Boxed<int>
+    /// <summary>As in Mono.Android, converts like the int it holds (Convert.ToInt32 of a view's tag).</summary>
+    public sealed partial class Integer : Boxed<int>, IConvertible
     {
         public Integer(int value) : base(value) { }
         public static Integer ValueOf(int value) => new Integer(value);
         public int IntValue() => Value;
+
+        IConvertible Int => Value;
+        TypeCode IConvertible.GetTypeCode() => TypeCode.Int32;
+        bool IConvertible.ToBoolean(IFormatProvider provider) => Int.ToBoolean(provider);
+        byte IConvertible.ToByte(IFormatProvider provider) => Int.ToByte(provider);
+        char IConvertible.ToChar(IFormatProvider provider) => Int.ToChar(provider);
+        DateTime IConvertible.ToDateTime(IFormatProvider provider) => Int.ToDateTime(provider);
+        decimal IConvertible.ToDecimal(IFormatProvider provider) => Int.ToDecimal(provider);
+        double IConvertible.ToDouble(IFormatProvider provider) => Int.ToDouble(provider);
+        short IConvertible.ToInt16(IFormatProvider provider) => Int.ToInt16(provider);
+        int IConvertible.ToInt32(IFormatProvider provider) => Value;
+        long IConvertible.ToInt64(IFormatProvider provider) => Int.ToInt64(provider);
+        sbyte IConvertible.ToSByte(IFormatProvider provider) => Int.ToSByte(provider);
+        float IConvertible.ToSingle(IFormatProvider provider) => Int.ToSingle(provider);
+        string IConvertible.ToString(IFormatProvider provider) => Int.ToString(provider);
+        object IConvertible.ToType(Type conversionType, IFormatProvider provider) => Int.ToType(conversionType, provider);
+        ushort IConvertible.ToUInt16(IFormatProvider provider) => Int.ToUInt16(provider);
+        uint IConvertible.ToUInt32(IFormatProvider provider) => Int.ToUInt32(provider);
+        ulong IConvertible.ToUInt64(IFormatProvider provider) => Int.ToUInt64(provider);
     }
 
     public sealed partial class Boolean : Boxed<bool>
