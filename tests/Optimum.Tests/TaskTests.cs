@@ -84,14 +84,14 @@ public class TaskTests : Phone
         Assert.IsType<weltazo.Trd.Processes.Sale.RegisterRequest.Detail>(Host.Top);
         Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
 
-        Host.Back();
+        Host.Input("back");
         Host.Input("tap Approve invoice");
         Assert.Equal(typeof(Wrk.Tasks.Detail), Host.Top.GetType());
 
-        Host.Back();
+        Host.Input("back");
         Host.Run(() => Tasks.PerformItemLongClick(1));
         Assert.DoesNotContain("Execute", Host.Screen());
-        Host.Back();
+        Host.Input("back");
         Host.Input("tap Later (0/1)");
         Act(3, "Execute");
         Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
@@ -169,7 +169,7 @@ public class TaskTests : Phone
         Host.Input("tap Today (1/2)");
         Host.Run(() => Tasks.PerformItemLongClick(1));
         Assert.DoesNotContain("Add attachments", Host.Screen());
-        Host.Back();
+        Host.Input("back");
         Act(0, "Add attachments");
         Assert.IsType<Wrk.Tasks.AddAttachments>(Host.Top);
 

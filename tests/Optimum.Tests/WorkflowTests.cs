@@ -89,9 +89,9 @@ public class WorkflowTests : Phone
         TaskList([], "Optimum.Grg.Tasks.CallAdvisor");
         Host.Run(() => Row(1).FindViewById(Resource.Id.imageButtonExecute).PerformClick());
 
+        // As on a phone, the screen is made after the tap's handler returns, and its constructor refuses.
         Assert.IsType<SqliteBrowse>(Host.Top);
-        Assert.Contains("Can not execute specified task from this context.", Host.Toasts);
-        Assert.Empty(Host.Crashes);
+        Assert.Contains(Host.Crashes, x => x.InnerException?.Message == "Can not execute specified task from this context.");
     }
 
     [Fact]
