@@ -84,7 +84,7 @@ namespace Android.Widget
         public const int InvalidPosition = -1;
         IAdapter adapter;
         View emptyView;
-        bool layoutPosted;
+        bool layoutPosted, recyclerCleared;
         readonly List<int> itemTypes = new();
         protected AdapterView(Context context) : base(context) { }
 
@@ -98,6 +98,8 @@ namespace Android.Widget
             {
                 if (adapter is IObservableAdapter o) o.Changed -= DataSetChanged;
                 adapter = value;
+                // A new adapter (or the same one set again) gets no old views to reuse, as Android clears its recycler.
+                recyclerCleared = true;
                 if (adapter is IObservableAdapter n) n.Changed += DataSetChanged;
                 DataSetChanged();
             }
@@ -131,7 +133,8 @@ namespace Android.Widget
         void LayoutItems()
         {
             layoutPosted = false;
-            var old = Children.ToList();
+            var old = recyclerCleared ? new List<View>() : Children.ToList();
+            recyclerCleared = false;
             var oldTypes = itemTypes.ToList();
             RemoveAllViews();
             itemTypes.Clear();
