@@ -132,12 +132,12 @@ namespace Optimum.Library {
 				foreach(Entry entry in entries)
 					SupportFragmentManager.BeginTransaction().Add(Resource.Id.layoutEntryDialogEntries, entry).Commit();
 
-				Button okButton = FindViewById<Button>(Resource.Id.layoutEntryDialogOkButton);
+				Android.Widget.Button okButton = FindViewById<Android.Widget.Button>(Resource.Id.layoutEntryDialogOkButton);
 				okButton.Visibility = ViewStates.Visible;
 				okButton.Text = okTitle;
 				okButton.Click += okButton_Click;
 				if(cancelHandler != null) {
-					Button cancelButton = FindViewById<Button>(Resource.Id.layoutEntryDialogCancelButton);
+					Android.Widget.Button cancelButton = FindViewById<Android.Widget.Button>(Resource.Id.layoutEntryDialogCancelButton);
 					cancelButton.Visibility = ViewStates.Visible;
 					cancelButton.Text = Texts.cancel;
 					cancelButton.Click += cancelButton_Click;
