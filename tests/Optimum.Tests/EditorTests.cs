@@ -15,6 +15,8 @@ public class EditorTests : Phone
     {
         SyncedPhone.Prepare(Home);
         Settings.Sqlite.CreateTable<SqliteBrowse.Wrk_Tasks_Row>();
+        Settings.Sqlite.DeleteAll<SqliteBrowse.Wrk_Tasks_Row>();
+        Settings.Sqlite.DeleteAll<AddableAttachment>();
         Settings.Sqlite.Insert(new SqliteBrowse.Wrk_Tasks_Row { Id = 7, Name = "Deliver", PrcTskName = "Deliver", PrcDescription = "Order 12", PrcName = "Sales", DtTime = "2026-12-13 10:00", EmployeeId = "1", ProcedureId = 1, ProcessId = 2, PrcTaskId = 3 });
         Settings.Sqlite.Insert(new AddableAttachment { TaskId = 7, Name = "Customer signature", Extension = ".jpg", Single = true });
         Settings.Sqlite.Insert(new AddableAttachment { TaskId = 7, Name = "Voice note", Extension = ".mp3", Single = true });

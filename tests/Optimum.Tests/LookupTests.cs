@@ -93,14 +93,21 @@ public class LookupTests : Phone
     }
 
     [Fact]
-    public void JobTypeFieldsScreenStopsAtTheServer()
+    public void JobTypeFieldsScreenOpensFromTheTaskListUpToTheServer()
     {
         SyncedPhone.Prepare(Home, "daltanix");
+        // The cached task list holds one task, whose step is daltanix's "assign technician".
+        Settings.Sqlite.CreateTable<Wrk.Tasks.SqliteBrowse.Wrk_Tasks_Row>();
+        Settings.Sqlite.DeleteAll<Wrk.Tasks.SqliteBrowse.Wrk_Tasks_Row>();
+        Settings.Sqlite.Insert(new Wrk.Tasks.SqliteBrowse.Wrk_Tasks_Row { Id = 5, Name = "Assign technician", PrcTskName = "Assign technician", PrcDescription = "Service 9", PrcName = "Service", DtTime = "2026-12-13 10:00", EmployeeId = "1", CstNamespace = "daltanix.Trd.Processes.Service.AssignTechnician", ProcedureId = 1, ProcessId = 2, PrcTaskId = 3 });
+        Host.Launch();
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemLongClick(0));
+        int toasts = Host.Toasts.Count;
 
-        Open(typeof(daltanix.Trd.Processes.Service.AssignTechnician.Execute), 5);
+        Host.Input("tap Execute");
 
         Assert.IsType<daltanix.Trd.Processes.Service.AssignTechnician.Execute>(Host.Top);
-        Assert.Contains(NoServer, Host.Toasts.First());
+        Assert.Contains(NoServer, Host.Toasts[toasts]);
         Assert.Empty(Host.Crashes);
     }
 }
