@@ -106,8 +106,9 @@ namespace Android.App
         public void FinishAndRemoveTask() => Finish();
         public bool MoveTaskToBack(bool nonRoot) => true;
         public void Recreate() { }
-        public void RunOnUiThread(Action action) => Host.Post(action);
-        public void RunOnUiThread(Java.Lang.IRunnable action) => Host.Post(action.Run);
+        /// <summary>As on a phone: at once on the UI thread, else posted to it.</summary>
+        public void RunOnUiThread(Action action) { if (Host.OnUiThread) action(); else Host.Post(action); }
+        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
         public void InvalidateOptionsMenu()
         {
             if (!IsResumed || IsFinishing) return;
