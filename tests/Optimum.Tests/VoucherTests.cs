@@ -1,0 +1,81 @@
+using Android;
+
+namespace Optimum.Tests;
+
+/// <summary>
+/// The sales order and stock voucher screens: a header page, an articles page whose rows live in the
+/// local cache and are filled from scanned bar codes looked up on the server, and an article editor.
+/// </summary>
+public class VoucherTests : ArticlePhone
+{
+    /// <summary>Opens the transaction from the menu, scans a bar code on its articles page and opens its article editor.</summary>
+    static void ScanAndInsertArticle(string title)
+    {
+        OpenFromMenu("Transactions", title);
+        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Assert.Contains("[GENERAL] | ARTICLES", Host.Screen());
+        Assert.DoesNotContain("Scan with device camera", Host.Screen());
+
+        SelectTab(1);
+        Assert.Contains("Scan with device camera", Host.Screen());
+        Host.Toasts.Clear();
+        Scan("4770000000014");
+        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+
+        Host.Input("tap Insert article");
+        Assert.Equal("ArticlesEdit", Host.Top.GetType().Name);
+    }
+
+    [Fact]
+    public void SalesOrderLooksUpScannedArticlesAndOpensTheArticleEditor()
+    {
+        ScanAndInsertArticle("Insert new order");
+
+        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row>());
+        var screen = Host.Screen();
+        Assert.Contains("\"Insert new order article.\"", screen);
+        Assert.Contains("TextView: Unit price", screen);
+        Host.Input("back");
+        Host.Input("tap Save");
+        Assert.Equal("Field Customer has no value.", Host.Toasts.Last());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void StockReceiptVoucherLooksUpScannedArticlesAndOpensTheArticleEditor()
+    {
+        ScanAndInsertArticle("Insert new stock receipt voucher");
+
+        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewStockReceiptVoucher.Execute.Trd_Actions_InsertNewStockReceiptVoucher_Execute_Articles_Row>());
+        // The editor asks the server for the national currency before it shows its fields.
+        Assert.Contains("\"Insert stock receipt voucher article.\"", Host.Screen());
+        Assert.Contains(NoServer, Host.Toasts.Last());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void StockExpenditureVoucherLooksUpScannedArticlesAndOpensTheArticleEditor()
+    {
+        ScanAndInsertArticle("Insert new stock expenditure voucher");
+
+        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewStockExpenditureVoucher.Execute.Trd_Actions_InsertNewStockExpenditureVoucher_Execute_Articles_Row>());
+        Assert.Contains("TextView: Quantity", Host.Screen());
+        Host.Input("back");
+        Host.Input("tap Save");
+        Assert.Equal("Field Stock expenditure type has no value.", Host.Toasts.Last());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void StockTransferVoucherLooksUpScannedArticlesAndOpensTheArticleEditor()
+    {
+        ScanAndInsertArticle("Insert new stock transfer voucher");
+
+        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewStockTransferVoucher.Execute.Trd_Actions_InsertNewStockTransferVoucher_Execute_Articles_Row>());
+        Assert.Contains("TextView: Quantity", Host.Screen());
+        Host.Input("back");
+        Host.Input("tap Save");
+        Assert.Equal("Field Source store has no value.", Host.Toasts.Last());
+        Assert.Empty(Host.Crashes);
+    }
+}
