@@ -32,7 +32,7 @@ public class MenuTests : Phone
         Host.Input("tap Contact persons");
         Assert.IsType<Trd.CntPersons.SqliteBrowse>(Assert.Single(Host.Activities));
         Assert.Equal(typeof(Trd.CntPersons.SqliteBrowse).FullName, Settings.CurrentMenuItem);
-        Assert.Contains("Jonas Petraitis", Host.Screen());
+        Assert.Contains("Ona Petraitė", Host.Screen());
         Assert.Empty(Host.Crashes);
     }
 

@@ -27,13 +27,13 @@ public class PhoneTests : Phone
     {
         SyncedPhoneWithoutData();
 
-        var call = Ring("+37060000011");
+        var call = Ring("+37061000301");
 
         Assert.IsType<CallInfo>(Host.Top);
         var screen = Host.Screen();
-        Assert.Contains("Jonas Petraitis", screen);
-        Assert.Contains("Baltic Parts Ltd", screen);
-        Assert.Equal((1, 1), (PhoneService.OngoingCall.CntPersonId, PhoneService.OngoingCall.CompanyId));
+        Assert.Contains("Ona Petraitė", screen);
+        Assert.Contains("Baltic Parts", screen);
+        Assert.Equal((301, 201), (PhoneService.OngoingCall.CntPersonId, PhoneService.OngoingCall.CompanyId));
         Assert.Contains(Device.Notifications.Shown, x => x.Id == Settings.Notification.CallNotificationId);
         var buttons = Host.Top.ContentView.SelfAndDescendants().OfType<ImageView>().ToList();
 
@@ -54,7 +54,7 @@ public class PhoneTests : Phone
         SyncedPhoneWithoutData();
 
         var count = 0;
-        foreach (var number in new[] { "+37060000001", "+37046000022" })
+        foreach (var number in new[] { "+37061000013", "+37046000202" })
         {
             var call = Ring(number);
             Host.Run(() => call.SetState(CallState.Disconnected));
@@ -63,8 +63,8 @@ public class PhoneTests : Phone
         }
 
         var missed = Settings.Sqlite.Table<Mbl.MissedCalls.Browse.Mbl_MissedCalls_Row>().ToList();
-        Assert.Equal(1, missed.Single(x => x.FllName == "Anna Berg").EmployeeId);
-        Assert.Equal(2, missed.Single(x => x.FllName == "North Garage").CompanyId);
+        Assert.Equal(13, missed.Single(x => x.FllName == "Rasa Vaitkutė").EmployeeId);
+        Assert.Equal(202, missed.Single(x => x.FllName == "Nordic Tools").CompanyId);
         Assert.Contains(Device.Notifications.Shown, x => x.Id == Settings.Notification.MissedCallsNotificationId);
     }
 }
