@@ -39,6 +39,20 @@ public class StartTests : Phone
     }
 
     [Fact]
+    public void SyncedStartWithADeniedPermissionShowsTheErrorThenOpensSettings()
+    {
+        SyncedPhone.Prepare(Home);
+        Host.DeniedPermissions.Add(Android.Manifest.Permission.Camera);
+
+        Host.Launch();
+        Assert.Equal("Application is missing required permissions.", ((Android.App.AlertDialog)Host.TopDialog).Message);
+        Host.Input("dialog OK");
+
+        Assert.IsType<Settings>(Assert.Single(Host.Activities));
+        Assert.Contains(Android.Manifest.Permission.Camera, Host.RequestedPermissions);
+    }
+
+    [Fact]
     public void DialLinkPlacesTheCallThroughThePhoneAppAndCloses()
     {
         SyncedPhone.Prepare(Home);
