@@ -46,6 +46,24 @@ public abstract class ArticlePhone : Phone
     /// <summary>Key presses of the hardware scanner: the code, then the scan suffix (a tab unless set).</summary>
     protected static void Scan(string code) => Host.Run(() => Host.Keys(code + "\t"));
 
+    /// <summary>
+    /// A scan with the phone's camera: the code's image is handed to the camera and the screen's camera action tapped.
+    /// The user waits up to quietMs for an answer that comes from a background thread.
+    /// </summary>
+    protected static void CameraScan(string code, int quietMs = 300)
+    {
+        var data = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 100 } }.Write(code);
+        var bitmap = Android.Graphics.Bitmap.CreateBitmap(data.Width, data.Height, Android.Graphics.Bitmap.Config.Argb8888);
+        for (int y = 0; y < data.Height; y++)
+            for (int x = 0; x < data.Width; x++)
+            {
+                int i = (y * data.Width + x) * 4;
+                bitmap.SetPixel(x, y, unchecked((int)0xff000000) | data.Pixels[i + 2] << 16 | data.Pixels[i + 1] << 8 | data.Pixels[i]);
+            }
+        ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(bitmap);
+        Host.Run(() => Host.Tap("Scan with device camera"), quietMs);
+    }
+
     /// <summary>The text box of the editor labelled label.</summary>
     protected static EditText Field(string label) =>
         Host.Top.ContentView.SelfAndDescendants().SkipWhile(v => (v as TextView)?.Text != label).OfType<EditText>().First();
@@ -63,7 +81,7 @@ public class ArticleTests : ArticlePhone
     public void CollectArticlesCountsScansInTheCacheAndSavesThemToTheServer()
     {
         OpenFromMenu("Articles", "Collect articles");
-        Scan("14770000000011");
+        CameraScan("14770000000011");
         Scan("4770001");
 
         var rows = Counted();
@@ -135,7 +153,7 @@ public class ArticleTests : ArticlePhone
     public void ScannedDocumentWithAnUnknownPrefixIsRejected()
     {
         StartOn<Trd.Actions.CollectDocumentArticles.Parameters>();
-        Scan("XYZ-5");
+        CameraScan("XYZ-5");
 
         Assert.Equal("Bar code document type is not specified.", Host.Toasts.Single());
     }
@@ -204,7 +222,7 @@ public class ArticleTests : ArticlePhone
         StartOn<Trd.Actions.SetArticleLocation.Execute>();
         Host.Run(() => Field("Vieta").PerformClick());
 
-        Scan("A1-R02");
+        CameraScan("A1-R02");
         Assert.Equal("A1-R02", Field("Vieta").Text);
         Scan("R02");
         Assert.Equal("Bar code store is not specified.", Host.Toasts.Last());

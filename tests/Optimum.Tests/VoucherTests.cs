@@ -8,8 +8,8 @@ namespace Optimum.Tests;
 /// </summary>
 public class VoucherTests : ArticlePhone
 {
-    /// <summary>Opens the transaction from the menu, scans a bar code on its articles page and opens its article editor.</summary>
-    static void ScanAndInsertArticle(string title)
+    /// <summary>Opens the transaction from the menu, scans a bar code (keys or camera) on its articles page and opens its article editor.</summary>
+    static void ScanAndInsertArticle(string title, bool camera = false)
     {
         OpenFromMenu("Transactions", title);
         Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
@@ -19,7 +19,9 @@ public class VoucherTests : ArticlePhone
         SelectTab(1);
         Assert.Contains("Scan with device camera", Host.Screen());
         Host.Toasts.Clear();
-        Scan("4770000000014");
+        // The camera's answer is looked up on a background thread.
+        if (camera) CameraScan("4770000000014", 15000);
+        else Scan("4770000000014");
         Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
 
         Host.Input("tap Insert article");
@@ -29,7 +31,7 @@ public class VoucherTests : ArticlePhone
     [Fact]
     public void SalesOrderLooksUpScannedArticlesAndOpensTheArticleEditor()
     {
-        ScanAndInsertArticle("Insert new order");
+        ScanAndInsertArticle("Insert new order", camera: true);
 
         Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row>());
         var screen = Host.Screen();
