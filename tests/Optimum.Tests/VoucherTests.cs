@@ -80,4 +80,22 @@ public class VoucherTests : ArticlePhone
         Assert.Equal("Field Source store has no value.", Host.Toasts.Last());
         Assert.Empty(Host.Crashes);
     }
+
+    [Fact]
+    public void OrderTotalsAddUpTheCachedLines()
+    {
+        StartOn<Trd.Actions.InsertNewOrder.Execute>();
+        // Two lines as resolved scans leave them in the cache.
+        Settings.Sqlite.InsertAll(new[]
+        {
+            new Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row { Id = 101, Code = "A100 - Mineral water 0.5 l", Name = "A100", Quantity = 3, PckQuantity = 12, UntPrice = 10, Discount = 0.1m, Price = 27, VatTariff = 0.21m, ExtPrice = 32.67m, DlvDate = DateTime.Today },
+            new Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row { Id = 102, Code = "A200 - Apple juice 1 l", Name = "A200", Quantity = 2, PckQuantity = 6, UntPrice = 5, Discount = 0, Price = 10, VatTariff = 0.21m, ExtPrice = 12.10m, DlvDate = DateTime.Today },
+        });
+
+        SelectTab(2);
+        var screen = Host.Screen();
+        Assert.Contains("GENERAL | ARTICLES | [TOTALS]", screen);
+        Assert.Equal(new[] { "2", "5.00", "37.00", "7.77", "44.77" },
+            new[] { "Position count", "Quantity", "Price", "VAT", "Extended price" }.Select(l => Field(l).Text.Split(' ')[0]));
+    }
 }
