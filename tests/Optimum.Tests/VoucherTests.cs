@@ -8,8 +8,8 @@ namespace Optimum.Tests;
 /// </summary>
 public class VoucherTests : ArticlePhone
 {
-    /// <summary>Opens the transaction from the menu, scans a bar code on its articles page and opens its article editor.</summary>
-    static void ScanAndInsertArticle(string title)
+    /// <summary>Opens the transaction from the menu, scans a bar code (keys or camera) on its articles page and opens its article editor.</summary>
+    static void ScanAndInsertArticle(string title, bool camera = false)
     {
         OpenFromMenu("Transactions", title);
         Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
@@ -19,7 +19,9 @@ public class VoucherTests : ArticlePhone
         SelectTab(1);
         Assert.Contains("Scan with device camera", Host.Screen());
         Host.Toasts.Clear();
-        Scan("4770000000014");
+        // The camera's answer is looked up on a background thread.
+        if (camera) CameraScan("4770000000014", 15000);
+        else Scan("4770000000014");
         Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
 
         Host.Input("tap Insert article");
@@ -29,7 +31,7 @@ public class VoucherTests : ArticlePhone
     [Fact]
     public void SalesOrderLooksUpScannedArticlesAndOpensTheArticleEditor()
     {
-        ScanAndInsertArticle("Insert new order");
+        ScanAndInsertArticle("Insert new order", camera: true);
 
         Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row>());
         var screen = Host.Screen();
@@ -77,5 +79,23 @@ public class VoucherTests : ArticlePhone
         Host.Input("tap Save");
         Assert.Equal("Field Source store has no value.", Host.Toasts.Last());
         Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void OrderTotalsAddUpTheCachedLines()
+    {
+        StartOn<Trd.Actions.InsertNewOrder.Execute>();
+        // Two lines as resolved scans leave them in the cache.
+        Settings.Sqlite.InsertAll(new[]
+        {
+            new Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row { Id = 101, Code = "A100 - Mineral water 0.5 l", Name = "A100", Quantity = 3, PckQuantity = 12, UntPrice = 10, Discount = 0.1m, Price = 27, VatTariff = 0.21m, ExtPrice = 32.67m, DlvDate = DateTime.Today },
+            new Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row { Id = 102, Code = "A200 - Apple juice 1 l", Name = "A200", Quantity = 2, PckQuantity = 6, UntPrice = 5, Discount = 0, Price = 10, VatTariff = 0.21m, ExtPrice = 12.10m, DlvDate = DateTime.Today },
+        });
+
+        SelectTab(2);
+        var screen = Host.Screen();
+        Assert.Contains("GENERAL | ARTICLES | [TOTALS]", screen);
+        Assert.Equal(new[] { "2", "5.00", "37.00", "7.77", "44.77" },
+            new[] { "Position count", "Quantity", "Price", "VAT", "Extended price" }.Select(l => Field(l).Text.Split(' ')[0]));
     }
 }
