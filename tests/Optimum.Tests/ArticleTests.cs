@@ -125,7 +125,7 @@ public class ArticleTests : ArticlePhone
     [Fact]
     public void DocumentArticlesFindTheScannedDocumentThenListAndCollectItsArticles()
     {
-        OpenFromMenu("Articles", "Parameters");
+        OpenFromMenu("Articles", "Collect document articles");
         Assert.Contains("TextView: Document type", Host.Screen());
 
         Scan("ORD-1001");
@@ -161,7 +161,7 @@ public class ArticleTests : ArticlePhone
     [Fact]
     public void NewArticlesAreCountedForTheScannedGarageJob()
     {
-        OpenFromMenu("Articles", "Parameters", 1);
+        OpenFromMenu("Articles", "Transfer new articles to work");
         Assert.IsType<Grg.Actions.TransferWorkNewArticles.Parameters>(Host.Top);
         Host.Toasts.Clear();
         Scan("WRK-3101");
@@ -181,7 +181,7 @@ public class ArticleTests : ArticlePhone
     [Fact]
     public void ReservedArticlesAreLookedUpForTheScannedGarageJob()
     {
-        OpenFromMenu("Articles", "Parameters", 2);
+        OpenFromMenu("Articles", "Transfer reserved articles to work");
         Assert.IsType<Grg.Actions.TransferWorkReservedArticles.Parameters>(Host.Top);
         Scan("WRK-3101");
         Assert.Contains(Host.Toasts, t => t.Contains(NoServer));

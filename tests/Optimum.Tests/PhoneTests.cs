@@ -65,6 +65,6 @@ public class PhoneTests : Phone
         var missed = Settings.Sqlite.Table<Mbl.MissedCalls.Browse.Mbl_MissedCalls_Row>().ToList();
         Assert.Equal(13, missed.Single(x => x.FllName == "Rasa Vaitkutė").EmployeeId);
         Assert.Equal(202, missed.Single(x => x.FllName == "Nordic Tools").CompanyId);
-        Assert.Contains(Device.Notifications.Shown, x => x.Id == Settings.Notification.MissedCallsNotificationId);
+        Assert.True(SpinWait.SpinUntil(() => Device.Notifications.Shown.ToList().Any(x => x.Id == Settings.Notification.MissedCallsNotificationId), 5000));
     }
 }
