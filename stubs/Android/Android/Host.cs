@@ -65,7 +65,9 @@ namespace Android
         /// <summary>Forgets all state: a freshly installed phone with the given data folder.</summary>
         public static void Reset(string dataDir)
         {
-            foreach (var a in Activities.ToList()) { a.IsFinishing = true; }
+            // The previous phone's open screens close, so that what they hold statically while shown is let go.
+            foreach (var a in Enumerable.Reverse(Activities.ToList()))
+                try { a.IsFinishing = true; if (a.IsResumed) a.PerformPause(); a.PerformStop(); a.PerformDestroy(); } catch (Exception) { }
             Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Broadcasts.Clear();
             Services.Clear(); Receivers.Clear(); services.Clear(); DeniedPermissions.Clear(); RequestedPermissions.Clear(); Crashes.Clear();
             ExitCode = null; OpenMenu = null; starting = 0; toastsShown = intentsShown = crashesShown = 0;
