@@ -17,15 +17,11 @@ namespace Optimum.Wrk;
 static class Module
 {
 	/// <summary>
-	/// Opens the first non-abstract subclass of T whose namespace is cstNamespace, else T itself,
-	/// with the task or process id in the "Id" extra. Only an Execute screen must exist in a
-	/// given namespace, because a task without one cannot be executed.
+	/// The first non-abstract subclass of T whose namespace is cstNamespace, else T itself. Only an
+	/// Execute screen must exist in a given namespace, because a task without one cannot be executed.
 	/// </summary>
-	public static void StartCustomActionActivity<T>(Activity activity, int id, string cstNamespace)
+	public static Type CustomActionType<T>(string cstNamespace)
 	{
-		if (activity == null)
-			throw new ArgumentNullException(nameof(activity));
-
 		Type type = null;
 		if (Tools.HasValue(cstNamespace))
 		{
@@ -33,9 +29,18 @@ static class Module
 			if (type == null && typeof(T) == typeof(Execute))
 				throw new Exception(Tools.Arguments(Resx.Optimum.Wrk.Module.xCustom_type_0_does_not_exist, cstNamespace));
 		}
-		if (type == null)
-			type = typeof(T);
-		activity.StartActivity(new Intent(activity, type).PutExtra("Id", id));
+		return type ?? typeof(T);
+	}
+
+	/// <summary>
+	/// Opens the CustomActionType of T with the task or process id in the "Id" extra.
+	/// </summary>
+	public static void StartCustomActionActivity<T>(Activity activity, int id, string cstNamespace)
+	{
+		if (activity == null)
+			throw new ArgumentNullException(nameof(activity));
+
+		activity.StartActivity(new Intent(activity, CustomActionType<T>(cstNamespace)).PutExtra("Id", id));
 	}
 
 	public static void StartCustomExecuteActivity(Activity activity, int id, string cstNamespace)

@@ -517,18 +517,7 @@ end catch
 
 		private void StartCustomActionActivityForResult<T>(int id, string customNamespace)
 		{
-			Type type = null;
-			if (Tools.HasValue(customNamespace))
-			{
-				// For Execute a custom namespace must supply a concrete subclass, otherwise an
-				// error is thrown. For other activity types the base type is used as a fallback.
-				type = Assembly.GetExecutingAssembly().GetTypes().FirstOrDefault(x => x.Namespace == customNamespace && x.IsSubclassOf(typeof(T)) && !x.IsAbstract);
-				if (type == null && typeof(T) == typeof(Execute))
-					throw new Exception(Tools.Arguments(Resx.Optimum.Wrk.Module.xCustom_type_0_does_not_exist, customNamespace));
-			}
-			if (type == null)
-				type = typeof(T);
-			StartActivityForResult(new Intent(this, type).PutExtra("Id", id), 0);
+			StartActivityForResult(new Intent(this, Module.CustomActionType<T>(customNamespace)).PutExtra("Id", id), 0);
 		}
 
 		/// <summary>
