@@ -12,19 +12,6 @@ public class ConnectionTests : Phone
 {
     static string Encoded(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
-    static Bitmap QrCode(string text)
-    {
-        var data = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write(text);
-        var bitmap = Bitmap.CreateBitmap(data.Width, data.Height, Bitmap.Config.Argb8888);
-        for (int y = 0; y < data.Height; y++)
-            for (int x = 0; x < data.Width; x++)
-            {
-                int i = (y * data.Width + x) * 4;
-                bitmap.SetPixel(x, y, unchecked((int)0xff000000) | data.Pixels[i + 2] << 16 | data.Pixels[i + 1] << 8 | data.Pixels[i]);
-            }
-        return bitmap;
-    }
-
     [Fact]
     public void TypedServerNameIsStoredEncodedAndReadBackPlain()
     {
@@ -41,7 +28,7 @@ public class ConnectionTests : Phone
     public void ScannedQrKeyFillsTheConnection()
     {
         Host.Launch();
-        MobileBarcodeScanner.ShowToCamera(QrCode(Encoded("localhost;ERP;field;secret"))); 
+        MobileBarcodeScanner.ShowToCamera(BarcodePicture(Encoded("localhost;ERP;field;secret"))); 
         Host.Input("tap Scan with device camera");
 
         Assert.Equal("localhost", Settings.ServerName);

@@ -17,20 +17,49 @@ public class StartTests : Phone
     }
 
     [Fact]
-    public void SyncedStartOpensTheFirstMenuItem()
+    public void SignInConnectsSyncsAndOpensTheFirstScreenWithTheServersRowsAndTheMenuByPermissions()
     {
-        SyncedPhone.Prepare(Home);
+        Basics();
+        Sql(@"
+            update UsrObjects set VwData = 0 where ObjectId = 'Mbl.Companies'
+            insert into Procedures (Id, Code, Name, Active) values (11, 'INV', 'Invoice approval', 1)
+            insert into PrcTasks (Id, Code, Name, ProcedureId, Priority) values (21, 'APR', 'Approve invoice', 11, 1)
+            insert into Processes (Id, ProcedureId, Description, Status, Priority, EmployeeId) values (501, 11, 'Invoice INV-42 from Example Ltd', 0, 1, 7)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Executed, Scheduled, Assigned, InsDtTime) values (1001, 501, 21, 7, 0, 0, 1, getdate())");
 
-        Host.Launch();
+        SignIn();
 
         Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
+        Host.Input("tap Today (0/1)");
+        Assert.Contains("Invoice INV-42 from Example Ltd", Host.Screen());
+        Host.Input("tap home");
+        var drawer = Host.Screen();
+        Assert.Contains("Employees", drawer);
+        Assert.DoesNotContain("Companies", drawer);
         Assert.Empty(Host.Crashes);
+
+        Restart();
+        Host.Launch();
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
+    }
+
+    [Fact]
+    public void SignInWithAWrongPasswordShowsTheLoginErrorAndStaysInSettings()
+    {
+        Basics();
+
+        SignIn("wrong");
+
+        Assert.StartsWith("Login failed. Check the username and password.", Host.Toasts.Last());
+        Assert.IsType<Settings>(Assert.Single(Host.Activities));
     }
 
     [Fact]
     public void SyncedStartReopensTheLastMenuScreen()
     {
-        SyncedPhone.Prepare(Home);
+        Basics();
+        SignIn();
+        Restart();
         Settings.CurrentMenuItem = typeof(Trd.Companies.SqliteBrowse).FullName;
 
         Host.Launch();
@@ -41,7 +70,9 @@ public class StartTests : Phone
     [Fact]
     public void SyncedStartWithADeniedPermissionShowsTheErrorThenOpensSettings()
     {
-        SyncedPhone.Prepare(Home);
+        Basics();
+        SignIn();
+        Restart();
         Host.DeniedPermissions.Add(Android.Manifest.Permission.Camera);
 
         Host.Launch();
@@ -55,7 +86,9 @@ public class StartTests : Phone
     [Fact]
     public void DialLinkPlacesTheCallThroughThePhoneAppAndCloses()
     {
-        SyncedPhone.Prepare(Home);
+        Basics();
+        SignIn();
+        Restart();
 
         Host.Open(new Intent("android.intent.action.DIAL", Android.Net.Uri.Parse("tel:+370 600 00001")));
 

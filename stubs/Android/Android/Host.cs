@@ -78,6 +78,17 @@ namespace Android
             Reset_?.Invoke();
         }
 
+        /// <summary>Ends the app's process, as when the phone restarts it: its screens close, what was shown goes;
+        /// what the phone keeps (data folder, preferences, roles, device parts) stays.</summary>
+        public static void Restart()
+        {
+            foreach (var a in Enumerable.Reverse(Activities.ToList()))
+                try { a.IsFinishing = true; if (a.IsResumed) a.PerformPause(); a.PerformStop(); a.PerformDestroy(); } catch (Exception) { }
+            Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Crashes.Clear();
+            ExitCode = null; OpenMenu = null; starting = 0; toastsShown = intentsShown = crashesShown = 0;
+            while (queue.TryDequeue(out _)) { }
+        }
+
         /// <summary>Other parts of the stand-in forget their recorded state through this.</summary>
         public static event Action Reset_;
 

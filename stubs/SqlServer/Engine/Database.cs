@@ -28,7 +28,8 @@ public sealed class Database : IDisposable
 
     static Database() => SQLitePCL.Batteries_V2.Init();
 
-    public Database(string folder)
+    /// <summary>Opens FOLDER/ERP.db; the first start makes it from erp.sql, then seed.sql unless seed is false.</summary>
+    public Database(string folder, bool seed = true)
     {
         Folder = Path.GetFullPath(folder);
         Directory.CreateDirectory(Folder);
@@ -54,7 +55,7 @@ public sealed class Database : IDisposable
         {
             try
             {
-                foreach (string script in new[] { "erp.sql", "seed.sql" })
+                foreach (string script in seed ? new[] { "erp.sql", "seed.sql" } : new[] { "erp.sql" })
                 {
                     string path = Path.Combine(AppContext.BaseDirectory, script);
                     if (!File.Exists(path)) continue;

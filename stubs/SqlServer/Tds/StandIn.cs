@@ -14,12 +14,12 @@ public sealed class StandIn : IDisposable
     readonly object loginGate = new();
     volatile bool stopped;
 
-    StandIn(string folder, int port)
+    StandIn(string folder, int port, bool seed)
     {
         Directory.CreateDirectory(folder);
         PemPath = Path.Combine(folder, Certificates.PemName);
         Certificate = Certificates.Ensure(folder);
-        database = new Database(folder);
+        database = new Database(folder, seed);
         try
         {
             var v4 = new TcpListener(IPAddress.Loopback, port);
@@ -49,8 +49,12 @@ public sealed class StandIn : IDisposable
             Background(() => Accept(listener));
     }
 
-    /// <summary>Makes or reuses the certificate in folder, opens the databases kept there and listens on port (0: any free one).</summary>
-    public static StandIn Start(string folder, int port) => new(Path.GetFullPath(folder), port);
+    /// <summary>Makes or reuses the certificate in folder, opens the databases kept there (made on first start, with the
+    /// seed rows unless seed is false) and listens on port (0: any free one).</summary>
+    public static StandIn Start(string folder, int port, bool seed = true) => new(Path.GetFullPath(folder), port, seed);
+
+    /// <summary>Runs a batch or a script as the owner, as tests and tools put their rows.</summary>
+    public List<Result> Run(string batch) => database.Run(batch);
 
     public int Port { get; }
 
