@@ -5,7 +5,7 @@
 --
 -- Forms used: create type ... from, create table, create view, inline functions (one return), procedures.
 -- Ids are int; tables whose rows the app or a procedure inserts without an Id have identity(1,1).
--- Every date and time is datetime. Discount, VatTariff and Margin are fractions 0..1 with 4 decimals (the app shows
+-- Dates (dtDate) are date: the time is cut off; every other date and time is datetime. Discount, VatTariff and Margin are fractions 0..1 with 4 decimals (the app shows
 -- them as percentages with FractionDigits - 2 decimals). XFields are xml holding a plain list of <Name>value</Name>
 -- elements (see dbo.ModifyXFields).
 -- Two views stand over a table because the app writes base columns and reads a derived one: CntPersons (FllName from
@@ -55,7 +55,7 @@ create type dtCarRun from int
 
 -- flags, dates
 create type dtBoolean from bit
-create type dtDate from datetime
+create type dtDate from date
 create type dtDtTime from datetime
 
 -- numbers
@@ -1549,3 +1549,11 @@ begin
 		and OptionId = 'FilterStore'
 end
 go
+
+-- ===== Procedures of the start, settings, sync and phone jobs =====
+
+-- ===== Procedures of the task, clocking, trip and people jobs =====
+
+-- ===== Procedures of the article, document and voucher jobs =====
+
+-- ===== Procedures of the workflow steps and customer jobs =====

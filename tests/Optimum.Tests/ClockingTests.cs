@@ -1,3 +1,4 @@
+#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 using Android.Views;
 using Android.Widget;
@@ -56,3 +57,4 @@ static class ListRows
         box.Text = text;
     });
 }
+#endif
