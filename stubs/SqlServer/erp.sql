@@ -8,17 +8,14 @@
 -- Dates (dtDate) are date: the time is cut off; every other date and time is datetime. Discount, VatTariff and Margin are fractions 0..1 with 4 decimals (the app shows
 -- them as percentages with FractionDigits - 2 decimals). XFields are xml holding a plain list of <Name>value</Name>
 -- elements (see dbo.ModifyXFields).
--- Two views stand over a table because the app writes base columns and reads a derived one: CntPersons (FllName from
--- FrsName and LstName) over CntPersonData, and Attachments (SizeKb from Size) over AttachmentData. The app inserts,
--- updates and deletes through these views as one can through a one-table view in SQL Server.
+-- Where the app writes base columns and reads a derived one, the derived one is a computed column: CntPersons.FllName
+-- (from FrsName and LstName) and Attachments.SizeKb (from Size). Triggers on both write their changes into ActLog.
 
 -- Alias types: every dt* name the app declares, uses in temp tables or looks up in sys.types.
 
 -- ids
 create type dtAccountId from int
-create type dtArtGroupId from int
 create type dtArticleId from int
-create type dtBankId from int
 create type dtCntPersonId from int
 create type dtCompanyId from int
 create type dtCountryId from int
@@ -29,7 +26,6 @@ create type dtDocumentId from int
 create type dtEmployeeId from int
 create type dtId from int
 create type dtInpItemId from int
-create type dtMeasureId from int
 create type dtPckTypeId from int
 create type dtPrcTaskId from int
 create type dtProcedureId from int
@@ -75,6 +71,11 @@ create type dtWeight from decimal(18, 3)
 create type dtSequenceNo from decimal(9, 2)
 
 -- codes, names, texts (bounded: the app gives its text boxes max_length as their length)
+-- Measures, article groups and banks are keyed by text codes ('pcs'); the app shows a measure's name, a group's FllCode
+-- and a bank's name in boxes of these types, so each is as long as what it shows (max_length = 2 x characters).
+create type dtMeasureId from nvarchar(25)
+create type dtArtGroupId from nvarchar(25)
+create type dtBankId from nvarchar(50)
 create type dtCurrencyId from nvarchar(3)
 create type dtDocumentNo from nvarchar(20)
 create type dtCarRegistrationNo from nvarchar(20)
@@ -284,21 +285,44 @@ create table SessionLog
 )
 go
 
+-- Written by spSetCallInfo: the call a user's phone is on, with the record the caller was found as (Phone null: no call
+-- any more); spGetDetailCallInfo reads the user's last call.
+create table CallInfo
+(
+	Id int identity(1, 1) not null primary key,
+	DtTime datetime not null,
+	UserId nvarchar(128) null,
+	Phone dtPhone null,
+	CompanyId dtCompanyId null,
+	CntPersonId dtCntPersonId null,
+	EmployeeId dtEmployeeId null
+)
+go
+
 -- Attachment files: the file itself lives in the file store (DbaSettings.FilesUrl); a row says it is there.
-create table AttachmentData
+create table Attachments
 (
 	ModuleId nvarchar(20) not null,
 	ObjectId nvarchar(128) not null,
 	RecordId nvarchar(128) not null,
 	Name dtAtcName not null,
 	Size int null,
-	constraint PK_AttachmentData primary key (ModuleId, ObjectId, RecordId, Name)
+	SizeKb as convert(decimal(18, 1), round(Size / 1024.0, 1)),
+	constraint PK_Attachments primary key (ModuleId, ObjectId, RecordId, Name)
 )
 go
 
-create view Attachments as
-select ModuleId, ObjectId, RecordId, Name, Size, convert(decimal(18, 1), round(Size / 1024.0, 1)) SizeKb
-from AttachmentData
+-- The attachments page reads when and by whom an attachment was stored from ActLog.
+create trigger trAttachments on Attachments after insert, delete as
+begin
+	insert into ActLog (DtTime, ObjectId, RecordId, Action, UserId)
+	select getdate(), 'Attachments', ModuleId + '/' + ObjectId + '/' + RecordId + '/' + Name, 0, suser_sname()
+	from inserted
+
+	insert into ActLog (DtTime, ObjectId, RecordId, Action, UserId)
+	select getdate(), 'Attachments', ModuleId + '/' + ObjectId + '/' + RecordId + '/' + Name, 2, suser_sname()
+	from deleted
+end
 go
 
 -- ===== Organisation =====
@@ -393,7 +417,7 @@ go
 
 create table Banks
 (
-	Id int not null primary key,
+	Id dtBankId not null primary key,
 	Name nvarchar(100) not null
 )
 go
@@ -482,12 +506,17 @@ create table CntPrsGroups
 )
 go
 
--- Contact persons; the app reads and writes them through the view CntPersons.
-create table CntPersonData
+create table CntPersons
 (
 	Id int identity(1, 1) not null primary key,
 	FrsName dtFrsName null,
 	LstName dtLstName null,
+	FllName as
+		case
+			when FrsName is null then LstName
+			when LstName is null then FrsName
+			else FrsName + ' ' + LstName
+		end,
 	Addressee dtAddressee null,
 	CompanyId dtCompanyId null,
 	CntPrsFunctionId int null,
@@ -502,15 +531,18 @@ create table CntPersonData
 )
 go
 
-create view CntPersons as
-select Id, FrsName, LstName,
-	case
-		when FrsName is null then LstName
-		when LstName is null then FrsName
-		else FrsName + ' ' + LstName
-	end FllName,
-	Addressee, CompanyId, CntPrsFunctionId, CntPrsGroupId, Color, Notes, Active, Phone, Fax, Mobile, EMail
-from CntPersonData
+-- The incremental sync of contact persons reads the changed ones from ActLog.
+create trigger trCntPersons on CntPersons after insert, update, delete as
+begin
+	insert into ActLog (DtTime, ObjectId, RecordId, Action, UserId)
+	select getdate(), 'CntPersons', convert(nvarchar(400), Id), iif(exists (select * from deleted), 1, 0), suser_sname()
+	from inserted
+
+	insert into ActLog (DtTime, ObjectId, RecordId, Action, UserId)
+	select getdate(), 'CntPersons', convert(nvarchar(400), Id), 2, suser_sname()
+	from deleted
+	where Id not in (select Id from inserted)
+end
 go
 
 -- CntTypeId 1: a visit (Trips.Detail lists the driver's visits during the trip).
@@ -530,14 +562,14 @@ go
 
 create table Measures
 (
-	Id int not null primary key,
+	Id dtMeasureId not null primary key,
 	Name nvarchar(50) not null
 )
 go
 
 create table ArtGroups
 (
-	Id int not null primary key,
+	Id dtArtGroupId not null primary key,
 	FllCode nvarchar(50) not null,
 	Name nvarchar(100) not null
 )
@@ -1070,7 +1102,7 @@ create table PrcTskEmployees
 )
 go
 
--- SourceId: the task whose execution made this one. SchDuration: hours.
+-- SourceId: the task whose execution made this one. SchDuration, ExcDuration (of the execution): hours.
 create table Tasks
 (
 	Id int identity(1, 1) not null primary key,
@@ -1086,11 +1118,13 @@ create table Tasks
 	DlnDtTime dtDtTime null,
 	SchDtTime dtDtTime null,
 	SchDuration dtHours null,
-	ExcDtTime dtDtTime null
+	ExcDtTime dtDtTime null,
+	ExcDuration dtHours null
 )
 go
 
--- Type (dtTskNtType): 5 is the note written when the task is executed.
+-- Type (dtTskNtType): 0 a note, 1 self-assignment, 2 transfer, 3 schedule, 4 a route's note to the next task, 5 the note written
+-- when the task is executed.
 create table TskNotes
 (
 	Id int identity(1, 1) not null primary key,
@@ -1379,7 +1413,9 @@ create table Services
 	IntNotes dtNotes null,
 	VstDtTime dtDtTime null,
 	CarRun dtCarRun null,
-	JobDescription dtNotes null
+	JobDescription dtNotes null,
+	-- The customer's opinion of the job: 0 bad, 1 normal, 2 good.
+	Feedback int null
 )
 go
 
@@ -1552,8 +1588,1233 @@ go
 
 -- ===== Procedures of the start, settings, sync and phone jobs =====
 
+-- Records the call the user's phone is on and the record its caller was found as; all null: the phone is free again.
+create procedure spSetCallInfo @Phone dtPhone, @CompanyId dtCompanyId, @CntPersonId dtCntPersonId, @EmployeeId dtEmployeeId as
+begin
+	insert into CallInfo (DtTime, UserId, Phone, CompanyId, CntPersonId, EmployeeId)
+	values (getdate(), suser_sname(), @Phone, @CompanyId, @CntPersonId, @EmployeeId)
+end
+go
+
+-- The user's last call: its number, the record its caller was found as, and that record's texts as the phone shows them
+-- (an employee: name and function; a contact person: name, company and function; a company: name and address). All
+-- null when the user had no call. @Select 1 returns them as a result set.
+create procedure spGetDetailCallInfo @Select bit, @Phone dtPhone output, @Text1 dtFllName output, @Text2 dtFllName output,
+	@Text3 dtFllName output, @CompanyId dtCompanyId output, @CntPersonId dtCntPersonId output, @EmployeeId dtEmployeeId output as
+begin
+	select @Phone = null, @Text1 = null, @Text2 = null, @Text3 = null, @CompanyId = null, @CntPersonId = null, @EmployeeId = null
+
+	select top 1 @Phone = Phone, @CompanyId = CompanyId, @CntPersonId = CntPersonId, @EmployeeId = EmployeeId
+	from CallInfo
+	where UserId = suser_sname()
+		and Phone is not null
+	order by Id desc
+
+	if @EmployeeId is not null
+		select @Text1 = T1.FllName, @Text2 = T2.Name
+		from Employees T1
+			left join Functions T2 on T2.Id = T1.FunctionId
+		where T1.Id = @EmployeeId
+	else if @CntPersonId is not null
+		select @Text1 = T1.FllName, @Text2 = T2.Name, @Text3 = T3.Name
+		from CntPersons T1
+			left join Companies T2 on T2.Id = T1.CompanyId
+			left join CntPrsFunctions T3 on T3.Id = T1.CntPrsFunctionId
+		where T1.Id = @CntPersonId
+	else if @CompanyId is not null
+		select @Text1 = T1.Name,
+			@Text2 =
+				case
+					when T1.Address is not null or T1.CityId is not null then
+						isnull(T1.Address, '') + case when T1.Address is not null and T2.Name is not null then ', ' else '' end + isnull(T2.Name, '')
+					else null
+				end
+		from Companies T1
+			left join Cities T2 on T2.Id = T1.CityId
+		where T1.Id = @CompanyId
+
+	if @Select = 1
+		select @Phone Phone, @Text1 Text1, @Text2 Text2, @Text3 Text3, @CompanyId CompanyId, @CntPersonId CntPersonId, @EmployeeId EmployeeId
+end
+go
+
 -- ===== Procedures of the task, clocking, trip and people jobs =====
+
+-- Workflow. The current employee is the login's (spGetDflEmployee). A flag argument @Select of 1 returns the value as a
+-- result set, 0 only in the output parameter.
+
+-- A process's default deadline: procedures keep no duration, so there is none.
+create procedure spDflPrcDeadline @ProcedureId dtProcedureId, @Select bit, @DlnDtTime dtDtTime output as
+begin
+	select @DlnDtTime = null
+
+	if @Select = 1
+		select @DlnDtTime DlnDtTime
+end
+go
+
+-- A task's default deadline: now plus the step's default duration (hours); none when the step has no duration.
+create procedure spDflTskDeadline @PrcTaskId dtPrcTaskId, @Select bit, @DlnDtTime dtDtTime output as
+begin
+	select @DlnDtTime = null
+
+	select @DlnDtTime = dateadd(minute, DflExcDuration * 60, getdate())
+	from PrcTasks
+	where Id = @PrcTaskId
+		and DflExcDuration is not null
+
+	if @Select = 1
+		select @DlnDtTime DlnDtTime
+end
+go
+
+-- A step's default employee in a process: the process's employee when the step allows them, else the step's only
+-- employee; none otherwise.
+create procedure spDflTskEmployee @PrcTaskId dtPrcTaskId, @ProcessId dtProcessId, @Select bit, @EmployeeId dtEmployeeId output as
+begin
+	select @EmployeeId = null
+
+	select @EmployeeId = EmployeeId
+	from Processes
+	where Id = @ProcessId
+		and EmployeeId in (select EmployeeId from dbo.fPrcTskEmployees(@PrcTaskId, @ProcessId))
+
+	if @EmployeeId is null and (select count(*) from dbo.fPrcTskEmployees(@PrcTaskId, @ProcessId)) = 1
+		select @EmployeeId = EmployeeId
+		from dbo.fPrcTskEmployees(@PrcTaskId, @ProcessId)
+
+	if @Select = 1
+		select @EmployeeId EmployeeId
+end
+go
+
+-- Starts a process (Status null: in progress) with its first task, assigned to @TskEmployeeId when given.
+create procedure spStrProcess @SourceId dtProcessId, @ProcedureId dtProcedureId, @Description dtSmlNotes, @Status int, @Priority int,
+	@PrcDlnDtTime dtDtTime, @EmployeeId dtEmployeeId, @DepartmentId dtDepartmentId, @ProjectId dtProjectId, @PrcTaskId dtPrcTaskId,
+	@TskDlnDtTime dtDtTime, @TskEmployeeId dtEmployeeId, @ProcessId dtProcessId output as
+begin
+	insert into Processes (SourceId, ProcedureId, Description, Status, Priority, DlnDtTime, EmployeeId, DepartmentId, ProjectId)
+	values (@SourceId, @ProcedureId, @Description, isnull(@Status, 0), isnull(@Priority, 1), @PrcDlnDtTime, @EmployeeId, @DepartmentId, @ProjectId)
+
+	select @ProcessId = scope_identity()
+
+	insert into Tasks (ProcessId, PrcTaskId, EmployeeId, Assigned, InsDtTime, AsgDtTime, DlnDtTime)
+	values (@ProcessId, @PrcTaskId, @TskEmployeeId, iif(@TskEmployeeId is null, 0, 1), getdate(), iif(@TskEmployeeId is null, null, getdate()), @TskDlnDtTime)
+end
+go
+
+-- Deletes a started process that is still empty: none of its tasks executed, noted or given attachments.
+create procedure spDltEmpProcess @ProcessId dtProcessId as
+begin
+	if not exists
+		(
+			select *
+			from Tasks T1
+			where T1.ProcessId = @ProcessId
+				and
+					(
+						T1.Executed = 1
+						or exists (select * from TskNotes where TaskId = T1.Id)
+						or exists (select * from Attachments where ModuleId = 'Wrk' and ObjectId = 'Tasks' and RecordId = convert(nvarchar(128), T1.Id))
+					)
+		)
+	begin
+		delete TskNotifications where TaskId in (select Id from Tasks where ProcessId = @ProcessId)
+		delete TskSgsEmployees where TaskId in (select Id from Tasks where ProcessId = @ProcessId)
+		delete Tasks where ProcessId = @ProcessId
+		delete Processes where Id = @ProcessId
+	end
+end
+go
+
+-- Executes a task: marks it done with its duration (hours) and notes, then writes the next tasks from #ExcTask_Routes
+-- (their notes, and their suggested employees from #ExcTask_SgsEmployees); a route to the terminator step writes no
+-- task, nor does one to a joining step already open. A process with no open task left is finished.
+create procedure spExcTask @TaskId dtTaskId, @Notes dtNotes, @ExcDuration dtHours as
+begin
+	declare @ProcessId dtProcessId, @EmployeeId dtEmployeeId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	select @ProcessId = ProcessId
+	from Tasks
+	where Id = @TaskId
+		and Executed = 0
+
+	if @ProcessId is null
+		raiserror ('Task is done.', 16, 1)
+
+	update Tasks
+	set Executed = 1, ExcDtTime = getdate(), ExcDuration = @ExcDuration, EmployeeId = isnull(EmployeeId, @EmployeeId)
+	where Id = @TaskId
+
+	if @Notes is not null
+		insert into TskNotes (TaskId, EmployeeId, Notes, DtTime, Type)
+		values (@TaskId, @EmployeeId, @Notes, getdate(), 5)
+
+	insert into Tasks (ProcessId, PrcTaskId, SourceId, EmployeeId, Assigned, Scheduled, InsDtTime, AsgDtTime, DlnDtTime, SchDtTime, SchDuration)
+	select @ProcessId, T1.PrcTaskId, @TaskId, T1.EmployeeId, iif(T1.EmployeeId is null, 0, 1), iif(T1.SchDtTime is null, 0, 1), getdate(),
+		iif(T1.EmployeeId is null, null, getdate()), T1.DlnDtTime, T1.SchDtTime, T1.SchDuration
+	from #ExcTask_Routes T1
+		join PrcTasks T2 on T2.Id = T1.PrcTaskId
+	where isnull(T2.CstNamespace, '') <> 'Optimum.Wrk.Tasks.Terminator'
+		and not (T2.PrlPrcJoin = 1 and exists (select * from Tasks where ProcessId = @ProcessId and PrcTaskId = T1.PrcTaskId and Executed = 0))
+
+	insert into TskNotes (TaskId, EmployeeId, Notes, DtTime, Type)
+	select T2.Id, @EmployeeId, T1.Notes, getdate(), 4
+	from #ExcTask_Routes T1
+		join Tasks T2 on T2.SourceId = @TaskId and T2.PrcTaskId = T1.PrcTaskId
+	where T1.Notes is not null
+
+	insert into TskSgsEmployees (TaskId, EmployeeId)
+	select distinct T2.Id, T1.EmployeeId
+	from #ExcTask_SgsEmployees T1
+		join Tasks T2 on T2.SourceId = @TaskId and T2.PrcTaskId = T1.PrcTaskId
+
+	insert into TskNotifications (TaskId)
+	select Id
+	from Tasks
+	where SourceId = @TaskId
+		and EmployeeId is not null
+
+	if not exists (select * from Tasks where ProcessId = @ProcessId and Executed = 0)
+		update Processes
+		set Status = 3
+		where Id = @ProcessId
+end
+go
+
+-- Self-assignment: the task goes to the current employee.
+create procedure spAsgTask @TaskId dtTaskId, @Notes dtNotes as
+begin
+	declare @EmployeeId dtEmployeeId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	update Tasks
+	set EmployeeId = @EmployeeId, Assigned = 1, AsgDtTime = getdate()
+	where Id = @TaskId
+
+	if @Notes is not null
+		insert into TskNotes (TaskId, EmployeeId, Notes, DtTime, Type)
+		values (@TaskId, @EmployeeId, @Notes, getdate(), 1)
+end
+go
+
+-- Transfer: the task goes to @NewEmployeeId (new to them), or with none back to everyone who may do it.
+create procedure spTrnTask @TaskId dtTaskId, @Notes dtNotes, @NewEmployeeId dtEmployeeId as
+begin
+	declare @EmployeeId dtEmployeeId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	update Tasks
+	set EmployeeId = @NewEmployeeId, Assigned = iif(@NewEmployeeId is null, 0, 1), AsgDtTime = iif(@NewEmployeeId is null, null, getdate())
+	where Id = @TaskId
+
+	if @Notes is not null
+		insert into TskNotes (TaskId, EmployeeId, Notes, DtTime, Type)
+		values (@TaskId, @EmployeeId, @Notes, getdate(), 2)
+
+	if @NewEmployeeId is not null and not exists (select * from TskNotifications where TaskId = @TaskId)
+		insert into TskNotifications (TaskId)
+		values (@TaskId)
+end
+go
+
+-- Schedules a task at @SchDtTime for @SchDuration hours.
+create procedure spSchTask @TaskId dtTaskId, @Notes dtNotes, @SchDtTime dtDtTime, @SchDuration dtHours as
+begin
+	declare @EmployeeId dtEmployeeId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	update Tasks
+	set Scheduled = 1, SchDtTime = @SchDtTime, SchDuration = @SchDuration
+	where Id = @TaskId
+
+	if @Notes is not null
+		insert into TskNotes (TaskId, EmployeeId, Notes, DtTime, Type)
+		values (@TaskId, @EmployeeId, @Notes, getdate(), 3)
+end
+go
+
+-- A note of the current employee on the task.
+create procedure spNtTask @TaskId dtTaskId, @Notes dtNotes as
+begin
+	declare @EmployeeId dtEmployeeId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	insert into TskNotes (TaskId, EmployeeId, Notes, DtTime, Type)
+	values (@TaskId, @EmployeeId, @Notes, getdate(), 0)
+end
+go
+
+-- The task is no longer new to its assignee.
+create procedure spTskNotificationsDlt @TaskId dtTaskId as
+begin
+	delete TskNotifications
+	where TaskId = @TaskId
+end
+go
 
 -- ===== Procedures of the article, document and voucher jobs =====
 
+-- Documents. A flag argument @Select of 1 returns the value(s) as a result set, 0 only in the output parameter(s).
+-- Document writers read their lines from the caller's # table: each row carries its new values, its old key in the
+-- _ columns and one of the flags Inserted, Updated, Deleted (an Upd caller also lists unchanged rows, all flags 0).
+
+-- The next document number: one more than the greatest numeric No of the table ('1' for the first).
+create procedure spNewOrderNo @CstCompanyId dtCompanyId, @Select bit, @No dtDocumentNo output as
+begin
+	select @No = convert(nvarchar(20), isnull(max(convert(int, No)), 0) + 1)
+	from Orders
+	where isnumeric(No) = 1
+
+	if @Select = 1
+		select @No No
+end
+go
+
+create procedure spNewInvoiceNo @Select bit, @No dtDocumentNo output as
+begin
+	select @No = convert(nvarchar(20), isnull(max(convert(int, No)), 0) + 1)
+	from Invoices
+	where isnumeric(No) = 1
+
+	if @Select = 1
+		select @No No
+end
+go
+
+create procedure spNewStcRcpVoucherNo @Select bit, @No dtDocumentNo output as
+begin
+	select @No = convert(nvarchar(20), isnull(max(convert(int, No)), 0) + 1)
+	from StcRcpVouchers
+	where isnumeric(No) = 1
+
+	if @Select = 1
+		select @No No
+end
+go
+
+create procedure spNewStcExpVoucherNo @Select bit, @No dtDocumentNo output as
+begin
+	select @No = convert(nvarchar(20), isnull(max(convert(int, No)), 0) + 1)
+	from StcExpVouchers
+	where isnumeric(No) = 1
+
+	if @Select = 1
+		select @No No
+end
+go
+
+create procedure spNewStcTrnVoucherNo @Select bit, @No dtDocumentNo output as
+begin
+	select @No = convert(nvarchar(20), isnull(max(convert(int, No)), 0) + 1)
+	from StcTrnVouchers
+	where isnumeric(No) = 1
+
+	if @Select = 1
+		select @No No
+end
+go
+
+-- A sales order with its lines (#OrdArticles) and, when the caller made one, its cost split (#OrdInterests).
+create procedure spOrdersIns @Date dtDate, @No dtDocumentNo, @CstCompanyId dtCompanyId, @CntPersonId dtCntPersonId, @Reference dtSmlNotes,
+	@Notes dtNotes, @RspEmployeeId dtEmployeeId, @DepartmentId dtDepartmentId, @ProjectId dtProjectId, @StoreId dtStoreId, @Active dtBoolean,
+	@XFields xml as
+begin
+	declare @Id dtDocumentId
+
+	insert into Orders (No, Date, CstCompanyId, CntPersonId, Reference, Notes, RspEmployeeId, DepartmentId, ProjectId, StoreId, Active, XFields)
+	values (@No, @Date, @CstCompanyId, @CntPersonId, @Reference, @Notes, @RspEmployeeId, @DepartmentId, @ProjectId, @StoreId, isnull(@Active, 1), @XFields)
+
+	select @Id = Id
+	from Orders
+	where No = @No
+
+	insert into OrdArticles (OrderId, ArticleId, Quantity, UntPrice, Discount, VatTariff, ExtPrice, DlvDate, Notes)
+	select @Id, ArticleId, Quantity, UntPrice, Discount, VatTariff, ExtPrice, DlvDate, Notes
+	from #OrdArticles
+	where Deleted = 0
+
+	if object_id('tempdb..#OrdInterests') is not null
+		insert into OrdInterests (OrderId, EmployeeId, DepartmentId, ProjectId, Amount, ExpDate)
+		select @Id, EmployeeId, DepartmentId, ProjectId, Amount, ExpDate
+		from #OrdInterests
+		where Deleted = 0
+end
+go
+
+-- A sales invoice with its lines (#InvArticles), payments (#InvPayments) and cost split (#InvInterests).
+create procedure spInvoicesIns @Date dtDate, @No dtDocumentNo, @CstCompanyId dtCompanyId, @DlvConditionId dtDlvConditionId, @TrpTypeId dtTrpTypeId,
+	@Reference dtSmlNotes, @Notes dtNotes, @RspEmployeeId dtEmployeeId, @XFields xml as
+begin
+	declare @Id dtDocumentId
+
+	insert into Invoices (No, Date, CstCompanyId, DlvConditionId, TrpTypeId, Reference, Notes, RspEmployeeId, XFields)
+	values (@No, @Date, @CstCompanyId, @DlvConditionId, @TrpTypeId, @Reference, @Notes, @RspEmployeeId, @XFields)
+
+	select @Id = Id
+	from Invoices
+	where No = @No
+
+	insert into InvArticles (InvoiceId, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff, ExtPrice, Notes)
+	select @Id, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff, ExtPrice, Notes
+	from #InvArticles
+	where Deleted = 0
+
+	if object_id('tempdb..#InvPayments') is not null
+		insert into InvPayments (InvoiceId, Date, Amount)
+		select @Id, Date, Amount
+		from #InvPayments
+		where Deleted = 0
+
+	if object_id('tempdb..#InvInterests') is not null
+		insert into InvInterests (InvoiceId, EmployeeId, DepartmentId, ProjectId, Amount)
+		select @Id, EmployeeId, DepartmentId, ProjectId, Amount
+		from #InvInterests
+		where Deleted = 0
+end
+go
+
+create procedure spInvoicesUpd @Date dtDate, @Id dtDocumentId, @No dtDocumentNo, @CstCompanyId dtCompanyId, @DlvConditionId dtDlvConditionId,
+	@TrpTypeId dtTrpTypeId, @Reference dtSmlNotes, @Notes dtNotes, @RspEmployeeId dtEmployeeId, @XFields xml as
+begin
+	update Invoices
+	set Date = @Date, No = @No, CstCompanyId = @CstCompanyId, DlvConditionId = @DlvConditionId, TrpTypeId = @TrpTypeId, Reference = @Reference,
+		Notes = @Notes, RspEmployeeId = @RspEmployeeId, XFields = @XFields
+	where Id = @Id
+
+	delete InvArticles
+	where InvoiceId = @Id
+		and exists
+			(
+				select *
+				from #InvArticles T
+				where (T.Deleted = 1 or T.Updated = 1)
+					and T._ArticleId = InvArticles.ArticleId
+					and T._StoreId = isnull(InvArticles.StoreId, 0)
+					and T._OrderId = isnull(InvArticles.OrderId, 0)
+			)
+
+	insert into InvArticles (InvoiceId, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff, ExtPrice, Notes)
+	select @Id, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff, ExtPrice, Notes
+	from #InvArticles
+	where Inserted = 1
+		or Updated = 1
+
+	if object_id('tempdb..#InvPayments') is not null
+	begin
+		delete InvPayments
+		where InvoiceId = @Id
+			and exists (select * from #InvPayments T where (T.Deleted = 1 or T.Updated = 1) and T._Date = InvPayments.Date)
+
+		insert into InvPayments (InvoiceId, Date, Amount)
+		select @Id, Date, Amount
+		from #InvPayments
+		where Inserted = 1
+			or Updated = 1
+	end
+
+	if object_id('tempdb..#InvInterests') is not null
+	begin
+		delete InvInterests
+		where InvoiceId = @Id
+			and exists
+				(
+					select *
+					from #InvInterests T
+					where (T.Deleted = 1 or T.Updated = 1)
+						and T._EmployeeId = isnull(InvInterests.EmployeeId, 0)
+						and T._DepartmentId = isnull(InvInterests.DepartmentId, 0)
+						and T._ProjectId = isnull(InvInterests.ProjectId, 0)
+				)
+
+		insert into InvInterests (InvoiceId, EmployeeId, DepartmentId, ProjectId, Amount)
+		select @Id, EmployeeId, DepartmentId, ProjectId, Amount
+		from #InvInterests
+		where Inserted = 1
+			or Updated = 1
+	end
+end
+go
+
+-- A stock receipt voucher with its lines (#StcRcpVchArticles).
+create procedure spStcRcpVouchersIns @Date dtDate, @No dtDocumentNo, @CompanyId dtCompanyId, @StcRcpTypeId dtStcRcpTypeId, @Notes dtNotes,
+	@RspEmployeeId dtEmployeeId, @EmployeeId dtEmployeeId, @DepartmentId dtDepartmentId, @ProjectId dtProjectId, @XFields xml as
+begin
+	declare @Id dtDocumentId
+
+	insert into StcRcpVouchers (No, Date, CompanyId, StcRcpTypeId, Notes, RspEmployeeId, EmployeeId, DepartmentId, ProjectId, XFields)
+	values (@No, @Date, @CompanyId, @StcRcpTypeId, @Notes, @RspEmployeeId, @EmployeeId, @DepartmentId, @ProjectId, @XFields)
+
+	select @Id = Id
+	from StcRcpVouchers
+	where No = @No
+
+	insert into StcRcpVchArticles (StcRcpVoucherId, ArticleId, StoreId, Quantity, UntCost, UntPrice, Discount, VatTariff, ExtPrice)
+	select @Id, ArticleId, StoreId, Quantity, UntCost, UntPrice, Discount, VatTariff, ExtPrice
+	from #StcRcpVchArticles
+	where Deleted = 0
+end
+go
+
+create procedure spStcRcpVouchersUpd @Date dtDate, @Id dtDocumentId, @No dtDocumentNo, @StcRcpTypeId dtStcRcpTypeId, @Notes dtNotes,
+	@RspEmployeeId dtEmployeeId, @EmployeeId dtEmployeeId, @DepartmentId dtDepartmentId, @ProjectId dtProjectId, @XFields xml as
+begin
+	update StcRcpVouchers
+	set Date = @Date, No = @No, StcRcpTypeId = @StcRcpTypeId, Notes = @Notes, RspEmployeeId = @RspEmployeeId, EmployeeId = @EmployeeId,
+		DepartmentId = @DepartmentId, ProjectId = @ProjectId, XFields = @XFields
+	where Id = @Id
+
+	delete StcRcpVchArticles
+	where StcRcpVoucherId = @Id
+		and exists
+			(
+				select *
+				from #StcRcpVchArticles T
+				where (T.Deleted = 1 or T.Updated = 1)
+					and T._ArticleId = StcRcpVchArticles.ArticleId
+					and T._StoreId = StcRcpVchArticles.StoreId
+			)
+
+	insert into StcRcpVchArticles (StcRcpVoucherId, ArticleId, StoreId, Quantity, UntCost, UntPrice, Discount, VatTariff, ExtPrice)
+	select @Id, ArticleId, StoreId, Quantity, UntCost, UntPrice, Discount, VatTariff, ExtPrice
+	from #StcRcpVchArticles
+	where Inserted = 1
+		or Updated = 1
+end
+go
+
+-- A stock expenditure voucher with its lines (#StcExpVchArticles).
+create procedure spStcExpVouchersIns @Date dtDate, @No dtDocumentNo, @CompanyId dtCompanyId, @StcExpTypeId dtStcExpTypeId, @Notes dtNotes,
+	@RspEmployeeId dtEmployeeId, @EmployeeId dtEmployeeId, @DepartmentId dtDepartmentId, @ProjectId dtProjectId, @XFields xml as
+begin
+	declare @Id dtDocumentId
+
+	insert into StcExpVouchers (No, Date, CompanyId, StcExpTypeId, Notes, RspEmployeeId, EmployeeId, DepartmentId, ProjectId, XFields)
+	values (@No, @Date, @CompanyId, @StcExpTypeId, @Notes, @RspEmployeeId, @EmployeeId, @DepartmentId, @ProjectId, @XFields)
+
+	select @Id = Id
+	from StcExpVouchers
+	where No = @No
+
+	insert into StcExpVchArticles (StcExpVoucherId, ArticleId, StoreId, Quantity, UntPrice, Discount, VatTariff, ExtPrice)
+	select @Id, ArticleId, StoreId, Quantity, UntPrice, Discount, VatTariff, ExtPrice
+	from #StcExpVchArticles
+	where Deleted = 0
+end
+go
+
+-- A stock transfer voucher with its lines (#StcTrnVchArticles).
+create procedure spStcTrnVouchersIns @Date dtDate, @No dtDocumentNo, @Notes dtNotes, @RspEmployeeId dtEmployeeId, @XFields xml as
+begin
+	declare @Id dtDocumentId
+
+	insert into StcTrnVouchers (No, Date, Notes, RspEmployeeId, XFields)
+	values (@No, @Date, @Notes, @RspEmployeeId, @XFields)
+
+	select @Id = Id
+	from StcTrnVouchers
+	where No = @No
+
+	insert into StcTrnVchArticles (StcTrnVoucherId, ArticleId, SrcStoreId, DstStoreId, Quantity, SrcUntPrice, SrcDiscount, SrcVatTariff, SrcExtPrice,
+		DstUntPrice, DstDiscount, DstVatTariff, DstExtPrice)
+	select @Id, ArticleId, SrcStoreId, DstStoreId, Quantity, SrcUntPrice, SrcDiscount, SrcVatTariff, SrcExtPrice, DstUntPrice, DstDiscount, DstVatTariff,
+		DstExtPrice
+	from #StcTrnVchArticles
+	where Deleted = 0
+end
+go
+
+create procedure spStcTrnVouchersUpd @Date dtDate, @Id dtDocumentId, @No dtDocumentNo, @Notes dtNotes, @RspEmployeeId dtEmployeeId, @XFields xml as
+begin
+	update StcTrnVouchers
+	set Date = @Date, No = @No, Notes = @Notes, RspEmployeeId = @RspEmployeeId, XFields = @XFields
+	where Id = @Id
+
+	delete StcTrnVchArticles
+	where StcTrnVoucherId = @Id
+		and exists
+			(
+				select *
+				from #StcTrnVchArticles T
+				where (T.Deleted = 1 or T.Updated = 1)
+					and T._ArticleId = StcTrnVchArticles.ArticleId
+					and T._SrcStoreId = StcTrnVchArticles.SrcStoreId
+					and T._DstStoreId = StcTrnVchArticles.DstStoreId
+			)
+
+	insert into StcTrnVchArticles (StcTrnVoucherId, ArticleId, SrcStoreId, DstStoreId, Quantity, SrcUntPrice, SrcDiscount, SrcVatTariff, SrcExtPrice,
+		DstUntPrice, DstDiscount, DstVatTariff, DstExtPrice)
+	select @Id, ArticleId, SrcStoreId, DstStoreId, Quantity, SrcUntPrice, SrcDiscount, SrcVatTariff, SrcExtPrice, DstUntPrice, DstDiscount, DstVatTariff,
+		DstExtPrice
+	from #StcTrnVchArticles
+	where Inserted = 1
+		or Updated = 1
+end
+go
+
+-- Collection status of a document (0 not collected, 1 collecting, 2 missed, 3 collected).
+create procedure spUpdOrdClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update Orders set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdInvClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update Invoices set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdRtrClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update Returnings set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdPrcOrdClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update PrcOrders set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdPrcInvClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update PrcInvoices set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdPrcRtrClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update PrcReturnings set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdStcRcpVchClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update StcRcpVouchers set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdStcExpVchClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update StcExpVouchers set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+create procedure spUpdStcTrnVchClcStatus @Id dtDocumentId, @ClcStatus dtClcStatus as
+begin
+	update StcTrnVouchers set ClcStatus = @ClcStatus where Id = @Id
+end
+go
+
+-- Trade defaults.
+
+-- The customer of a new order: the company (and contact person) of the user's call in progress; none here.
+create procedure spGetClnCompany @Select bit, @CompanyId dtCompanyId output as
+begin
+	select @CompanyId = null
+
+	if @Select = 1
+		select @CompanyId CompanyId
+end
+go
+
+create procedure spGetClnCntPerson @Select bit, @CntPersonId dtCntPersonId output as
+begin
+	select @CntPersonId = null
+
+	if @Select = 1
+		select @CntPersonId CntPersonId
+end
+go
+
+-- The gross amount of a sales line: quantity x unit price less the discount, plus VAT, to the cent.
+create procedure spTrdDflSlsExtPrice @Quantity dtQuantity, @UntPrice dtSlsUntPrice, @Discount dtDiscount, @VatTariff dtVatTariff, @Select bit,
+	@ExtPrice dtAmount output as
+begin
+	select @ExtPrice = round(@Quantity * @UntPrice * (1 - isnull(@Discount, 0)) * (1 + isnull(@VatTariff, 0)), 2)
+
+	if @Select = 1
+		select @ExtPrice ExtPrice
+end
+go
+
+-- A customer's sales price of an article: the article's sales price and VAT tariff, with the customer's discount for the
+-- article's group; the customer's own price and discount for the article, where set, come first.
+create procedure spTrdDflSlsPrice @Date dtDate, @CompanyId dtCompanyId, @ArticleId dtArticleId, @Quantity dtQuantity, @Select bit,
+	@UntPrice dtSlsUntPrice output, @Discount dtDiscount output, @VatTariff dtVatTariff output, @ExtPrice dtAmount output as
+begin
+	select @UntPrice = null, @Discount = 0, @VatTariff = null, @ExtPrice = null
+
+	select @UntPrice = SlsUntPrice, @VatTariff = isnull(VatTariff, 0)
+	from Articles
+	where Id = @ArticleId
+
+	select @Discount = isnull(T1.Discount, 0)
+	from CmpSlsArtGroups T1
+		join Articles T2 on T2.ArtGroupId = T1.ArtGroupId
+	where T1.CompanyId = @CompanyId
+		and T2.Id = @ArticleId
+
+	select @UntPrice = isnull(UntPrice, @UntPrice), @Discount = isnull(Discount, @Discount)
+	from CmpSlsArticles
+	where CompanyId = @CompanyId
+		and ArticleId = @ArticleId
+
+	if @UntPrice is not null
+		execute spTrdDflSlsExtPrice @Quantity, @UntPrice, @Discount, @VatTariff, 0, @ExtPrice output
+
+	if @Select = 1
+		select @UntPrice UntPrice, @Discount Discount, @VatTariff VatTariff, @ExtPrice ExtPrice
+end
+go
+
+-- The price of an article in a consignment store: its purchase price and discount, with its VAT tariff.
+create procedure spTrdDflCnsPrice @ArticleId dtArticleId, @StoreId dtStoreId, @Select bit, @UntPrice dtSlsUntPrice output, @Discount dtDiscount output,
+	@VatTariff dtVatTariff output as
+begin
+	select @UntPrice = null, @Discount = null, @VatTariff = null
+
+	select @UntPrice = PrcUntPrice, @Discount = isnull(PrcDiscount, 0), @VatTariff = isnull(VatTariff, 0)
+	from Articles
+	where Id = @ArticleId
+
+	if @Select = 1
+		select @UntPrice UntPrice, @Discount Discount, @VatTariff VatTariff
+end
+go
+
+-- A customer's sales conditions on a date (text in the phone's short date pattern): no default notes are kept; a warning
+-- when the customer's unpaid invoices exceed its debt limit.
+create procedure spTrdDflSlsConditions @Date nvarchar(20), @CompanyId dtCompanyId, @Select bit, @Notes dtNotes output, @Warning dtNotes output,
+	@Debt dtAmount output, @DbtLimit dtAmount output as
+begin
+	select @Notes = null, @Warning = null
+
+	select @Debt = isnull((select sum(T1.ExtPrice) from InvArticles T1 join Invoices T2 on T2.Id = T1.InvoiceId where T2.CstCompanyId = @CompanyId), 0)
+		- isnull((select sum(T1.Amount) from InvPayments T1 join Invoices T2 on T2.Id = T1.InvoiceId where T2.CstCompanyId = @CompanyId), 0)
+
+	select @DbtLimit = DbtLimit
+	from Companies
+	where Id = @CompanyId
+
+	if @Debt > @DbtLimit
+		select @Warning = 'The customer''s debt ' + convert(nvarchar(20), @Debt) + ' exceeds its debt limit ' + convert(nvarchar(20), @DbtLimit) + '.'
+
+	if @Select = 1
+		select @Notes Notes, @Warning Warning, @Debt Debt, @DbtLimit DbtLimit
+end
+go
+
+-- The delivery date of a quantity of an article from a store: the date itself when the store (with its sub-stores when
+-- @SubStores is 1) has it in stock, else the date plus the article's delivery time in days.
+create procedure spTrdDflSlsDlvDate @Date dtDate, @ArticleId dtArticleId, @StoreId dtStoreId, @Quantity dtQuantity, @SubStores bit, @Select bit,
+	@DlvDate dtDate output as
+begin
+	declare @InStock dtQuantity
+
+	select @InStock = isnull(sum(Quantity), 0)
+	from Stock
+	where ArticleId = @ArticleId
+		and (StoreId = @StoreId or @SubStores = 1 and StoreId in (select Id from dbo.SubStores(@StoreId)))
+
+	select @DlvDate = @Date
+
+	if @InStock < @Quantity
+		select @DlvDate = dateadd(day, isnull(DlvTime, 0), @Date)
+		from Articles
+		where Id = @ArticleId
+
+	if @Select = 1
+		select @DlvDate DlvDate
+end
+go
+
+-- Articles.
+
+-- Updates an article and its codes and store levels from the caller's # tables (#ArtOrgCodes, #ArtBarCodes, #StcLevels;
+-- the ERP keeps no components or packings here, so #PrdComponents and #ArtPackings are not read).
+create procedure spArticlesUpd @Id dtArticleId, @Code dtArtCode, @Name dtArtName, @Type dtArtType, @MeasureId dtMeasureId, @ArtGroupId dtArtGroupId,
+	@SlsPrcCurrencyId dtCurrencyId, @SlsUntPrice dtSlsUntPrice, @VatTariff dtVatTariff, @Notes dtNotes, @Active dtBoolean, @SplCompanyId dtCompanyId,
+	@PrcUntPrice dtPrcUntPrice, @PrcDiscount dtDiscount, @DlvTime dtDays, @PckQuantity dtQuantity, @UseLots dtBoolean, @CstTrfTypeId dtCstTrfTypeId,
+	@OrgCountryId dtCountryId, @AdtMsrQuantity dtQuantity, @IntName dtArtName, @IntType dtArtType, @Length dtDimension, @Width dtDimension,
+	@Height dtDimension, @Volume dtVolume, @NetWeight dtWeight, @StcRcnAccountId dtAccountId, @SlsIncAccountId dtAccountId, @SlsRtrAccountId dtAccountId,
+	@SlsExpAccountId dtAccountId, @XFields xml as
+begin
+	if not exists (select * from Articles where Id = @Id)
+		raiserror ('The article does not exist.', 16, 1)
+
+	update Articles
+	set Code = @Code, Name = @Name, Type = @Type, MeasureId = @MeasureId, ArtGroupId = @ArtGroupId, SlsPrcCurrencyId = @SlsPrcCurrencyId,
+		SlsUntPrice = @SlsUntPrice, VatTariff = @VatTariff, Notes = @Notes, Active = @Active, SplCompanyId = @SplCompanyId, PrcUntPrice = @PrcUntPrice,
+		PrcDiscount = @PrcDiscount, DlvTime = @DlvTime, PckQuantity = @PckQuantity, UseLots = @UseLots, CstTrfTypeId = @CstTrfTypeId,
+		OrgCountryId = @OrgCountryId, AdtMsrQuantity = @AdtMsrQuantity, IntName = @IntName, IntType = @IntType, Length = @Length, Width = @Width,
+		Height = @Height, Volume = @Volume, NetWeight = @NetWeight, StcRcnAccountId = @StcRcnAccountId, SlsIncAccountId = @SlsIncAccountId,
+		SlsRtrAccountId = @SlsRtrAccountId, SlsExpAccountId = @SlsExpAccountId, XFields = @XFields
+	where Id = @Id
+
+	delete ArtOrgCodes
+	where ArticleId = @Id
+		and OrgCode in (select _OrgCode from #ArtOrgCodes where Deleted = 1 or Updated = 1)
+
+	insert into ArtOrgCodes (ArticleId, OrgCode)
+	select @Id, OrgCode
+	from #ArtOrgCodes
+	where Inserted = 1
+		or Updated = 1
+
+	delete ArtBarCodes
+	where ArticleId = @Id
+		and BarCode in (select _BarCode from #ArtBarCodes where Deleted = 1 or Updated = 1)
+
+	insert into ArtBarCodes (BarCode, ArticleId, Quantity, Main)
+	select BarCode, @Id, Quantity, Main
+	from #ArtBarCodes
+	where Inserted = 1
+		or Updated = 1
+
+	delete StcLevels
+	where ArticleId = @Id
+		and StoreId in (select _StoreId from #StcLevels where Deleted = 1 or Updated = 1)
+
+	insert into StcLevels (ArticleId, StoreId, Location, RdrLevel, MaxLevel)
+	select @Id, StoreId, Location, RdrLevel, MaxLevel
+	from #StcLevels
+	where Inserted = 1
+		or Updated = 1
+end
+go
+
+-- Garage jobs.
+
+-- Transfers the articles of #TrnWrkArticles (ArticleId, Quantity) to a job: they are added to the job's articles. New
+-- articles (@New 1) come from @StoreId; reserved ones (@New 0) use up the job's reservations of them.
+create procedure spTrnWrkArticles @WorkId dtDocumentId, @StoreId dtStoreId, @New bit as
+begin
+	if not exists (select * from Works where Id = @WorkId)
+		raiserror ('The job does not exist.', 16, 1)
+
+	update WrkArticles
+	set Quantity = Quantity + (select Quantity from #TrnWrkArticles where ArticleId = WrkArticles.ArticleId)
+	where WorkId = @WorkId
+		and ArticleId in (select ArticleId from #TrnWrkArticles)
+
+	insert into WrkArticles (WorkId, ArticleId, Quantity)
+	select @WorkId, ArticleId, Quantity
+	from #TrnWrkArticles T
+	where not exists (select * from WrkArticles where WorkId = @WorkId and ArticleId = T.ArticleId)
+
+	if @New = 0
+		update WrkArtProcesses
+		set RsrQuantity = iif(RsrQuantity > (select Quantity from #TrnWrkArticles where ArticleId = WrkArtProcesses.ArticleId),
+			RsrQuantity - (select Quantity from #TrnWrkArticles where ArticleId = WrkArtProcesses.ArticleId), 0)
+		where WorkId = @WorkId
+			and ArticleId in (select ArticleId from #TrnWrkArticles)
+end
+go
+
 -- ===== Procedures of the workflow steps and customer jobs =====
+
+-- The car inspection of the task's work: its items' ratings and notes (#ExcInspectCar) replace the work's earlier ones.
+create procedure spExcInspectCar @TaskId dtTaskId as
+begin
+	declare @WorkId dtDocumentId
+
+	select @WorkId = T2.Id
+	from Tasks T1
+		join Works T2 on T2.ProcessId = T1.ProcessId
+	where T1.Id = @TaskId
+
+	if @WorkId is null
+		raiserror ('The task has no work order.', 16, 1)
+
+	delete WrkInpItems
+	where WorkId = @WorkId
+
+	insert into WrkInpItems (WorkId, InpItemId, Rating, Notes)
+	select @WorkId, InpItemId, Rating, Notes
+	from #ExcInspectCar
+end
+go
+
+-- The planned contact of the task's process: its company and contact person (TrdContacts).
+create procedure spTrdContacts_Plan_Execute @TaskId dtTaskId, @CompanyId dtCompanyId, @CntPersonId dtCntPersonId as
+begin
+	declare @ProcessId dtProcessId
+
+	select @ProcessId = ProcessId
+	from Tasks
+	where Id = @TaskId
+
+	if exists (select * from TrdContacts where ProcessId = @ProcessId)
+		update TrdContacts
+		set CompanyId = @CompanyId, CntPersonId = @CntPersonId
+		where ProcessId = @ProcessId
+	else
+		insert into TrdContacts (ProcessId, CompanyId, CntPersonId)
+		values (@ProcessId, @CompanyId, @CntPersonId)
+end
+go
+
+-- The contact done: the process's company and contact person as the user left them, and the contact itself (Contacts)
+-- with the current employee responsible.
+create procedure spTrdContacts_Do_Execute @TaskId dtTaskId, @CompanyId dtCompanyId, @CntPersonId dtCntPersonId as
+begin
+	declare @EmployeeId dtEmployeeId
+
+	execute spTrdContacts_Plan_Execute @TaskId, @CompanyId, @CntPersonId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	insert into Contacts (DtTime, CompanyId, CntPersonId, RspEmployeeId)
+	values (getdate(), @CompanyId, @CntPersonId, @EmployeeId)
+end
+go
+
+-- E-shop orders (OrdManagements): the order's articles are reserved by a stock transfer voucher (RsrStcTrnVoucherId) from
+-- the default store to the pick-up store (the default store when there is none); the voucher is collected (ClcStatus 3)
+-- before the order is shipped or picked up.
+
+-- Reserves the order's articles when the default store holds them all (@Complete 1); otherwise nothing is written
+-- (@Complete 0).
+create procedure spOrdManagement_ReserveArticles_Execute @TaskId dtTaskId, @Complete dtBoolean output as
+begin
+	declare @ProcessId dtProcessId, @StoreId dtStoreId, @DstStoreId dtStoreId, @No dtDocumentNo, @VoucherId dtDocumentId, @EmployeeId dtEmployeeId
+
+	select @Complete = 0
+
+	select @ProcessId = T1.ProcessId, @DstStoreId = T2.PckUpStoreId
+	from Tasks T1
+		join OrdManagements T2 on T2.ProcessId = T1.ProcessId
+	where T1.Id = @TaskId
+
+	select @StoreId = DflStoreId
+	from TrdSettings
+
+	if @ProcessId is null or @StoreId is null
+		or exists
+			(
+				select *
+				from OrdMngArticles T1
+					left join Stock T2 on T2.ArticleId = T1.ArticleId and T2.StoreId = @StoreId
+				where T1.ProcessId = @ProcessId
+					and isnull(T2.Quantity, 0) < T1.Quantity
+			)
+		return
+
+	execute spGetDflEmployee @EmployeeId output
+
+	execute spNewStcTrnVoucherNo 0, @No output
+
+	insert into StcTrnVouchers (No, Date, RspEmployeeId)
+	values (@No, getdate(), @EmployeeId)
+
+	select @VoucherId = Id
+	from StcTrnVouchers
+	where No = @No
+
+	insert into StcTrnVchArticles (StcTrnVoucherId, ArticleId, SrcStoreId, DstStoreId, Quantity)
+	select @VoucherId, ArticleId, @StoreId, isnull(@DstStoreId, @StoreId), Quantity
+	from OrdMngArticles
+	where ProcessId = @ProcessId
+
+	update OrdManagements
+	set RsrStcTrnVoucherId = @VoucherId
+	where ProcessId = @ProcessId
+
+	select @Complete = 1
+end
+go
+
+-- The reserved articles are collected.
+create procedure spOrdManagement_CollectArticles_Execute @TaskId dtTaskId as
+begin
+	declare @VoucherId dtDocumentId
+
+	select @VoucherId = T2.RsrStcTrnVoucherId
+	from Tasks T1
+		join OrdManagements T2 on T2.ProcessId = T1.ProcessId
+	where T1.Id = @TaskId
+
+	if @VoucherId is null
+		raiserror ('The order''s articles are not reserved.', 16, 1)
+
+	update StcTrnVouchers
+	set ClcStatus = 3
+	where Id = @VoucherId
+end
+go
+
+-- The customer is called to pick up the order: its articles must be collected.
+create procedure spOrdManagement_CallCustomer_Execute @TaskId dtTaskId as
+begin
+	if not exists
+		(
+			select *
+			from Tasks T1
+				join OrdManagements T2 on T2.ProcessId = T1.ProcessId
+				join StcTrnVouchers T3 on T3.Id = T2.RsrStcTrnVoucherId
+			where T1.Id = @TaskId
+				and T3.ClcStatus = 3
+		)
+		raiserror ('The order''s articles are not collected.', 16, 1)
+end
+go
+
+-- The order goes to the carrier: its articles must be collected and its parcels (OrdMngParcels) given.
+create procedure spOrdManagement_ShipArticles_Execute @TaskId dtTaskId as
+begin
+	declare @ProcessId dtProcessId
+
+	select @ProcessId = ProcessId
+	from Tasks
+	where Id = @TaskId
+
+	execute spOrdManagement_CallCustomer_Execute @TaskId
+
+	if not exists (select * from OrdMngParcels where ProcessId = @ProcessId)
+		raiserror ('The order''s parcels are not given.', 16, 1)
+end
+go
+
+-- The articles an e-shop customer returned are checked into @StoreId: the returning of the order's invoice articles
+-- (RtrManagements.ReturningId, numbered one more than the greatest numeric No). @Pay names the step that pays the
+-- customer back; the returning does not depend on it.
+create procedure spRtrManagement_CheckArticles_Execute @TaskId dtTaskId, @StoreId dtStoreId, @Pay nvarchar(255) as
+begin
+	declare @ProcessId dtProcessId, @InvoiceId dtDocumentId, @No dtDocumentNo, @ReturningId dtDocumentId, @EmployeeId dtEmployeeId
+
+	select @ProcessId = T1.ProcessId, @InvoiceId = T3.InvoiceId
+	from Tasks T1
+		join RtrManagements T2 on T2.ProcessId = T1.ProcessId
+		left join OrdManagements T3 on T3.ProcessId = T2.OrdMngProcessId
+	where T1.Id = @TaskId
+
+	if @InvoiceId is null
+		raiserror ('The returned order has no invoice.', 16, 1)
+
+	if @StoreId is null
+		raiserror ('The store is not specified.', 16, 1)
+
+	execute spGetDflEmployee @EmployeeId output
+
+	select @No = convert(nvarchar(20), isnull(max(convert(int, No)), 0) + 1)
+	from Returnings
+	where isnumeric(No) = 1
+
+	insert into Returnings (No, Date, CstCompanyId, RspEmployeeId)
+	select @No, getdate(), CstCompanyId, @EmployeeId
+	from Invoices
+	where Id = @InvoiceId
+
+	select @ReturningId = Id
+	from Returnings
+	where No = @No
+
+	insert into RtrArticles (ReturningId, ArticleId, StoreId, Quantity)
+	select @ReturningId, ArticleId, @StoreId, sum(Quantity)
+	from InvArticles
+	where InvoiceId = @InvoiceId
+	group by ArticleId
+
+	update RtrManagements
+	set ReturningId = @ReturningId
+	where ProcessId = @ProcessId
+end
+go
+
+-- Article transfers between stores (ArtTransfers): the ordered articles (OrdStcTrnVoucherId) are collected in the source
+-- store (ClcStcTrnVoucherId) and received in the destination store (RcvStcTrnVoucherId); a surplus received beyond the
+-- collected quantity is taken in by a stock receipt voucher (StcRcpVoucherId). The vouchers are numbered by
+-- spNewStcTrnVoucherNo and spNewStcRcpVoucherNo.
+
+-- A transfer voucher of the process's stores with the articles of #ArtTransferArticles; its id in @VoucherId.
+create procedure spArtTransferVoucher @ProcessId dtProcessId, @RspEmployeeId dtEmployeeId, @VoucherId dtDocumentId output as
+begin
+	declare @No dtDocumentNo
+
+	if not exists (select * from ArtTransfers where ProcessId = @ProcessId)
+		raiserror ('The process has no article transfer.', 16, 1)
+
+	execute spNewStcTrnVoucherNo 0, @No output
+
+	insert into StcTrnVouchers (No, Date, RspEmployeeId, ClcStatus)
+	values (@No, getdate(), @RspEmployeeId, 3)
+
+	select @VoucherId = Id
+	from StcTrnVouchers
+	where No = @No
+
+	insert into StcTrnVchArticles (StcTrnVoucherId, ArticleId, SrcStoreId, DstStoreId, Quantity)
+	select @VoucherId, T1.ArticleId, T2.SrcStoreId, T2.DstStoreId, T1.Quantity
+	from #ArtTransferArticles T1
+		cross join ArtTransfers T2
+	where T2.ProcessId = @ProcessId
+end
+go
+
+-- The collected articles (#ArtTransferCollectArticles) make the collection voucher.
+create procedure spArtTransferCollectArticles @ProcessId dtProcessId, @RspEmployeeId dtEmployeeId as
+begin
+	declare @VoucherId dtDocumentId
+
+	create table #ArtTransferArticles (ArticleId int not null, Quantity decimal(18, 4) not null)
+
+	insert into #ArtTransferArticles (ArticleId, Quantity)
+	select ArticleId, Quantity
+	from #ArtTransferCollectArticles
+
+	execute spArtTransferVoucher @ProcessId, @RspEmployeeId, @VoucherId output
+
+	update ArtTransfers
+	set ClcStcTrnVoucherId = @VoucherId
+	where ProcessId = @ProcessId
+end
+go
+
+-- The received articles (#ArtTransferArticles) make the receiving voucher, and what exceeds the collected quantity a
+-- stock receipt voucher of @StcRcpTypeId in the destination store.
+create procedure spArtTransferReceive @ProcessId dtProcessId, @RspEmployeeId dtEmployeeId, @StcRcpTypeId dtStcRcpTypeId as
+begin
+	declare @VoucherId dtDocumentId, @No dtDocumentNo
+
+	execute spArtTransferVoucher @ProcessId, @RspEmployeeId, @VoucherId output
+
+	update ArtTransfers
+	set RcvStcTrnVoucherId = @VoucherId
+	where ProcessId = @ProcessId
+
+	select T1.ArticleId, T1.Quantity - isnull(T3.Quantity, 0) Quantity, T2.DstStoreId
+	into #Surplus
+	from #ArtTransferArticles T1
+		join ArtTransfers T2 on T2.ProcessId = @ProcessId
+		left join StcTrnVchArticles T3 on T3.StcTrnVoucherId = T2.ClcStcTrnVoucherId and T3.ArticleId = T1.ArticleId
+	where T1.Quantity > isnull(T3.Quantity, 0)
+
+	if exists (select * from #Surplus)
+	begin
+		execute spNewStcRcpVoucherNo 0, @No output
+
+		insert into StcRcpVouchers (No, Date, StcRcpTypeId, RspEmployeeId)
+		values (@No, getdate(), @StcRcpTypeId, @RspEmployeeId)
+
+		select @VoucherId = Id
+		from StcRcpVouchers
+		where No = @No
+
+		insert into StcRcpVchArticles (StcRcpVoucherId, ArticleId, StoreId, Quantity)
+		select @VoucherId, ArticleId, DstStoreId, Quantity
+		from #Surplus
+
+		update ArtTransfers
+		set StcRcpVoucherId = @VoucherId
+		where ProcessId = @ProcessId
+	end
+end
+go
+
+-- The received articles (#ArtTransferReceiveArticles) of a transfer (cylador).
+create procedure spArtTransferReceiveArticles @ProcessId dtProcessId, @RspEmployeeId dtEmployeeId, @StcRcpTypeId dtStcRcpTypeId as
+begin
+	create table #ArtTransferArticles (ArticleId int not null, Quantity decimal(18, 4) not null)
+
+	insert into #ArtTransferArticles (ArticleId, Quantity)
+	select ArticleId, Quantity
+	from #ArtTransferReceiveArticles
+
+	execute spArtTransferReceive @ProcessId, @RspEmployeeId, @StcRcpTypeId
+end
+go
+
+-- The received articles (#ArtTransfer_ReceiveArticles_Execute) of a transfer (vallato).
+create procedure spArtTransfer_ReceiveArticles_Execute @ProcessId dtProcessId, @RspEmployeeId dtEmployeeId, @StcRcpTypeId dtStcRcpTypeId as
+begin
+	create table #ArtTransferArticles (ArticleId int not null, Quantity decimal(18, 4) not null)
+
+	insert into #ArtTransferArticles (ArticleId, Quantity)
+	select ArticleId, Quantity
+	from #ArtTransfer_ReceiveArticles_Execute
+
+	execute spArtTransferReceive @ProcessId, @RspEmployeeId, @StcRcpTypeId
+end
+go
+
+-- The customer of the transfer has been texted.
+create procedure spArtTransferSendSms @ProcessId dtProcessId as
+begin
+	update ArtTransfers
+	set SmsSent = 1
+	where ProcessId = @ProcessId
+end
+go
+
+create procedure spArtTransfer_SendSms @ProcessId dtProcessId as
+begin
+	execute spArtTransferSendSms @ProcessId
+end
+go
+
+-- Field service jobs (Services): each step writes what its screen took.
+
+-- The technician's assignment: report recipient, internal notes, job type and visit time of the service, and the
+-- process's priority.
+create procedure spService_AssignTechnician_Execute @TaskId dtTaskId, @RprCntPrsFllName dtFllName, @RprCntPrsEMails nvarchar(1000),
+	@IntNotes dtNotes, @JobTypeId int, @Priority int, @VstDtTime dtDtTime as
+begin
+	declare @ProcessId dtProcessId
+
+	select @ProcessId = ProcessId
+	from Tasks
+	where Id = @TaskId
+
+	update Services
+	set RprCntPrsFllName = @RprCntPrsFllName, RprCntPrsEMails = @RprCntPrsEMails, IntNotes = @IntNotes, JobTypeId = @JobTypeId,
+		VstDtTime = @VstDtTime
+	where ProcessId = @ProcessId
+
+	update Processes
+	set Priority = isnull(@Priority, Priority)
+	where Id = @ProcessId
+end
+go
+
+-- The job is started: the distance driven to it.
+create procedure spService_StartJob_Execute @TaskId dtTaskId, @CarRun dtCarRun as
+begin
+	update Services
+	set CarRun = @CarRun
+	where ProcessId = (select ProcessId from Tasks where Id = @TaskId)
+end
+go
+
+-- The job is ended: who took it over, the job done, the customer's opinion, the internal notes, and the articles used
+-- (#SrvEndJobArticles replaces SrvArticles).
+create procedure spService_EndJob_Execute @TaskId dtTaskId, @RcvPrsFllName dtFllName, @RcvPrsPhone dtPhone, @JobDescription dtNotes,
+	@Feedback int, @IntNotes dtNotes as
+begin
+	declare @ProcessId dtProcessId
+
+	select @ProcessId = ProcessId
+	from Tasks
+	where Id = @TaskId
+
+	update Services
+	set RcvPrsFllName = @RcvPrsFllName, RcvPrsPhone = @RcvPrsPhone, JobDescription = @JobDescription, Feedback = @Feedback,
+		IntNotes = @IntNotes
+	where ProcessId = @ProcessId
+
+	delete SrvArticles
+	where ProcessId = @ProcessId
+
+	insert into SrvArticles (ProcessId, ArticleId, Quantity, Status)
+	select @ProcessId, ArticleId, sum(Quantity), max(Status)
+	from #SrvEndJobArticles
+	group by ArticleId
+end
+go

@@ -166,8 +166,8 @@ insert into CntPrsFunctions (Id, Name, Active) values (1, 'Director', 1), (2, 'B
 
 insert into CntPrsGroups (Id, FllCode, Name, Active) values (1, 'CST', 'Customers', 1), (2, 'SPL', 'Suppliers', 1)
 
--- Ids 1..4; the app reads them through the view CntPersons.
-insert into CntPersonData (FrsName, LstName, Addressee, CompanyId, CntPrsFunctionId, CntPrsGroupId, Color, Notes, Active, Phone, Fax, Mobile, EMail) values
+-- Ids 1..4.
+insert into CntPersons (FrsName, LstName, Addressee, CompanyId, CntPrsFunctionId, CntPrsGroupId, Color, Notes, Active, Phone, Fax, Mobile, EMail) values
 	('Jane', 'Sample', 'Ms Sample', 1, 1, 1, null, null, 1, '+44 20 7946 0211', null, '+44 7700 900211', 'jane@acme.example.com'),
 	('Tom', 'Tester', 'Mr Tester', 1, 2, 1, null, 'Calls before noon.', 1, '+44 20 7946 0212', null, '+44 7700 900212', 'tom@acme.example.com'),
 	('Kim', 'Contact', 'Ms Contact', 2, 2, 1, null, null, 1, '+44 161 496 0213', null, '+44 7700 900213', 'kim@northwind.example.com'),

@@ -40,6 +40,8 @@ public sealed class WebStandIn : IDisposable
     private volatile bool stopped;
 
     public string Folder { get; }
+    /// <summary>What it answers with, read live: a change (ApkVersion, ApkFile...) holds from the next request.</summary>
+    public WebOptions Options { get; }
     /// <summary>The HTTP port: proxy and file store.</summary>
     public int Port { get; }
     public int SmtpPort { get; }
@@ -58,6 +60,7 @@ public sealed class WebStandIn : IDisposable
     {
         Folder = Path.GetFullPath(folder);
         Directory.CreateDirectory(Folder);
+        Options = options;
         gatewayCertificate = Certificates.Load(Folder, "gateway", SmsGateway.Host);
         X509Certificate2 smtpCertificate = Certificates.Load(Folder, "smtp", "localhost", IPAddress.Loopback);
         PemPaths = new[] { Path.Combine(Folder, "gateway.pem"), Path.Combine(Folder, "smtp.pem") };

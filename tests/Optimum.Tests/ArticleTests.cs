@@ -1,233 +1,291 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 using Android.Widget;
-using Optimum.Trd.Actions.CollectArticles;
 
 namespace Optimum.Tests;
 
-/// <summary>A synced phone's article and transaction screens, opened from the main menu and fed by the hardware scanner.</summary>
+/// <summary>A signed-in phone's article and transaction screens, opened from the main menu and fed by the scanners.</summary>
 public abstract class ArticlePhone : Phone
 {
-    protected const string NoServer = "connection to SQL Server";
-
-    protected ArticlePhone()
+    /// <summary>
+    /// Signs in with two articles on the server (water A100 with its main code and a code for a pack of 12, juice A200),
+    /// a customer C1, the stores MAIN (the default) and VAN, and the rows of more.
+    /// </summary>
+    protected void SignInWithArticles(string more = "")
     {
-        SyncedPhone.Prepare(Home);
+        Basics();
+        Sql(@"
+            insert into Measures (Id, Name) values ('pcs', 'pcs')
+            insert into ArtGroups (Id, FllCode, Name) values ('DRK', 'DRK', 'Drinks')
+            insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId, PckQuantity, SlsUntPrice, VatTariff)
+                values (101, 'A100', 'Water', 'Mineral water 0.5 l', 'pcs', 'DRK', 12, 0.5, 0.21), (102, 'A200', 'Juice', 'Apple juice 1 l', 'pcs', 'DRK', 6, 2, 0.21)
+            insert into ArtBarCodes (BarCode, ArticleId, Quantity, Main) values ('4770000000014', 101, 1, 1), ('14770000000011', 101, 12, 0), ('4770000000021', 102, 1, 1)
+            insert into Companies (Id, Code, Name, CstGroupId, CurrencyId) values (1, 'C1', 'Example Ltd', 1, 'EUR')
+            insert into Stores (Id, FllCode, Name) values (1, 'MAIN', 'Main store'), (2, 'VAN', 'Van store')
+            update TrdSettings set DflStoreId = 1
+            " + more);
+        SignIn();
     }
 
-    /// <summary>
-    /// Starts the app (on the article location screen, used last, which asks the server nothing on opening), opens the
-    /// drawer, expands the group and taps its entry with that title (the nth of that title).
-    /// </summary>
-    protected static void OpenFromMenu(string group, string title, int nth = 0)
+    /// <summary>Opens the drawer, expands the group and taps its entry with that title.</summary>
+    protected static void OpenFromMenu(string group, string title)
     {
-        StartOn<Trd.Actions.SetArticleLocation.Execute>();
         Host.Input("tap home");
         List<string> Entries()
         {
             var items = Host.Screen().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('#')).ToList();
             return items.Skip(items.FindIndex(l => l.EndsWith(" " + group))).Where(l => l.EndsWith(" " + title)).ToList();
         }
-        // The current screen's group opens expanded.
         if (Entries().Count == 0) Host.Input("tap " + group);
-        var entry = Entries()[nth];
-        Host.Input("item activityBaseMenu " + entry.Split(' ')[0].TrimStart('#'));
-    }
-
-    /// <summary>Starts the app on the screen of type T, as the launcher does when that screen was the last one used.</summary>
-    protected static void StartOn<T>()
-    {
-        Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).Edit()
-            .PutString("currentMenuItem", typeof(T).FullName).Commit();
-        Host.Launch();
-        Assert.IsType<T>(Host.Top);
+        Host.Input("item activityBaseMenu " + Entries()[0].Split(' ')[0].TrimStart('#'));
         Host.Toasts.Clear();
     }
 
     /// <summary>Key presses of the hardware scanner: the code, then the scan suffix (a tab unless set).</summary>
-    protected static void Scan(string code) => Host.Run(() => Host.Keys(code + "\t"));
+    protected static void Scan(string code, string suffix = "\t") => Host.Run(() => Host.Keys(code + suffix));
 
-    /// <summary>
-    /// A scan with the phone's camera: the code's image is handed to the camera and the screen's camera action tapped.
-    /// The user waits up to quietMs for an answer that comes from a background thread.
-    /// </summary>
-    protected static void CameraScan(string code, int quietMs = 300)
+    /// <summary>A scan with the phone's camera: the code's picture is shown to the camera and the screen's camera action tapped.</summary>
+    protected static void CameraScan(string code)
     {
-        var data = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 100 } }.Write(code);
-        var bitmap = Android.Graphics.Bitmap.CreateBitmap(data.Width, data.Height, Android.Graphics.Bitmap.Config.Argb8888);
-        for (int y = 0; y < data.Height; y++)
-            for (int x = 0; x < data.Width; x++)
-            {
-                int i = (y * data.Width + x) * 4;
-                bitmap.SetPixel(x, y, unchecked((int)0xff000000) | data.Pixels[i + 2] << 16 | data.Pixels[i + 1] << 8 | data.Pixels[i]);
-            }
-        ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(bitmap);
-        Host.Run(() => Host.Tap("Scan with device camera"), quietMs);
+        ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(BarcodePicture(code, ZXing.BarcodeFormat.CODE_128));
+        Host.Input("tap Scan with device camera");
     }
 
     /// <summary>The text box of the editor labelled label.</summary>
     protected static EditText Field(string label) =>
         Host.Top.ContentView.SelfAndDescendants().SkipWhile(v => (v as TextView)?.Text != label).OfType<EditText>().First();
 
+    /// <summary>Types into the editor labelled label and leaves it, as the user moving on to the next field.</summary>
+    protected static void Enter(string label, string text) =>
+        Host.Run(() => { var box = Field(label); box.RequestFocus(); box.Text = text; box.ClearFocus(); });
+
     protected static void SelectTab(int position) =>
         Host.Run(() => Host.Top.FindViewById<AndroidX.ViewPager.Widget.PagerTabStrip>(Resource.Id.tabIndicator).SelectTab(position));
+
+    /// <summary>The rows a query gives on the server, each as its values joined by '|'.</summary>
+    protected List<string> Rows(string query) => Sql(query).Select(r => string.Join("|", r.Select(v => v is decimal d ? d.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture) : v?.ToString()))).ToList();
+
+    /// <summary>The title the screen's action bar shows.</summary>
+    protected static string Title() => Host.Screen().Split('\n')[0].Split('"')[1];
+
+    /// <summary>The list items shown on the screen.</summary>
+    protected static List<string> Items() => Host.Screen().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('#')).Select(l => l[(l.IndexOf(' ') + 1)..]).ToList();
 }
 
 public class ArticleTests : ArticlePhone
 {
-    static List<Execute.Trd_Actions_CollectArticles_Articles_Row> Counted() =>
-        Settings.Sqlite.Table<Execute.Trd_Actions_CollectArticles_Articles_Row>().OrderBy(x => x.Name).ToList();
+    const string Water = "A100 - Mineral water 0.5 l", Juice = "A200 - Apple juice 1 l";
 
     [Fact]
-    public void CollectArticlesCountsScansInTheCacheAndSavesThemToTheServer()
+    public void CollectArticlesCountsScansOnTheirArticlesMainCodesAndSavesThemToTheServer()
     {
+        SignInWithArticles();
         OpenFromMenu("Articles", "Collect articles");
+
         CameraScan("14770000000011");
+        Scan("4770000000014");
         Scan("4770001");
 
-        var rows = Counted();
-        Assert.Equal(("4770000000014", 12m, "A100 - Mineral water 0.5 l"), (rows[0].Name, rows[0].Quantity, rows[0].FllName));
-        Assert.Equal(("4770001", 1m, null), (rows[1].Name, rows[1].Quantity, rows[1].FllName));
-        var screen = Host.Screen();
-        Assert.Contains("4770000000014 | 12 | [1] | A100 - Mineral water 0.5 l", screen);
-        Assert.Contains("4770001 | 1 | Article does not exist.", screen);
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
-
-        Host.Toasts.Clear();
+        Assert.Equal(new[] { $"4770000000014 | 13 | [1]+1 | {Water}", "4770001 | 1 | Article does not exist." }, Items());
         Host.Input("tap Save");
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Assert.Equal("Bar codes were saved to server successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "4770000000014|13", "4770001|1" }, Rows("select BarCode, Quantity from BarCodes where UserId = 'field' order by BarCode"));
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void QuantityBarCodesAndTheScanningSignSetTheCountedAmount()
+    public void QuantityBarCodesTheScanSuffixAndTheScanningSignSetTheCountedAmount()
     {
-        Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).Edit()
-            .PutString("qntBarCodes", "29bbbbbbbbbbbbbbqqq").Commit();
-        StartOn<Execute>();
+        SignInWithArticles();
+        OpenFromMenu("Other", "Settings");
+        Host.Input("type qntBarCodes 29bbbbbbbbbbbbbbqqq");
+        Host.Input("type scanSuffix #");
+        Host.Input("tap Save");
+        OpenFromMenu("Articles", "Collect articles");
 
-        Scan("2914770000000011002");
-        Assert.Equal(24m, Counted().Single().Quantity);
-
-        Scan("2977");
+        Scan("2914770000000011002", "#");
+        Assert.Equal($"4770000000014 | 24 | [2] | {Water}", Assert.Single(Items()));
+        Scan("2977", "#");
         Assert.Equal("Quantity bar code length is not sufficient to decode bar code and quantity.", Host.Toasts.Last());
-        Scan("14770000000011");
-        Assert.Equal(36m, Counted().Single().Quantity);
-
         Host.Input("tap Actions");
         Host.Input("tap Change scanning sign");
-        Scan("14770000000011");
-        Assert.Equal(24m, Counted().Single().Quantity);
-        Scan("2914770000000011002");
-        Assert.Empty(Counted());
+        Scan("4770000000014", "#");
+        Assert.Equal($"4770000000014 | 23 | [1]+11 | {Water}", Assert.Single(Items()));
         Assert.Empty(Host.Crashes);
     }
 
+    const string Orders = @"
+        insert into Orders (No, Date, CstCompanyId, StoreId) values ('1001', convert(date, getdate()), 1, 1), ('1002', convert(date, getdate()), 1, 1),
+            ('1003', dateadd(day, -3, convert(date, getdate())), 1, 1)
+        insert into OrdArticles (OrderId, ArticleId, Quantity) values (1, 101, 24), (1, 102, 2), (2, 102, 1), (3, 102, 1)
+        insert into StcLevels (ArticleId, StoreId, Location) values (102, 1, 'R01')";
+
     [Fact]
-    public void DocumentArticlesFindTheScannedDocumentThenListAndCollectItsArticles()
+    public void ScannedOrderOpensWithItsLinesAndIsSavedAsMissedWhenTheCountDiffersOrLeftUncollected()
     {
+        SignInWithArticles(Orders);
         OpenFromMenu("Articles", "Collect document articles");
-        Assert.Contains("TextView: Document type", Host.Screen());
 
         Scan("ORD-1001");
-        Assert.Contains("AutoCompleteTextView: Order", Host.Screen());
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Assert.Equal("Order 1001", Title());
+        Assert.Equal(new[] { $"4770000000021 | R01 | 0 / 2 | {Juice}", $"4770000000014 | 0 / 24 | [2] | {Water}" }, Items());
+        Assert.Equal(1, Cell("select ClcStatus from Orders where No = '1001'"));
+        Host.Input("back");
+        Host.Input("dialog Yes");
+        Assert.Equal(0, Cell("select ClcStatus from Orders where No = '1001'"));
 
-        // What the screens show once the server has answered with the documents and their lines.
-        Host.Toasts.Clear();
-        Host.Run(() => Trd.Actions.CollectDocumentArticles.DocumentsList.Show(Host.Top, "Orders", 0,
-            new() { new("2026-12-01", "1001", "Example Ltd", 0, 1) }, null, () => { }, null));
-        Assert.IsType<Trd.Actions.CollectDocumentArticles.DocumentsList>(Host.Top);
-        Assert.Contains("\"Orders\"", Host.Screen());
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
-
-        Host.Toasts.Clear();
-        Host.Run(() => Trd.Actions.CollectDocumentArticles.Execute.Show(Host.Top, "Order 1001", 0, "1001",
-            new() { new(101, 2, "A-01") }, null, () => { }));
-        Assert.IsType<Trd.Actions.CollectDocumentArticles.Execute>(Host.Top);
-        Assert.Contains("\"Order 1001\"", Host.Screen());
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
-        Assert.Empty(Host.Crashes);
-    }
-
-    [Fact]
-    public void ScannedDocumentWithAnUnknownPrefixIsRejected()
-    {
-        StartOn<Trd.Actions.CollectDocumentArticles.Parameters>();
-        CameraScan("XYZ-5");
-
-        Assert.Equal("Bar code document type is not specified.", Host.Toasts.Single());
-    }
-
-    [Fact]
-    public void NewArticlesAreCountedForTheScannedGarageJob()
-    {
-        OpenFromMenu("Articles", "Transfer new articles to work");
-        Assert.IsType<Grg.Actions.TransferWorkNewArticles.Parameters>(Host.Top);
-        Host.Toasts.Clear();
-        Scan("WRK-3101");
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
-
-        // The collecting screen the job's lookup opens.
-        Host.Run(() => Grg.Actions.TransferWorkNewArticles.Execute.Show(Host.Top, 3101, 1, () => { }));
-        Scan("14770000000011");
-        Assert.Contains("4770000000014 | 12 | [1] | A100 - Mineral water 0.5 l", Host.Screen());
-
-        Host.Toasts.Clear();
+        Scan("ORD-1001");
+        CameraScan("14770000000011");
+        Scan("4770000000021");
+        Scan("4770000000021");
+        Assert.Equal(new[] { $"4770000000014 | 12 / 24 | [2] | {Water}" }, Items());
         Host.Input("tap Save");
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Host.Input("dialog Yes");
+
+        Assert.Equal("Bar codes were saved to server successfully.", Host.Toasts.Last());
+        Assert.IsType<Trd.Actions.CollectDocumentArticles.Parameters>(Host.Top);
+        Assert.Equal(2, Cell("select ClcStatus from Orders where No = '1001'"));
+        Assert.Equal(new[] { "4770000000014|12", "4770000000021|2" }, Rows("select BarCode, Quantity from BarCodes order by BarCode"));
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void ReservedArticlesAreLookedUpForTheScannedGarageJob()
+    public void DocumentListShowsTheFilteredDocumentsAndCollectsTheCheckedOneAsCollected()
     {
-        OpenFromMenu("Articles", "Transfer reserved articles to work");
-        Assert.IsType<Grg.Actions.TransferWorkReservedArticles.Parameters>(Host.Top);
+        SignInWithArticles(Orders + " update Orders set ClcStatus = 3 where No = '1002' insert into Orders (No, Date, CstCompanyId) values ('1004', convert(date, getdate()), 1) insert into OrdArticles values (4, 102, 5, null, null, null, null, null, null)");
+        OpenFromMenu("Articles", "Collect document articles");
+        Enter("Document type", "Order");
+        Host.Input("tap Save");
+
+        Assert.Equal("Orders", Title());
+        var today = DateTime.Today.ToString("d");
+        Assert.Equal(new[] { $"[ ]  | {today} | 1001 | Example Ltd", $"[ ]  | {today} | 1004 | Example Ltd" }, Items());
+        Host.Input("tap Save");
+        Assert.Equal("No selected documents.", Host.Toasts.Last());
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<CheckBox>().First().PerformClick());
+        Host.Input("tap Save");
+
+        Assert.Equal("Order 1001", Title());
+        for (int i = 0; i < 2; i++) CameraScan("14770000000011");
+        Scan("4770000000021");
+        Scan("4770000000021");
+        Host.Input("tap Save");
+        Assert.Equal(3, Cell("select ClcStatus from Orders where No = '1001'"));
+        Assert.IsType<Trd.Actions.CollectDocumentArticles.Parameters>(Host.Top);
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void ScannedDocumentNeedsAKnownPrefixAndNumberAndTheListMatchingDocuments()
+    {
+        SignInWithArticles(Orders);
+        OpenFromMenu("Articles", "Collect document articles");
+
+        CameraScan("XYZ-5");
+        Assert.Equal("Bar code document type is not specified.", Host.Toasts.Last());
+        Scan("ORD-99");
+        Assert.Equal("Scanned document does not exist.", Host.Toasts.Last());
+        Enter("Document type", "Invoice");
+        Host.Input("tap Save");
+        Assert.Equal("Documents matching specified filters do not exist.", Host.Toasts.Last());
+        Assert.IsType<Trd.Actions.CollectDocumentArticles.Parameters>(Host.Top);
+    }
+
+    const string Job = @"
+        insert into Procedures (Id, Code, Name) values (11, 'RPR', 'Repair')
+        insert into Processes (Id, ProcedureId, Description, Status) values (501, 11, 'Repair of ABC123', 0), (502, 11, 'Repair of XYZ789', 3)
+        insert into Works (No, ProcessId, CstCompanyId, RegistrationNo) values ('3101', 501, 1, 'ABC123'), ('3102', 502, 1, 'XYZ789')";
+
+    [Fact]
+    public void NewArticlesAreTransferredToTheScannedGarageJobAfterTheQuestionOnArticlesItHas()
+    {
+        SignInWithArticles(Job + " insert into WrkArticles (WorkId, ArticleId, Quantity) values (1, 101, 1)");
+        OpenFromMenu("Articles", "Transfer new articles to work");
+
         Scan("WRK-3101");
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Assert.Equal("Transfer work new articles", Title());
+        CameraScan("14770000000011");
+        Scan("4770000000021");
+        Host.Input("tap Save");
+        Assert.Equal($"Article {Water} already exists in specified job.", ((Android.App.AlertDialog)Host.TopDialog).Message);
+        Host.Input("dialog Yes");
 
-        Host.Toasts.Clear();
-        Host.Run(() => Grg.Actions.TransferWorkReservedArticles.Execute.Show(Host.Top, "Transfer reserved articles", 3101,
-            new() { new(101, 2, "A-01") }, null, () => { }, null));
-        Assert.Contains("\"Transfer reserved articles\"", Host.Screen());
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Assert.Equal("New articles transferred to work successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "101|13", "102|1" }, Rows("select ArticleId, Quantity from WrkArticles where WorkId = 1 order by ArticleId"));
+        Assert.IsType<Grg.Actions.TransferWorkNewArticles.Parameters>(Host.Top);
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void GarageJobBarCodeNeedsAGarageTransactionPrefix()
+    public void ReservedArticlesOfTheScannedGarageJobAreCollectedAndTransferred()
     {
-        StartOn<Grg.Actions.TransferWorkReservedArticles.Parameters>();
-        Scan("ORD-1001");
+        SignInWithArticles(Job + " insert into WrkArtProcesses (WorkId, ArticleId, StoreId, RsrQuantity) values (1, 101, 1, 24), (1, 102, 1, 0)");
+        OpenFromMenu("Articles", "Transfer reserved articles to work");
 
+        Scan("WRK-3101");
+        Assert.Equal(new[] { $"4770000000014 | 0 / 24 | [2] | {Water}" }, Items());
+        CameraScan("14770000000011");
+        CameraScan("14770000000011");
+        Host.Input("tap Save");
+
+        Assert.Equal("Reserved articles transferred to work successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "101|24" }, Rows("select ArticleId, Quantity from WrkArticles where WorkId = 1"));
+        Assert.Equal(0m, Cell("select RsrQuantity from WrkArtProcesses where ArticleId = 101"));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void GarageJobBarCodeNeedsAGarageTransactionPrefixAJobInProgressAndReservations()
+    {
+        SignInWithArticles(Job);
+        OpenFromMenu("Articles", "Transfer reserved articles to work");
+
+        Scan("ORD-3101");
         Assert.Equal("Bar code document type is not specified or is invalid.", Host.Toasts.Last());
+        Scan("WRK-3102");
+        Assert.Equal("Specified job number does not exist.", Host.Toasts.Last());
+        Scan("WRK-3101");
+        Assert.Equal("Specified job has no reserved articles.", Host.Toasts.Last());
         Assert.Equal("", Field("Work").Text);
     }
 
     [Fact]
-    public void ArticleLocationLooksUpTheScannedArticle()
+    public void ArticleLocationIsSavedForTheScannedArticleInTheScannedStore()
     {
+        SignInWithArticles("insert into StcLevels (ArticleId, StoreId, Location, RdrLevel, MaxLevel) values (101, 2, 'B9', 5, 50)");
         OpenFromMenu("Articles", "Set article location");
-        Host.Run(() => Field("Prekė").PerformClick());
-        Scan("4770000000014");
 
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Host.Run(() => Field("Prekė").RequestFocus());
+        Scan("14770000000011");
+        Assert.Equal("Mineral water 0.5 l", Field("Prekė").Text);
+        CameraScan("VAN-A1-R02");
+        Scan("MAIN-A3");
         Host.Input("tap Save");
-        Assert.Equal("Field Prekė has no value.", Host.Toasts.Last());
+        Assert.Equal("Article location saved successfully.", Host.Toasts.Last());
+        Host.Run(() => Field("Prekė").RequestFocus());
+        Scan("4770000000014");
+        CameraScan("VAN-A1-R02");
+        Host.Input("tap Save");
+
+        Assert.Equal(new[] { "1|A3|1|1", "2|A1-R02|5|50" }, Rows("select StoreId, Location, RdrLevel, MaxLevel from StcLevels where ArticleId = 101 order by StoreId"));
+        Assert.Equal("", Field("Prekė").Text);
+        Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void ArticleLocationBarCodeNeedsAStoreCode()
+    public void ArticleLocationNeedsAKnownArticleCodeAndAStoreCodeTheServerKnows()
     {
-        StartOn<Trd.Actions.SetArticleLocation.Execute>();
-        Host.Run(() => Field("Vieta").PerformClick());
+        SignInWithArticles();
+        OpenFromMenu("Articles", "Set article location");
 
-        CameraScan("A1-R02");
-        Assert.Equal("A1-R02", Field("Vieta").Text);
+        Host.Run(() => Field("Prekė").RequestFocus());
+        Scan("4770999");
+        Assert.Equal("Specified article bar code does not exist.", Host.Toasts.Last());
+        Scan("4770000000021");
         Scan("R02");
         Assert.Equal("Bar code store is not specified.", Host.Toasts.Last());
-        Assert.Equal("", Field("Vieta").Text);
+        Scan("SHOP-R02");
+        Host.Input("tap Save");
+        Assert.Equal("Duomenų bazėje nėra sandėlio pilno kodo \"SHOP\".", Host.Toasts.Last());
+        Assert.Empty(Rows("select * from StcLevels"));
     }
 }
-#endif

@@ -1,17 +1,20 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 using Android.Content;
+using Android.Telecom;
+using Android.Widget;
 using CallType = Android.Provider.CallType;
 
 namespace Optimum.Tests;
 
 /// <summary>Jobs 19 and 20: the missed calls list (Mbl.MissedCalls.Browse) and the caller details (Mbl.DetailInfo).</summary>
-public class CallsTests : Phone
+public class CallsTests : CallerPhone
 {
+    static ListView List() => Host.Top.ContentView.SelfAndDescendants().OfType<ListView>().First(v => v is not ExpandableListView);
+
     [Fact]
-    public void MissedCallsShowWithCachedNamesAndCallBackTextOrOpenTheCaller()
+    public void MissedCallsShowWithSyncedNamesAndCallBackTextOrOpenTheCaller()
     {
-        SyncedPhone.Prepare(Home);
+        SignedInWithCallers();
         var today = DateTime.Today;
         Device.CallLog.Add("+37061000013", today.AddHours(10), 0, CallType.Missed);
         Device.CallLog.Add("+37061000301", today.AddHours(9), 0, CallType.Missed);
@@ -19,50 +22,63 @@ public class CallsTests : Phone
         Device.CallLog.Add("+37069999999", today.AddHours(7), 0, CallType.Missed, "Mantas");
         Device.CallLog.Add("+37068888888", today.AddHours(6), 0, CallType.Missed);
         Device.CallLog.Add("+37068888888", today.AddHours(6.5), 60, CallType.Incoming);
-        Host.Launch();
 
         // After a call the phone service rebuilds the list from the call log and notifies; the notification opens it.
         Host.Run(Mbl.MissedCalls.Browse.RefreshMissedCalls);
         Assert.Equal("4", Settings.MissedCallsCount);
-        Host.Run(() => Device.Notifications.Tap(3));
+        Host.Run(() => Device.Notifications.Tap(Settings.Notification.MissedCallsNotificationId));
 
         Assert.IsType<Mbl.MissedCalls.Browse>(Host.Top);
         var screen = Host.Screen();
-        Assert.Contains("#0 Rasa Vaitkutė | Service advisor", screen);
-        Assert.Contains("#1 Ona Petraitė | Baltic Parts | Buyer", screen);
+        Assert.Contains("#0 Rasa Vaitkute | Service advisor", screen);
+        Assert.Contains("#1 Ona Petraite | Baltic Parts | Buyer", screen);
         Assert.Contains("#2 Nordic Tools | Harbour Rd 5, Klaipeda", screen);
         Assert.Contains("#3 Mantas", screen);
         Assert.DoesNotContain("#4", screen);
 
-        ListRows.Tap(1, Resource.Id.Call);
+        Host.Run(() => List().ItemViews()[1].FindViewById(Resource.Id.Call).PerformClick());
         Assert.Equal(Intent.ActionCall, Host.Intents.Last().Intent.Action);
         Assert.Equal("tel:+37061000301", Host.Intents.Last().Intent.Data.ToString());
-        ListRows.LongPress(3);
+        Host.Run(() => List().PerformItemLongClick(3));
         Host.Input("tap Send SMS");
         Assert.Equal("sms:+37069999999", Host.Intents.Last().Intent.Data.ToString());
 
-        foreach (var (row, detail, id) in new[] { (0, typeof(Org.Employees.Detail), 13), (1, typeof(Trd.CntPersons.Detail), 301), (2, typeof(Trd.Companies.Detail), 202) })
+        foreach (var (row, detail, id, name) in new[] { (0, typeof(Org.Employees.Detail), 13, "Rasa Vaitkute"), (1, typeof(Trd.CntPersons.Detail), OnaId, "Ona Petraite"), (2, typeof(Trd.Companies.Detail), 202, "Nordic Tools") })
         {
-            Host.Run(() => ListRows.List().PerformItemClick(row));
+            Host.Run(() => List().PerformItemClick(row));
             Assert.IsType(detail, Host.Top);
             Assert.Equal(id, Host.Top.Intent.GetIntExtra("Id", 0));
+            Assert.Contains(name, Host.Screen());
             Host.Input("back");
         }
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void CallerDetailsAskTheServer()
+    public void CallerDetailsShowTheServersLastCallAndOpenTheCallerOrCallBack()
     {
-        SyncedPhone.Prepare(Home);
-        Host.Launch();
-        Host.Input("tap home");
-        Host.Input("tap Detail info");
+        SignedInWithCallers();
+        MenuPhone.FromMenu("Contacts", "Detail info");
+        Assert.Contains("TextView: No details.", Host.Screen());
+        Assert.DoesNotContain(Host.Top.OptionsMenu.Items, x => x.IsVisible);
 
-        Assert.IsType<Mbl.DetailInfo.DetailInfo>(Host.Top);
-        Assert.Contains("TextView: No details", Host.Screen());
-        Assert.Contains("SQL Server", Host.Toasts.Last());
+        var call = Ring("+37061000301");
+        Host.Run(() => call.SetState(CallState.Disconnected));
+        ReportedCalls(2);
+        MenuPhone.FromMenu("Contacts", "Detail info");
+
+        var screen = Host.Screen();
+        Assert.Contains("TextView: Ona Petraite\n", screen);
+        Assert.Contains("TextView: Baltic Parts\n", screen);
+        Assert.Contains("TextView: Buyer\n", screen);
+        Assert.Contains("TextView: +37061000301\n", screen);
+        Host.Input("tap Detail");
+        Assert.IsType<Trd.CntPersons.Detail>(Host.Top);
+        Assert.Equal(OnaId, Host.Top.Intent.GetIntExtra("Id", 0));
+        Assert.Contains("EditText: Ona Petraite", Host.Screen());
+        Host.Input("back");
+        Host.Input("tap Calling");
+        Assert.Equal("tel:+37061000301", Assert.Single(Host.Intents, x => x.Intent.Action == Intent.ActionCall).Intent.Data.ToString());
         Assert.Empty(Host.Crashes);
     }
 }
-#endif

@@ -25,16 +25,18 @@ public class ConnectionTests : Phone
     }
 
     [Fact]
-    public void ScannedQrKeyFillsTheConnection()
+    public void ScannedQrKeyFillsTheConnectionAndSignsIn()
     {
+        Basics();
+        Device.Roles.Add(Android.App.Roles.RoleManager.RoleDialer); // the phone app role, granted earlier
         Host.Launch();
-        MobileBarcodeScanner.ShowToCamera(BarcodePicture(Encoded("localhost;ERP;field;secret"))); 
+        MobileBarcodeScanner.ShowToCamera(BarcodePicture(Encoded($"localhost:{Erp.Port};ERP;field;secret")));
+
         Host.Input("tap Scan with device camera");
 
-        Assert.Equal("localhost", Settings.ServerName);
-        Assert.Equal("ERP", Settings.DatabaseName);
-        Assert.Equal("field", Settings.Username);
-        Assert.Equal("secret", Settings.Password);
+        Assert.Equal(("localhost:" + Erp.Port, "ERP", "field", "secret"), (Settings.ServerName, Settings.DatabaseName, Settings.Username, Settings.Password));
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
+        Assert.Empty(Host.Crashes);
     }
 
     [Fact]

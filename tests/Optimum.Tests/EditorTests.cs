@@ -1,31 +1,28 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
-using Android.App;
-using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Optimum.Wrk.Tasks;
 
 namespace Optimum.Tests;
 
-/// <summary>The entry dialog, and the signature and voice fields of a task's attachments with their own screens.</summary>
+/// <summary>Jobs 75-77: the entry dialog, and the signature and voice fields of a task's attachments with their own screens.</summary>
 public class EditorTests : Phone
 {
-    /// <summary>A synced phone, offline, with task 7 cached and its signature and voice-note attachment slots; the task's attachments open from the task list.</summary>
+    /// <summary>A task synced from the server with its signature and voice-note attachment slots; its attachments open from the task list.</summary>
     void OpenTaskAttachments()
     {
-        SyncedPhone.Prepare(Home);
-        Settings.Sqlite.CreateTable<SqliteBrowse.Wrk_Tasks_Row>();
-        Settings.Sqlite.DeleteAll<SqliteBrowse.Wrk_Tasks_Row>();
-        Settings.Sqlite.DeleteAll<AddableAttachment>();
-        Settings.Sqlite.Insert(new SqliteBrowse.Wrk_Tasks_Row { Id = 7, Name = "Deliver", PrcTskName = "Deliver", PrcDescription = "Order 12", PrcName = "Sales", DtTime = "2026-12-13 10:00", EmployeeId = "1", ProcedureId = 1, ProcessId = 2, PrcTaskId = 3 });
-        Settings.Sqlite.Insert(new AddableAttachment { TaskId = 7, Name = "Customer signature", Extension = ".jpg", Single = true });
-        Settings.Sqlite.Insert(new AddableAttachment { TaskId = 7, Name = "Voice note", Extension = ".mp3", Single = true });
-        Device.Network.Type = null;
-        Host.Launch();
+        Basics();
+        Sql(@"
+            insert into Procedures (Id, Code, Name, Active) values (11, 'DLV', 'Delivery', 1)
+            insert into PrcTasks (Id, Code, Name, ProcedureId, Priority) values (21, 'DLV', 'Deliver', 11, 1)
+            insert into PrcTskAttachments (PrcTaskId, Name, Extension, Single, Required) values (21, 'Customer signature', '.jpg', 1, 0), (21, 'Voice note', '.mp3', 1, 0)
+            insert into Processes (Id, ProcedureId, Description, Status, Priority, EmployeeId) values (501, 11, 'Order 12', 0, 1, 7)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Executed, Scheduled, Assigned, InsDtTime) values (1001, 501, 21, 7, 0, 0, 1, getdate())");
+        SignIn();
         Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemLongClick(0));
         Host.Input("tap Add attachments");
         Assert.IsType<AddAttachments>(Host.Top);
+        Assert.Contains("EditText: Order 12", Host.Screen());
     }
 
     /// <summary>The thumbnails of the field with this label.</summary>
@@ -39,19 +36,35 @@ public class EditorTests : Phone
     static void Tap(View view) => Host.Run(() => view.PerformClick());
 
     [Fact]
-    public void EntryDialogAsksForTheRequiredArticle()
+    public void EntryDialogAsksForTheRequiredArticleAndGivesTheLookedUpOneBack()
     {
-        SyncedPhone.Prepare(Home);
-        Host.Open(new Intent(Application.Context, typeof(Trd.Actions.CollectArticles.Execute)));
+        Basics();
+        Sql(@"
+            insert into Measures (Id, Name) values ('pcs', 'pcs')
+            insert into ArtGroups (Id, FllCode, Name) values ('DRK', 'DRK', 'Drinks')
+            insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId, Product, PckQuantity) values (101, 'A100', 'Water', 'Mineral water 0.5 l', 'pcs', 'DRK', 1, 12)
+            insert into ArtBarCodes (BarCode, ArticleId, Quantity, Main) values ('4770000000014', 101, 1, 1)");
+        SignIn();
+        MenuPhone.FromMenu("Articles", "Collect articles");
         Host.Input("tap Actions");
         Host.Input("tap Insert article");
         Assert.IsType<Library.EntryDialog>(Host.Top);
         Assert.Contains("Insert article", Host.Screen());
 
         Host.Input("tap Save");
-
         Assert.IsType<Library.EntryDialog>(Host.Top);
         Assert.Equal("Field Article has no value.", Host.Toasts.Last());
+
+        Host.Run(() =>
+        {
+            var box = Host.Top.ContentView.SelfAndDescendants().OfType<EditText>().First();
+            box.RequestFocus();
+            box.Text = "A100";
+            box.ClearFocus();
+        });
+        Host.Input("tap Save");
+        Assert.IsType<Trd.Actions.CollectArticles.Execute>(Host.Top);
+        Assert.Contains("Mineral water 0.5 l", Host.Screen());
         Assert.Empty(Host.Crashes);
     }
 
@@ -103,4 +116,3 @@ public class EditorTests : Phone
         Assert.Empty(Host.Crashes);
     }
 }
-#endif

@@ -1,115 +1,80 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
-using Android.App;
-using Android.Content;
 using Android.Views;
 using Android.Widget;
-using AndroidX.Fragment.App;
-using Optimum.Library;
 
 namespace Optimum.Tests;
 
-/// <summary>Lookup Browse screens: opened for a pick by their Id editor's "..." button; their Detail by a reader's detail button.</summary>
-public class LookupTests : Phone
+/// <summary>
+/// Lookups: an Id editor's "..." opens its Browse of the server's rows, the search narrows them, a tapped row returns to
+/// the editor; the editor's "?" opens the chosen row's Detail with its pages.
+/// </summary>
+public class LookupTests : ArticlePhone
 {
-    const string NoServer = "establishing a connection to SQL Server";
-
-    /// <summary>Opens a screen as the screen before it does.</summary>
-    static void Open(Type screen, int? id = null)
-    {
-        var intent = new Intent(Application.Context, screen);
-        if (id != null) intent.PutExtra("Id", id.Value);
-        Host.Open(intent);
-    }
-
-    /// <summary>Taps the entry button (choice "...", detail) beside the field with this label.</summary>
-    static void TapBeside(string label, Func<View, bool> button)
+    /// <summary>Taps the button beside the field with this label: "...", "?" or the reader's detail button.</summary>
+    static void TapBeside(string label, string button = null)
     {
         View v = Host.Top.ContentView.SelfAndDescendants().OfType<TextView>().First(t => t.Text == label && t is not Android.Widget.Button);
         View tap;
-        while ((tap = v.SelfAndDescendants().FirstOrDefault(button)) == null) v = (View)v.Parent;
+        while ((tap = v.SelfAndDescendants().FirstOrDefault(x => x is Android.Widget.Button b && (button == null || b.Text == button))) == null) v = (View)v.Parent;
         Host.Run(() => tap.PerformClick());
     }
 
-    static bool Choice(View v) => v is Android.Widget.Button { Text: "..." };
+    static void Search(string text)
+    {
+        Host.Input("tap Search");
+        Host.Run(() => ((AndroidX.AppCompat.Widget.SearchView)Host.Top.OptionsMenu.All().First(i => i.ActionView is AndroidX.AppCompat.Widget.SearchView).ActionView).SetQuery(text, false));
+    }
 
     [Theory]
-    [InlineData(typeof(Trd.Actions.SetArticleLocation.Execute), "Prekė", typeof(Trd.Articles.Browse))]
-    [InlineData(typeof(Trd.Actions.InsertNewStockReceiptVoucher.Execute), "Store", typeof(Trd.Stores.Browse))]
-    [InlineData(typeof(Trd.Actions.InsertNewStockReceiptVoucher.Execute), "Stock receipt type", typeof(Trd.StcRcpTypes.Browse))]
-    [InlineData(typeof(Trd.Actions.InsertNewStockExpenditureVoucher.Execute), "Stock expenditure type", typeof(Trd.StcExpTypes.Browse))]
-    [InlineData(typeof(Trd.CntPersons.Edit), "Contact person function", typeof(Trd.CntPrsFunctions.Browse))]
-    [InlineData(typeof(Trd.CntPersons.Edit), "Contact person group", typeof(Trd.CntPrsGroups.Browse))]
-    [InlineData(typeof(Trd.Actions.InsertNewOrder.Execute), "Department", typeof(Org.Departments.Browse))]
-    [InlineData(typeof(Trd.Actions.InsertNewOrder.Execute), "Project", typeof(Org.Projects.Browse))]
-    [InlineData(typeof(Cnt.Trips.Edit), "Car", typeof(Cnt.Cars.Browse))]
-    [InlineData(typeof(Cnt.Trips.Edit), "Fuel consumption type", typeof(Cnt.FlCnsTypes.Browse))]
-    [InlineData(typeof(Cnt.Trips.Edit), "Fuel type", typeof(Cnt.FlTypes.Browse))]
-    [InlineData(typeof(Grg.Actions.TransferWorkReservedArticles.Parameters), "Work", typeof(Grg.Works.Browse))]
-    public void ChoiceButtonOpensTheBrowseForAPickUpToTheServer(Type screen, string label, Type browse)
+    [InlineData("Articles", "Set article location", "", "Prekė", "", "juice", "Apple juice 1 l", "Measure: pcs")]
+    [InlineData("Transactions", "Insert new stock receipt voucher", "", "Store", "", "van", "VAN", "Name: Van store")]
+    [InlineData("Transactions", "Insert new stock receipt voucher", "", "Stock receipt type", "insert into StcRcpTypes (Id, FllCode, Name) values (1, 'PUR', 'Purchase'), (2, 'PRD', 'Production')", "prod", "Production", "Full code: PRD")]
+    [InlineData("Transactions", "Insert new stock expenditure voucher", "", "Stock expenditure type", "insert into StcExpTypes (Id, FllCode, Name) values (1, 'SCR', 'Scrap'), (2, 'SMP', 'Samples')", "sampl", "Samples", "Full code: SMP")]
+    [InlineData("Transactions", "Insert new order", "", "Department", "insert into Departments (Id, FllCode, Name) values (2, 'SLS', 'Sales')", "sales", "Sales", "Full code: SLS")]
+    [InlineData("Transactions", "Insert new order", "", "Project", "insert into Projects (Id, FllCode, Name) values (1, 'WH', 'Warehouse'), (2, 'SH', 'Shop')", "shop", "Shop", "Full code: SH")]
+    [InlineData("Contacts", "Contact persons", "Insert new", "Contact person function", "insert into CntPrsFunctions (Id, Name) values (1, 'Buyer'), (2, 'Director')", "dir", "Director", "Name: Director")]
+    [InlineData("Contacts", "Contact persons", "Insert new", "Contact person group", "insert into CntPrsGroups (Id, FllCode, Name) values (1, 'A', 'Key clients'), (2, 'B', 'Others')", "other", "Others", "Full code: B")]
+    [InlineData("Contacts", "Trips", "Insert new", "Car", Cars, "xyz", "XYZ789", "Mark: Ford")]
+    [InlineData("Contacts", "Trips", "Insert new", "Fuel consumption type", Cars, "high", "Highway", "Name: Highway")]
+    [InlineData("Contacts", "Trips", "Insert new", "Fuel type", Cars, "pet", "Petrol", "Name: Petrol")]
+    [InlineData("Articles", "Transfer reserved articles to work", "", "Work", Works, "xyz", "Repair of XYZ789", "Customer company: Example Ltd")]
+    public void BrowseListsTheServersRowsItsSearchNarrowsThemAndThePickReturnsWithItsDetail(string group, string title, string open, string label, string rows, string search, string picked, string detail)
     {
-        SyncedPhone.Prepare(Home);
-        Settings.Sqlite.Insert(new GrgTrnType { Id = 1, Name = "RD" });
-        Open(screen);
+        SignInWithArticles(rows);
+        OpenFromMenu(group, title);
+        if (open != "") Host.Input("tap " + open);
 
-        TapBeside(label, Choice);
+        TapBeside(label, "...");
+        Search("");
+        Assert.Equal(2, Items().Count);
+        Search(search);
+        Assert.Single(Items());
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemClick(0));
+        Assert.Equal(picked, Field(label).Text);
+        TapBeside(label, "?");
 
-        Assert.IsType(browse, Host.Top);
-        Assert.NotNull(Host.Top.CallingActivity);
-        Assert.Contains(NoServer, Host.Toasts.Last());
+        Assert.Contains(detail, Fields());
         Assert.Empty(Host.Crashes);
     }
 
-    [Fact]
-    public void PickedRowReturnsToTheEditorWhichLooksItUpOnTheServer()
+    /// <summary>The screen's fields as "label: text".</summary>
+    static List<string> Fields()
     {
-        SyncedPhone.Prepare(Home);
-        Open(typeof(Cnt.Trips.Edit));
-        TapBeside("Car", Choice);
-        var browse = Host.Top;
-        int toasts = Host.Toasts.Count;
-
-        Host.Run(() => { browse.SetResult(Result.Ok, new Intent().PutExtra("Id", 3)); browse.Finish(); });
-
-        Assert.IsType<Cnt.Trips.Edit>(Host.Top);
-        Assert.Contains(NoServer, Assert.Single(Host.Toasts.Skip(toasts)));
-        Assert.Empty(Host.Crashes);
+        string label = null;
+        var fields = new List<string>();
+        foreach (var v in Host.Top.ContentView.SelfAndDescendants().OfType<TextView>())
+            if (v is EditText e) fields.Add(label + ": " + e.Text);
+            else if (v is not Android.Widget.Button) label = v.Text;
+        return fields;
     }
 
-    [Fact]
-    public void ReaderDetailButtonOpensTheDetailUpToTheServer()
-    {
-        SyncedPhone.Prepare(Home);
-        Open(typeof(Cnt.Cars.Detail), 2);
-        var reader = ((FragmentActivity)Host.Top).SupportFragmentManager.Fragments.OfType<Cnt.FlTypeId.Reader>().First();
-        // The value the car's detail reads from the server.
-        Host.Run(() => reader.Value = IdValue.Create(4, "Diesel"));
+    const string Cars = @"
+        insert into FlCnsTypes (Id, Name) values (1, 'City'), (2, 'Highway')
+        insert into FlTypes (Id, Name) values (1, 'Diesel'), (2, 'Petrol')
+        insert into Cars (Id, RegistrationNo, Mark, DflFlCnsTypeId, DflFlTypeId) values (1, 'ABC123', 'Volvo', 1, 1), (2, 'XYZ789', 'Ford', 2, 2)";
 
-        TapBeside("Default fuel type", v => v is ImageButton);
-
-        Assert.IsType<Cnt.FlTypes.Detail>(Host.Top);
-        Assert.Equal(4, Host.Top.Intent.GetIntExtra("Id", 0));
-        Assert.Contains(NoServer, Host.Toasts.Last());
-        Assert.Empty(Host.Crashes);
-    }
-
-    [Fact]
-    public void JobTypeFieldsScreenOpensFromTheTaskListUpToTheServer()
-    {
-        SyncedPhone.Prepare(Home, "daltanix");
-        // The cached task list holds one task, whose step is daltanix's "assign technician".
-        Settings.Sqlite.CreateTable<Wrk.Tasks.SqliteBrowse.Wrk_Tasks_Row>();
-        Settings.Sqlite.DeleteAll<Wrk.Tasks.SqliteBrowse.Wrk_Tasks_Row>();
-        Settings.Sqlite.Insert(new Wrk.Tasks.SqliteBrowse.Wrk_Tasks_Row { Id = 5, Name = "Assign technician", PrcTskName = "Assign technician", PrcDescription = "Service 9", PrcName = "Service", DtTime = "2026-12-13 10:00", EmployeeId = "1", CstNamespace = "daltanix.Trd.Processes.Service.AssignTechnician", ProcedureId = 1, ProcessId = 2, PrcTaskId = 3 });
-        Host.Launch();
-        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemLongClick(0));
-        int toasts = Host.Toasts.Count;
-
-        Host.Input("tap Execute");
-
-        Assert.IsType<daltanix.Trd.Processes.Service.AssignTechnician.Execute>(Host.Top);
-        Assert.Contains(NoServer, Host.Toasts[toasts]);
-        Assert.Empty(Host.Crashes);
-    }
+    const string Works = @"
+        insert into Procedures (Id, Code, Name) values (11, 'RPR', 'Repair')
+        insert into Processes (Id, ProcedureId, Description, Status) values (501, 11, 'Repair of ABC123', 0), (502, 11, 'Repair of XYZ789', 0)
+        insert into Works (No, ProcessId, CstCompanyId, RegistrationNo) values ('3101', 501, 1, 'ABC123'), ('3102', 502, 1, 'XYZ789')";
 }
-#endif

@@ -1,39 +1,53 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 using Optimum.Library;
 
 namespace Optimum.Tests;
 
-/// <summary>The main menu in the drawer of every screen, as a synced phone's cache and the customer namespaces make it.</summary>
+/// <summary>How a user reaches a screen from the drawer of a signed-in phone's screen.</summary>
+public static class MenuPhone
+{
+    /// <summary>Opens the drawer, expands the group unless its entry shows, and taps the entry with that title.</summary>
+    public static void FromMenu(string group, string title)
+    {
+        Host.Input("tap home");
+        if (Host.Find(title) == null) Host.Input("tap " + group);
+        Host.Input("tap " + title);
+    }
+}
+
+/// <summary>Job 2: the main menu in the drawer of every screen, as the user's permissions and the customer namespaces on the server make it.</summary>
 public class MenuTests : Phone
 {
     [Fact]
-    public void DrawerListsWhatTheUserMaySeeUnderItsHeadingsAndOpensTheTappedScreen()
+    public void DrawerListsWhatTheUserMaySeeUnderItsHeadingsWithCountsAndOpensTheTappedScreen()
     {
-        SyncedPhone.Prepare(Home);
-        Settings.Sqlite.Execute("update UsrObject set VwData = 0 where ObjectId = ?", "Mbl.Companies");
-        Settings.TasksCounts = "2/5";
-        Settings.ClockingsCount = "3";
-        Settings.MissedCallsCount = "1";
-        Settings.CurrentMenuItem = typeof(Org.Employees.SqliteBrowse).FullName;
-        Host.Launch();
+        Basics();
+        Sql(@"
+            update UsrObjects set VwData = 0 where ObjectId = 'Mbl.Companies'
+            insert into Companies (Id, Name) values (201, 'Baltic Parts')
+            insert into CntPersons (FrsName, LstName, CompanyId, Mobile) values ('Ona', 'Petraite', 201, '+37061000301')
+            insert into Procedures (Id, Code, Name, Active) values (11, 'INV', 'Invoice approval', 1)
+            insert into PrcTasks (Id, Code, Name, ProcedureId, Priority) values (21, 'APR', 'Approve invoice', 11, 1)
+            insert into Processes (Id, ProcedureId, Description, Status, Priority, EmployeeId) values (501, 11, 'Invoice 42', 0, 1, 7), (502, 11, 'Invoice 43', 0, 1, 7)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Executed, Scheduled, Assigned, InsDtTime) values (1001, 501, 21, 7, 0, 0, 1, getdate()), (1002, 502, 21, 7, 0, 0, 1, getdate())
+            insert into TskNotifications (TaskId) values (1002)");
+        SignIn();
+        Host.Screen();
 
         Host.Input("tap home");
         Host.Input("tap Transactions");
         var drawer = Host.Screen();
         Assert.Contains("#0 Contacts", drawer);
-        Assert.Contains("#1 Tasks | 2/5", drawer);
-        Assert.Contains("#2 Clocking | 3", drawer);
-        Assert.Contains("Missed calls | 1", drawer);
+        Assert.Contains("#1 Tasks | 1/2", drawer);
         Assert.Contains("Employees", drawer);
         Assert.DoesNotContain("Companies", drawer);
-        Assert.Contains("Insert new stock transfer voucher", drawer);
+        Assert.Matches(@"#\d+ Transactions\s+#\d+ Insert new order", drawer);
         Assert.Matches(@"#\d+ Other\s*$", drawer);
 
         Host.Input("tap Contact persons");
         Assert.IsType<Trd.CntPersons.SqliteBrowse>(Assert.Single(Host.Activities));
         Assert.Equal(typeof(Trd.CntPersons.SqliteBrowse).FullName, Settings.CurrentMenuItem);
-        Assert.Contains("Ona Petraitė", Host.Screen());
+        Assert.Contains("Ona Petraite", Host.Screen());
         Assert.Empty(Host.Crashes);
     }
 
@@ -43,15 +57,15 @@ public class MenuTests : Phone
     [InlineData("fenvarex", typeof(fenvarex.Trd.Actions.SetArticleLocation.Execute), typeof(Trd.Actions.SetArticleLocation.Execute))]
     [InlineData("zenrania", typeof(zenrania.Trd.Actions.InsertNewOrder.Execute), typeof(Trd.Actions.InsertNewOrder.Execute))]
     [InlineData("zentevan", typeof(zentevan.Trd.Actions.CollectDocumentArticles.Parameters), typeof(Trd.Actions.CollectDocumentArticles.Parameters))]
-    [InlineData("dalnedex", typeof(dalnedex.Trd.Actions.LoadingByOrders.Parameters), null)]
-    public void CustomerMenuAddsReplacesOrRemovesItsItems(string customNamespace, Type added, Type removed)
+    [InlineData("brirorix+dalnedex", typeof(dalnedex.Trd.Actions.LoadingByOrders.Parameters), typeof(brirorix.Trd.Actions.InsertNewOrder.Execute))]
+    public void CustomerMenuAddsReplacesOrRemovesItsItems(string customContentKey, Type added, Type removed)
     {
-        SyncedPhone.Prepare(Home, customNamespace);
-        Settings.CurrentMenuItem = typeof(Org.Employees.SqliteBrowse).FullName;
-        Host.Launch();
+        Basics();
+        Sql($"update DbaSettings set CustomContentKey = '{customContentKey}'");
+        SignIn();
         Host.Input("tap home");
 
-        Assert.StartsWith(customNamespace, Create.MenuBuilder().GetType().FullName);
+        Assert.StartsWith(customContentKey.Split('+').Last(), Create.MenuBuilder().GetType().FullName);
         var items = Settings.MenuItems.Select(x => x.ActivityType).ToList();
         Assert.Contains(added, items);
         if (removed != null) Assert.DoesNotContain(removed, items);
@@ -61,4 +75,3 @@ public class MenuTests : Phone
         Assert.Empty(Host.Crashes);
     }
 }
-#endif

@@ -1,4 +1,3 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 using Android.Telecom;
 using Android.Widget;
@@ -6,35 +5,59 @@ using Optimum.Mbl;
 
 namespace Optimum.Tests;
 
-/// <summary>The app as the phone's default phone app: calls handed to its in-call service by the phone.</summary>
-public class PhoneTests : Phone
+/// <summary>A signed-in phone that acts as the phone app, with callers on the server.</summary>
+public abstract class CallerPhone : Phone
 {
-    // Calls go over the phone network; with no data network the app's report of the caller to the server waits.
-    void SyncedPhoneWithoutData()
+    /// <summary>A signed-in phone whose lists were synced with an employee, a company and its contact person.</summary>
+    protected void SignedInWithCallers()
     {
-        SyncedPhone.Prepare(Home);
-        Device.Network.Type = null;
+        Basics();
+        Sql(@"
+            insert into Functions (Id, Name) values (2, 'Service advisor')
+            insert into Employees (Id, Code, FllName, FunctionId, Active, Mobile) values (13, 'rasa', 'Rasa Vaitkute', 2, 1, '+37061000013')
+            insert into Cities (Id, Name) values (1, 'Klaipeda')
+            insert into Companies (Id, Name, Address, CityId, Phone) values (201, 'Baltic Parts', 'Port St 1', 1, '+37046000201'), (202, 'Nordic Tools', 'Harbour Rd 5', 1, '+37046000202')
+            insert into CntPrsFunctions (Id, Name) values (1, 'Buyer')
+            insert into CntPersons (FrsName, LstName, CompanyId, CntPrsFunctionId, Mobile) values ('Ona', 'Petraite', 201, 1, '+37061000301')");
+        SignIn();
     }
 
-    static Call Ring(string number)
+    protected int OnaId => Convert.ToInt32(Cell("select Id from CntPersons where LstName = 'Petraite'"));
+
+    protected static Call Ring(string number)
     {
         Call call = null;
         Host.Run(() => call = Device.Phone.Ring(number));
         return call;
     }
 
-    [Fact]
-    public void IncomingCallShowsTheCachedCallerAndAnswerAndHangUpActOnIt()
+    /// <summary>The calls the phone reported to the server (spSetCallInfo runs in the background) as "user phone company person employee", once there are count of them.</summary>
+    protected List<string> ReportedCalls(int count)
     {
-        SyncedPhoneWithoutData();
+        List<string> rows = null;
+        Assert.True(SpinWait.SpinUntil(() => (rows = Sql("select UserId, Phone, CompanyId, CntPersonId, EmployeeId from CallInfo order by Id")
+            .Select(x => string.Join(" ", x.Select(v => v ?? "-"))).ToList()).Count >= count, 5000));
+        return rows;
+    }
+}
+
+/// <summary>Job 8: the app as the phone's default phone app, calls handed to its in-call service by the phone.</summary>
+public class PhoneTests : CallerPhone
+{
+    [Fact]
+    public void IncomingCallShowsTheSyncedCallerReportsItAndAnswerAndHangUpActOnIt()
+    {
+        SignedInWithCallers();
 
         var call = Ring("+37061000301");
 
         Assert.IsType<CallInfo>(Host.Top);
         var screen = Host.Screen();
-        Assert.Contains("Ona Petraitė", screen);
+        Assert.Contains("Ona Petraite", screen);
         Assert.Contains("Baltic Parts", screen);
-        Assert.Equal((301, 201), (PhoneService.OngoingCall.CntPersonId, PhoneService.OngoingCall.CompanyId));
+        Assert.Contains("Buyer", screen);
+        Assert.Equal((OnaId, 201), (PhoneService.OngoingCall.CntPersonId.Value, PhoneService.OngoingCall.CompanyId.Value));
+        Assert.Equal($"field +37061000301 201 {OnaId} -", ReportedCalls(1)[0]);
         Assert.Contains(Device.Notifications.Shown, x => x.Id == Settings.Notification.CallNotificationId);
         var buttons = Host.Top.ContentView.SelfAndDescendants().OfType<ImageView>().ToList();
 
@@ -44,15 +67,17 @@ public class PhoneTests : Phone
 
         Host.Run(() => buttons[1].PerformClick());
         Assert.Equal(new[] { "answer", "disconnect" }, call.Requests);
-        Assert.Empty(Host.Activities);
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
         Assert.DoesNotContain(Device.Notifications.Shown, x => x.Id == Settings.Notification.CallNotificationId);
+        // With no call left the phone tells the server it is free.
+        Assert.Equal("field - - - -", ReportedCalls(2)[1]);
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
     public void MissedCallsRaiseTheCountAndTheirNotification()
     {
-        SyncedPhoneWithoutData();
+        SignedInWithCallers();
 
         var count = 0;
         foreach (var number in new[] { "+37061000013", "+37046000202" })
@@ -64,9 +89,9 @@ public class PhoneTests : Phone
         }
 
         var missed = Settings.Sqlite.Table<Mbl.MissedCalls.Browse.Mbl_MissedCalls_Row>().ToList();
-        Assert.Equal(13, missed.Single(x => x.FllName == "Rasa Vaitkutė").EmployeeId);
+        Assert.Equal(13, missed.Single(x => x.FllName == "Rasa Vaitkute").EmployeeId);
         Assert.Equal(202, missed.Single(x => x.FllName == "Nordic Tools").CompanyId);
         Assert.True(SpinWait.SpinUntil(() => Device.Notifications.Shown.ToList().Any(x => x.Id == Settings.Notification.MissedCallsNotificationId), 5000));
+        Assert.Contains("field +37046000202 202 - -", ReportedCalls(4));
     }
 }
-#endif

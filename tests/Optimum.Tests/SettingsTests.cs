@@ -77,4 +77,31 @@ public class SettingsTests : Phone
         Assert.Empty(Host.Dialogs);
         Assert.Empty(Host.Crashes);
     }
+
+    [Fact]
+    public void SaveSyncsTheListsAgainOnlyWhenTheServerOrUserChanged()
+    {
+        Basics();
+        Sql(@"
+            insert into Logins (Name, Password) values ('second', 'other')
+            insert into Employees (Id, Code, FllName, FunctionId, Active) values (8, 'second', 'Rasa Second', 1, 1)
+            insert into UsrObjects (UserId, ObjectId, VwData, InsData, UpdData, DltData, VwAttachments, InsAttachments, DltAttachments)
+                select 'second', ObjectId, VwData, InsData, UpdData, DltData, VwAttachments, InsAttachments, DltAttachments from UsrObjects where UserId = 'field'");
+        SignIn();
+        Sql("insert into Employees (Id, Code, FllName, FunctionId, Active) values (9, 'third', 'Mantas Third', 1, 1)");
+
+        MenuPhone.FromMenu("Other", "Settings");
+        Host.Input("tap Save");
+        MenuPhone.FromMenu("Contacts", "Employees");
+        Assert.DoesNotContain("Mantas Third", Host.Screen());
+
+        MenuPhone.FromMenu("Other", "Settings");
+        Host.Input("type userName second");
+        Host.Input("type userPassword other");
+        Host.Input("tap Save");
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
+        MenuPhone.FromMenu("Contacts", "Employees");
+        Assert.Contains("#1 Mantas Third", Host.Screen());
+        Assert.Empty(Host.Crashes);
+    }
 }

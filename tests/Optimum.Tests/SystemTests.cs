@@ -1,102 +1,176 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using System.Reflection;
 using Android;
 using Android.Accounts;
+using Android.Content;
 using Android.Net;
 using AndroidX.Core.Content;
+using SqlServer;
 
 namespace Optimum.Tests;
 
-/// <summary>The parts the phone itself starts: the update check, account sync, the network receiver and the file provider.</summary>
-public class SystemTests : Phone
+/// <summary>Jobs 4-7: the update check, the account sync, the network receiver and the file provider, as a signed-in phone starts them.</summary>
+public class SystemTests : Phone, IDisposable
 {
     static readonly Account account = new(Settings.Account, Settings.AccountType);
 
-    /// <summary>The account and its daily sync as a successful Save left them on the phone, in this run of the app.</summary>
-    void SyncedPhoneWithItsAccount()
+    static string Latest => $"You have the latest app version {Settings.InstalledApkVersion}.";
+    const string NotSigned = "Downloaded package is not signed by the installed application's publisher.";
+
+    /// <summary>The stand-in vendor service answers this version and serves a package file.</summary>
+    void VendorOffers(int version)
     {
-        SyncedPhone.Prepare(Home);
-        Device.Accounts.Add(account);
-        Settings.account = account;
-        Settings.EnableSync();
+        WebHosts.Options.ApkVersion = version;
+        WebHosts.Options.ApkFile = System.IO.Path.Combine(Home, "offered.apk");
+        File.WriteAllBytes(WebHosts.Options.ApkFile, new byte[] { 0x50, 0x4b, 3, 4 });
     }
 
-    [Fact]
-    public void UpdateCheckFromTheMenuAsksTheServerForTheLatestVersion()
+    void IDisposable.Dispose()
     {
-        SyncedPhone.Prepare(Home);
-        Settings.CurrentMenuItem = typeof(Org.Employees.SqliteBrowse).FullName;
-        Host.Launch();
-        Host.Input("tap home");
-        Host.Input("tap Other");
+        WebHosts.Options.ApkVersion = 0;
+        WebHosts.Options.ApkFile = null;
+        Dispose();
+    }
 
-        Host.Input("tap Check for update");
+    /// <summary>The phone's sync manager runs the app's sync adapter for its account.</summary>
+    static void Sync() => Host.Run(() => Device.Sync.Perform());
 
+    [Fact]
+    public void UpdateCheckFromTheMenuComparesTheServersVersionAndDownloadsANewerOne()
+    {
+        Basics();
+        SignIn();
+        VendorOffers(Settings.InstalledApkVersion);
+
+        MenuPhone.FromMenu("Other", "Check for update");
+        Assert.Contains(Latest, Host.Screen());
+
+        VendorOffers(Settings.InstalledApkVersion + 1);
+        MenuPhone.FromMenu("Other", "Check for update");
+        Assert.Contains("App update will start shortly.", Host.Screen());
+        Assert.Equal(NotSigned, Host.Toasts.Last());
+        Assert.False(File.Exists(System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, Settings.ApkFileName)));
+        Assert.DoesNotContain(Host.Intents, x => x.Intent.Action == Intent.ActionView);
+
+        // While a newer version waits, every menu entry leads to the update.
+        MenuPhone.FromMenu("Contacts", "Employees");
         Assert.IsType<CheckForUpdate>(Assert.Single(Host.Activities));
-        Assert.Contains("SQL Server", Host.Toasts.Last());
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
     public void UpdateCheckWithoutNetworkSaysSo()
     {
-        SyncedPhone.Prepare(Home);
+        Basics();
+        SignIn();
         Device.Network.Type = null;
-        Settings.CurrentMenuItem = typeof(CheckForUpdate).FullName;
 
-        Host.Launch();
+        MenuPhone.FromMenu("Other", "Check for update");
 
         Assert.Contains("No network available.", Host.Screen());
     }
 
     [Fact]
-    public void SyncOfTheAccountRunsTheAdapterUpToTheServer()
+    public void SyncRefreshesTasksAndTheCompaniesAndPersonsLoggedAsChangedChecksTheVersionAndLogsTheSession()
     {
-        SyncedPhoneWithItsAccount();
-
-        Device.Sync.Perform();
-
-        Assert.Contains(Host.Toasts, x => x.Contains("SQL Server"));
-        Assert.Equal(DateTime.Today, Settings.CheckedForUpdateDateTime);
+        Basics();
+        Sql(@"
+            insert into Companies (Id, Name) values (201, 'Baltic Parts'), (202, 'Nordic Tools')
+            insert into CntPersons (FrsName, LstName, CompanyId) values ('Ona', 'Petraite', 201), ('Jurgis', 'Lapas', 202)
+            update ActLog set DtTime = dateadd(day, -1, DtTime) -- entered the day before
+            insert into Procedures (Id, Code, Name, Active) values (11, 'INV', 'Invoice approval', 1)
+            insert into PrcTasks (Id, Code, Name, ProcedureId, Priority) values (21, 'APR', 'Approve invoice', 11, 1)");
+        SignIn();
         Assert.Contains(Device.Sync.Periodic, x => x.Account.Equals(account) && x.Authority == Settings.Authority && x.PeriodSeconds == 86400);
-        Assert.Null(Android.App.Application.Context.ContentResolver.Query(Android.Net.Uri.Parse("content://" + Settings.Authority), null, null, null, null));
-        Settings.account = null;
+        VendorOffers(Settings.InstalledApkVersion);
+        // The office changes rows; its writers log the change of company 201 in ActLog, that of 202 goes unlogged.
+        Sql(@"
+            insert into Processes (Id, ProcedureId, Description, Status, Priority, EmployeeId) values (501, 11, 'Invoice 42', 0, 1, 7)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Executed, Scheduled, Assigned, InsDtTime) values (1001, 501, 21, 7, 0, 0, 1, getdate())
+            update Companies set Name = Name + ' Group'
+            insert into ActLog (DtTime, ObjectId, RecordId, Action, UserId) values (getdate(), 'Companies', '201', 1, 'office')");
+
+        Sync();
+
+        Assert.Contains("Today (0/1)", Host.Screen());
+        Assert.Equal("0/1", Settings.TasksCounts);
+        MenuPhone.FromMenu("Contacts", "Companies");
+        var companies = Host.Screen();
+        Assert.Contains("#0 Baltic Parts Group", companies);
+        Assert.Contains("#1 Nordic Tools\n", companies + "\n");
+        MenuPhone.FromMenu("Contacts", "Contact persons");
+        var persons = Host.Screen();
+        Assert.Contains("Ona Petraite | Baltic Parts Group", persons);
+        Assert.Contains("Jurgis Lapas | Nordic Tools\n", persons + "\n");
+        Assert.Equal(DateTime.Today, Settings.CheckedForUpdateDateTime);
+        Assert.Equal(Settings.InstalledApkVersion, Settings.LatestApkVersion);
+        Assert.Matches($@"^Android \d+, API \d+, APK {Settings.InstalledApkVersion}, ", (string)Cell("select Info from SessionLog where UserId = 'field'"));
+        Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void SyncTurnsItselfOffWhenTheServerRefusedTheLogin()
+    public void SyncThatFindsANewerVersionOpensTheUpdate()
     {
-        SyncedPhoneWithItsAccount();
-        Settings.ServerCorrect = false;
+        Basics();
+        SignIn();
+        VendorOffers(Settings.InstalledApkVersion + 1);
 
-        Device.Sync.Perform();
+        Sync();
 
+        Assert.IsType<CheckForUpdate>(Host.Top);
+        Assert.Contains("App update will start shortly.", Host.Screen());
+        Assert.Equal(NotSigned, Host.Toasts.Last());
+    }
+
+    [Fact]
+    public void SyncWithoutNetworkShowsTheProgramsMessage()
+    {
+        Basics();
+        SignIn();
+        Restart();
+        Device.Network.Type = null;
+
+        Sync();
+
+        Assert.Equal("No network available.", Host.Toasts.Single());
+        Assert.Empty(Host.Activities);
+    }
+
+    [Fact]
+    public void SyncTurnsItselfOffWhenTheServerRefusesTheLogin()
+    {
+        Basics();
+        SignIn();
+        // The password changes and the server restarts: the app must sign in again.
+        Sql("update Logins set Password = 'changed' where Name = 'field'");
+        Erp.Dispose();
+        using var restarted = StandIn.Start(System.IO.Path.Combine(Home, "erp"), Erp.Port);
+
+        Sync();
+
+        Assert.StartsWith("Login failed.", Host.Toasts.Last());
         Assert.Empty(Device.Sync.Periodic);
-        Assert.False(Android.Content.ContentResolver.GetSyncAutomatically(account, Settings.Authority));
-        Settings.account = null;
+        Assert.False(ContentResolver.GetSyncAutomatically(account, Settings.Authority));
     }
 
     [Fact]
     public void NetworkChangeTurnsTheSyncOnOrOffByTheRefreshInterval()
     {
-        SyncedPhone.Prepare(Home);
-        Device.Accounts.Add(account);
-        Settings.account = account;
+        Basics();
+        SignIn();
+        Device.Sync.Periodic.Clear();
         // A new run of the app: Settings' static constructor registers its network receiver (the test process ran it once).
-        var receiver = (Android.Content.BroadcastReceiver)typeof(Settings).GetField("networkChangesReceiver", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        Android.App.Application.Context.RegisterReceiver(receiver, new Android.Content.IntentFilter(ConnectivityManager.ConnectivityAction));
+        var receiver = (BroadcastReceiver)typeof(Settings).GetField("networkChangesReceiver", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Android.App.Application.Context.RegisterReceiver(receiver, new IntentFilter(ConnectivityManager.ConnectivityAction));
 
         Device.Network.Change(ConnectivityType.Mobile);
         Assert.Contains(Device.Sync.Periodic, x => x.Account.Equals(account) && x.PeriodSeconds == 86400);
-        Assert.True(Android.Content.ContentResolver.GetSyncAutomatically(account, Settings.Authority));
+        Assert.True(ContentResolver.GetSyncAutomatically(account, Settings.Authority));
 
-        Settings.CurrentMenuItem = typeof(Settings).FullName;
-        Host.Launch();
+        MenuPhone.FromMenu("Other", "Settings");
         Host.Input("type autorefreshInterval Not set");
         Device.Network.Change(ConnectivityType.Wifi);
         Assert.Empty(Device.Sync.Periodic);
-        Assert.False(Android.Content.ContentResolver.GetSyncAutomatically(account, Settings.Authority));
-        Settings.account = null;
+        Assert.False(ContentResolver.GetSyncAutomatically(account, Settings.Authority));
     }
 
     [Fact]
@@ -117,4 +191,3 @@ public class SystemTests : Phone
         Assert.Equal("offer.pdf", cursor.GetString(cursor.GetColumnIndex("_display_name")));
     }
 }
-#endif

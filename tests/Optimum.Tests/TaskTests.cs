@@ -1,25 +1,33 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 using Android.App;
-using Android.Graphics;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
-using ZXing.Mobile;
+using AndroidX.ViewPager.Widget;
 
 namespace Optimum.Tests;
 
-/// <summary>The cached task list (job 9), the actions its long-press menu opens (10-15), and the process view (16).</summary>
+/// <summary>The task list (job 9), the actions its long-press menu opens (10-15), and the process view (16).</summary>
 public class TaskTests : Phone
 {
-    const string NoServer = "A network-related or instance-specific error occurred while establishing a connection to SQL Server";
-
-    public TaskTests()
+    /// <summary>
+    /// An invoice approval procedure (approve, then pay) open to employee 7 and Anna (8), and task 1001 of its process
+    /// 501 waiting for employee 7, with Anna's note; then the phone signs in and syncs.
+    /// </summary>
+    void SignInWithATask(string more = "")
     {
-        SyncedPhone.Prepare(Home);
-        Host.Launch();
+        Basics();
+        Sql(@"
+            insert into Employees (Id, Code, FllName, FunctionId, Active) values (8, 'anna', 'Anna Clerk', 1, 1)
+            insert into Procedures (Id, Code, Name, Active, MnlPrcStart) values (11, 'INV', 'Invoice approval', 1, 1)
+            insert into PrcTasks (Id, Code, Name, ProcedureId, DflExcDuration) values (21, 'APR', 'Approve invoice', 11, null), (22, 'PAY', 'Pay invoice', 11, 48)
+            insert into PrcTskRoutes (SrcPrcTaskId, DstPrcTaskId, Name) values (21, 22, 'Approved')
+            insert into PrcTskEmployees (PrcTaskId, EmployeeId) values (21, 7), (21, 8), (22, 7), (22, 8)
+            insert into Processes (Id, ProcedureId, Description, Status, Priority, EmployeeId) values (501, 11, 'Invoice INV-42 from Example Ltd', 0, 1, 7)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Assigned, InsDtTime) values (1001, 501, 21, 7, 1, getdate())
+            insert into TskNotes (TaskId, EmployeeId, Notes, DtTime) values (1001, 8, 'Check the amount', getdate())
+            " + more);
+        SignIn();
     }
 
-    static IEnumerable<int> Shown => ((Wrk.Tasks.SqliteBrowse)Host.Top).GetList.Select(x => x.Id);
     static ListView Tasks => Host.Top.ContentView.SelfAndDescendants().OfType<ListView>().First();
 
     /// <summary>Long-presses the task at position n and picks the action from the program's menu.</summary>
@@ -29,177 +37,234 @@ public class TaskTests : Phone
         Host.Input("tap ( ) " + action);
     }
 
-    static Bitmap Barcode(string text)
-    {
-        var data = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write(text);
-        var bitmap = Bitmap.CreateBitmap(data.Width, data.Height, Bitmap.Config.Argb8888);
-        for (int y = 0; y < data.Height; y++)
-            for (int x = 0; x < data.Width; x++)
-                bitmap.SetPixel(x, y, data.Pixels[(y * data.Width + x) * 4] == 0 ? unchecked((int)0xff000000) : -1);
-        return bitmap;
-    }
-
-    /// <summary>The text box that follows the label on the screen on top.</summary>
-    static EditText Field(string label)
-    {
-        var views = Host.Top.ContentView.SelfAndDescendants().ToList();
-        return views.Skip(views.FindIndex(x => x is TextView t && t is not EditText && t.Text == label)).OfType<EditText>().First();
-    }
-
-    /// <summary>Types into a text box as the user does: it takes the focus, and keeps the text when the focus leaves.</summary>
-    static void Type(EditText box, string text) => Host.Run(() => { box.RequestFocus(); box.Text = text; });
+    static void Page(int n) => Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<PagerTabStrip>().First().SelectTab(n));
 
     [Fact]
-    public void TaskListShowsCachedTasksGroupedAndNarrowsThemBySearchOrScan()
+    public void TaskListShowsTheEmployeesOpenTasksByScheduleAndOpensOneWithItsNotes()
     {
-        Host.Input("tap Today (1/2)");
-        var screen = Host.Screen();
-        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
-        Assert.Contains("Today (1/2) | 00001001 | Today |", screen);
-        Assert.Contains("| Check the amount | Invoice INV-42 from Example Ltd | Approve invoice | Invoice approval", screen);
-        Assert.Contains("This week (0/1)", screen);
-        Assert.Contains("Later (0/1)", screen);
-        Assert.Equal(Resource.Drawable.priorityHigh, Tasks.ItemViews()[0].FindViewById<ImageView>(Resource.Id.imageViewPriority).ImageResource);
+        SignInWithATask(@"
+            insert into Processes (Id, ProcedureId, Description, Status, Priority) values (502, 11, 'Invoice INV-43 from Acme', 0, 2), (503, 11, 'Invoice INV-44 from Acme', 0, 1)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Assigned, Scheduled, InsDtTime, SchDtTime) values
+                (1002, 502, 21, null, 0, 1, getdate(), dateadd(day, 30, getdate())),
+                (1003, 503, 21, 8, 1, 0, getdate(), null)
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Assigned, Executed, InsDtTime) values (1004, 503, 22, 7, 1, 1, getdate())
+            insert into TskNotifications (TaskId) values (1001)");
 
-        Host.Input("tap Search");
-        Host.Run(() => Host.Top.OptionsMenu.All().Select(x => x.ActionView).OfType<SearchView>().First().SetQuery("acme", false));
-        Assert.Equal(new[] { 1002 }, Shown);
-
-        MobileBarcodeScanner.ShowToCamera(Barcode("SF-42"));
-        Host.Input("tap Actions");
-        Host.Input("tap Scan document");
-        Assert.Equal(new[] { 1001 }, Shown);
-
-        MobileBarcodeScanner.ShowToCamera(Barcode("42"));
-        Host.Input("tap Actions");
-        Host.Input("tap Scan document");
-        Assert.Contains("toast: Bar code document type is not specified.", Host.Screen());
-        Assert.Empty(Host.Crashes);
-    }
-
-    [Fact]
-    public void TaskOpensItsCustomNamespacesScreenOrTheBase()
-    {
-        Host.Input("tap Today (1/2)");
-        Host.Input("tap Register request");
-        Assert.IsType<weltazo.Trd.Processes.Sale.RegisterRequest.Detail>(Host.Top);
-        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
-
-        Host.Input("back");
-        Host.Input("tap Approve invoice");
-        Assert.Equal(typeof(Wrk.Tasks.Detail), Host.Top.GetType());
-
-        Host.Input("back");
-        Host.Run(() => Tasks.PerformItemLongClick(1));
-        Assert.DoesNotContain("Execute", Host.Screen());
-        Host.Input("back");
+        Host.Input("tap Today (1/1)");
         Host.Input("tap Later (0/1)");
-        Act(3, "Execute");
-        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
-        Assert.Contains("toast: Custom type _eshop.Trd.Processes.OrdManagement.General does not exist.", Host.Screen());
+        var list = Host.Screen();
+        Assert.Contains("#0 Today (1/1) | 00001001 | Today | Check the amount | Invoice INV-42 from Example Ltd | Approve invoice | Invoice approval", list);
+        Assert.Contains("#1 Later (0/1) | 00001002 |", list);
+        Assert.Equal(2, Tasks.ItemViews().Count);
+        Assert.Equal(Resource.Drawable.priorityHigh, Tasks.ItemViews()[1].FindViewById<ImageView>(Resource.Id.imageViewPriority).ImageResource);
+
+        // A scanned document bar code searches for its number; its prefix must be a document type.
+        ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(BarcodePicture("INV-1002"));
+        Host.Input("tap Actions");
+        Host.Input("tap Scan document");
+        Assert.Equal(new[] { 1002 }, ((Wrk.Tasks.SqliteBrowse)Host.Top).GetList.Select(x => x.Id));
+        ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(BarcodePicture("42"));
+        Host.Input("tap Actions");
+        Host.Input("tap Scan document");
+        Assert.Equal("Bar code document type is not specified.", Host.Toasts.Last());
+        Host.Input("back");
+
+        Host.Input("tap Invoice INV-42 from Example Ltd");
+        Assert.Equal(typeof(Wrk.Tasks.Detail), Host.Top.GetType());
+        Page(1);
+        Assert.Matches(@"#0 .* \| Check the amount \| anna", Host.Screen());
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void ExecuteOpensForTheTaskAndReadsItsRoutesFromTheServer()
+    public void StartedProcessIsExecutedAlongItsRouteAndTheNextTaskShows()
     {
-        Act(0, "Execute");
+        SignInWithATask();
 
+        Host.Input("tap Actions");
+        Host.Input("tap INV - Approve invoice");
+        ListRows.Enter("Description", "Invoice INV-45");
+        Host.Input("tap OK");
         Assert.IsType<Wrk.Tasks.Execute>(Host.Top);
-        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
-    }
-
-    [Fact]
-    public void SelfassignTakesNotesAndSavesToTheServer()
-    {
-        Device.Network.Type = null;
-        Act(0, "Self-assign");
-        Assert.IsType<Wrk.Tasks.Selfassign>(Host.Top);
-        Assert.Equal("Invoice INV-42 from Example Ltd", Field("Process").Text);
-
-        Type(Field("Notes"), "I take it");
-        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
+        var execute = Host.Screen();
+        Assert.Contains("Process | Invoice INV-45", execute.Replace("\n        - EditText: ", " | ").Replace("        - TextView: ", ""));
+        // The next task's deadline comes from its step's default duration (48 h).
+        Assert.Contains(Library.Tools.Format<DtTime.Editor>(DateTime.Now.AddHours(48)).Split(' ')[0], execute);
+        ListRows.Enter("Duration", "1.5");
+        ListRows.Enter("Employee", "field");
+        ListRows.Enter("Notes", "Looks right");
         Host.Input("tap Save");
-        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
-        Assert.IsType<Wrk.Tasks.Selfassign>(Host.Top);
+
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
+        int first = (int)Cell("select min(Id) from Tasks where ProcessId = (select Id from Processes where Description = 'Invoice INV-45')");
+        Assert.Equal(new object[] { true, 1.5m, "Looks right" }, Sql($"select T1.Executed, T1.ExcDuration, T2.Notes from Tasks T1 join TskNotes T2 on T2.TaskId = T1.Id where T1.Id = {first}").Single());
+        Assert.Equal(new object[] { 22, 7 }, Sql($"select PrcTaskId, EmployeeId from Tasks where SourceId = {first}").Single());
+        Host.Input("tap Today (1/2)");
+        Assert.Contains("| Invoice INV-45 | Pay invoice | Invoice approval", Host.Screen());
+        Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void TransferLooksUpTheNewEmployeeAndSavesOnTheServer()
+    public void ExecuteWantsTheDurationAndOneOfTheRoutesAndAnAbandonedStartLeavesNoProcess()
     {
-        Device.Network.Type = null;
+        SignInWithATask(@"
+            insert into PrcTasks (Id, Code, Name, ProcedureId) values (23, 'REJ', 'Return invoice', 11)
+            insert into PrcTskRoutes (SrcPrcTaskId, DstPrcTaskId, Name) values (21, 23, 'Rejected')");
+        Host.Input("tap Actions");
+        Host.Input("tap INV - Approve invoice");
+        Host.Input("tap OK");
+        Assert.Equal("Field Description has no value.", Host.Toasts.Last());
+        ListRows.Enter("Description", "Invoice INV-45");
+        Host.Input("tap OK");
+
+        Host.Input("tap Save");
+        Assert.Equal("Field Duration has no value.", Host.Toasts.Last());
+        ListRows.Enter("Duration", "1");
+        Host.Input("tap Save");
+        Assert.Equal("No selected routes.", Host.Toasts.Last());
+        Assert.Equal(2, Cell("select count(*) from Processes"));
+        Host.Input("back");
+
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
+        Assert.Equal(501, Cell("select Id from Processes"));
+        Assert.Equal(1001, Cell("select Id from Tasks"));
+    }
+
+    [Fact]
+    public void SelfassignGivesTheOpenTaskToTheEmployee()
+    {
+        SignInWithATask(@"
+            insert into Processes (Id, ProcedureId, Description, Status, Priority) values (502, 11, 'Invoice INV-43 from Acme', 0, 1)
+            insert into Tasks (Id, ProcessId, PrcTaskId, InsDtTime) values (1002, 502, 21, getdate())");
+        Host.Input("tap Today (0/2)");
+        Assert.Equal(Resource.Drawable.annotate, Tasks.ItemViews()[1].FindViewById<ImageView>(Resource.Id.imageViewAssigned).ImageResource);
+
+        Act(1, "Self-assign");
+        ListRows.Enter("Notes", "I take it");
+        Host.Input("tap Save");
+
+        Assert.Equal(new object[] { 7, true, "I take it" }, Sql("select T1.EmployeeId, T1.Assigned, T2.Notes from Tasks T1 join TskNotes T2 on T2.TaskId = T1.Id where T1.Id = 1002").Single());
+        Assert.Contains("#1 00001002 | Today | I take it | Invoice INV-43 from Acme", Host.Screen());
+        Assert.Equal(Resource.Drawable.at_hide, Tasks.ItemViews()[1].FindViewById<ImageView>(Resource.Id.imageViewAssigned).ImageResource);
+    }
+
+    [Fact]
+    public void TransferLooksUpOnlyTheEmployeesWhoMayDoTheTaskAndGivesItAway()
+    {
+        SignInWithATask("insert into Employees (Id, Code, FllName, FunctionId, Active) values (9, 'bob', 'Bob Driver', 1, 1)");
         Act(0, "Transfer");
-        Assert.IsType<Wrk.Tasks.Transfer>(Host.Top);
 
-        Type(Field("Notes"), "Please take over");
-        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
-        Type(Field("Employee"), "EMP7");
+        ListRows.Enter("Employee", "bob");
+        ListRows.Enter("Notes", "Please take over");
+        Assert.IsType<Org.Employees.Browse>(Host.Top);
+        Assert.Contains("No records", Host.Screen());
+        Host.Input("back");
+        Assert.Matches(@"#0 Anna Clerk \| Technician\s+#1 Jonas Field \| Technician\s*$", Host.Screen());
+        Host.Input("tap Anna Clerk");
         Host.Input("tap Save");
-        // The employee's code is looked up on the server, then the transfer is saved there.
-        Assert.Equal(2, Host.Toasts.Count(x => x.StartsWith(NoServer)));
+
+        Assert.Equal(new object[] { 8, "Please take over", 1001 }, Sql("select T1.EmployeeId, T2.Notes, T3.TaskId from Tasks T1 join TskNotes T2 on T2.TaskId = T1.Id and T2.Type = 2 join TskNotifications T3 on T3.TaskId = T1.Id").Single());
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
+        Assert.Contains("No records", Host.Screen());
     }
 
     [Fact]
-    public void ScheduleOpensForTheTaskAndReadsItsTimesFromTheServer()
+    public void ScheduleAsksBeforeGoingPastTheDeadlineAndMovesTheTaskLater()
     {
+        SignInWithATask(@"
+            update Tasks set DlnDtTime = dateadd(day, 5, getdate())
+            insert into UsrOptions (UserId, OptionId, Value) values ('field', 'DflWrkStrTime', '08:30')");
         Act(0, "Schedule");
 
-        Assert.IsType<Wrk.Tasks.Schedule>(Host.Top);
-        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+        // The time fills in with the user's work start when the date is picked.
+        ListRows.Enter("Date", Library.Tools.Format<Date.Editor>(DateTime.Today.AddDays(10)), 1);
+        ListRows.Enter("Duration", "2");
+        Host.Input("tap Save");
+        Assert.Equal("Scheduled time is later than deadline. Are you sure you want to save?", ((AlertDialog)Host.TopDialog).Message);
+        Host.Input("dialog Yes");
+
+        Assert.Equal(new object[] { true, DateTime.Today.AddDays(10).AddHours(8.5), 2m }, Sql("select Scheduled, SchDtTime, SchDuration from Tasks").Single());
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Host.Top);
+        Assert.Contains("#0 Later (0/1)", Host.Screen());
     }
 
     [Fact]
-    public void AddNotesRequiresNotesAndSavesThemToTheServer()
+    public void AddNotesWantsTheNotesAndTheListShowsThem()
     {
-        Device.Network.Type = null;
+        SignInWithATask();
         Act(0, "Add notes");
-        Assert.IsType<Wrk.Tasks.AddNotes>(Host.Top);
 
         Host.Input("tap Save");
-        Assert.Contains("Field Notes has no value.", Host.Screen());
-        Type(Field("Notes"), "Amount checked");
-        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
+        Assert.Equal("Field Notes has no value.", Host.Toasts.Last());
+        ListRows.Enter("Notes", "Amount checked");
         Host.Input("tap Save");
-        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
+
+        Assert.Equal(new object[] { 7, "Amount checked" }, Sql("select EmployeeId, Notes from TskNotes where Id = 2").Single());
+        Host.Input("tap Today (0/1)");
+        Assert.Contains("| 00001001 | Today | Amount checked |", Host.Screen());
     }
 
-    [Fact]
-    public void AddAttachmentsQueuesTheTaskPhotoForUpload()
-    {
-        Device.Network.Type = null;
-        Host.Input("tap Today (1/2)");
-        Host.Run(() => Tasks.PerformItemLongClick(1));
-        Assert.DoesNotContain("Add attachments", Host.Screen());
-        Host.Input("back");
-        Act(0, "Add attachments");
-        Assert.IsType<Wrk.Tasks.AddAttachments>(Host.Top);
+    /// <summary>The user's rights on the task's attachments, and the task step's one photo slot.</summary>
+    const string Receipts = @"
+        insert into Objects (Id, HasAttachments, MaxAtcSize, MaxAtcDimension) values ('Tasks', 1, 1000000, 1600)
+        insert into PrcTskAttachments (PrcTaskId, Name, Extension, Single, MaxDimension) values (21, 'Receipt', '.jpg', 1, 1600)
+        insert into UsrObjects (UserId, ObjectId, VwData, VwAttachments, InsAttachments) values ('field', 'Tasks', 1, 1, 1)";
 
-        var tiles = Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First(x => x is not ListView).ItemViews();
-        Host.Run(() => tiles[0].PerformClick());
+    [Fact]
+    public void AddedPhotoIsUploadedListedWithTheTaskAndOpensDownloaded()
+    {
+        SignInWithATask(Receipts);
+        Act(0, "Add attachments");
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<GridView>().First().ItemViews()[0].PerformClick());
         var camera = Host.Intents.Last();
         Assert.Equal(Android.Provider.MediaStore.ActionImageCapture, camera.Intent.Action);
+        var photo = AndroidX.Core.Content.FileProvider.GetFileForUri((Android.Net.Uri)camera.Intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput));
+        using (var stream = File.Create(photo.AbsolutePath))
+            BarcodePicture("receipt").Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, stream);
         camera.Answer(Result.Ok);
         Host.Input("tap Save");
 
-        // The photo is queued before the save reaches for the server, which here is out of reach.
-        Assert.Contains("No network available.", Host.Toasts);
-        var queued = Assert.Single(Settings.Sqlite.Table<Wrk.Tasks.UploadableAttachment>().ToList());
-        Assert.Equal((1001, "Photo"), (queued.TaskId, queued.Name));
-        Assert.StartsWith(Settings.TemporaryFolder.AbsolutePath, queued.FileName);
+        var size = new FileInfo(photo.AbsolutePath).Length;
+        Assert.Equal(new object[] { (int)size }, Sql("select Size from Attachments where ModuleId = 'Wrk' and ObjectId = 'Tasks' and RecordId = '1001' and Name = 'Receipt.jpg'").Single());
+        Assert.Equal(File.ReadAllBytes(photo.AbsolutePath), File.ReadAllBytes(Path.Combine(WebHosts.FilesFolder, "ERP/Wrk/Tasks/1001/Receipt.jpg")));
+        Assert.Empty(Settings.Sqlite.Table<Wrk.Tasks.UploadableAttachment>().ToList());
+        // The single photo slot is filled, so the action is no longer offered.
+        Host.Run(() => Tasks.PerformItemLongClick(0));
+        Assert.DoesNotContain("Add attachments", Host.Screen());
+        Host.Input("back");
+
+        Host.Input("tap Today (0/1)");
+        Host.Input("tap Invoice INV-42 from Example Ltd");
+        Page(2);
+        Assert.Matches($@"#0 Receipt.jpg \| {Math.Round(size / 1024m, 1)} \(KB\) \| .* \| field", Host.Screen());
+        Host.Input("tap Receipt.jpg");
+        var view = Host.Intents.Last().Intent;
+        Assert.Equal((Android.Content.Intent.ActionView, "image/*"), (view.Action, view.Type));
+        Assert.Equal(File.ReadAllBytes(photo.AbsolutePath), File.ReadAllBytes(AndroidX.Core.Content.FileProvider.GetFileForUri(view.Data).AbsolutePath));
+        Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void ProcessReaderOpensTheProcessFromTheServer()
+    public void ProcessOpensFromItsTaskWithAllItsTasksNotesAndAttachments()
     {
-        Device.Network.Type = null;
-        Act(0, "Add notes");
+        SignInWithATask(Receipts + @"
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Assigned, Executed, InsDtTime) values (1000, 501, 22, 8, 1, 1, getdate())
+            insert into TskNotes (TaskId, EmployeeId, Notes, DtTime) values (1000, 8, 'Paid in part', getdate())
+            insert into Attachments (ModuleId, ObjectId, RecordId, Name, Size) values ('Wrk', 'Tasks', '1000', 'Transfer.jpg', 3174)");
+        Host.Input("tap Today (0/1)");
+        Host.Input("tap Invoice INV-42 from Example Ltd");
+
         var views = Host.Top.ContentView.SelfAndDescendants().ToList();
-        var detail = views.Skip(views.IndexOf(Field("Process"))).OfType<Button>().First();
-        Device.Network.Type = Android.Net.ConnectivityType.Wifi;
-        Host.Run(() => detail.PerformClick());
-        // The process's custom namespace is read from the server before its screen opens.
-        Assert.Contains(Host.Toasts, x => x.StartsWith(NoServer));
-        Assert.IsType<Wrk.Tasks.AddNotes>(Host.Top);
+        var process = views.Skip(views.FindIndex(v => v is TextView { Text: "Process" })).OfType<ImageButton>().First();
+        Host.Run(() => process.PerformClick());
+
+        Assert.Equal(typeof(Wrk.Processes.Detail), Host.Top.GetType());
+        var general = Host.Screen();
+        Assert.Contains("EditText: 00000501", general);
+        Assert.Contains("EditText: In progress", general);
+        Assert.Matches(@"Notes\s+- EditText: PAY Pay invoice:\s+/\s+· anna: Paid in part\s+/\s+/\s+APR Approve invoice:\s+/\s+· anna: Check the amount", general);
+        Page(1);
+        Host.Input("tap PAY - Pay invoice");
+        Assert.Matches(@"#0 PAY - Pay invoice\s+#1 Transfer.jpg \| 3.1 \(Kb\) \| .* \| sa", Host.Screen());
     }
 }
-#endif

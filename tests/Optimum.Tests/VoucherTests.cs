@@ -1,103 +1,134 @@
-#if false // Moves from the laid-out cache to a sync from the stand-in SQL Server; not built until it does.
 using Android;
 
 namespace Optimum.Tests;
 
 /// <summary>
-/// The sales order and stock voucher screens: a header page, an articles page whose rows live in the
-/// local cache and are filled from scanned bar codes looked up on the server, and an article editor.
+/// The sales order and stock voucher screens: a header page, an articles page filled from scanned bar codes looked up on
+/// the server (or from the article editor), and Save, which numbers the document and writes it with its lines.
 /// </summary>
 public class VoucherTests : ArticlePhone
 {
-    /// <summary>Opens the transaction from the menu, scans a bar code (keys or camera) on its articles page and opens its article editor.</summary>
-    static void ScanAndInsertArticle(string title, bool camera = false)
-    {
-        OpenFromMenu("Transactions", title);
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
-        Assert.Contains("[GENERAL] | ARTICLES", Host.Screen());
-        Assert.DoesNotContain("Scan with device camera", Host.Screen());
+    const string Today = "convert(date, getdate())";
 
+    [Fact]
+    public void SalesOrderPricesScannedArticlesForTheCustomerAndIsSavedWithItsLines()
+    {
+        SignInWithArticles("insert into CmpSlsArtGroups (CompanyId, ArtGroupId, Discount) values (1, 'DRK', 0.1) insert into Orders (No, Date, CstCompanyId) values ('41', getdate(), 1)");
+        OpenFromMenu("Transactions", "Insert new order");
+        Assert.Equal("MAIN", Field("Store").Text);
         SelectTab(1);
-        Assert.Contains("Scan with device camera", Host.Screen());
-        Host.Toasts.Clear();
-        // The camera's answer is looked up on a background thread.
-        if (camera) CameraScan("4770000000014", 15000);
-        else Scan("4770000000014");
-        Assert.Contains(Host.Toasts, t => t.Contains(NoServer));
+        Scan("4770000000021");
+        Assert.Equal("Customer is not specified.", Host.Toasts.Last());
 
-        Host.Input("tap Insert article");
-        Assert.Equal("ArticlesEdit", Host.Top.GetType().Name);
-    }
-
-    [Fact]
-    public void SalesOrderLooksUpScannedArticlesAndOpensTheArticleEditor()
-    {
-        ScanAndInsertArticle("Insert new order", camera: true);
-
-        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row>());
-        var screen = Host.Screen();
-        Assert.Contains("\"Insert new order article.\"", screen);
-        Assert.Contains("TextView: Unit price", screen);
-        Host.Input("back");
+        SelectTab(0);
+        Enter("Customer", "C1");
+        Enter("Active", "Yes");
+        SelectTab(1);
+        CameraScan("14770000000011");
+        Scan("4770000000021");
+        Scan("4770000000021");
+        Assert.Equal(new[] { "A100 | 12 | [1] | Mineral water 0.5 l", "A200 | 2 | Apple juice 1 l" }, Items());
+        SelectTab(2);
+        Assert.Equal(new[] { "2", "14.00", "9.00 (EUR)", "1.89 (EUR)", "10.89 (EUR)" }, new[] { "Position count", "Quantity", "Price", "VAT", "Extended price" }.Select(l => Field(l).Text));
         Host.Input("tap Save");
-        Assert.Equal("Field Customer has no value.", Host.Toasts.Last());
+
+        Assert.Equal("Order saved successfully.", Host.Toasts.Last());
+        Assert.Equal("", Field("Customer").Text);
+        Assert.Equal(new[] { "42|1|7|1|True" }, Rows($"select No, CstCompanyId, RspEmployeeId, StoreId, Active from Orders where Id = 2 and Date = {Today}"));
+        Assert.Equal(new[] { "101|12|0.5|0.1|0.21|6.53", "102|2|2|0.1|0.21|4.36" },
+            Rows("select ArticleId, Quantity, UntPrice, Discount, VatTariff, ExtPrice from OrdArticles where OrderId = 2 order by ArticleId"));
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void StockReceiptVoucherLooksUpScannedArticlesAndOpensTheArticleEditor()
+    public void OrderArticleEditorTakesTheCustomersPriceAndTheDeliveryDateFromStock()
     {
-        ScanAndInsertArticle("Insert new stock receipt voucher");
+        SignInWithArticles(@"
+            insert into CmpSlsArticles (CompanyId, ArticleId, UntPrice, Discount) values (1, 102, 1.8, 0)
+            update Articles set DlvTime = 7 where Id = 102
+            insert into Stock (ArticleId, StoreId, Quantity) values (102, 1, 2)");
+        OpenFromMenu("Transactions", "Insert new order");
+        Enter("Customer", "C1");
+        SelectTab(1);
+        Host.Input("tap Insert article");
+        Assert.Equal("Insert new order article.", Title());
 
-        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewStockReceiptVoucher.Execute.Trd_Actions_InsertNewStockReceiptVoucher_Execute_Articles_Row>());
-        // The editor asks the server for the national currency before it shows its fields.
-        Assert.Contains("\"Insert stock receipt voucher article.\"", Host.Screen());
-        Assert.Contains(NoServer, Host.Toasts.Last());
+        Enter("Article", "A200");
+        Assert.Equal(new[] { "1.80 (EUR)", "0.00%", "21.00%", "2.18 (EUR)", DateTime.Today.ToString("d") },
+            new[] { "Unit price", "Discount", "VAT tariff", "Extended price", "Delivery date" }.Select(l => Field(l).Text));
+        Enter("Quantity", "3");
+        Assert.Equal(new[] { "6.53 (EUR)", DateTime.Today.AddDays(7).ToString("d") }, new[] { "Extended price", "Delivery date" }.Select(l => Field(l).Text));
+        Host.Input("tap Save");
+
+        Assert.Equal(new[] { "A200 | 3 | Apple juice 1 l" }, Items());
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void StockExpenditureVoucherLooksUpScannedArticlesAndOpensTheArticleEditor()
+    public void StockReceiptVoucherIsSavedWithTheScannedArticlesInItsStore()
     {
-        ScanAndInsertArticle("Insert new stock expenditure voucher");
-
-        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewStockExpenditureVoucher.Execute.Trd_Actions_InsertNewStockExpenditureVoucher_Execute_Articles_Row>());
-        Assert.Contains("TextView: Quantity", Host.Screen());
+        SignInWithArticles("insert into StcRcpTypes (Id, FllCode, Name) values (1, 'PUR', 'Purchase'), (2, 'RTR', 'Return') update TrdSettings set RtrStcRcpTypeId = 2");
+        OpenFromMenu("Transactions", "Insert new stock receipt voucher");
+        Enter("Stock receipt type", "RTR");
+        Assert.IsType<Trd.StcRcpTypes.Browse>(Host.Top);
+        Assert.Empty(Items());
         Host.Input("back");
+        Assert.Equal(new[] { "PUR | Purchase" }, Items());
+        Host.Input("tap PUR");
+        Assert.Equal("Purchase", Field("Stock receipt type").Text);
+        Enter("Store", "VAN");
+        SelectTab(1);
+        CameraScan("14770000000011");
+        Scan("4770000000014");
+        Host.Input("tap Save");
+
+        Assert.Equal("Stock receipt voucher saved successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "1|1|7" }, Rows($"select No, StcRcpTypeId, RspEmployeeId from StcRcpVouchers where Date = {Today}"));
+        Assert.Equal(new[] { "101|2|13|0" }, Rows("select ArticleId, StoreId, Quantity, UntCost from StcRcpVchArticles"));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void StockExpenditureVoucherNeedsItsTypeArticlesAndKnownBarCodesAndIsSaved()
+    {
+        SignInWithArticles("insert into StcExpTypes (Id, FllCode, Name) values (1, 'SCR', 'Scrap')");
+        OpenFromMenu("Transactions", "Insert new stock expenditure voucher");
         Host.Input("tap Save");
         Assert.Equal("Field Stock expenditure type has no value.", Host.Toasts.Last());
-        Assert.Empty(Host.Crashes);
-    }
-
-    [Fact]
-    public void StockTransferVoucherLooksUpScannedArticlesAndOpensTheArticleEditor()
-    {
-        ScanAndInsertArticle("Insert new stock transfer voucher");
-
-        Assert.Empty(Settings.Sqlite.Table<Trd.Actions.InsertNewStockTransferVoucher.Execute.Trd_Actions_InsertNewStockTransferVoucher_Execute_Articles_Row>());
-        Assert.Contains("TextView: Quantity", Host.Screen());
-        Host.Input("back");
+        Enter("Stock expenditure type", "Scrap");
         Host.Input("tap Save");
-        Assert.Equal("Field Source store has no value.", Host.Toasts.Last());
+        Assert.Equal("No articles.", Host.Toasts.Last());
+        SelectTab(1);
+        Scan("4770999");
+        Assert.Equal("Specified article bar code does not exist.", Host.Toasts.Last());
+        Scan("4770000000021");
+        Host.Input("tap Save");
+
+        Assert.Equal("Stock expenditure voucher saved successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "1|1" }, Rows($"select No, StcExpTypeId from StcExpVouchers where Date = {Today}"));
+        Assert.Equal(new[] { "102|1|1" }, Rows("select ArticleId, StoreId, Quantity from StcExpVchArticles"));
         Assert.Empty(Host.Crashes);
     }
 
     [Fact]
-    public void OrderTotalsAddUpTheCachedLines()
+    public void StockTransferVoucherMovesTheScannedArticlesBetweenItsStores()
     {
-        StartOn<Trd.Actions.InsertNewOrder.Execute>();
-        // Two lines as resolved scans leave them in the cache.
-        Settings.Sqlite.InsertAll(new[]
-        {
-            new Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row { Id = 101, Code = "A100 - Mineral water 0.5 l", Name = "A100", Quantity = 3, PckQuantity = 12, UntPrice = 10, Discount = 0.1m, Price = 27, VatTariff = 0.21m, ExtPrice = 32.67m, DlvDate = DateTime.Today },
-            new Trd.Actions.InsertNewOrder.Execute.Trd_Actions_InsertNewOrder_Execute_Articles_Row { Id = 102, Code = "A200 - Apple juice 1 l", Name = "A200", Quantity = 2, PckQuantity = 6, UntPrice = 5, Discount = 0, Price = 10, VatTariff = 0.21m, ExtPrice = 12.10m, DlvDate = DateTime.Today },
-        });
+        SignInWithArticles("insert into StcTrnVouchers (No, Date) values ('7', getdate())");
+        OpenFromMenu("Transactions", "Insert new stock transfer voucher");
+        Assert.Equal(new[] { "MAIN", "MAIN" }, new[] { "Source store", "Destination store" }.Select(l => Field(l).Text));
+        Enter("Destination store", "Van");
+        Enter("Notes", "To the van");
+        SelectTab(1);
+        Scan("4770000000014");
+        Scan("4770000000014");
+        Host.Input("tap Actions");
+        Host.Input("tap Change scanning sign");
+        Scan("4770000000014");
+        Host.Input("tap Save");
 
-        SelectTab(2);
-        var screen = Host.Screen();
-        Assert.Contains("GENERAL | ARTICLES | [TOTALS]", screen);
-        Assert.Equal(new[] { "2", "5.00", "37.00", "7.77", "44.77" },
-            new[] { "Position count", "Quantity", "Price", "VAT", "Extended price" }.Select(l => Field(l).Text.Split(' ')[0]));
+        Assert.Equal("Stock transfer voucher saved successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "8|To the van" }, Rows($"select No, Notes from StcTrnVouchers where Id = 2 and Date = {Today}"));
+        Assert.Equal(new[] { "101|1|2|1" }, Rows("select ArticleId, SrcStoreId, DstStoreId, Quantity from StcTrnVchArticles"));
+        Assert.Empty(Host.Crashes);
     }
 }
-#endif

@@ -206,6 +206,10 @@ namespace Android
                 activity.PerformPostCreate(null);
                 activity.PerformResume();
             }
+            // An activity marked NoHistory goes as soon as another one covers it.
+            if (previous != null && !previous.IsFinishing && (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true
+                || (previous.Intent?.Flags & ActivityFlags.NoHistory) != 0))
+                Close(previous, false);
         }
 
         /// <summary>The app activity whose intent filter takes this implicit intent (a deep link, a dial).</summary>

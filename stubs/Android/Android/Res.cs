@@ -99,6 +99,8 @@ namespace Android.Content.Res
         {
             byId.TryAdd(id, (type, prefix + name));
             byName[(type, prefix + name)] = id;
+            // Layouts name framework ids as Android does, in lower case (@android:id/text1 is Resource.Id.Text1).
+            if (prefix != "") byName.TryAdd((type, prefix + name.ToLowerInvariant()), id);
         }
 
         public int GetIdentifier(string name, string defType, string defPackage)

@@ -260,7 +260,7 @@ namespace Android.Views
             var view = CreateView(e.Name.LocalName);
             var res = Content.Res.Resources.System;
             var id = (string)e.Attribute(android + "id");
-            if (id != null) view.Id = res.GetIdentifier(id.Substring(id.IndexOf('/') + 1), "id", null);
+            if (id != null) view.Id = res.GetIdentifier(id.Substring(id.IndexOf('/') + 1), "id", id.StartsWith("@android:") ? "android" : null);
             Inflated?.Invoke(view, e.Attributes().Where(a => a.Name.Namespace == android).ToDictionary(a => a.Name.LocalName, a => a.Value));
             if (view is ViewGroup g)
                 foreach (var c in e.Elements()) g.AddView(Build(c));

@@ -8,7 +8,7 @@ namespace SqlServer;
 sealed class CatalogObject
 {
     public string Name;
-    public string Kind;          // P procedure, FN scalar function, IF inline table function, V view
+    public string Kind;          // P procedure, FN scalar function, IF inline table function, V view, TR trigger
     public string Definition;
     public int Id;
     public TSqlStatement Parsed;
@@ -177,6 +177,11 @@ public sealed class Database : IDisposable
     internal CatalogObject Object(string name)
     {
         lock (sync) return objects.TryGetValue(name, out var o) ? o : null;
+    }
+
+    internal List<CatalogObject> Objects(string kind)
+    {
+        lock (sync) return objects.Values.Where(o => o.Kind == kind).ToList();
     }
 
     /// <summary>The parse tree of a catalog object, parsed on first use and kept.</summary>

@@ -36,6 +36,10 @@ public sealed partial class Session
                 Db.SaveObject(Conn, fn.Name.BaseIdentifier.Value, kind, FullText(fn), fn is not CreateFunctionStatement);
                 break;
             }
+            case TriggerStatementBody tg:
+                if (tg.TriggerType == TriggerType.InsteadOf || tg.TriggerObject.TriggerScope != TriggerScope.Normal) throw Unsupported(tg);
+                Db.SaveObject(Conn, tg.Name.BaseIdentifier.Value, "TR", FullText(tg), tg is not CreateTriggerStatement);
+                break;
             case ViewStatementBody v:
                 Db.SaveObject(Conn, v.SchemaObjectName.BaseIdentifier.Value, "V", FullText(v), v is not CreateViewStatement);
                 break;
@@ -102,9 +106,17 @@ public sealed partial class Session
         var identity = def.ColumnDefinitions.FirstOrDefault(c => c.IdentityOptions != null);
         var parts = new List<string>();
         var uniques = new List<(string name, List<string> cols)>();
+        // A computed column reads the table's other columns of the same row.
+        var own = def.ColumnDefinitions.Where(c => c.ComputedColumnExpression == null)
+            .Select(c => new Col { Name = c.ColumnIdentifier.Value, Type = ResolveType(c.DataType), Sql = Translator.Q(c.ColumnIdentifier.Value) }).ToList();
         foreach (var c in def.ColumnDefinitions)
         {
             string col = c.ColumnIdentifier.Value;
+            if (c.ComputedColumnExpression != null)
+            {
+                parts.Add(ComputedColumnSql(c, own, frame));
+                continue;
+            }
             if (c == identity)
             {
                 string cn = pkCols.Count == 1 && pkCols[0].Equals(col, StringComparison.OrdinalIgnoreCase) ? pkName : "PK_" + table + "_" + col;
@@ -131,6 +143,18 @@ public sealed partial class Session
                     (fk.DeleteAction == DeleteUpdateAction.Cascade ? " ON DELETE CASCADE" : ""));
         NonQuery($"create {(temp ? "temp " : "")}table {Translator.Q(name)} ({string.Join(", ", parts)})", null);
         if (temp && frame.InProc) frame.TempTables.Add(name);
+    }
+
+    /// <summary>A computed column (name as expression): a SQLite generated column, computed when read.</summary>
+    string ComputedColumnSql(ColumnDefinition c, List<Col> own, Frame frame)
+    {
+        var tr = new Translator(this, frame);
+        var scope = new Scope(null);
+        scope.Sources.Add(new Source { Alias = "", SqlAlias = "", Cols = own });
+        var e = tr.Scalar(c.ComputedColumnExpression, scope);
+        if (tr.Params.Count > 0) throw Unsupported(c);
+        var t = e.Type.IsUnknown ? TsType.Int : e.Type;
+        return $"{Translator.Q(c.ColumnIdentifier.Value)} {t.SqliteDecl()}{(t.IsString ? " COLLATE NOCASE" : "")} GENERATED ALWAYS AS ({e.Sql}) VIRTUAL";
     }
 
     string ColumnSql(ColumnDefinition c, bool primaryKey, string table, Frame frame)

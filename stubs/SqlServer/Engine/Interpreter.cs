@@ -221,7 +221,7 @@ public sealed partial class Session
                 var tr = new Translator(this, frame);
                 long n = st is InsertStatement ins && ins.InsertSpecification.InsertSource is ExecuteInsertSource exs
                     ? InsertExec(ins, exs, frame, tr)
-                    : NonQuery(tr.Dml((DataModificationStatement)st), tr.Params);
+                    : Modify(tr.Dml((DataModificationStatement)st), tr.Params, tr.DmlTable, st);
                 RowCount = n;
                 Emit(new Done(NoCount ? null : n, frame.InProc));
                 return Flow.Next;

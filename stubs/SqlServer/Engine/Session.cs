@@ -213,12 +213,12 @@ public sealed partial class Session : IDisposable
     internal TableInfo Table(string name)
     {
         bool temp = name.StartsWith('#');
-        var rows = Query($"select name, type from pragma_table_info($t, '{(temp ? "temp" : "main")}')", new Dictionary<string, object> { ["$t"] = name });
+        var rows = Query($"select name, type, hidden from pragma_table_xinfo($t, '{(temp ? "temp" : "main")}')", new Dictionary<string, object> { ["$t"] = name });
         if (rows.Count == 0) return null;
         if (!temp && name.StartsWith("__")) return null;
         var t = new TableInfo { Name = temp ? name : ActualName(name), Temp = temp };
         foreach (var r in rows)
-            t.Cols.Add(new Col { Name = (string)r[0], Type = TsType.FromDecl((string)r[1]), Identity = ((string)r[1]).Equals("INTEGER", StringComparison.OrdinalIgnoreCase) });
+            t.Cols.Add(new Col { Name = (string)r[0], Type = TsType.FromDecl((string)r[1]), Identity = ((string)r[1]).Equals("INTEGER", StringComparison.OrdinalIgnoreCase), Computed = (long)r[2] >= 2 });
         return t;
     }
 

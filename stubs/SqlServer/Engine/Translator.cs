@@ -11,6 +11,7 @@ sealed class Col
     public TsType Type;
     public string Sql;
     public bool Identity;
+    public bool Computed;
 }
 
 /// <summary>A table, view, derived table, CTE or function in a FROM clause, under its T-SQL alias.</summary>
@@ -53,6 +54,8 @@ sealed partial class Translator
     readonly Session s;
     readonly Frame frame;
     public readonly Dictionary<string, object> Params = new();
+    /// <summary>The table a data statement writes (set by Dml).</summary>
+    public string DmlTable;
     readonly Dictionary<Variable, string> varNames = new();
     Dictionary<string, Expr> bindings;
     int inline;
@@ -390,7 +393,7 @@ sealed partial class Translator
                 finally { bindings = saved; inline--; }
             }
         }
-        var table = s.Table(name) ?? throw Conv.Error(208, $"Invalid object name '{FullName(so)}'.");
+        var table = s.Table(s.TriggerTable(name) ?? name) ?? throw Conv.Error(208, $"Invalid object name '{FullName(so)}'.");
         return (Q(table.Name), table.Cols);
     }
 
@@ -501,7 +504,7 @@ sealed partial class Translator
 
     List<Col> InsertColumns(InsertSpecification spec, Session.TableInfo table)
     {
-        if (spec.Columns.Count == 0) return table.Cols.Where(c => !c.Identity).ToList();
+        if (spec.Columns.Count == 0) return table.Cols.Where(c => !c.Identity && !c.Computed).ToList();
         return spec.Columns.Select(c =>
         {
             string n = c.MultiPartIdentifier.Identifiers.Last().Value;
@@ -515,6 +518,7 @@ sealed partial class Translator
         var scope = new Scope(null);
         string with = With(ins.WithCtesAndXmlNamespaces, scope);
         var table = Target(spec.Target, out _);
+        DmlTable = table.Name;
         var cols = InsertColumns(spec, table);
         string head = $"INSERT INTO {Q(table.Name)} ({string.Join(", ", cols.Select(c => Q(c.Name)))}) ";
         switch (spec.InsertSource)
@@ -594,6 +598,7 @@ sealed partial class Translator
         var scope = new Scope(outer);
         var named = spec.FromClause != null ? FindNamed(spec.FromClause.TableReferences, targetName) ?? target : target;
         var info = s.Table(named.SchemaObject.BaseIdentifier.Value) ?? throw Conv.Error(208, $"Invalid object name '{FullName(named.SchemaObject)}'.");
+        DmlTable = info.Name;
         string from;
         Source src;
         if (spec.FromClause == null)
@@ -644,6 +649,7 @@ sealed partial class Translator
         if (spec.FromClause == null)
         {
             var info = s.Table(target.SchemaObject.BaseIdentifier.Value) ?? throw Conv.Error(208, $"Invalid object name '{FullName(target.SchemaObject)}'.");
+            DmlTable = info.Name;
             var src = AddSource(scope, info.Name, info.Cols);
             string where = spec.WhereClause?.SearchCondition != null ? " WHERE " + Bool(spec.WhereClause.SearchCondition, scope) : "";
             return $"{with}DELETE FROM {Q(info.Name)} AS {Q(src.SqlAlias)}{where}";
@@ -653,6 +659,7 @@ sealed partial class Translator
         var named = FindNamed(spec.FromClause.TableReferences, targetName);
         if (found == null || named == null) throw Unsupported(spec);
         var table = s.Table(named.SchemaObject.BaseIdentifier.Value);
+        DmlTable = table.Name;
         string cond = spec.WhereClause?.SearchCondition != null ? " WHERE " + Bool(spec.WhereClause.SearchCondition, scope) : "";
         return $"{with}DELETE FROM {Q(table.Name)} WHERE rowid IN (SELECT {Q(found.SqlAlias)}.rowid FROM {from}{cond})";
     }

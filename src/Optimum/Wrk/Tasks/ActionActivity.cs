@@ -70,7 +70,11 @@ namespace Optimum.Wrk.Tasks
 		{
 			base.ProcessSave();
 
-			Tools.Execute(SqlSave(), Settings.Server);
+			// A screen with nothing to write on the server (AddAttachments) gives no SqlSave.
+			var sql = SqlSave();
+
+			if (sql.HasValue())
+				Tools.Execute(sql, Settings.Server);
 			// After the server write, the local browse data is refreshed so lists show the change.
 			SqliteBrowse.RefreshAndNotify();
 		}

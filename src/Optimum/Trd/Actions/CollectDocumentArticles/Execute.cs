@@ -301,7 +301,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
                 Settings.Sqlite.InsertAll(row);
 
                 var articles = general.articles;
-                articles.Refresh();
+                articles.Refresh(false);
 
                 // Keeps the last scanned article in view after the list is rebuilt.
                 for (Int32 i = 0; i < articles.Count; i++)
@@ -669,7 +669,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
             }
 
             var articles = general.articles;
-            articles.Refresh();
+            articles.Refresh(false);
 
             for (Int32 i = 0; i < articles.Count; i++)
                 if (articles[i].BarCode == lastRow?.BarCode)
@@ -767,7 +767,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
                     }
 
                     articles = general.articles;
-                    articles.Refresh();
+                    articles.Refresh(false);
 
                     for (Int32 i = 0; i < articles.Count; i++)
                         if (articles[i].BarCode == lastRow?.BarCode)
@@ -798,7 +798,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
             }
 
             var articles = general.articles;
-            articles.Refresh();
+            articles.Refresh(false);
 
             for (Int32 i = 0; i < articles.Count; i++)
                 if (articles[i].FllName == fllName)
@@ -844,7 +844,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
                 else
                     Settings.Sqlite.Update(lastRow);
 
-                general.articles.Refresh();
+                general.articles.Refresh(false);
             }
             catch (Exception exception)
             {
@@ -1012,7 +1012,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 
             InvalidateOptionsMenu();
 
-            general.articles.Refresh();
+            general.articles.Refresh(false);
         }
 
         /// <summary>
@@ -1042,7 +1042,7 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 
             InvalidateOptionsMenu();
 
-            general.articles.Refresh();
+            general.articles.Refresh(false);
         }
 		#endregion
 
@@ -1571,7 +1571,7 @@ from Q2
                         ((Execute)Activity).lastRow = dirtyRow;
                     }
 
-                    Refresh();
+                    Refresh(false);
 
                     for (Int32 i = 0; i < this.Count; i++)
                         if (this[i].BarCode == barCode)
@@ -1642,7 +1642,7 @@ from Q2
                         ((Execute)Activity).lastRow = row1;
                     }
 
-                    Refresh();
+                    Refresh(false);
 
                     for (Int32 i = 0; i < this.Count; i++)
                         if (this[i].BarCode == barCode)
