@@ -1448,6 +1448,16 @@ create table PntProduction
 )
 go
 
+-- The articles counted for a full inventory process (spStart_FullInventory).
+create table FllInvArticles
+(
+	ProcessId dtProcessId not null,
+	ArticleId dtArticleId not null,
+	Quantity dtQuantity not null default 0,
+	constraint PK_FllInvArticles primary key (ProcessId, ArticleId)
+)
+go
+
 -- ===== Functions =====
 
 -- The last moment of the day: 23:59:59 (the app sends times to the second).
@@ -1859,6 +1869,105 @@ begin
 end
 go
 
+-- Garage clocking. A clocking is an employee's run of work on a job's operation; a schedule plans one.
+
+-- Starts a clocking of the operation now.
+create procedure spWrkOprSchClockingsIns @WorkId dtDocumentId, @SequenceNo dtSequenceNo, @EmployeeId dtEmployeeId as
+begin
+	insert into WrkOprClockings (WorkId, SequenceNo, EmployeeId, StrDtTime, Done)
+	values (@WorkId, @SequenceNo, @EmployeeId, getdate(), 0)
+end
+go
+
+-- Ends a clocking at @EndDtTime (null: now). @Finished 1 (stop): the employee's schedule of the operation that the
+-- clocking worked off (the earliest open one) is done as well; 0 (pause): the schedules stay open.
+create procedure spWrkOprClcDone @WrkOprClockingId dtWrkOprClockingId, @EndDtTime dtDtTime, @Finished bit as
+begin
+	declare @WorkId dtDocumentId, @SequenceNo dtSequenceNo, @EmployeeId dtEmployeeId
+
+	select @WorkId = WorkId, @SequenceNo = SequenceNo, @EmployeeId = EmployeeId
+	from WrkOprClockings
+	where Id = @WrkOprClockingId
+
+	update WrkOprClockings
+	set EndDtTime = isnull(@EndDtTime, getdate()), Done = 1
+	where Id = @WrkOprClockingId
+
+	if @Finished = 1
+		update WrkOprSchedules
+		set Done = 1
+		where Id = (select min(Id) from WrkOprSchedules where WorkId = @WorkId and SequenceNo = @SequenceNo and EmployeeId = @EmployeeId and Done = 0)
+end
+go
+
+-- The schedule is done.
+create procedure spWrkOprSchDone @WrkOprScheduleId int as
+begin
+	update WrkOprSchedules
+	set Done = 1
+	where Id = @WrkOprScheduleId
+end
+go
+
+-- A call of the service advisor from a job: a process of the call procedure under the job's process, for the
+-- advisor chosen (@AdvEmployeeId) and about @Reason, whose first task is the calling employee's; @TaskId is that task.
+create procedure spStartCallAdvisorProcess @WorkId dtDocumentId, @ProcedureId dtProcedureId, @EmployeeId dtEmployeeId, @AdvEmployeeId dtEmployeeId,
+	@Reason dtSmlNotes, @TaskId dtTaskId output as
+begin
+	declare @SourceId dtProcessId, @PrcTaskId dtPrcTaskId, @DlnDtTime dtDtTime, @ProcessId dtProcessId
+
+	select @SourceId = ProcessId
+	from Works
+	where Id = @WorkId
+
+	select @PrcTaskId = Id
+	from PrcTasks
+	where ProcedureId = @ProcedureId
+		and not exists (select * from PrcTskRoutes where DstPrcTaskId = PrcTasks.Id)
+
+	execute spDflTskDeadline @PrcTaskId, 0, @DlnDtTime output
+
+	execute spStrProcess @SourceId, @ProcedureId, @Reason, null, null, null, @AdvEmployeeId, null, null, @PrcTaskId, @DlnDtTime, @EmployeeId, @ProcessId output
+
+	select @TaskId = Id
+	from Tasks
+	where ProcessId = @ProcessId
+end
+go
+
+-- Companies. The documents keep no payments received and purchase documents no amounts: a customer's debt is what its
+-- sales invoices come to (their lines' ExtPrice), with no prepayment, and a supplier's debt is none.
+create procedure spTrdDebt @CompanyId dtCompanyId, @Select bit, @CstDebt dtAmount output, @CstPrepayment dtAmount output, @SplDebt dtAmount output,
+	@SplPrepayment dtAmount output as
+begin
+	select @CstDebt = isnull(sum(T2.ExtPrice), 0)
+	from Invoices T1
+		join InvArticles T2 on T2.InvoiceId = T1.Id
+	where T1.CstCompanyId = @CompanyId
+
+	select @CstPrepayment = 0, @SplDebt = 0, @SplPrepayment = 0
+
+	if @Select = 1
+		select @CstDebt CstDebt, @CstPrepayment CstPrepayment, @SplDebt SplDebt, @SplPrepayment SplPrepayment
+end
+go
+
+-- What of a company's debt is overdue: the payment terms of its sales invoices (InvPayments) due before today.
+create procedure spTrdOverdue @CompanyId dtCompanyId, @Select bit, @CstOverdue dtAmount output, @SplOverdue dtAmount output as
+begin
+	select @CstOverdue = isnull(sum(T2.Amount), 0)
+	from Invoices T1
+		join InvPayments T2 on T2.InvoiceId = T1.Id
+	where T1.CstCompanyId = @CompanyId
+		and T2.Date < convert(date, getdate())
+
+	select @SplOverdue = 0
+
+	if @Select = 1
+		select @CstOverdue CstOverdue, @SplOverdue SplOverdue
+end
+go
+
 -- ===== Procedures of the article, document and voucher jobs =====
 
 -- Documents. A flag argument @Select of 1 returns the value(s) as a result set, 0 only in the output parameter(s).
@@ -2215,10 +2324,17 @@ go
 
 -- Trade defaults.
 
--- The customer of a new order: the company (and contact person) of the user's call in progress; none here.
+-- The customer of a new order: the company (or the contact person's company) and the contact person of the user's call
+-- in progress (the user's last CallInfo row; none when the phone is free again).
 create procedure spGetClnCompany @Select bit, @CompanyId dtCompanyId output as
 begin
 	select @CompanyId = null
+
+	select top 1 @CompanyId = isnull(T1.CompanyId, T2.CompanyId)
+	from CallInfo T1
+		left join CntPersons T2 on T2.Id = T1.CntPersonId
+	where T1.UserId = suser_sname()
+	order by T1.Id desc
 
 	if @Select = 1
 		select @CompanyId CompanyId
@@ -2228,6 +2344,11 @@ go
 create procedure spGetClnCntPerson @Select bit, @CntPersonId dtCntPersonId output as
 begin
 	select @CntPersonId = null
+
+	select top 1 @CntPersonId = CntPersonId
+	from CallInfo
+	where UserId = suser_sname()
+	order by Id desc
 
 	if @Select = 1
 		select @CntPersonId CntPersonId
@@ -2393,8 +2514,9 @@ go
 
 -- Garage jobs.
 
--- Transfers the articles of #TrnWrkArticles (ArticleId, Quantity) to a job: they are added to the job's articles. New
--- articles (@New 1) come from @StoreId; reserved ones (@New 0) use up the job's reservations of them.
+-- Transfers the articles of #TrnWrkArticles (ArticleId, Quantity) to a job: they are added to the job's articles;
+-- reserved ones (@New 0, no store) use up the job's reservations of them. @StoreId names the store new ones (@New 1)
+-- are taken from; stock on hand is not kept per movement here.
 create procedure spTrnWrkArticles @WorkId dtDocumentId, @StoreId dtStoreId, @New bit as
 begin
 	if not exists (select * from Works where Id = @WorkId)
@@ -2816,5 +2938,331 @@ begin
 	select @ProcessId, ArticleId, sum(Quantity), max(Status)
 	from #SrvEndJobArticles
 	group by ArticleId
+end
+go
+
+-- The paints of the process's order (PntProduction) are made: a stock receipt voucher takes them into @RcpStoreId as
+-- production (@RcpTypeId) and a stock expense voucher issues them from @ExpStoreId to the order (@ExpTypeId).
+create procedure spPntProduction_MakePaints_Execute @TaskId dtTaskId, @RcpStoreId dtStoreId, @RcpTypeId dtStcRcpTypeId, @ExpStoreId dtStoreId,
+	@ExpTypeId dtStcExpTypeId as
+begin
+	declare @ProcessId dtProcessId, @EmployeeId dtEmployeeId, @No dtDocumentNo, @RcpVoucherId dtDocumentId, @ExpVoucherId dtDocumentId
+
+	select @ProcessId = ProcessId
+	from Tasks
+	where Id = @TaskId
+
+	if not exists (select * from PntProduction where ProcessId = @ProcessId)
+		raiserror ('The process has no paints to make.', 16, 1)
+
+	execute spGetDflEmployee @EmployeeId output
+
+	execute spNewStcRcpVoucherNo 0, @No output
+
+	insert into StcRcpVouchers (No, Date, StcRcpTypeId, RspEmployeeId)
+	values (@No, getdate(), @RcpTypeId, @EmployeeId)
+
+	select @RcpVoucherId = Id
+	from StcRcpVouchers
+	where No = @No
+
+	insert into StcRcpVchArticles (StcRcpVoucherId, ArticleId, StoreId, Quantity)
+	select @RcpVoucherId, ArticleId, @RcpStoreId, Quantity
+	from PntProduction
+	where ProcessId = @ProcessId
+
+	execute spNewStcExpVoucherNo 0, @No output
+
+	insert into StcExpVouchers (No, Date, StcExpTypeId, RspEmployeeId)
+	values (@No, getdate(), @ExpTypeId, @EmployeeId)
+
+	select @ExpVoucherId = Id
+	from StcExpVouchers
+	where No = @No
+
+	insert into StcExpVchArticles (StcExpVoucherId, ArticleId, StoreId, Quantity)
+	select @ExpVoucherId, ArticleId, @ExpStoreId, Quantity
+	from PntProduction
+	where ProcessId = @ProcessId
+
+	update PntProduction
+	set StcRcpVoucherId = @RcpVoucherId, StcExpVoucherId = @ExpVoucherId
+	where ProcessId = @ProcessId
+end
+go
+
+-- What the company (and project) has ordered and is to be invoiced next: the lines of its active orders dated up to its
+-- next invoice date and due up to its next delivery date, less what was invoiced (#OrderedArticles); and of the products
+-- among them, what is not yet collected on the company's transfer vouchers of the next invoice date
+-- (#NotCollectedOrderedArticles).
+create procedure spCalculateOrderedArticles @CompanyId dtCompanyId, @ProjectId dtProjectId as
+begin
+	declare @NxtInvDate dtDate, @NxtDlvDate dtDate
+
+	select @NxtInvDate = NxtInvDate, @NxtDlvDate = NxtDlvDate
+	from Companies
+	where Id = @CompanyId
+
+	insert into #OrderedArticles (ArticleId, OrderId, Quantity, Product)
+	select T1.ArticleId, T1.OrderId, T1.Quantity - isnull((select sum(Quantity) from InvArticles where OrderId = T1.OrderId and ArticleId = T1.ArticleId), 0), T3.Product
+	from OrdArticles T1
+		join Orders T2 on T2.Id = T1.OrderId
+		join Articles T3 on T3.Id = T1.ArticleId
+	where T2.CstCompanyId = @CompanyId
+		and isnull(T2.ProjectId, 0) = isnull(@ProjectId, 0)
+		and T2.Active = 1
+		and T2.Date <= @NxtInvDate
+		and T1.DlvDate <= @NxtDlvDate
+		and T1.Quantity > isnull((select sum(Quantity) from InvArticles where OrderId = T1.OrderId and ArticleId = T1.ArticleId), 0)
+
+	insert into #NotCollectedOrderedArticles (ArticleId, Quantity)
+	select T1.ArticleId, sum(T1.Quantity) - isnull
+		(
+			(
+				select sum(T3.Quantity)
+				from StcTrnVouchers T2
+					join StcTrnVchArticles T3 on T3.StcTrnVoucherId = T2.Id
+				where T2.CompanyId = @CompanyId
+					and isnull(T2.ProjectId, 0) = isnull(@ProjectId, 0)
+					and T2.Date = @NxtInvDate
+					and T2.InvoiceId is null
+					and T3.ArticleId = T1.ArticleId
+			),
+			0
+		)
+	from #OrderedArticles T1
+	where T1.Product = 1
+	group by T1.ArticleId
+	having sum(T1.Quantity) > isnull
+		(
+			(
+				select sum(T3.Quantity)
+				from StcTrnVouchers T2
+					join StcTrnVchArticles T3 on T3.StcTrnVoucherId = T2.Id
+				where T2.CompanyId = @CompanyId
+					and isnull(T2.ProjectId, 0) = isnull(@ProjectId, 0)
+					and T2.Date = @NxtInvDate
+					and T2.InvoiceId is null
+					and T3.ArticleId = T1.ArticleId
+			),
+			0
+		)
+end
+go
+
+-- Van sales (dalnedex): an employee's van is the store whose EmployeeId is theirs. Its goods are loaded from the default
+-- store by orders, unloaded to the orders' customers and what is left returned to the default store. The scanned
+-- articles come as #...Articles (BarCode, Quantity: units of the bar code's article); each move is written as its
+-- document and moves the stock (Stock) of the stores.
+
+-- The stock of #StockMoves (ArticleId, Quantity) moves from @SrcStoreId to @DstStoreId (either may be null: into or out of
+-- stock).
+create procedure spMoveStock @SrcStoreId dtStoreId, @DstStoreId dtStoreId as
+begin
+	insert into Stock (ArticleId, StoreId, Quantity)
+	select distinct T1.ArticleId, T2.StoreId, 0
+	from #StockMoves T1
+		cross join (select @SrcStoreId StoreId union all select @DstStoreId) T2
+	where T2.StoreId is not null
+		and not exists (select * from Stock where ArticleId = T1.ArticleId and StoreId = T2.StoreId)
+
+	update Stock
+	set Quantity = Quantity - (select sum(Quantity) from #StockMoves where ArticleId = Stock.ArticleId)
+	where StoreId = @SrcStoreId
+		and ArticleId in (select ArticleId from #StockMoves)
+
+	update Stock
+	set Quantity = Quantity + (select sum(Quantity) from #StockMoves where ArticleId = Stock.ArticleId)
+	where StoreId = @DstStoreId
+		and ArticleId in (select ArticleId from #StockMoves)
+end
+go
+
+-- A stock transfer voucher of #StockMoves from @SrcStoreId to @DstStoreId, with the stock moved.
+create procedure spTransferStock @SrcStoreId dtStoreId, @DstStoreId dtStoreId, @Notes dtNotes as
+begin
+	declare @No dtDocumentNo, @VoucherId dtDocumentId, @EmployeeId dtEmployeeId
+
+	if @SrcStoreId is null or @DstStoreId is null
+		raiserror ('The store is not specified.', 16, 1)
+
+	execute spGetDflEmployee @EmployeeId output
+
+	execute spNewStcTrnVoucherNo 0, @No output
+
+	insert into StcTrnVouchers (No, Date, Notes, RspEmployeeId, ClcStatus)
+	values (@No, getdate(), @Notes, @EmployeeId, 3)
+
+	select @VoucherId = Id
+	from StcTrnVouchers
+	where No = @No
+
+	insert into StcTrnVchArticles (StcTrnVoucherId, ArticleId, SrcStoreId, DstStoreId, Quantity)
+	select @VoucherId, ArticleId, @SrcStoreId, @DstStoreId, sum(Quantity)
+	from #StockMoves
+	group by ArticleId
+
+	execute spMoveStock @SrcStoreId, @DstStoreId
+end
+go
+
+-- The employee's store; refused when they have none or more than one.
+create procedure spGetEmpStore @EmployeeId dtEmployeeId, @StoreId dtStoreId output as
+begin
+	select @StoreId = null
+
+	if (select count(*) from Stores where EmployeeId = @EmployeeId) > 1
+		raiserror ('Duomenų bazėje yra daugiau nei vienas nurodyto darbuotojo sandėlys.', 16, 1)
+
+	select @StoreId = Id
+	from Stores
+	where EmployeeId = @EmployeeId
+
+	if @StoreId is null
+		raiserror ('Duomenų bazėje nėra nurodyto darbuotojo sandėlio.', 16, 1)
+end
+go
+
+-- The order's articles (#LoadedArticles) are loaded into the employee's van: transferred from the default store; the
+-- order is collected.
+create procedure spLoadingByOrders_Execute @EmployeeId dtEmployeeId, @OrderId dtDocumentId as
+begin
+	declare @SrcStoreId dtStoreId, @DstStoreId dtStoreId, @Notes dtNotes
+
+	execute spGetEmpStore @EmployeeId, @DstStoreId output
+
+	select @SrcStoreId = DflStoreId
+	from TrdSettings
+
+	select @Notes = No
+	from Orders
+	where Id = @OrderId
+
+	create table #StockMoves (ArticleId int not null, Quantity decimal(18, 4) not null)
+
+	insert into #StockMoves (ArticleId, Quantity)
+	select T2.ArticleId, T1.Quantity
+	from #LoadedArticles T1
+		join ArtBarCodes T2 on T2.BarCode = T1.BarCode
+
+	execute spTransferStock @SrcStoreId, @DstStoreId, @Notes
+
+	update Orders
+	set ClcStatus = 3
+	where Id = @OrderId
+end
+go
+
+-- The order's articles (#UnloadedArticles) are unloaded to its customer from the order's store (the van): the order's
+-- invoice, at the order's prices, with the stock taken out.
+create procedure spUnloadByOrder_Execute @OrderId dtDocumentId as
+begin
+	declare @No dtDocumentNo, @InvoiceId dtDocumentId, @StoreId dtStoreId, @EmployeeId dtEmployeeId
+
+	select @StoreId = StoreId
+	from Orders
+	where Id = @OrderId
+
+	if @StoreId is null
+		raiserror ('The order has no store.', 16, 1)
+
+	execute spGetDflEmployee @EmployeeId output
+
+	create table #StockMoves (ArticleId int not null, Quantity decimal(18, 4) not null)
+
+	insert into #StockMoves (ArticleId, Quantity)
+	select T2.ArticleId, T1.Quantity
+	from #UnloadedArticles T1
+		join ArtBarCodes T2 on T2.BarCode = T1.BarCode
+
+	execute spNewInvoiceNo 0, @No output
+
+	insert into Invoices (No, Date, CstCompanyId, RspEmployeeId)
+	select @No, getdate(), CstCompanyId, @EmployeeId
+	from Orders
+	where Id = @OrderId
+
+	select @InvoiceId = Id
+	from Invoices
+	where No = @No
+
+	insert into InvArticles (InvoiceId, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff)
+	select @InvoiceId, T1.ArticleId, @StoreId, @OrderId, sum(T1.Quantity), max(T2.UntPrice), max(T2.Discount), max(T2.VatTariff)
+	from #StockMoves T1
+		left join OrdArticles T2 on T2.OrderId = @OrderId and T2.ArticleId = T1.ArticleId
+	group by T1.ArticleId
+
+	execute spMoveStock @StoreId, null
+end
+go
+
+-- What is left in the employee's van (#ReturnedArticles) is returned to the default store.
+create procedure spReturnToStore_Execute as
+begin
+	declare @EmployeeId dtEmployeeId, @SrcStoreId dtStoreId, @DstStoreId dtStoreId
+
+	execute spGetDflEmployee @EmployeeId output
+
+	execute spGetEmpStore @EmployeeId, @SrcStoreId output
+
+	select @DstStoreId = DflStoreId
+	from TrdSettings
+
+	create table #StockMoves (ArticleId int not null, Quantity decimal(18, 4) not null)
+
+	insert into #StockMoves (ArticleId, Quantity)
+	select T2.ArticleId, T1.Quantity
+	from #ReturnedArticles T1
+		join ArtBarCodes T2 on T2.BarCode = T1.BarCode
+
+	execute spTransferStock @SrcStoreId, @DstStoreId, null
+end
+go
+
+-- The default cost split of an order of @Amount for the company (#TrdDflOrdInterests): all of it to the employee, with
+-- their department and project.
+create procedure spTrdDflOrdInterests @CompanyId dtCompanyId, @EmployeeId dtEmployeeId, @Amount dtAmount as
+begin
+	insert into #TrdDflOrdInterests (EmployeeId, DepartmentId, ProjectId, Amount)
+	select Id, DepartmentId, ProjectId, isnull(@Amount, 0)
+	from Employees
+	where Id = @EmployeeId
+end
+go
+
+-- Starts a full inventory: a process of the procedure with code @PrcCode, with the current employee on its first task,
+-- the counted articles (#Start_FullInventory) and the contact person (and their company) whose stock was counted
+-- (TrdContacts; none when @CntPersonId is 0 or null).
+create procedure spStart_FullInventory @PrcCode nvarchar(50), @CntPersonId dtCntPersonId as
+begin
+	declare @ProcedureId dtProcedureId, @PrcTaskId dtPrcTaskId, @EmployeeId dtEmployeeId, @ProcessId dtProcessId, @Description dtSmlNotes
+
+	select @ProcedureId = Id, @Description = Name
+	from Procedures
+	where Code = @PrcCode
+		and Active = 1
+
+	if @ProcedureId is null
+		raiserror ('Procedure %s does not exist.', 16, 1, @PrcCode)
+
+	select @PrcTaskId = Id
+	from PrcTasks
+	where ProcedureId = @ProcedureId
+		and not exists (select * from PrcTskRoutes where DstPrcTaskId = PrcTasks.Id)
+
+	execute spGetDflEmployee @EmployeeId output
+
+	execute spStrProcess null, @ProcedureId, @Description, null, 1, null, @EmployeeId, null, null, @PrcTaskId, null, @EmployeeId, @ProcessId output
+
+	insert into FllInvArticles (ProcessId, ArticleId, Quantity)
+	select @ProcessId, ArticleId, sum(Quantity)
+	from #Start_FullInventory
+	group by ArticleId
+
+	if isnull(@CntPersonId, 0) <> 0
+		insert into TrdContacts (ProcessId, CompanyId, CntPersonId)
+		select @ProcessId, CompanyId, Id
+		from CntPersons
+		where Id = @CntPersonId
 end
 go

@@ -50,9 +50,10 @@ public abstract class ArticlePhone : Phone
         Host.Input("tap Scan with device camera");
     }
 
-    /// <summary>The text box of the editor labelled label.</summary>
+    /// <summary>The text box of the editor labelled label, in the open dialog or on the screen.</summary>
     protected static EditText Field(string label) =>
-        Host.Top.ContentView.SelfAndDescendants().SkipWhile(v => (v as TextView)?.Text != label).OfType<EditText>().First();
+        new[] { Host.TopDialog?.ContentView, Host.Top.ContentView }.Where(v => v != null)
+            .Select(v => v.SelfAndDescendants().SkipWhile(x => (x as TextView)?.Text != label).OfType<EditText>().FirstOrDefault()).First(e => e != null);
 
     /// <summary>Types into the editor labelled label and leaves it, as the user moving on to the next field.</summary>
     protected static void Enter(string label, string text) =>
@@ -89,6 +90,26 @@ public class ArticleTests : ArticlePhone
         Host.Input("tap Save");
         Assert.Equal("Bar codes were saved to server successfully.", Host.Toasts.Last());
         Assert.Equal(new[] { "4770000000014|13", "4770001|1" }, Rows("select BarCode, Quantity from BarCodes where UserId = 'field' order by BarCode"));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void UnknownBarCodeIsAssignedToTheChosenArticleOnTheServerAndCountedUnderItsMainCode()
+    {
+        SignInWithArticles("insert into UsrObjects (UserId, ObjectId, VwData) values ('field', 'Mbl.AssignBarCode', 1)");
+        OpenFromMenu("Articles", "Collect articles");
+        Scan("4770000000021");
+        Scan("4779999");
+        Scan("4779999");
+
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemLongClick(1));
+        Host.Input("tap Assign bar code");
+        Enter("Article", "A200");
+        Enter("Kiekis", "6");
+        Host.Input("tap Save");
+
+        Assert.Equal(new[] { $"4770000000021 | 13 | [2]+1 | {Juice}" }, Items());
+        Assert.Equal(new[] { "4779999|102|6|False" }, Rows("select BarCode, ArticleId, Quantity, Main from ArtBarCodes where ArticleId = 102 and BarCode <> '4770000000021'"));
         Assert.Empty(Host.Crashes);
     }
 

@@ -15,7 +15,7 @@ public class LookupTests : ArticlePhone
     {
         View v = Host.Top.ContentView.SelfAndDescendants().OfType<TextView>().First(t => t.Text == label && t is not Android.Widget.Button);
         View tap;
-        while ((tap = v.SelfAndDescendants().FirstOrDefault(x => x is Android.Widget.Button b && (button == null || b.Text == button))) == null) v = (View)v.Parent;
+        while ((tap = v.SelfAndDescendants().FirstOrDefault(x => button == null ? x is ImageButton : x is Android.Widget.Button b && b.Text == button)) == null) v = (View)v.Parent;
         Host.Run(() => tap.PerformClick());
     }
 
@@ -33,7 +33,7 @@ public class LookupTests : ArticlePhone
     [InlineData("Transactions", "Insert new order", "", "Department", "insert into Departments (Id, FllCode, Name) values (2, 'SLS', 'Sales')", "sales", "Sales", "Full code: SLS")]
     [InlineData("Transactions", "Insert new order", "", "Project", "insert into Projects (Id, FllCode, Name) values (1, 'WH', 'Warehouse'), (2, 'SH', 'Shop')", "shop", "Shop", "Full code: SH")]
     [InlineData("Contacts", "Contact persons", "Insert new", "Contact person function", "insert into CntPrsFunctions (Id, Name) values (1, 'Buyer'), (2, 'Director')", "dir", "Director", "Name: Director")]
-    [InlineData("Contacts", "Contact persons", "Insert new", "Contact person group", "insert into CntPrsGroups (Id, FllCode, Name) values (1, 'A', 'Key clients'), (2, 'B', 'Others')", "other", "Others", "Full code: B")]
+    [InlineData("Contacts", "Contact persons", "Insert new", "Contact person group", "insert into CntPrsGroups (Id, FllCode, Name) values (1, 'A', 'Key clients'), (2, 'B', 'Others')", "other", "Others", "Name: Others")]
     [InlineData("Contacts", "Trips", "Insert new", "Car", Cars, "xyz", "XYZ789", "Mark: Ford")]
     [InlineData("Contacts", "Trips", "Insert new", "Fuel consumption type", Cars, "high", "Highway", "Name: Highway")]
     [InlineData("Contacts", "Trips", "Insert new", "Fuel type", Cars, "pet", "Petrol", "Name: Petrol")]
@@ -66,6 +66,56 @@ public class LookupTests : ArticlePhone
             if (v is EditText e) fields.Add(label + ": " + e.Text);
             else if (v is not Android.Widget.Button) label = v.Text;
         return fields;
+    }
+
+    [Fact]
+    public void ReaderDetailButtonOpensTheDetailOfTheRowItShows()
+    {
+        SignInWithArticles(@"
+            insert into Countries (Id, Name) values (1, 'Lithuania')
+            insert into Cities (Id, Name, CountryId) values (1, 'Vilnius', 1)
+            update Departments set Address = 'Main st 1', PstCode = 'LT-01100', CityId = 1 where Id = 1
+            update Stores set DepartmentId = 1 where Id = 1");
+        OpenFromMenu("Transactions", "Insert new stock receipt voucher");
+        TapBeside("Store", "?");
+
+        SelectTab(2);
+        TapBeside("Department");
+
+        Assert.IsType<Org.Departments.Detail>(Host.Top);
+        Assert.Equal(new[] { "Full code: SRV", "Name: Service", "Active: Yes" }, Fields().Take(3));
+        SelectTab(1);
+        Assert.Equal(new[] { "Address: Main st 1", "Postal code: LT-01100", "City: Vilnius" }, Fields().Skip(3).Take(3));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void JobTypeOfAServiceTaskIsPickedFromTheServersJobTypes()
+    {
+        Basics();
+        Sql(@"
+            update DbaSettings set CustomContentKey = 'daltanix'
+            insert into Companies (Id, Code, Name) values (1, 'C1', 'Example Ltd')
+            insert into Projects (Id, FllCode, Name, Address) values (1, 'P1', 'Office', 'Main st 1')
+            insert into JobTypes (Id, Name) values (1, 'Installation'), (2, 'Repair')
+            insert into Procedures (Id, Code, Name) values (11, 'SRV', 'Service')
+            insert into PrcTasks (Id, Code, Name, ProcedureId, CstNamespace) values (21, 'ASG', 'Assign technician', 11, 'daltanix.Trd.Processes.Service.AssignTechnician')
+            insert into Processes (Id, ProcedureId, Description, Status, EmployeeId, ProjectId) values (501, 11, 'Service 9', 0, 7, 1)
+            insert into Services (ProcessId, CompanyId, PrbDescription) values (501, 1, 'Heating is down')
+            insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Assigned, InsDtTime) values (1001, 501, 21, 7, 1, getdate())");
+        SignIn();
+        Host.Input("tap Today (0/1)");
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemLongClick(0));
+        Host.Input("tap Execute");
+
+        TapBeside("Darbų kategorija", "...");
+        Assert.Equal(new[] { "Installation", "Repair" }, Items());
+        Host.Input("tap Repair");
+
+        Assert.Equal("Repair", Field("Darbų kategorija").Text);
+        TapBeside("Darbų kategorija", "?");
+        Assert.Equal(new[] { "Name: Repair", "Active: Yes" }, Fields());
+        Assert.Empty(Host.Crashes);
     }
 
     const string Cars = @"

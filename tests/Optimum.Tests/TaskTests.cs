@@ -67,7 +67,7 @@ public class TaskTests : Phone
         Host.Input("tap Actions");
         Host.Input("tap Scan document");
         Assert.Equal("Bar code document type is not specified.", Host.Toasts.Last());
-        Host.Input("back");
+        Assert.Equal(2, ((Wrk.Tasks.SqliteBrowse)Host.Top).GetList.Count());
 
         Host.Input("tap Invoice INV-42 from Example Ltd");
         Assert.Equal(typeof(Wrk.Tasks.Detail), Host.Top.GetType());
@@ -79,7 +79,7 @@ public class TaskTests : Phone
     [Fact]
     public void StartedProcessIsExecutedAlongItsRouteAndTheNextTaskShows()
     {
-        SignInWithATask();
+        SignInWithATask("update Procedures set EmployeeId = 7");
 
         Host.Input("tap Actions");
         Host.Input("tap INV - Approve invoice");
@@ -88,10 +88,10 @@ public class TaskTests : Phone
         Assert.IsType<Wrk.Tasks.Execute>(Host.Top);
         var execute = Host.Screen();
         Assert.Contains("Process | Invoice INV-45", execute.Replace("\n        - EditText: ", " | ").Replace("        - TextView: ", ""));
-        // The next task's deadline comes from its step's default duration (48 h).
+        // The next task's deadline comes from its step's default duration (48 h), its employee from the process's.
         Assert.Contains(Library.Tools.Format<DtTime.Editor>(DateTime.Now.AddHours(48)).Split(' ')[0], execute);
+        Assert.Contains("Employee\n        - EditText: Jonas Field", execute);
         ListRows.Enter("Duration", "1.5");
-        ListRows.Enter("Employee", "field");
         ListRows.Enter("Notes", "Looks right");
         Host.Input("tap Save");
 

@@ -13,7 +13,13 @@ public class VoucherTests : ArticlePhone
     [Fact]
     public void SalesOrderPricesScannedArticlesForTheCustomerAndIsSavedWithItsLines()
     {
-        SignInWithArticles("insert into CmpSlsArtGroups (CompanyId, ArtGroupId, Discount) values (1, 'DRK', 0.1) insert into Orders (No, Date, CstCompanyId) values ('41', getdate(), 1)");
+        SignInWithArticles(@"
+            insert into CmpSlsArtGroups (CompanyId, ArtGroupId, Discount) values (1, 'DRK', 0.1)
+            insert into Orders (No, Date, CstCompanyId) values ('41', getdate(), 1)
+            update Companies set DbtLimit = 100 where Id = 1
+            insert into Invoices (No, Date, CstCompanyId) values ('9', getdate(), 1)
+            insert into InvArticles (InvoiceId, ArticleId, Quantity, ExtPrice) values (1, 101, 1000, 605)
+            insert into InvPayments (InvoiceId, Date, Amount) values (1, getdate(), 500)");
         OpenFromMenu("Transactions", "Insert new order");
         Assert.Equal("MAIN", Field("Store").Text);
         SelectTab(1);
@@ -22,6 +28,8 @@ public class VoucherTests : ArticlePhone
 
         SelectTab(0);
         Enter("Customer", "C1");
+        Assert.Equal("The customer's debt 105.00 exceeds its debt limit 100.00.", ((Android.App.AlertDialog)Host.TopDialog).Message);
+        Host.Input("dialog OK");
         Enter("Active", "Yes");
         SelectTab(1);
         CameraScan("14770000000011");
@@ -41,14 +49,16 @@ public class VoucherTests : ArticlePhone
     }
 
     [Fact]
-    public void OrderArticleEditorTakesTheCustomersPriceAndTheDeliveryDateFromStock()
+    public void OrderForTheCallersCompanyTakesItsPriceAndTheDeliveryDateFromStockInTheArticleEditor()
     {
         SignInWithArticles(@"
+            insert into CntPersons (FrsName, LstName, CompanyId) values ('Ona', 'Buyer', 1)
+            insert into CallInfo (DtTime, UserId, Phone, CntPersonId) values (getdate(), 'field', '+37060000001', 1)
             insert into CmpSlsArticles (CompanyId, ArticleId, UntPrice, Discount) values (1, 102, 1.8, 0)
             update Articles set DlvTime = 7 where Id = 102
             insert into Stock (ArticleId, StoreId, Quantity) values (102, 1, 2)");
         OpenFromMenu("Transactions", "Insert new order");
-        Enter("Customer", "C1");
+        Assert.Equal(new[] { "Example Ltd", "Ona Buyer" }, new[] { "Customer", "Contact person" }.Select(l => Field(l).Text));
         SelectTab(1);
         Host.Input("tap Insert article");
         Assert.Equal("Insert new order article.", Title());
@@ -65,7 +75,7 @@ public class VoucherTests : ArticlePhone
     }
 
     [Fact]
-    public void StockReceiptVoucherIsSavedWithTheScannedArticlesInItsStore()
+    public void StockReceiptVoucherIsSavedWithTheScannedAndTheEditedArticlesInItsStore()
     {
         SignInWithArticles("insert into StcRcpTypes (Id, FllCode, Name) values (1, 'PUR', 'Purchase'), (2, 'RTR', 'Return') update TrdSettings set RtrStcRcpTypeId = 2");
         OpenFromMenu("Transactions", "Insert new stock receipt voucher");
@@ -80,11 +90,18 @@ public class VoucherTests : ArticlePhone
         SelectTab(1);
         CameraScan("14770000000011");
         Scan("4770000000014");
+        Host.Input("tap Insert article");
+        CameraScan("4770000000021");
+        Assert.Equal("Apple juice 1 l", Field("Article").Text);
+        Enter("Quantity", "4");
+        Enter("Articles unit cost", "1.5");
+        Assert.StartsWith("6.00", Field("Articles cost").Text);
+        Host.Input("tap Save");
         Host.Input("tap Save");
 
         Assert.Equal("Stock receipt voucher saved successfully.", Host.Toasts.Last());
         Assert.Equal(new[] { "1|1|7" }, Rows($"select No, StcRcpTypeId, RspEmployeeId from StcRcpVouchers where Date = {Today}"));
-        Assert.Equal(new[] { "101|2|13|0" }, Rows("select ArticleId, StoreId, Quantity, UntCost from StcRcpVchArticles"));
+        Assert.Equal(new[] { "101|2|13|0", "102|2|4|1.5" }, Rows("select ArticleId, StoreId, Quantity, UntCost from StcRcpVchArticles order by ArticleId"));
         Assert.Empty(Host.Crashes);
     }
 

@@ -2,15 +2,16 @@ using Android;
 using Android.Views;
 using Android.Widget;
 using Optimum.Wrk.Tasks;
-using Xunit.Abstractions;
 
 namespace Optimum.Tests;
 
+/// <summary>
+/// Workflow steps (jobs 46-57): each opens from the task list for a synced task whose process step names the step's
+/// namespace, loads its data from the server, and Save runs the base task execution with the step's own procedure; the
+/// process moves on, refusals show as the program's message, and texts and mails reach the gateway and SMTP stand-ins.
+/// </summary>
 public class WorkflowTests : Phone
 {
-    readonly ITestOutputHelper output;
-    public WorkflowTests(ITestOutputHelper output) { this.output = output; }
-
     /// <summary>Procedure 11 whose first step 21 (task 1001 of process 501, assigned to employee 7) has the
     /// step's namespace and routes to step 22; signs in and opens today's tasks.</summary>
     void Task(string step, string procedureNamespace = null, string customer = null, string rows = "", string next = null)
@@ -377,7 +378,8 @@ public class WorkflowTests : Phone
             insert into Projects (Id, FllCode, Name, Address, CityId) values (1, 'PRJ', 'Site A', 'Site st. 1', 1)
             insert into Companies (Id, Code, Name) values (1, 'C1', 'Acme Ltd')
             insert into JobTypes (Id, Name) values (1, 'Plumbing'), (2, 'Heating')
-            insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId) values (1, 'P1', 'Pipe', 'Copper pipe', 1, 1)
+            insert into Measures (Id, Name) values (1, 'pcs')
+            insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId) values (1, 'P1', 'Pipe', 'Copper pipe', 1, 1), (2, 'V1', 'Valve', 'Brass valve', 1, 1)
             update Processes set ProjectId = 1
             insert into Services (ProcessId, CompanyId, JobTypeId, PrbDescription, VstDtTime) values (501, 1, 1, 'Leaking pipe', '2030-01-15 10:00')
             " + rows);
@@ -391,6 +393,10 @@ public class WorkflowTests : Phone
             insert into PrcTskRoutes (SrcPrcTaskId, DstPrcTaskId, Name) values (21, 23, 'Darbo nesiimu')");
         Execute();
         Assert.Contains("Adresas | Site st. 1, Vilnius | ! | Problemos aprašymas | Leaking pipe", Texts(Host.Top));
+        Press("Process");
+        Assert.IsType<daltanix.Trd.Processes.Service.Detail>(Host.Top);
+        Assert.Contains("Klientas | Acme Ltd", Texts(Host.Top));
+        Host.Input("back");
         Host.Input("tap Darbo imuosi");
         Host.Input("tap Save");
         Assert.Equal(new DateTime(2030, 1, 15, 10, 0, 0), Cell("select DlnDtTime from Tasks where Id = 1002"));
@@ -400,7 +406,6 @@ public class WorkflowTests : Phone
         Type("Darbų kategorija", "Heating");
         Type("Prioritetas", "High");
         Host.Input("tap Save");
-        output.WriteLine(Host.Screen());
         Assert.Equal("Ann Smith 2", string.Join(" ", Sql("select RprCntPrsFllName, JobTypeId from Services").Single()));
         Assert.Equal(2, Cell("select Priority from Processes"));
     }
@@ -408,35 +413,89 @@ public class WorkflowTests : Phone
     [Fact]
     public void ServiceJobIsStartedThenEndedWithItsArticlesAndSignature()
     {
-        Service("StartJob", "EndJob", "insert into SrvArticles (ProcessId, ArticleId, Quantity, Status) values (501, 1, 3, 0)");
+        Service("StartJob", "EndJob", @"
+            insert into SrvArticles (ProcessId, ArticleId, Quantity, Status) values (501, 1, 3, 0)
+            insert into Objects (Id, HasAttachments) values ('Tasks', 1)");
         Execute();
         Type("Nuvažiuotas atstumas", "42");
         Host.Input("tap Save");
-        output.WriteLine(Host.Screen());
+        Assert.Equal(42, Cell("select CarRun from Services"));
+
         Execute(1002);
-        output.WriteLine(Host.Screen());
         Page(1);
         Host.Input("tap Insert new");
-        output.WriteLine(Host.Screen());
-        Type("Prekė", "P1");
+        Type("Prekė", "V1");
         Type("Kiekis", "2");
         Host.Input("tap Save");
-        output.WriteLine(Host.Screen());
+        Assert.Contains("#1 V1 | 2 | Brass valve | Nežinoma", Host.Screen());
         Page(0);
-        var tiles = Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().Where(x => x is not ListView).ToList();
-        output.WriteLine(tiles.Count.ToString());
-        Host.Run(() => tiles.Last().ItemViews()[0].PerformClick());
-        output.WriteLine(Host.Screen());
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().Last(x => x is not ListView).ItemViews()[0].PerformClick());
+        var pad = Host.Top.ContentView.SelfAndDescendants().Single(v => v.GetType().Name == "SignatureView");
+        Host.Run(() =>
+        {
+            pad.Layout(0, 0, 400, 200);
+            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 50, 100));
+            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, 350, 140));
+            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 350, 140));
+        });
         Host.Input("tap Save");
-        output.WriteLine(Host.Screen());
-        Type("Darbo aprašymas", "Pipe replaced");
+        Type("Darbo aprašymas", "Valve replaced");
         Type("Priimantis asmuo", "Bob Stone");
         Type("Telefonas", "860000003");
         Host.Input("tap Save");
-        output.WriteLine(Host.Screen());
-        foreach (var c in Host.Crashes) output.WriteLine(c.ToString());
-        output.WriteLine(string.Join("\n", Sql("select * from Services").Select(r => string.Join(",", r))));
-        output.WriteLine(string.Join("\n", Sql("select * from SrvArticles").Select(r => string.Join(",", r))));
-        output.WriteLine(string.Join("\n", Sql("select * from Attachments").Select(r => string.Join(",", r))));
+
+        Assert.IsType<SqliteBrowse>(Host.Top);
+        Assert.Equal("Bob Stone +370 600 00003 Valve replaced 2", string.Join(" ", Sql("select RcvPrsFllName, RcvPrsPhone, JobDescription, Feedback from Services").Single()));
+        Assert.Equal(new[] { "1 3 0", "2 2 2" }, Sql("select ArticleId, convert(int, Quantity), Status from SrvArticles order by 1").Select(r => string.Join(" ", r)));
+        Assert.Equal("Parašas.jpg", Cell("select Name from Attachments where ObjectId = 'Tasks' and RecordId = '1002'"));
+    }
+
+    [Fact]
+    public void WeltazoSaleStepShowsItsCustomerAndProcessButCannotBeExecuted()
+    {
+        Task("weltazo.Trd.Processes.Sale.MakeOffer", "weltazo.Trd.Processes.Sale", "weltazo", rows: @"
+            insert into Companies (Id, Code, Name) values (1, 'C1', 'Acme Ltd')
+            insert into CntPersons (FrsName, LstName, CompanyId) values ('Ann', 'Smith', 1)
+            insert into Sales (ProcessId, CstCompanyId, CstCntPersonId) values (501, 1, 1)");
+        Assert.Null(Host.Find("imageButtonExecute"));
+        Host.Input("tap 00001001");
+        Assert.IsType<weltazo.Trd.Processes.Sale.MakeOffer.Detail>(Host.Top);
+        Assert.Contains("Klientas | Acme Ltd | Kontaktinis asmuo | Ann Smith", Texts(Host.Top));
+
+        Press("Process");
+        Assert.IsType<weltazo.Trd.Processes.Sale.Detail>(Host.Top);
+        Assert.Contains("Klientas | Acme Ltd | Kontaktinis asmuo | Ann Smith", Texts(Host.Top));
+    }
+
+    [Fact]
+    public void ZentevanPaintsAreMadeIntoStockAndIssuedToTheOrder()
+    {
+        Task("zentevan.Trd.Processes.PntProduction.MakePaints", "zentevan.Trd.Processes.PntProduction", "zentevan", rows: @"
+            insert into PrcTskParameters (PrcTaskId, Name, Value) values (21, 'Execute_Duration', '0')
+            insert into Companies (Id, Code, Name) values (1, 'C1', 'Acme Ltd')
+            insert into TrdContacts (ProcessId, CompanyId) values (501, 1)
+            insert into Orders (No, Date, CstCompanyId) values ('ORD-1', getdate(), 1)
+            insert into Measures (Id, Name) values (1, 'l')
+            insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId) values (1, 'WP', 'Paint', 'White paint', 1, 1)
+            insert into PntProduction (ProcessId, ArticleId, Quantity, OrderId) values (501, 1, 10, 1)
+            insert into Stores (Id, FllCode, Name) values (1, 'MAIN', 'Main store'), (2, 'PAINT', 'Paint shop')
+            insert into StcRcpTypes (Id, FllCode, Name) values (1, 'PRD', 'Production')
+            insert into StcExpTypes (Id, FllCode, Name) values (1, 'SLS', 'Sales')");
+        Execute();
+        Type("Pajamavimo sandėlys", "PAINT");
+        Type("Sandėlio pajamų tipas", "PRD");
+        Type("Išlaidavimo sandėlys", "PAINT");
+        Type("Sandėlio išlaidų tipas", "SLS");
+        Host.Input("tap Save");
+
+        Assert.Equal("2 1 10 2 1 10", string.Join(" ", Sql(@"select T2.StoreId, T3.StcRcpTypeId, convert(int, T2.Quantity), T4.StoreId, T5.StcExpTypeId, convert(int, T4.Quantity)
+            from PntProduction T1 join StcRcpVchArticles T2 on T2.StcRcpVoucherId = T1.StcRcpVoucherId join StcRcpVouchers T3 on T3.Id = T1.StcRcpVoucherId
+                join StcExpVchArticles T4 on T4.StcExpVoucherId = T1.StcExpVoucherId join StcExpVouchers T5 on T5.Id = T1.StcExpVoucherId").Single()));
+        Assert.Equal(1, Cell("select CompanyId from Contacts"));
+        Host.Input("tap 00001002");
+        Press("Process");
+        Assert.IsType<zentevan.Trd.Processes.PntProduction.Detail>(Host.Top);
+        Assert.Contains("Užsakymas | ORD-1 | Prekė | White paint", Texts(Host.Top));
+        Assert.Contains("Sandėlio pajamų orderis | 1 | Sandėlio išlaidų orderis | 1", Texts(Host.Top));
     }
 }

@@ -123,7 +123,8 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 				return base.OnKeyUp(keyCode, e);
 			}
 
-			return base.OnKeyUp(keyCode, e);
+			// Scanner keys are handled here; the base screen would buffer them a second time.
+			return Optimum.Settings.IsBarCodeCharacter((char)e.UnicodeChar) || Optimum.Settings.IsBarCodeSuffix((char)e.UnicodeChar) || base.OnKeyUp(keyCode, e);
 		}
 
 		/// <summary>

@@ -151,7 +151,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 
 				var list = general.articles;
 
-				list.Refresh ();
+				list.Refresh (false);
 
 				for (int i = 0; i < list.Count; i++)
 					if (list [i].Name == lastRow?.Name)
@@ -442,7 +442,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 
 			var list = general.articles;
 
-			list.Refresh ();
+			list.Refresh (false);
 
 			for (int i = 0; i < list.Count; i++)
 				if (list [i].Name == lastRow?.Name)
@@ -566,7 +566,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 						}
 					}
 
-					list.Refresh ();
+					list.Refresh (false);
 
 					for (int i = 0; i < list.Count; i++)
 						if (list [i].Name == lastRow?.Name)
@@ -610,7 +610,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 				else
 					Settings.Sqlite.Delete (lastRow);
 
-				general.articles.Refresh ();
+				general.articles.Refresh (false);
 			}
 			catch (Exception error)
 			{
@@ -861,7 +861,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 			}
 
 			this.InvalidateOptionsMenu ();
-			general.articles.Refresh ();
+			general.articles.Refresh (false);
 		}
 
 		protected int Sign

@@ -142,7 +142,7 @@ namespace fenvarex.Trd.Actions.TransferRawsToProduction
 
 				var articles = general.articles;
 
-				articles.Refresh();
+				articles.Refresh(false);
 
 				// The list is scrolled to the barcode just scanned. If the row was deleted at
 				// zero, no match is found and the list stays where it is.
