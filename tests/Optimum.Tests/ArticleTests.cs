@@ -43,11 +43,14 @@ public abstract class ArticlePhone : Phone
     /// <summary>Key presses of the hardware scanner: the code, then the scan suffix (a tab unless set).</summary>
     protected static void Scan(string code, string suffix = "\t") => Host.Run(() => Host.Keys(code + suffix));
 
-    /// <summary>A scan with the phone's camera: the code's picture is shown to the camera and the screen's camera action tapped.</summary>
+    /// <summary>
+    /// A scan with the phone's camera: the code's picture is shown to the camera and the screen's camera action tapped.
+    /// Several screens look the code up on a background thread, so the user waits a second for the answer.
+    /// </summary>
     protected static void CameraScan(string code)
     {
         ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(BarcodePicture(code, ZXing.BarcodeFormat.CODE_128));
-        Host.Input("tap Scan with device camera");
+        Host.Run(() => Host.Tap("Scan with device camera"), 1000);
     }
 
     /// <summary>The text box of the editor labelled label, in the open dialog or on the screen.</summary>

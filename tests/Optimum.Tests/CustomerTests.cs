@@ -232,10 +232,25 @@ public class CustomerTests : Phone
         Open("zentevan", "Articles", "Collect document articles", Articles + @"
             insert into Companies (Id, Code, Name) values (1, 'C1', 'Acme Ltd')
             insert into Invoices (No, Date, CstCompanyId, Notes) values ('7', getdate(), 1, 'Urgent')
-            insert into InvArticles (InvoiceId, ArticleId, StoreId, Quantity, UntPrice, Discount, VatTariff, ExtPrice) values (1, 1, 1, 2, 2.5, 0, 0.21, 5)");
+            insert into InvArticles (InvoiceId, ArticleId, StoreId, Quantity, UntPrice, Discount, VatTariff, ExtPrice) values (1, 1, 1, 2, 2.5, 0, 0.21, 5)
+            insert into Objects (Id, HasAttachments) values ('Invoices', 1)
+            insert into UsrObjects (UserId, ObjectId, VwData, VwAttachments, InsAttachments) values ('field', 'Invoices', 1, 1, 1)");
         Scan("INV-7");
         Assert.IsType<zentevan.Trd.Actions.CollectDocumentArticles.Execute>(Host.Top);
         Assert.Contains("#0 4770000000014 | 0 / 2 | A1 - White paint", Host.Screen());
+        Page(1);
+        Host.Input("tap Insert new");
+        var camera = Host.Intents.Last();
+        var photo = AndroidX.Core.Content.FileProvider.GetFileForUri((Android.Net.Uri)camera.Intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput));
+        using (var stream = File.Create(photo.AbsolutePath))
+            BarcodePicture("parcel").Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, stream);
+        camera.Answer(Android.App.Result.Ok);
+        Type("Name", "Parcel");
+        Host.Input("tap layoutEntryDialogOkButton");
+        Assert.Equal("Parcel.jpg", Cell("select Name from Attachments where ModuleId = 'Trd' and ObjectId = 'Invoices' and RecordId = '1'"));
+        Assert.True(File.Exists(Path.Combine(WebHosts.FilesFolder, "ERP/Trd/Invoices/1/Parcel.jpg")));
+        Assert.Contains("#0 Parcel.jpg | 1.5 (KB) |", Host.Screen());
+        Page(0);
         Scan("4770000000014");
         Host.Input("tap Save");
         Assert.Equal("Collected articles or quantity do not match document.", Host.Toasts.Last());

@@ -87,10 +87,10 @@ public class TaskTests : Phone
         Host.Input("tap OK");
         Assert.IsType<Wrk.Tasks.Execute>(Host.Top);
         var execute = Host.Screen();
-        Assert.Contains("Process | Invoice INV-45", execute.Replace("\n        - EditText: ", " | ").Replace("        - TextView: ", ""));
+        Assert.Matches(@"Process\s+- EditText: Invoice INV-45", execute);
         // The next task's deadline comes from its step's default duration (48 h), its employee from the process's.
         Assert.Contains(Library.Tools.Format<DtTime.Editor>(DateTime.Now.AddHours(48)).Split(' ')[0], execute);
-        Assert.Contains("Employee\n        - EditText: Jonas Field", execute);
+        Assert.Matches(@"Employee\s+- EditText: Jonas Field", execute);
         ListRows.Enter("Duration", "1.5");
         ListRows.Enter("Notes", "Looks right");
         Host.Input("tap Save");
@@ -100,7 +100,9 @@ public class TaskTests : Phone
         Assert.Equal(new object[] { true, 1.5m, "Looks right" }, Sql($"select T1.Executed, T1.ExcDuration, T2.Notes from Tasks T1 join TskNotes T2 on T2.TaskId = T1.Id where T1.Id = {first}").Single());
         Assert.Equal(new object[] { 22, 7 }, Sql($"select PrcTaskId, EmployeeId from Tasks where SourceId = {first}").Single());
         Host.Input("tap Today (1/2)");
-        Assert.Contains("| Invoice INV-45 | Pay invoice | Invoice approval", Host.Screen());
+        var list = Host.Screen();
+        Assert.Contains("| Invoice INV-45 | Pay invoice | Invoice approval", list);
+        Assert.DoesNotContain("Invoice INV-45 | Approve invoice", list);
         Assert.Empty(Host.Crashes);
     }
 
@@ -159,7 +161,9 @@ public class TaskTests : Phone
         Assert.IsType<Org.Employees.Browse>(Host.Top);
         Assert.Contains("No records", Host.Screen());
         Host.Input("back");
-        Assert.Matches(@"#0 Anna Clerk \| Technician\s+#1 Jonas Field \| Technician\s*$", Host.Screen());
+        var eligible = Host.Screen();
+        Assert.Matches(@"#0 Anna Clerk \| Technician\s+#1 Jonas Field \| Technician", eligible);
+        Assert.DoesNotContain("Bob Driver", eligible);
         Host.Input("tap Anna Clerk");
         Host.Input("tap Save");
 

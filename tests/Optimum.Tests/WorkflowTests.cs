@@ -32,6 +32,7 @@ public class WorkflowTests : Phone
         Host.Input("tap Today (0/1)");
     }
 
+    /// <summary>Taps the execute button of the task's row on the task list.</summary>
     static void Execute(int taskId = 1001)
     {
         var view = Host.Find(taskId.ToString("00000000"));
@@ -86,6 +87,24 @@ public class WorkflowTests : Phone
         Assert.Contains("00001002 | Today | Order 42 | Next step", Host.Screen());
         Assert.Equal(true, Cell("select Executed from Tasks where Id = 1001"));
         Assert.Equal("Phone: 37060000001\nSender: Example\n\nYour car ABC123 is ready at Main st. 1, Vilnius.", Assert.Single(Texts().Except(sent)));
+    }
+
+    [Theory]
+    [InlineData(null, "Main st. 1", "Contact phone is not specified.")]
+    [InlineData("860000001", null, "Organization module company or department address is not specified.")]
+    public void GarageTaskWithoutWhatTheTextNeedsIsDoneButShowsWhyNothingWasSent(string phone, string address, string message)
+    {
+        Task("Optimum.Grg.Tasks.General", rows: $@"
+            insert into PrcTskParameters (PrcTaskId, Name, Value) values (21, 'SmsMessageTemplate', 'Your car is ready at {{Address}}.'), (21, 'Execute_Duration', '0')
+            update OrgSettings set CmpAddress = {(address == null ? "null" : $"'{address}'")}
+            insert into Works (No, ProcessId, CstCompanyId, RegistrationNo, CntPhone) values ('W-1', 501, 1, 'ABC123', {(phone == null ? "null" : $"'{phone}'")})");
+        Execute();
+        var sent = Texts();
+        Host.Input("tap Save");
+
+        Assert.Equal(message, Host.Toasts.Last());
+        Assert.Equal(sent, Texts());
+        Assert.Equal(true, Cell("select Executed from Tasks where Id = 1001"));
     }
 
     [Fact]
