@@ -1506,6 +1506,20 @@ begin
 end
 go
 
+-- The value of the field @Name in XFields (<Name>value</Name>), null when it isn't there.
+create function dbo.XFieldValue(@XFields xml, @Name nvarchar(128)) returns nvarchar(4000) as
+begin
+	return
+		case
+			when charindex('<' + @Name + '>', isnull(convert(nvarchar(max), @XFields), '')) = 0 then null
+			else
+				replace(replace(replace(substring(convert(nvarchar(max), @XFields), charindex('<' + @Name + '>', convert(nvarchar(max), @XFields)) + len(@Name) + 2,
+					charindex('</' + @Name + '>', convert(nvarchar(max), @XFields)) - charindex('<' + @Name + '>', convert(nvarchar(max), @XFields)) - len(@Name) - 2),
+					'&lt;', '<'), '&gt;', '>'), '&amp;', '&')
+		end
+end
+go
+
 -- The store and its sub-stores: the stores whose FllCode starts with the store's FllCode and a dot ('MAIN', 'MAIN.VAN').
 create function dbo.SubStores(@StoreId int) returns table as
 return
@@ -2223,8 +2237,9 @@ create procedure spStcTrnVouchersIns @Date dtDate, @No dtDocumentNo, @Notes dtNo
 begin
 	declare @Id dtDocumentId
 
-	insert into StcTrnVouchers (No, Date, Notes, RspEmployeeId, XFields)
-	values (@No, @Date, @Notes, @RspEmployeeId, @XFields)
+	-- The customer and project of a voucher come as extra fields.
+	insert into StcTrnVouchers (No, Date, Notes, RspEmployeeId, XFields, CompanyId, ProjectId)
+	values (@No, @Date, @Notes, @RspEmployeeId, @XFields, dbo.XFieldValue(@XFields, 'CompanyId'), dbo.XFieldValue(@XFields, 'ProjectId'))
 
 	select @Id = Id
 	from StcTrnVouchers
@@ -2242,7 +2257,8 @@ go
 create procedure spStcTrnVouchersUpd @Date dtDate, @Id dtDocumentId, @No dtDocumentNo, @Notes dtNotes, @RspEmployeeId dtEmployeeId, @XFields xml as
 begin
 	update StcTrnVouchers
-	set Date = @Date, No = @No, Notes = @Notes, RspEmployeeId = @RspEmployeeId, XFields = @XFields
+	set Date = @Date, No = @No, Notes = @Notes, RspEmployeeId = @RspEmployeeId, XFields = @XFields, CompanyId = dbo.XFieldValue(@XFields, 'CompanyId'),
+		ProjectId = dbo.XFieldValue(@XFields, 'ProjectId')
 	where Id = @Id
 
 	delete StcTrnVchArticles

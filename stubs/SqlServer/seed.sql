@@ -138,7 +138,7 @@ insert into CstGroups (Id, Name) values (1, 'Retail customers'), (2, 'Wholesale 
 
 insert into SplGroups (Id, Name) values (1, 'Suppliers')
 
-insert into Banks (Id, Name) values (1, 'Bank')
+insert into Banks (Id, Name) values ('BANK', 'Bank')
 
 insert into Companies
 	(
@@ -148,13 +148,13 @@ insert into Companies
 	)
 values
 	(1, 'C001', 'GB000000001', 'Acme Supplies Ltd', null, 1, 1, null, 'Key customer.', 1, '10 Park Lane', 'W1 1AA', 1, 'Unit 4, Park Lane', 'W1 1AB', 1,
-		'+44 20 7946 0201', null, '+44 7700 900201', 'info@acme.example.com', 'www.acme.example.com', 'EUR', 5000, 0, null, null, 1, 'GB00 BANK 0000 0000 0001', null,
+		'+44 20 7946 0201', null, '+44 7700 900201', 'info@acme.example.com', 'www.acme.example.com', 'EUR', 5000, 0, null, null, 'BANK', 'GB00 BANK 0000 0000 0001', null,
 		null, null, null),
 	(2, 'C002', 'GB000000002', 'Northwind Foods', -64, 1, 2, null, null, 1, '22 Market Street', 'M2 2BB', 2, null, null, null,
-		'+44 161 496 0202', null, null, 'orders@northwind.example.com', null, 'EUR', 10000, 0, null, null, 1, 'GB00 BANK 0000 0000 0002', null,
+		'+44 161 496 0202', null, null, 'orders@northwind.example.com', null, 'EUR', 10000, 0, null, null, 'BANK', 'GB00 BANK 0000 0000 0002', null,
 		null, null, null),
 	(3, 'C003', 'DE000000003', 'Blue River Tools GmbH', null, 2, null, 1, 'Tool supplier.', 1, '3 Harbour Road', '20095', 3, null, null, null,
-		'+49 40 0000 0303', null, null, 'sales@blueriver.example.com', 'www.blueriver.example.com', 'EUR', 0, 20000, null, null, 1, 'DE00 BANK 0000 0000 0003', null,
+		'+49 40 0000 0303', null, null, 'sales@blueriver.example.com', 'www.blueriver.example.com', 'EUR', 0, 20000, null, null, 'BANK', 'DE00 BANK 0000 0000 0003', null,
 		'https://track.example.com/{TrackingNo}', null, null),
 	(4, 'C004', 'GB000000004', 'Green Garden Ltd', null, 1, 1, null, null, 1, '8 Elm Row', 'E2 2CC', 1, null, null, null,
 		'+44 20 7946 0404', null, null, 'hello@greengarden.example.com', null, 'EUR', 2000, 0, null, null, null, null, null,
@@ -179,9 +179,9 @@ values (dateadd(hour, 10, dbo.DtTime2Date(getdate())), 1, 1, 1, 1, 'Checked the 
 
 -- ===== Articles and stock =====
 
-insert into Measures (Id, Name) values (1, 'pcs'), (2, 'kg'), (3, 'h')
+insert into Measures (Id, Name) values ('pcs', 'pcs'), ('kg', 'kg'), ('h', 'h')
 
-insert into ArtGroups (Id, FllCode, Name) values (1, 'TOOL', 'Tools'), (2, 'PART', 'Parts'), (3, 'SERV', 'Services')
+insert into ArtGroups (Id, FllCode, Name) values ('TOOL', 'TOOL', 'Tools'), ('PART', 'PART', 'Parts'), ('SERV', 'SERV', 'Services')
 
 insert into Articles
 	(
@@ -189,10 +189,10 @@ insert into Articles
 		PrdRcpStoreId, PrcUntPrice, PrcDiscount, DlvTime, UseLots, OrgCountryId
 	)
 values
-	(1, 'A001', 'Claw hammer', 'Claw hammer 500 g', 'Hand tool', 1, 1, 1, 1, null, 1, 'EUR', 12.50, 0.2000, 3, null, 7.80, 0, 5, 0, 2),
-	(2, 'A002', 'Screwdriver set', 'Screwdriver set, 6 pieces', 'Hand tool', 1, 1, 1, 1, null, 1, 'EUR', 18.00, 0.2000, 3, null, 11.00, 0, 5, 0, 2),
-	(3, 'A003', 'Wood screws', 'Wood screws 4x40, box of 200', 'Fastener', 1, 2, 1, 1, 'Sold in cartons of 10 boxes.', 10, 'EUR', 4.20, 0.2000, 3, null, 2.10, 0, 3, 0, 2),
-	(4, 'S001', 'Installation work', 'Installation work, per hour', 'Service', 3, 3, 0, 1, null, null, 'EUR', 30.00, 0.2000, null, null, null, null, null, 0, null)
+	(1, 'A001', 'Claw hammer', 'Claw hammer 500 g', 'Hand tool', 'pcs', 'TOOL', 1, 1, null, 1, 'EUR', 12.50, 0.2000, 3, null, 7.80, 0, 5, 0, 2),
+	(2, 'A002', 'Screwdriver set', 'Screwdriver set, 6 pieces', 'Hand tool', 'pcs', 'TOOL', 1, 1, null, 1, 'EUR', 18.00, 0.2000, 3, null, 11.00, 0, 5, 0, 2),
+	(3, 'A003', 'Wood screws', 'Wood screws 4x40, box of 200', 'Fastener', 'pcs', 'PART', 1, 1, 'Sold in cartons of 10 boxes.', 10, 'EUR', 4.20, 0.2000, 3, null, 2.10, 0, 3, 0, 2),
+	(4, 'S001', 'Installation work', 'Installation work, per hour', 'Service', 'h', 'SERV', 0, 1, null, null, 'EUR', 30.00, 0.2000, null, null, null, null, null, 0, null)
 
 insert into ArtBarCodes (BarCode, ArticleId, Quantity, Main) values
 	('2000000000015', 1, 1, 1),
@@ -223,7 +223,7 @@ insert into StcExpTypes (Id, FllCode, Name, Active) values
 
 insert into CmpSlsArticles (CompanyId, ArticleId, UntPrice, Discount, Margin) values (1, 1, 11.90, 0.0500, null)
 
-insert into CmpSlsArtGroups (CompanyId, ArtGroupId, Discount, Margin) values (1, 2, 0.1000, null)
+insert into CmpSlsArtGroups (CompanyId, ArtGroupId, Discount, Margin) values (1, 'PART', 0.1000, null)
 
 -- Order 1 (No '1') of Acme Supplies from the main warehouse, to collect with the scanner.
 insert into Orders (No, Date, CstCompanyId, CntPersonId, Reference, Notes, RspEmployeeId, DepartmentId, ProjectId, StoreId, Active, ClcStatus, DlvAddress, DlvCityId)

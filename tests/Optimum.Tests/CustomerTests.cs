@@ -152,7 +152,8 @@ public class CustomerTests : Phone
 
         Assert.Equal("Sandėlio perkėlimo orderis įrašytas sėkmingai.", Host.Toasts.Last());
         Assert.Equal("3 7 3", string.Join(" ", Sql("select SrcStoreId, DstStoreId, convert(int, Quantity) from StcTrnVchArticles").Single()));
-        Assert.Equal("<CompanyId>1</CompanyId>", Cell("select convert(nvarchar(100), XFields) from StcTrnVouchers"));
+        Assert.Equal(1, Cell("select CompanyId from StcTrnVouchers"));
+        Assert.DoesNotContain("Acme Ltd", Host.Screen());
     }
 
     [Fact]
