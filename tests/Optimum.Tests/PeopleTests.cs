@@ -121,7 +121,7 @@ public class PeopleTests : Phone
         Assert.IsType<Trd.Companies.SqliteBrowse>(Host.Top);
         Assert.Matches(@"#0 Baltic Parts \| Main St 1, Vilnius\s+#1 Nordic Tools \| Harbour Rd 5, Klaipeda", Host.Screen());
         Search("klaipeda");
-        Assert.Equal(1, ListRows.List().ItemViews().Count);
+        Assert.Single(ListRows.List().ItemViews());
         Search("");
         ListRows.Tap(0, Resource.Id.call);
         Assert.Equal("tel:+37061000201", Host.Intents.Last().Intent.Data.ToString());
