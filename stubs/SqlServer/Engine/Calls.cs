@@ -48,18 +48,10 @@ sealed partial class Translator
                 var t = a.Type.IsUnknown ? b.Type : a.Type;
                 return new Expr($"coalesce({a.Sql}, {ConvertTo(b, t).Sql})", t);
             }
-            case "getdate": case "sysdatetime": case "current_timestamp":
+            case "getdate":
                 return new Expr("ts_now()", TsType.DateTime);
-            case "getutcdate": case "sysutcdatetime":
-                return new Expr("ts_utcnow()", TsType.DateTime);
-            case "suser_sname": case "suser_name": case "system_user": case "original_login":
+            case "suser_sname":
                 return Const(s.Login, TsType.SysName);
-            case "user_name": case "current_user":
-                return Const("dbo", TsType.SysName);
-            case "host_name":
-                return Const(s.ClientAddress, TsType.SysName);
-            case "app_name":
-                return Const("", TsType.SysName);
             case "db_name":
                 return Const(s.Database, TsType.SysName);
             case "db_id":
@@ -72,46 +64,22 @@ sealed partial class Translator
             }
             case "error_message":
                 return Const(s.CurrentError?.Message, new TsType(TypeKind.String, 4000));
-            case "error_number":
-                return Const(s.CurrentError?.Number, TsType.Int);
             case "error_severity":
                 return Const(s.CurrentError == null ? null : (int?)s.CurrentError.Class, TsType.Int);
-            case "error_state":
-                return Const(s.CurrentError == null ? null : (int?)s.CurrentError.State, TsType.Int);
-            case "error_line":
-                return Const(s.CurrentError?.Line, TsType.Int);
-            case "error_procedure":
-                return Const(s.CurrentError == null || s.CurrentError.Procedure == "" ? null : s.CurrentError.Procedure, TsType.SysName);
-            case "xact_state":
-                return Const(s.TranCount > 0 ? 1 : 0, new TsType(TypeKind.SmallInt));
-            case "scope_identity": case "ident_current":
+            case "scope_identity":
                 return new Expr("last_insert_rowid()", TsType.Dec(38, 0));
-            case "newid":
-                return new Expr("ts_newid()", new TsType(TypeKind.String, 36, name: "uniqueidentifier"));
             case "charindex":
             {
                 Count(2, 3);
                 return new Expr($"ts_charindex({Text(A(0)).Sql}, {Text(A(1)).Sql}, {(args.Count > 2 ? A(2).Sql : "1")})", TsType.Int);
             }
-            case "patindex":
-                Count(2, 2);
-                return new Expr($"ts_patindex({A(0).Sql}, {Text(A(1)).Sql})", TsType.Int);
             case "isnumeric":
                 Count(1, 1);
                 return new Expr($"ts_isnumeric({A(0).Sql})", TsType.Int);
-            case "isdate":
-                Count(1, 1);
-                return new Expr($"ts_isdate({A(0).Sql})", TsType.Int);
             case "len":
                 Count(1, 1);
                 return new Expr($"length(rtrim({Text(A(0)).Sql}))", TsType.Int);
-            case "datalength":
-            {
-                Count(1, 1);
-                var a = A(0);
-                return new Expr(a.Type.IsString && a.Type.Name.StartsWith('n') ? $"(length({a.Sql}) * 2)" : $"length({a.Sql})", TsType.Int);
-            }
-            case "ltrim": case "rtrim": case "trim":
+            case "ltrim": case "rtrim":
             {
                 Count(1, 1);
                 var a = Text(A(0));
@@ -129,34 +97,15 @@ sealed partial class Translator
                 var a = Text(A(0));
                 return new Expr($"ts_replace({a.Sql}, {Text(A(1)).Sql}, {Text(A(2)).Sql})", new TsType(TypeKind.String, -1));
             }
-            case "lower": case "upper":
+            case "lower":
             {
                 Count(1, 1);
                 var a = Text(A(0));
                 return new Expr($"ts_{name}({a.Sql})", a.Type);
             }
-            case "reverse":
-            {
-                var a = Text(A(0));
-                return new Expr($"ts_reverse({a.Sql})", a.Type);
-            }
-            case "char": case "nchar":
+            case "char":
                 Count(1, 1);
                 return new Expr($"char({A(0).Sql})", TsType.Str(1));
-            case "ascii": case "unicode":
-                Count(1, 1);
-                return new Expr($"unicode({A(0).Sql})", TsType.Int);
-            case "space":
-                Count(1, 1);
-                return new Expr($"ts_replicate(' ', {A(0).Sql})", new TsType(TypeKind.String, -1));
-            case "replicate":
-                Count(2, 2);
-                return new Expr($"ts_replicate({Text(A(0)).Sql}, {A(1).Sql})", new TsType(TypeKind.String, -1));
-            case "str":
-                Count(1, 3);
-                return new Expr($"ts_str({A(0).Sql}, {(args.Count > 1 ? A(1).Sql : "10")}, {(args.Count > 2 ? A(2).Sql : "0")})", TsType.Str(10));
-            case "concat":
-                return new Expr("(" + string.Join(" || ", args.Select(x => $"coalesce({Text(Scalar(x, scope)).Sql}, '')")) + ")", new TsType(TypeKind.String, -1));
             case "round":
             {
                 Count(2, 3);
@@ -164,29 +113,16 @@ sealed partial class Translator
                 var t = a.Type.Kind == TypeKind.Decimal ? TsType.Dec(Math.Min(38, a.Type.Precision + 1), a.Type.Scale) : a.Type;
                 return new Expr($"ts_round({a.Sql}, {A(1).Sql}, {(args.Count > 2 ? A(2).Sql : "0")})", t);
             }
-            case "ceiling": case "floor":
+            case "ceiling":
             {
                 Count(1, 1);
                 var a = A(0);
                 var t = a.Type.Kind == TypeKind.Decimal ? TsType.Dec(a.Type.Precision, 0) : a.Type;
                 return new Expr($"ts_{name}({a.Sql})", t);
             }
-            case "abs":
-            {
-                Count(1, 1);
-                var a = A(0);
-                return new Expr($"abs({a.Sql})", a.Type);
-            }
-            case "sign":
-            {
-                var a = A(0);
-                return new Expr($"(CASE WHEN {a.Sql} > 0 THEN 1 WHEN {a.Sql} < 0 THEN -1 WHEN {a.Sql} = 0 THEN 0 END)", a.Type);
-            }
-            case "power": case "sqrt": case "exp": case "log": case "log10":
-                return new Expr($"ts_math('{name}', {A(0).Sql}, {(args.Count > 1 ? A(1).Sql : "NULL")})", TsType.Float);
-            case "datediff": case "datediff_big":
+            case "datediff":
                 Count(3, 3);
-                return new Expr($"ts_datediff('{DatePart(args[0])}', {DateArg(args[1], scope).Sql}, {DateArg(args[2], scope).Sql})", name == "datediff" ? TsType.Int : TsType.BigInt);
+                return new Expr($"ts_datediff('{DatePart(args[0])}', {DateArg(args[1], scope).Sql}, {DateArg(args[2], scope).Sql})", TsType.Int);
             case "dateadd":
             {
                 Count(3, 3);
@@ -196,20 +132,15 @@ sealed partial class Translator
             case "datepart":
                 Count(2, 2);
                 return new Expr($"ts_datepart('{DatePart(args[0])}', {DateArg(args[1], scope).Sql})", TsType.Int);
-            case "datename":
-                Count(2, 2);
-                return new Expr($"ts_datename('{DatePart(args[0])}', {DateArg(args[1], scope).Sql})", TsType.Str(30));
-            case "year": case "month": case "day":
+            case "year": case "month":
                 Count(1, 1);
                 return new Expr($"ts_datepart('{name}', {DateArg(args[0], scope).Sql})", TsType.Int);
             case "datefromparts":
                 Count(3, 3);
                 return new Expr($"ts_datefromparts({A(0).Sql}, {A(1).Sql}, {A(2).Sql})", TsType.Date);
-            case "eomonth":
-                return new Expr($"ts_eomonth({DateArg(args[0], scope).Sql}, {(args.Count > 1 ? A(1).Sql : "0")})", TsType.Date);
-            case "count": case "count_big":
+            case "count":
             {
-                var t = name == "count" ? TsType.Int : TsType.BigInt;
+                var t = TsType.Int;
                 if (args.Count == 1 && args[0] is ColumnReferenceExpression { ColumnType: ColumnType.Wildcard }) return new Expr("count(*)", t);
                 return new Expr($"count({Distinct(f)}{A(0).Sql})", t);
             }
@@ -224,13 +155,6 @@ sealed partial class Translator
                     _ => a.Type
                 };
                 return new Expr($"sum({Distinct(f)}{a.Sql})", t);
-            }
-            case "avg":
-            {
-                var a = A(0);
-                if (a.Type.IsInteger) return new Expr($"CAST(avg({Distinct(f)}{a.Sql}) AS INTEGER)", a.Type.Kind == TypeKind.BigInt ? TsType.BigInt : TsType.Int);
-                var t = a.Type.Kind == TypeKind.Decimal ? TsType.Dec(38, Math.Max(6, a.Type.Scale)) : a.Type;
-                return new Expr($"avg({Distinct(f)}{a.Sql})", t);
             }
             case "min": case "max":
             {
@@ -258,20 +182,8 @@ sealed partial class Translator
         string window = $" OVER ({string.Join(" ", parts)})";
         switch (name)
         {
-            case "row_number": case "rank": case "dense_rank":
-                return new Expr($"{name}(){window}", TsType.BigInt);
-            case "ntile":
-                return new Expr($"ntile({Scalar(f.Parameters[0], scope).Sql}){window}", TsType.BigInt);
-            case "count": case "sum": case "min": case "max": case "avg":
-            {
-                var inner = Function(new FunctionCall { FunctionName = f.FunctionName, UniqueRowFilter = f.UniqueRowFilter, Parameters = { } }.With(f.Parameters), scope);
-                return new Expr(inner.Sql + window, inner.Type);
-            }
-            case "lag": case "lead":
-            {
-                var a = Scalar(f.Parameters[0], scope);
-                return new Expr($"{name}({string.Join(", ", f.Parameters.Select(p => Scalar(p, scope).Sql))}){window}", a.Type);
-            }
+            case "row_number":
+                return new Expr($"row_number(){window}", TsType.BigInt);
         }
         throw Unsupported(f);
     }

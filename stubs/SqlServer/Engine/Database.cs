@@ -79,7 +79,6 @@ public sealed class Database : IDisposable
         var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = FilePath, DefaultTimeout = 30, Pooling = false }.ToString());
         c.Open();
         Exec(c, "pragma busy_timeout = 30000");
-        Exec(c, "pragma foreign_keys = on");
         return c;
     }
 
@@ -212,19 +211,6 @@ public sealed class Database : IDisposable
             cmd.Parameters.AddWithValue("$d", definition);
             int id = Convert.ToInt32(cmd.ExecuteScalar());
             objects[name] = new CatalogObject { Name = name, Kind = kind, Definition = definition, Id = 1000000 + id };
-        }
-    }
-
-    internal bool DropObject(SqliteConnection c, string name)
-    {
-        lock (sync)
-        {
-            if (!objects.Remove(name)) return false;
-            using var cmd = c.CreateCommand();
-            cmd.CommandText = "delete from \"__objects\" where name = $n";
-            cmd.Parameters.AddWithValue("$n", name);
-            cmd.ExecuteNonQuery();
-            return true;
         }
     }
 

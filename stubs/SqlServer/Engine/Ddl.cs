@@ -1,4 +1,4 @@
-// Part of the stand-in for SQL Server: data definition (tables, alias types, procedures, functions, views, indexes).
+// Part of the stand-in for SQL Server: data definition (tables, alias types, procedures, functions, views, triggers).
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SqlServer;
@@ -43,14 +43,6 @@ public sealed partial class Session
             case ViewStatementBody v:
                 Db.SaveObject(Conn, v.SchemaObjectName.BaseIdentifier.Value, "V", FullText(v), v is not CreateViewStatement);
                 break;
-            case CreateIndexStatement ci:
-            {
-                string table = ci.OnName.BaseIdentifier.Value;
-                string cols = string.Join(", ", ci.Columns.Select(c => Translator.Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value)));
-                string schema = table.StartsWith('#') ? "temp." : "";
-                NonQuery($"create {(ci.Unique ? "unique " : "")}index {schema}{Translator.Q(table + "." + ci.Name.Value)} on {Translator.Q(table)} ({cols})", null);
-                break;
-            }
             case DropTableStatement dt:
                 foreach (var o in dt.Objects)
                 {
@@ -65,18 +57,6 @@ public sealed partial class Session
                     frame.TempTables.Remove(name);
                 }
                 break;
-            case DropObjectsStatement d when d is DropProcedureStatement or DropFunctionStatement or DropViewStatement:
-                foreach (var o in d.Objects)
-                    if (!Db.DropObject(Conn, o.BaseIdentifier.Value) && !d.IsIfExists)
-                        throw Conv.Error(3701, $"Cannot drop the {(d is DropProcedureStatement ? "procedure" : d is DropViewStatement ? "view" : "function")} '{o.BaseIdentifier.Value}', because it does not exist or you do not have permission.", 11);
-                break;
-            case AlterTableAddTableElementStatement at:
-            {
-                string table = at.SchemaObjectName.BaseIdentifier.Value;
-                foreach (var c in at.Definition.ColumnDefinitions)
-                    NonQuery($"alter table {Translator.Q(table)} add column {ColumnSql(c, false, null, frame)}", null);
-                break;
-            }
             default:
                 throw Unsupported(st);
         }
@@ -123,7 +103,7 @@ public sealed partial class Session
                 parts.Add($"{Translator.Q(col)} INTEGER CONSTRAINT {Translator.Q(cn)} PRIMARY KEY AUTOINCREMENT");
                 continue;
             }
-            parts.Add(ColumnSql(c, pkCols.Contains(col, StringComparer.OrdinalIgnoreCase), table, frame));
+            parts.Add(ColumnSql(c, pkCols.Contains(col, StringComparer.OrdinalIgnoreCase), frame));
             foreach (var u in c.Constraints.OfType<UniqueConstraintDefinition>().Where(u => !u.IsPrimaryKey))
                 uniques.Add((u.ConstraintIdentifier?.Value, new List<string> { col }));
         }
@@ -136,11 +116,6 @@ public sealed partial class Session
             uniques.Add((u.ConstraintIdentifier?.Value, u.Columns.Select(ColumnName).ToList()));
         for (int i = 0; i < uniques.Count; i++)
             parts.Add($"CONSTRAINT {Translator.Q(uniques[i].name ?? $"UQ_{table}_{i + 1}")} UNIQUE ({string.Join(", ", uniques[i].cols.Select(Translator.Q))})");
-        if (!temp)
-            foreach (var fk in def.TableConstraints.OfType<ForeignKeyConstraintDefinition>())
-                parts.Add($"FOREIGN KEY ({string.Join(", ", fk.Columns.Select(x => Translator.Q(x.Value)))}) REFERENCES {Translator.Q(fk.ReferenceTableName.BaseIdentifier.Value)}" +
-                    (fk.ReferencedTableColumns.Count > 0 ? $" ({string.Join(", ", fk.ReferencedTableColumns.Select(x => Translator.Q(x.Value)))})" : "") +
-                    (fk.DeleteAction == DeleteUpdateAction.Cascade ? " ON DELETE CASCADE" : ""));
         NonQuery($"create {(temp ? "temp " : "")}table {Translator.Q(name)} ({string.Join(", ", parts)})", null);
         if (temp && frame.InProc) frame.TempTables.Add(name);
     }
@@ -157,7 +132,7 @@ public sealed partial class Session
         return $"{Translator.Q(c.ColumnIdentifier.Value)} {t.SqliteDecl()}{(t.IsString ? " COLLATE NOCASE" : "")} GENERATED ALWAYS AS ({e.Sql}) VIRTUAL";
     }
 
-    string ColumnSql(ColumnDefinition c, bool primaryKey, string table, Frame frame)
+    string ColumnSql(ColumnDefinition c, bool primaryKey, Frame frame)
     {
         if (c.ComputedColumnExpression != null) throw Unsupported(c);
         var t = ResolveType(c.DataType);
@@ -171,11 +146,6 @@ public sealed partial class Session
             if (tr.Params.Count > 0) throw Unsupported(c.DefaultConstraint);
             sql += $" DEFAULT ({e.Sql})";
         }
-        if (table != null && !table.StartsWith('#'))
-            foreach (var fk in c.Constraints.OfType<ForeignKeyConstraintDefinition>())
-                sql += $" REFERENCES {Translator.Q(fk.ReferenceTableName.BaseIdentifier.Value)}" +
-                    (fk.ReferencedTableColumns.Count > 0 ? $" ({string.Join(", ", fk.ReferencedTableColumns.Select(x => Translator.Q(x.Value)))})" : "") +
-                    (fk.DeleteAction == DeleteUpdateAction.Cascade ? " ON DELETE CASCADE" : "");
         return sql;
     }
 }

@@ -67,36 +67,14 @@ sealed partial class Translator
                 var x = Text(Scalar(lf.Parameters[0], scope));
                 return new Expr($"substr({x.Sql}, 1, {Scalar(lf.Parameters[1], scope).Sql})", x.Type);
             }
-            case RightFunctionCall rf:
-            {
-                var x = Text(Scalar(rf.Parameters[0], scope));
-                return new Expr($"ts_right({x.Sql}, {Scalar(rf.Parameters[1], scope).Sql})", x.Type);
-            }
             case ConvertCall cv:
                 return Cast(Scalar(cv.Parameter, scope), Target(cv.DataType), cv.Style == null ? 0 : Convert.ToInt32(Scalar(cv.Style, scope).Value ?? 0));
-            case CastCall cc:
-                return Cast(Scalar(cc.Parameter, scope), Target(cc.DataType), 0);
-            case TryConvertCall tc:
-                return Cast(Scalar(tc.Parameter, scope), Target(tc.DataType), tc.Style == null ? 0 : Convert.ToInt32(Scalar(tc.Style, scope).Value ?? 0));
             case IIfCall iif:
             {
                 var a = Scalar(iif.ThenExpression, scope);
                 var b2 = Scalar(iif.ElseExpression, scope);
                 var t = TsType.Combine(a.Type, b2.Type);
                 return new Expr($"CASE WHEN {Bool(iif.Predicate, scope)} THEN {ConvertTo(a, t).Sql} ELSE {ConvertTo(b2, t).Sql} END", t);
-            }
-            case CoalesceExpression co:
-            {
-                var xs = co.Expressions.Select(x => Scalar(x, scope)).ToList();
-                var t = xs.Aggregate(TsType.Unknown, (acc, x) => TsType.Combine(acc, x.Type));
-                return new Expr($"coalesce({string.Join(", ", xs.Select(x => ConvertTo(x, t).Sql))})", t);
-            }
-            case NullIfExpression ni:
-            {
-                var a = Scalar(ni.FirstExpression, scope);
-                var b2 = Scalar(ni.SecondExpression, scope);
-                (a, b2) = Harmonize(a, b2);
-                return new Expr($"nullif({a.Sql}, {b2.Sql})", a.Type);
             }
             case SearchedCaseExpression sc:
             {

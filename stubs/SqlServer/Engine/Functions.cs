@@ -24,8 +24,6 @@ static class Functions
             catch (SqlError e) { s.PendingError = e; throw; }
         }
         c.CreateFunction("ts_now", () => s.NowText);
-        c.CreateFunction("ts_utcnow", () => DateTime.UtcNow.ToString(Conv.StoreFormat, Inv));
-        c.CreateFunction("ts_newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
         c.CreateFunction<object, object, object, object, object>("ts_cast", (x, target, style, source) => Guard(() =>
         {
             if (x is null or DBNull) return DBNull.Value;
@@ -48,21 +46,8 @@ static class Functions
             n is null or DBNull || d is null or DBNull ? DBNull.Value : Db(DateAdd((string)part, Conv.ToDecimal(n), Conv.ToDateTime(d)))), true);
         c.CreateFunction<object, object, object>("ts_datepart", (part, d) => Guard<object>(() =>
             d is null or DBNull ? DBNull.Value : (long)DatePart((string)part, Conv.ToDateTime(d))), true);
-        c.CreateFunction<object, object, object>("ts_datename", (part, d) => Guard<object>(() =>
-            d is null or DBNull ? DBNull.Value : (string)part switch
-            {
-                "month" => Conv.ToDateTime(d).ToString("MMMM", Inv),
-                "weekday" => Conv.ToDateTime(d).ToString("dddd", Inv),
-                _ => DatePart((string)part, Conv.ToDateTime(d)).ToString(Inv)
-            }), true);
         c.CreateFunction<object, object, object, object>("ts_datefromparts", (y, m, d) => Guard<object>(() =>
             y is null or DBNull || m is null or DBNull || d is null or DBNull ? DBNull.Value : Db(new DateTime(Convert.ToInt32(y), Convert.ToInt32(m), Convert.ToInt32(d)))), true);
-        c.CreateFunction<object, object, object>("ts_eomonth", (d, n) => Guard<object>(() =>
-        {
-            if (d is null or DBNull) return DBNull.Value;
-            var dt = Conv.ToDateTime(d).AddMonths(Convert.ToInt32(n));
-            return Db(new DateTime(dt.Year, dt.Month, DateTime.DaysInMonth(dt.Year, dt.Month)));
-        }), true);
         c.CreateFunction<object, object, object, object>("ts_charindex", (sub, str, start) =>
         {
             if (sub is null or DBNull || str is null or DBNull) return DBNull.Value;
@@ -71,27 +56,11 @@ static class Functions
             if (a.Length == 0 || from > b.Length) return 0L;
             return (long)(b.IndexOf(a, from - 1, StringComparison.OrdinalIgnoreCase) + 1);
         }, true);
-        c.CreateFunction<object, object, object>("ts_patindex", (pattern, str) =>
-        {
-            if (pattern is null or DBNull || str is null or DBNull) return DBNull.Value;
-            string p = (string)pattern;
-            string re = "^" + System.Text.RegularExpressions.Regex.Escape(p.Trim('%')).Replace("_", ".");
-            var m = System.Text.RegularExpressions.Regex.Match((string)str, p.StartsWith('%') ? re.Substring(1) : re, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            return m.Success ? (long)(m.Index + 1) : 0L;
-        }, true);
         c.CreateFunction<object, object>("ts_isnumeric", x => x switch
         {
             null or DBNull => 0L, long or double => 1L,
             string str => str.Trim().Length > 0 && decimal.TryParse(str.Trim(), NumberStyles.Number | NumberStyles.AllowExponent | NumberStyles.AllowCurrencySymbol, Inv, out _) ? 1L : 0L,
             _ => 0L
-        }, true);
-        c.CreateFunction<object, object>("ts_isdate", x => x is string str && (Conv.TryParseStored(str, out _) || Conv.TryParseDate(str, out _)) ? 1L : 0L, true);
-        c.CreateFunction<object, object, object>("ts_right", (str, n) =>
-        {
-            if (str is null or DBNull || n is null or DBNull) return DBNull.Value;
-            string t = Conv.ToText(str);
-            int k = Convert.ToInt32(n);
-            return k >= t.Length ? t : t.Substring(t.Length - Math.Max(0, k));
         }, true);
         c.CreateFunction<object, object, object, object>("ts_replace", (str, a, b) =>
         {
@@ -100,17 +69,6 @@ static class Functions
             return y.Length == 0 ? x : x.Replace(y, Conv.ToText(b), StringComparison.OrdinalIgnoreCase);
         }, true);
         c.CreateFunction<object, object>("ts_lower", x => x is null or DBNull ? DBNull.Value : Conv.ToText(x).ToLowerInvariant(), true);
-        c.CreateFunction<object, object>("ts_upper", x => x is null or DBNull ? DBNull.Value : Conv.ToText(x).ToUpperInvariant(), true);
-        c.CreateFunction<object, object>("ts_reverse", x => x is null or DBNull ? DBNull.Value : new string(Conv.ToText(x).Reverse().ToArray()), true);
-        c.CreateFunction<object, object, object>("ts_replicate", (x, n) =>
-            x is null or DBNull || n is null or DBNull || Convert.ToInt32(n) < 0 ? DBNull.Value : string.Concat(Enumerable.Repeat(Conv.ToText(x), Convert.ToInt32(n))), true);
-        c.CreateFunction<object, object, object, object>("ts_str", (x, len, dec) =>
-        {
-            if (x is null or DBNull) return DBNull.Value;
-            int l = Convert.ToInt32(len), d = Math.Min(16, Convert.ToInt32(dec));
-            string t = Math.Round(Conv.ToDecimal(x), d, MidpointRounding.AwayFromZero).ToString("F" + d, Inv);
-            return t.Length > l ? new string('*', l) : t.PadLeft(l);
-        }, true);
         c.CreateFunction<object, object, object, object>("ts_round", (x, n, f) =>
         {
             if (x is null or DBNull || n is null or DBNull) return DBNull.Value;
@@ -128,17 +86,6 @@ static class Functions
                 : digits >= 0 && digits <= 15 ? (double)Math.Round((decimal)v, digits, MidpointRounding.AwayFromZero) : Math.Round(v * scale, MidpointRounding.AwayFromZero) / scale;
         }, true);
         c.CreateFunction<object, object>("ts_ceiling", x => x switch { null or DBNull => DBNull.Value, long l => l, _ => Math.Ceiling(Convert.ToDouble(x, Inv)) }, true);
-        c.CreateFunction<object, object>("ts_floor", x => x switch { null or DBNull => DBNull.Value, long l => l, _ => Math.Floor(Convert.ToDouble(x, Inv)) }, true);
-        c.CreateFunction<object, object, object, object>("ts_math", (name, x, y) =>
-        {
-            if (x is null or DBNull) return DBNull.Value;
-            double v = Convert.ToDouble(x, Inv);
-            return (string)name switch
-            {
-                "power" => Math.Pow(v, Convert.ToDouble(y, Inv)), "sqrt" => Math.Sqrt(v), "exp" => Math.Exp(v),
-                "log10" => Math.Log10(v), _ => y is null or DBNull ? Math.Log(v) : Math.Log(v, Convert.ToDouble(y, Inv))
-            };
-        }, true);
     }
 
     /// <summary>The datepart names and abbreviations of T-SQL, as one canonical name.</summary>

@@ -179,39 +179,18 @@ public sealed partial class Session
                 if (TranCount == 0) throw Conv.Error(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
                 if (--TranCount == 0) NonQuery("commit", null);
                 return Flow.Next;
-            case RollbackTransactionStatement rb:
-                if (rb.Name != null && TranCount > 0 && savepoints.Contains(rb.Name.Value ?? ""))
-                {
-                    NonQuery($"rollback to \"{rb.Name.Value}\"", null);
-                    return Flow.Next;
-                }
+            case RollbackTransactionStatement:
                 if (TranCount == 0) throw Conv.Error(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
                 TranCount = 0;
-                savepoints.Clear();
                 NonQuery("rollback", null);
-                return Flow.Next;
-            case SaveTransactionStatement sv:
-                if (TranCount == 0) throw Conv.Error(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
-                savepoints.Add(sv.Name.Value);
-                NonQuery($"savepoint \"{sv.Name.Value}\"", null);
                 return Flow.Next;
             case RaiseErrorStatement re:
                 RaiseError(re, frame);
                 return Flow.Next;
-            case ThrowStatement th:
-                if (th.ErrorNumber == null)
-                    throw CurrentError ?? Conv.Error(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.");
-                throw new SqlError((int)Conv.To(Eval(th.ErrorNumber, frame, out _), TsType.Int), (string)Conv.To(Eval(th.Message, frame, out _), TsType.Str(-1)),
-                    16, (byte)(int)Conv.To(Eval(th.State, frame, out _), TsType.Int), "", 0);
-            case PrintStatement:
-                return Flow.Next;
-            case PredicateSetStatement ps:
-                if (ps.Options.HasFlag(SetOptions.NoCount)) NoCount = ps.IsOn;
-                return Flow.Next;
-            case SetCommandStatement or SetTransactionIsolationLevelStatement or SetRowCountStatement or UseStatement or SetStatisticsStatement or SetIdentityInsertStatement:
-                return Flow.Next;
+            case SetIdentityInsertStatement:
+                return Flow.Next; // explicit ids are always taken
             case ExecuteStatement ex:
-                ExecuteProcedure(ex.ExecuteSpecification, frame, null);
+                ExecuteProcedure(ex.ExecuteSpecification, frame);
                 return Flow.Next;
             case SelectStatement sel:
                 Select(sel, frame);
@@ -219,16 +198,11 @@ public sealed partial class Session
             case InsertStatement or UpdateStatement or DeleteStatement:
             {
                 var tr = new Translator(this, frame);
-                long n = st is InsertStatement ins && ins.InsertSpecification.InsertSource is ExecuteInsertSource exs
-                    ? InsertExec(ins, exs, frame, tr)
-                    : Modify(tr.Dml((DataModificationStatement)st), tr.Params, tr.DmlTable, st);
+                long n = Modify(tr.Dml((DataModificationStatement)st), tr.Params, tr.DmlTable, st);
                 RowCount = n;
                 Emit(new Done(NoCount ? null : n, frame.InProc));
                 return Flow.Next;
             }
-            case TruncateTableStatement tt:
-                NonQuery($"delete from {Translator.Q(tt.TableName.BaseIdentifier.Value)}", null);
-                return Flow.Next;
             case DeclareCursorStatement dc:
                 frame.Cursors[dc.Name.Value] = new Cursor { Select = dc.CursorDefinition.Select };
                 return Flow.Next;
@@ -273,7 +247,6 @@ public sealed partial class Session
         }
     }
 
-    readonly HashSet<string> savepoints = new(StringComparer.OrdinalIgnoreCase);
 
     Cursor CursorOf(CursorId id, Frame frame) =>
         frame.Cursors.TryGetValue(id.Name.Value, out var c) ? c : throw Conv.Error(16916, $"A cursor with the name '{id.Name.Value}' does not exist.");
@@ -410,8 +383,8 @@ public sealed partial class Session
 
     // ---- procedures ----
 
-    /// <summary>Runs a procedure; with capture given, its result sets go there instead of to the client.</summary>
-    int? ExecuteProcedure(ExecuteSpecification spec, Frame caller, List<Result> capture)
+    /// <summary>Runs a procedure; its result sets go to the client.</summary>
+    int? ExecuteProcedure(ExecuteSpecification spec, Frame caller)
     {
         if (spec.ExecutableEntity is not ExecutableProcedureReference entity || entity.ProcedureReference.ProcedureReference == null)
             throw Unsupported(spec);
@@ -446,8 +419,6 @@ public sealed partial class Session
         }
         if (depth >= 32)
             throw Conv.Error(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
-        var saved = results;
-        if (capture != null) results = capture;
         depth++;
         try
         {
@@ -457,7 +428,6 @@ public sealed partial class Session
         finally
         {
             depth--;
-            results = saved;
             foreach (string t in frame.TempTables)
                 try { NonQuery($"drop table if exists temp.{Translator.Q(t)}", null); } catch (SqlError) { }
         }
@@ -467,19 +437,5 @@ public sealed partial class Session
         if (spec.Variable != null)
             VariableOf(spec.Variable.Name, caller).Value = rc;
         return rc;
-    }
-
-    long InsertExec(InsertStatement ins, ExecuteInsertSource source, Frame frame, Translator tr)
-    {
-        var capture = new List<Result>();
-        ExecuteProcedure(source.Execute, frame, capture);
-        long n = 0;
-        foreach (var rows in capture.OfType<Rows>())
-            foreach (var row in rows.Values)
-            {
-                var t = new Translator(this, frame);
-                n += NonQuery(t.InsertRow(ins.InsertSpecification, row), t.Params);
-            }
-        return n;
     }
 }

@@ -166,13 +166,6 @@ public sealed partial class Session : IDisposable
             string db = match.Groups[1].Value.StartsWith('#') ? "tempdb" : Database;
             return Conv.Error(515, $"Cannot insert the value NULL into column '{match.Groups[2].Value}', table '{db}.dbo.{match.Groups[1].Value}'; column does not allow nulls. {verb} fails.");
         }
-        if (m.Contains("FOREIGN KEY constraint failed"))
-        {
-            string head = sql.TrimStart();
-            return head.StartsWith("delete", StringComparison.OrdinalIgnoreCase)
-                ? Conv.Error(547, $"The DELETE statement conflicted with the REFERENCE constraint \"FK\". The conflict occurred in database \"{Database}\".")
-                : Conv.Error(547, $"The {(head.StartsWith("update", StringComparison.OrdinalIgnoreCase) ? "UPDATE" : "INSERT")} statement conflicted with the FOREIGN KEY constraint \"FK\". The conflict occurred in database \"{Database}\".");
-        }
         match = Regex.Match(m, @"no such table: (?:\w+\.)?(.*)$");
         if (match.Success) return Conv.Error(208, $"Invalid object name '{match.Groups[1].Value}'.");
         match = Regex.Match(m, @"no such column: (.*)$");

@@ -557,17 +557,6 @@ sealed partial class Translator
         throw Unsupported(spec.InsertSource);
     }
 
-    /// <summary>INSERT of one row of values (insert ... exec), converted to the columns' types.</summary>
-    public string InsertRow(InsertSpecification spec, object[] row)
-    {
-        var table = Target(spec.Target, out _);
-        var cols = InsertColumns(spec, table);
-        if (row.Length != cols.Count)
-            throw Conv.Error(213, "Column name or number of supplied values does not match table definition.");
-        for (int i = 0; i < row.Length; i++) Params["@r" + i] = Conv.ToStorage(Conv.To(row[i], cols[i].Type));
-        return $"INSERT INTO {Q(table.Name)} ({string.Join(", ", cols.Select(c => Q(c.Name)))}) VALUES ({string.Join(", ", row.Select((_, i) => "@r" + i))})";
-    }
-
     /// <summary>The table in a FROM clause that goes by this alias (or name, when it has no alias).</summary>
     static NamedTableReference FindNamed(IEnumerable<TableReference> refs, string name)
     {
