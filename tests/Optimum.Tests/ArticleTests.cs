@@ -26,17 +26,10 @@ public abstract class ArticlePhone : Phone
         SignIn();
     }
 
-    /// <summary>Opens the drawer, expands the group and taps its entry with that title.</summary>
-    protected static void OpenFromMenu(string group, string title)
+    /// <summary>Opens the screen from the main menu, with no toast of the screens before it left.</summary>
+    protected static new void OpenFromMenu(string group, string title)
     {
-        Host.Input("tap home");
-        List<string> Entries()
-        {
-            var items = Host.Screen().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('#')).ToList();
-            return items.Skip(items.FindIndex(l => l.EndsWith(" " + group))).Where(l => l.EndsWith(" " + title)).ToList();
-        }
-        if (Entries().Count == 0) Host.Input("tap " + group);
-        Host.Input("item activityBaseMenu " + Entries()[0].Split(' ')[0].TrimStart('#'));
+        Phone.OpenFromMenu(group, title);
         Host.Toasts.Clear();
     }
 

@@ -9,8 +9,6 @@ namespace Optimum.Tests;
 /// <summary>Jobs 19 and 20: the missed calls list (Mbl.MissedCalls.Browse) and the caller details (Mbl.DetailInfo).</summary>
 public class CallsTests : CallerPhone
 {
-    static ListView List() => Host.Top.ContentView.SelfAndDescendants().OfType<ListView>().First(v => v is not ExpandableListView);
-
     [Fact]
     public void MissedCallsShowWithSyncedNamesAndCallBackTextOrOpenTheCaller()
     {
@@ -36,16 +34,16 @@ public class CallsTests : CallerPhone
         Assert.Contains("#3 Mantas", screen);
         Assert.DoesNotContain("#4", screen);
 
-        Host.Run(() => List().ItemViews()[1].FindViewById(Resource.Id.Call).PerformClick());
+        Host.Run(() => ListRows.List().ItemViews()[1].FindViewById(Resource.Id.Call).PerformClick());
         Assert.Equal(Intent.ActionCall, Host.Intents.Last().Intent.Action);
         Assert.Equal("tel:+37061000301", Host.Intents.Last().Intent.Data.ToString());
-        Host.Run(() => List().PerformItemLongClick(3));
+        Host.Run(() => ListRows.List().PerformItemLongClick(3));
         Host.Input("tap Send SMS");
         Assert.Equal("sms:+37069999999", Host.Intents.Last().Intent.Data.ToString());
 
         foreach (var (row, detail, id, name) in new[] { (0, typeof(Org.Employees.Detail), 13, "Rasa Vaitkute"), (1, typeof(Trd.CntPersons.Detail), OnaId, "Ona Petraite"), (2, typeof(Trd.Companies.Detail), 202, "Nordic Tools") })
         {
-            Host.Run(() => List().PerformItemClick(row));
+            Host.Run(() => ListRows.List().PerformItemClick(row));
             Assert.IsType(detail, Host.Top);
             Assert.Equal(id, Host.Top.Intent.GetIntExtra("Id", 0));
             Assert.Contains(name, Host.Screen());
@@ -58,14 +56,14 @@ public class CallsTests : CallerPhone
     public void CallerDetailsShowTheServersLastCallAndOpenTheCallerOrCallBack()
     {
         SignedInWithCallers();
-        MenuPhone.FromMenu("Contacts", "Detail info");
+        OpenFromMenu("Contacts", "Detail info");
         Assert.Contains("TextView: No details.", Host.Screen());
         Assert.DoesNotContain(Host.Top.OptionsMenu.Items, x => x.IsVisible);
 
         var call = Ring("+37061000301");
         Host.Run(() => call.SetState(CallState.Disconnected));
         ReportedCalls(2);
-        MenuPhone.FromMenu("Contacts", "Detail info");
+        OpenFromMenu("Contacts", "Detail info");
 
         var screen = Host.Screen();
         Assert.Contains("TextView: Ona Petraite\n", screen);

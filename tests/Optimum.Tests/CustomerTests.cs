@@ -15,17 +15,7 @@ public class CustomerTests : Phone
         Basics();
         Sql($"update DbaSettings set CustomContentKey = '{customer}'\n" + rows);
         SignIn();
-        Job(group, job);
-    }
-
-    /// <summary>Opens the job from the menu, its group opened when it is closed.</summary>
-    static void Job(string group, string job)
-    {
-        if (Host.Find("activityBaseMenu") == null)
-            Host.Input("tap home");
-        if (Host.Find(job) == null)
-            Host.Input("tap " + group);
-        Host.Input("tap " + job);
+        OpenFromMenu(group, job);
     }
 
     /// <summary>Article 1 'A1 - White paint' with bar codes 4770000000014 (one) and 4770000000021 (a pack of six), and the
@@ -175,7 +165,7 @@ public class CustomerTests : Phone
         Assert.Equal(3, Cell("select ClcStatus from Orders"));
 
         Host.Input("back");
-        Job("Transactions", "Unload by order");
+        OpenFromMenu("Transactions", "Unload by order");
         Host.Input("tap ORD-1");
         Scan("4770000000014", "4770000000014");
         Host.Input("tap Save");
@@ -184,7 +174,7 @@ public class CustomerTests : Phone
         Assert.DoesNotContain("ORD-1", Host.Screen());
         Assert.Equal("C1 1 8 2 2.5", string.Join(" ", Sql("select T3.Code, T2.ArticleId, T2.StoreId, convert(int, T2.Quantity), convert(float, T2.UntPrice) from Invoices T1 join InvArticles T2 on T2.InvoiceId = T1.Id join Companies T3 on T3.Id = T1.CstCompanyId where T2.OrderId = 1").Single()));
 
-        Job("Transactions", "Return to store");
+        OpenFromMenu("Transactions", "Return to store");
         Assert.Contains("#0 4770000000014 | 0 / 1 | A1 - White paint", Host.Screen());
         Scan("4770000000014");
         Host.Input("tap Save");

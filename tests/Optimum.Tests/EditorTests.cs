@@ -45,7 +45,7 @@ public class EditorTests : Phone
             insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId, Product, PckQuantity) values (101, 'A100', 'Water', 'Mineral water 0.5 l', 'pcs', 'DRK', 1, 12)
             insert into ArtBarCodes (BarCode, ArticleId, Quantity, Main) values ('4770000000014', 101, 1, 1)");
         SignIn();
-        MenuPhone.FromMenu("Articles", "Collect articles");
+        OpenFromMenu("Articles", "Collect articles");
         Host.Input("tap Actions");
         Host.Input("tap Insert article");
         Assert.IsType<Library.EntryDialog>(Host.Top);

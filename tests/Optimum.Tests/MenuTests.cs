@@ -3,18 +3,6 @@ using Optimum.Library;
 
 namespace Optimum.Tests;
 
-/// <summary>How a user reaches a screen from the drawer of a signed-in phone's screen.</summary>
-public static class MenuPhone
-{
-    /// <summary>Opens the drawer, expands the group unless its entry shows, and taps the entry with that title.</summary>
-    public static void FromMenu(string group, string title)
-    {
-        Host.Input("tap home");
-        if (Host.Find(title) == null) Host.Input("tap " + group);
-        Host.Input("tap " + title);
-    }
-}
-
 /// <summary>Job 2: the main menu in the drawer of every screen, as the user's permissions and the customer namespaces on the server make it.</summary>
 public class MenuTests : Phone
 {

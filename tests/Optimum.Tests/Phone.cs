@@ -124,6 +124,21 @@ public abstract class Phone : IDisposable
         Host.Input("tap Save");
     }
 
+    /// <summary>Opens the drawer unless it is open, expands the group unless its entry shows, and taps the group's entry
+    /// with that title, as a user reaches a screen from the main menu.</summary>
+    protected static void OpenFromMenu(string group, string title)
+    {
+        if (Host.Find("activityBaseMenu") == null)
+            Host.Input("tap home");
+        List<string> Entries()
+        {
+            var items = Host.Screen().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('#')).ToList();
+            return items.Skip(items.FindIndex(l => l.EndsWith(" " + group))).Where(l => l.EndsWith(" " + title)).ToList();
+        }
+        if (Entries().Count == 0) Host.Input("tap " + group);
+        Host.Input("item activityBaseMenu " + Entries()[0].Split(' ')[0].TrimStart('#'));
+    }
+
     /// <summary>A picture of a bar code (QR by default), as the camera would see it.</summary>
     protected static Bitmap BarcodePicture(string text, ZXing.BarcodeFormat format = ZXing.BarcodeFormat.QR_CODE)
     {

@@ -90,17 +90,17 @@ public class SettingsTests : Phone
         SignIn();
         Sql("insert into Employees (Id, Code, FllName, FunctionId, Active) values (9, 'third', 'Mantas Third', 1, 1)");
 
-        MenuPhone.FromMenu("Other", "Settings");
+        OpenFromMenu("Other", "Settings");
         Host.Input("tap Save");
-        MenuPhone.FromMenu("Contacts", "Employees");
+        OpenFromMenu("Contacts", "Employees");
         Assert.DoesNotContain("Mantas Third", Host.Screen());
 
-        MenuPhone.FromMenu("Other", "Settings");
+        OpenFromMenu("Other", "Settings");
         Host.Input("type userName second");
         Host.Input("type userPassword other");
         Host.Input("tap Save");
         Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
-        MenuPhone.FromMenu("Contacts", "Employees");
+        OpenFromMenu("Contacts", "Employees");
         Assert.Contains("#1 Mantas Third", Host.Screen());
         Assert.Empty(Host.Crashes);
     }

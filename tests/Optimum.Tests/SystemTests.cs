@@ -41,18 +41,18 @@ public class SystemTests : Phone, IDisposable
         SignIn();
         VendorOffers(Settings.InstalledApkVersion);
 
-        MenuPhone.FromMenu("Other", "Check for update");
+        OpenFromMenu("Other", "Check for update");
         Assert.Contains(Latest, Host.Screen());
 
         VendorOffers(Settings.InstalledApkVersion + 1);
-        MenuPhone.FromMenu("Other", "Check for update");
+        OpenFromMenu("Other", "Check for update");
         Assert.Contains("App update will start shortly.", Host.Screen());
         Assert.Equal(NotSigned, Host.Toasts.Last());
         Assert.False(File.Exists(System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, Settings.ApkFileName)));
         Assert.DoesNotContain(Host.Intents, x => x.Intent.Action == Intent.ActionView);
 
         // While a newer version waits, every menu entry leads to the update.
-        MenuPhone.FromMenu("Contacts", "Employees");
+        OpenFromMenu("Contacts", "Employees");
         Assert.IsType<CheckForUpdate>(Assert.Single(Host.Activities));
         Assert.Empty(Host.Crashes);
     }
@@ -64,7 +64,7 @@ public class SystemTests : Phone, IDisposable
         SignIn();
         Device.Network.Type = null;
 
-        MenuPhone.FromMenu("Other", "Check for update");
+        OpenFromMenu("Other", "Check for update");
 
         Assert.Contains("No network available.", Host.Screen());
     }
@@ -93,11 +93,11 @@ public class SystemTests : Phone, IDisposable
 
         Assert.Contains("Today (0/1)", Host.Screen());
         Assert.Equal("0/1", Settings.TasksCounts);
-        MenuPhone.FromMenu("Contacts", "Companies");
+        OpenFromMenu("Contacts", "Companies");
         var companies = Host.Screen();
         Assert.Contains("#0 Baltic Parts Group", companies);
         Assert.Contains("#1 Nordic Tools\n", companies + "\n");
-        MenuPhone.FromMenu("Contacts", "Contact persons");
+        OpenFromMenu("Contacts", "Contact persons");
         var persons = Host.Screen();
         Assert.Contains("Ona Petraite | Baltic Parts Group", persons);
         Assert.Contains("Jurgis Lapas | Nordic Tools\n", persons + "\n");
@@ -166,7 +166,7 @@ public class SystemTests : Phone, IDisposable
         Assert.Contains(Device.Sync.Periodic, x => x.Account.Equals(account) && x.PeriodSeconds == 86400);
         Assert.True(ContentResolver.GetSyncAutomatically(account, Settings.Authority));
 
-        MenuPhone.FromMenu("Other", "Settings");
+        OpenFromMenu("Other", "Settings");
         Host.Input("type autorefreshInterval Not set");
         Device.Network.Change(ConnectivityType.Wifi);
         Assert.Empty(Device.Sync.Periodic);

@@ -40,14 +40,6 @@ public class WorkflowTests : Phone
         Host.Run(() => view.FindViewById(Resource.Id.imageButtonExecute).PerformClick());
     }
 
-    /// <summary>Types into the text box that follows the label on the screen on top, as the user does.</summary>
-    static void Type(string label, string text)
-    {
-        var views = Host.Top.ContentView.SelfAndDescendants().Where(x => x.IsShown).ToList();
-        var box = views.Skip(views.FindIndex(x => x is TextView t && t is not EditText && t.Text == label)).OfType<EditText>().First();
-        Host.Run(() => { box.RequestFocus(); box.Text = text; });
-    }
-
     /// <summary>The texts the SMS gateway has taken so far.</summary>
     static List<string> Texts() => Directory.GetFiles(WebHosts.SmsFolder).Select(File.ReadAllText).ToList();
 
@@ -79,7 +71,7 @@ public class WorkflowTests : Phone
             update Processes set DepartmentId = 1
             insert into Works (No, ProcessId, CstCompanyId, RegistrationNo, CntPhone) values ('W-1', 501, 1, 'ABC123', '860000001')");
         Execute();
-        Type("Duration", "1.5");
+        ListRows.Enter("Duration", "1.5");
         var sent = Texts();
         Host.Input("tap Save");
 
@@ -149,8 +141,8 @@ public class WorkflowTests : Phone
             insert into Companies (Id, Code, Name) values (1, 'C1', 'Acme Ltd')
             insert into CntPersons (FrsName, LstName, CompanyId) values ('Ann', 'Smith', 1)");
         Execute();
-        Type("Company", "C1");
-        Type("Contact person", "Smith");
+        ListRows.Enter("Company", "C1");
+        ListRows.Enter("Contact person", "Smith");
         Host.Input("tap Save");
 
         Host.Input("tap 00001002");
@@ -179,7 +171,7 @@ public class WorkflowTests : Phone
         Host.Input("tap Save");
         Assert.Equal("Field Employee has no value.", Host.Toasts.Last());
 
-        Type("Employee", "field");
+        ListRows.Enter("Employee", "field");
         Host.Input("tap Save");
         Assert.Equal(1, Cell("select CompanyId from Contacts"));
         Assert.Equal(7, Cell("select EmployeeId from Tasks where PrcTaskId = 22"));
@@ -421,9 +413,9 @@ public class WorkflowTests : Phone
         Assert.Equal(new DateTime(2030, 1, 15, 10, 0, 0), Cell("select DlnDtTime from Tasks where Id = 1002"));
 
         Execute(1002);
-        Type("Ataskaitos gavėjas", "Ann Smith");
-        Type("Darbų kategorija", "Heating");
-        Type("Prioritetas", "High");
+        ListRows.Enter("Ataskaitos gavėjas", "Ann Smith");
+        ListRows.Enter("Darbų kategorija", "Heating");
+        ListRows.Enter("Prioritetas", "High");
         Host.Input("tap Save");
         Assert.Equal("Ann Smith 2", string.Join(" ", Sql("select RprCntPrsFllName, JobTypeId from Services").Single()));
         Assert.Equal(2, Cell("select Priority from Processes"));
@@ -436,15 +428,15 @@ public class WorkflowTests : Phone
             insert into SrvArticles (ProcessId, ArticleId, Quantity, Status) values (501, 1, 3, 0)
             insert into Objects (Id, HasAttachments) values ('Tasks', 1)");
         Execute();
-        Type("Nuvažiuotas atstumas", "42");
+        ListRows.Enter("Nuvažiuotas atstumas", "42");
         Host.Input("tap Save");
         Assert.Equal(42, Cell("select CarRun from Services"));
 
         Execute(1002);
         Page(1);
         Host.Input("tap Insert new");
-        Type("Prekė", "V1");
-        Type("Kiekis", "2");
+        ListRows.Enter("Prekė", "V1");
+        ListRows.Enter("Kiekis", "2");
         Host.Input("tap Save");
         Assert.Contains("#1 V1 | 2 | Brass valve | Nežinoma", Host.Screen());
         Page(0);
@@ -458,9 +450,9 @@ public class WorkflowTests : Phone
             pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 350, 140));
         });
         Host.Input("tap Save");
-        Type("Darbo aprašymas", "Valve replaced");
-        Type("Priimantis asmuo", "Bob Stone");
-        Type("Telefonas", "860000003");
+        ListRows.Enter("Darbo aprašymas", "Valve replaced");
+        ListRows.Enter("Priimantis asmuo", "Bob Stone");
+        ListRows.Enter("Telefonas", "860000003");
         Host.Input("tap Save");
 
         Assert.IsType<SqliteBrowse>(Host.Top);
@@ -501,10 +493,10 @@ public class WorkflowTests : Phone
             insert into StcRcpTypes (Id, FllCode, Name) values (1, 'PRD', 'Production')
             insert into StcExpTypes (Id, FllCode, Name) values (1, 'SLS', 'Sales')");
         Execute();
-        Type("Pajamavimo sandėlys", "PAINT");
-        Type("Sandėlio pajamų tipas", "PRD");
-        Type("Išlaidavimo sandėlys", "PAINT");
-        Type("Sandėlio išlaidų tipas", "SLS");
+        ListRows.Enter("Pajamavimo sandėlys", "PAINT");
+        ListRows.Enter("Sandėlio pajamų tipas", "PRD");
+        ListRows.Enter("Išlaidavimo sandėlys", "PAINT");
+        ListRows.Enter("Sandėlio išlaidų tipas", "SLS");
         Host.Input("tap Save");
 
         Assert.Equal("2 1 10 2 1 10", string.Join(" ", Sql(@"select T2.StoreId, T3.StcRcpTypeId, convert(int, T2.Quantity), T4.StoreId, T5.StcExpTypeId, convert(int, T4.Quantity)
