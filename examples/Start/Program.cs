@@ -6,8 +6,7 @@ using System.Reflection;
 using Android;
 
 Host.App = Assembly.Load("Optimum");
-Host.DataDir = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-Directory.CreateDirectory(Host.DataDir);
+Host.Reset(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
 Host.Launch();
 Console.WriteLine(Host.Screen());
 string line;

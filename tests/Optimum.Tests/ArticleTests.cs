@@ -178,7 +178,16 @@ public class ArticleTests : ArticlePhone
         Assert.Equal(new[] { $"[ ]  | {today} | 1001 | Example Ltd", $"[ ]  | {today} | 1004 | Example Ltd" }, Items());
         Host.Input("tap Save");
         Assert.Equal("No selected documents.", Host.Toasts.Last());
-        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<CheckBox>().First().PerformClick());
+        Host.Input("tap checkBox#0");
+        Host.Input("tap checkBox#1");
+        Host.Input("tap Save");
+        // Both documents' articles, with no single document named in the title.
+        Assert.IsType<Trd.Actions.CollectDocumentArticles.Execute>(Host.Top);
+        Assert.Equal(2, Items().Count);
+        Host.Input("back");
+        Host.Input("dialog Yes");
+        Host.Input("tap Save");
+        Host.Input("tap checkBox#0");
         Host.Input("tap Save");
 
         Assert.Equal("Order 1001", Title());

@@ -73,22 +73,13 @@ public class EditorTests : Phone
     {
         OpenTaskAttachments();
         Tap(Thumbnails("Customer signature")[0]);
-        var pad = Host.Top.ContentView.SelfAndDescendants().Single(v => v.GetType().Name == "SignatureView");
-
-        Host.Run(() =>
-        {
-            pad.Layout(0, 0, 400, 200);
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 50, 100));
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, 200, 60));
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, 350, 140));
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 350, 140));
-        });
+        Host.Input("draw SignatureView");
         Host.Input("tap Save");
 
         Assert.IsType<AddAttachments>(Host.Top);
         var file = Directory.GetFiles(Settings.TemporaryFolder.AbsolutePath, "*.jpg").Single();
         using (var image = Android.Graphics.BitmapFactory.DecodeFile(file))
-            Assert.NotEqual(image.GetPixel(0, 0), image.GetPixel(200, 72));
+            Assert.Contains(Enumerable.Range(0, image.Width), x => image.GetPixel(x, image.Height / 2) != image.GetPixel(0, 0));
         Tap(Thumbnails("Customer signature")[0]);
         Assert.Equal("ShowImageActivity", Host.Top.GetType().Name);
         Assert.Empty(Host.Crashes);

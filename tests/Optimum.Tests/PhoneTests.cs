@@ -75,6 +75,24 @@ public class PhoneTests : CallerPhone
     }
 
     [Fact]
+    public void SecondCallWhileTalkingShowsOnTheCallScreenAndItsHangUpRejectsIt()
+    {
+        SignedInWithCallers();
+        var first = Ring("+37061000301");
+        Host.Input("tap ImageView#0");
+
+        var second = Ring("+37061000013");
+        Assert.Contains("Rasa Vaitkute", Host.Screen());
+        Host.Input("tap ImageView#1");
+
+        Assert.Equal(new[] { "reject" }, second.Requests);
+        Assert.Equal(CallState.Active, first.State);
+        Assert.Contains("Ona Petraite", Host.Screen());
+        Host.Input("tap ImageView#0");
+        Assert.Equal(new[] { "answer", "disconnect" }, first.Requests);
+    }
+
+    [Fact]
     public void MissedCallsRaiseTheCountAndTheirNotification()
     {
         SignedInWithCallers();

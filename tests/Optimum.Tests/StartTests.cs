@@ -59,8 +59,9 @@ public class StartTests : Phone
     {
         Basics();
         SignIn();
+        Host.Input("tap home");
+        Host.Input("tap Companies");
         Restart();
-        Settings.CurrentMenuItem = typeof(Trd.Companies.SqliteBrowse).FullName;
 
         Host.Launch();
 

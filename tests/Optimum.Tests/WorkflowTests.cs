@@ -441,14 +441,7 @@ public class WorkflowTests : Phone
         Assert.Contains("#1 V1 | 2 | Brass valve | Nežinoma", Host.Screen());
         Page(0);
         Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().Last(x => x is not ListView).ItemViews()[0].PerformClick());
-        var pad = Host.Top.ContentView.SelfAndDescendants().Single(v => v.GetType().Name == "SignatureView");
-        Host.Run(() =>
-        {
-            pad.Layout(0, 0, 400, 200);
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 50, 100));
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, 350, 140));
-            pad.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 350, 140));
-        });
+        Host.Input("draw SignatureView");
         Host.Input("tap Save");
         ListRows.Enter("Darbo aprašymas", "Valve replaced");
         ListRows.Enter("Priimantis asmuo", "Bob Stone");

@@ -32,7 +32,9 @@ namespace Android.App
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; internal set; }
         public bool IsResumed { get; internal set; }
-        public virtual string Title { get => title; set => title = value; }
+        /// <summary>As on Android: the title set, else the activity's label, else the app's (which has none: its package name).</summary>
+        public virtual string Title { get => title ?? Label; set => title = value; }
+        string Label => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<ActivityAttribute>(GetType())?.Label ?? Host.PackageName;
         string title;
         public void SetTitle(int resId) => Title = Resources.GetString(resId);
         public Activity Parent => null;

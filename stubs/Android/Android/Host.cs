@@ -62,7 +62,7 @@ namespace Android
         /// <summary>Set when the app threw past its own handlers on the UI thread.</summary>
         public static List<Exception> Crashes { get; } = new();
 
-        /// <summary>Forgets all state: a freshly installed phone with the given data folder.</summary>
+        /// <summary>Forgets all state: a phone with the given data folder, holding only what the phone kept there.</summary>
         public static void Reset(string dataDir)
         {
             // The previous phone's open screens close, so that what they hold statically while shown is let go.
@@ -76,18 +76,12 @@ namespace Android
             SharedPreferences.ForgetAll();
             while (queue.TryDequeue(out _)) { }
             Reset_?.Invoke();
+            Device.LoadKept();
         }
 
         /// <summary>Ends the app's process, as when the phone restarts it: its screens close, what was shown goes;
-        /// what the phone keeps (data folder, preferences, roles, device parts) stays.</summary>
-        public static void Restart()
-        {
-            foreach (var a in Enumerable.Reverse(Activities.ToList()))
-                try { a.IsFinishing = true; if (a.IsResumed) a.PerformPause(); a.PerformStop(); a.PerformDestroy(); } catch (Exception) { }
-            Activities.Clear(); Dialogs.Clear(); Toasts.Clear(); Intents.Clear(); Crashes.Clear();
-            ExitCode = null; OpenMenu = null; starting = 0; toastsShown = intentsShown = crashesShown = 0;
-            while (queue.TryDequeue(out _)) { }
-        }
+        /// what the phone keeps in the data folder (preferences, roles, accounts and syncs, call log, contacts) stays.</summary>
+        public static void Restart() => Reset(DataDir);
 
         /// <summary>Other parts of the stand-in forget their recorded state through this.</summary>
         public static event Action Reset_;
@@ -124,12 +118,22 @@ namespace Android
                     // A user waits while a progress spinner shows: the app is working in the background.
                     if (!posted.Wait(quietMs) && !Busy) break;
                 }
+                Execute(LayOut);
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(old);
                 uiThread = oldThread;
+                if (oldThread == null) Device.Keep();
             }
+        }
+
+        /// <summary>As the phone lays out what it shows once the UI thread is quiet: shown views that have no size yet get the screen's.</summary>
+        static void LayOut()
+        {
+            var screen = new Display();
+            foreach (var v in Dialogs.Select(d => d.ContentView).Append(Top?.ContentView).SelectMany(Visible).Where(v => v.Width == 0 && v.Height == 0).ToList())
+                v.Layout(0, 0, screen.Width, screen.Height);
         }
 
         static bool Busy => Dialogs.Any(d => d.IsShowing && d.ContentView?.SelfAndDescendants().Any(v => v is Widget.ProgressBar) == true);
@@ -186,6 +190,13 @@ namespace Android
             {
                 var existing = Activities.Last(a => a.GetType() == type);
                 foreach (var a in Activities.Skip(Activities.IndexOf(existing) + 1).ToList()) Close(a, false);
+                // Without SingleTop (flag or launch mode) Android finishes the instance and creates a new one.
+                if ((intent.Flags & ActivityFlags.SingleTop) == 0 && type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode is null or Content.PM.LaunchMode.Multiple)
+                {
+                    Close(existing, false);
+                    Start(from, type, intent, onResult);
+                    return;
+                }
                 existing.Intent = intent;
                 existing.PerformNewIntent(intent);
                 if (!existing.IsResumed) { existing.PerformRestart(); existing.PerformStart(); existing.PerformResume(); }

@@ -82,32 +82,53 @@ namespace Android
             root == null || root.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
             : new[] { root }.Concat(root is ViewGroup g ? g.Children.ToList().SelectMany(Visible) : Enumerable.Empty<View>());
 
-        /// <summary>The view the user means by ID: its id name, a preference key, or the text it shows; the open dialog first.</summary>
+        /// <summary>The view the user means by ID: its id name, a preference key, the text it shows, or for a view
+        /// without id name its type; the open dialog first. ID#N is the Nth (from 0) of the shown views ID names.</summary>
         public static View Find(string id)
         {
             var roots = new List<View>();
             if (TopDialog?.ContentView != null) roots.Add(TopDialog.ContentView);
             if (Top?.ContentView != null) roots.Add(Top.ContentView);
             var views = roots.SelectMany(Visible).ToList();
-            return views.FirstOrDefault(v => IdName(v) == id)
-                ?? views.FirstOrDefault(v => v is PreferenceView p && (p.Preference.Key == id || p.Preference.Title == id))
-                ?? views.FirstOrDefault(v => v is TextView t && t.Text == id)
-                ?? views.FirstOrDefault(v => v.DescribeState() == id);
+            var hash = id.LastIndexOf('#');
+            int n = hash > 0 && int.TryParse(id.Substring(hash + 1), out n) ? n : -1;
+            if (n >= 0) id = id.Substring(0, hash); else n = 0;
+            var names = new Func<View, bool>[]
+            {
+                v => IdName(v) == id, v => v is PreferenceView p && (p.Preference.Key == id || p.Preference.Title == id),
+                v => v is TextView t && t.Text == id, v => v.DescribeState() == id, v => IdName(v) == null && v.GetType().Name == id
+            };
+            return names.Select(named => views.Where(named).ToList()).FirstOrDefault(x => x.Count > 0)?.ElementAtOrDefault(n);
         }
 
-        /// <summary>One line of user input: tap ID, type ID TEXT, item ID N, dialog BUTTON, back.</summary>
+        /// <summary>One line of input: what the user does (tap ID, type ID TEXT, item ID N, long ID [N], check ID N, tab TITLE,
+        /// dialog BUTTON, draw ID, back), the scanner and camera see (keys TEXT, scan FILE), other apps answer (answer ok FILE,
+        /// answer cancel) and the phone does (ring NUMBER, hangup, sync, network wifi|mobile|none, tel NUMBER).</summary>
         public static void Input(string line)
         {
             var parts = line.Trim().Split(' ', 2);
             var rest = parts.Length > 1 ? parts[1] : "";
+            var t = rest.Split(' ', 2);
             Exception wrong = null;
             Action input = parts[0] switch
             {
                 "tap" => () => Tap(rest),
-                "type" => () => { var t = rest.Split(' ', 2); Type(t[0], t.Length > 1 ? t[1] : ""); },
-                "item" => () => { var t = rest.Split(' '); Item(t[0], int.Parse(t[1])); },
+                "type" => () => Type(t[0], t.Length > 1 ? t[1] : ""),
+                "item" => () => Item(t[0], int.Parse(t[1])),
+                "long" => () => { if (t.Length > 1) List(t[0]).PerformItemLongClick(int.Parse(t[1])); else (Find(rest) ?? throw new ArgumentException("Nothing to press: " + rest)).PerformLongClick(); },
+                "check" => () => List(t[0]).ItemViews()[int.Parse(t[1])].SelfAndDescendants().OfType<CompoundButton>().First().PerformClick(),
+                "tab" => () => SelectTab(rest),
                 "dialog" => () => PressDialog(rest),
+                "draw" => () => Draw(Find(rest) ?? throw new ArgumentException("Nothing to draw on: " + rest)),
                 "back" => Back,
+                "keys" => () => Keys(System.Text.RegularExpressions.Regex.Unescape(rest)),
+                "scan" => () => ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(System.IO.Path.GetFullPath(rest)),
+                "answer" => () => Answer(rest),
+                "ring" => () => Device.Phone.Ring(rest),
+                "hangup" => () => (Device.Phone.Calls.LastOrDefault() ?? throw new ArgumentException("No call")).SetState(Telecom.CallState.Disconnected),
+                "sync" => () => Device.Sync.Perform(),
+                "network" => () => Device.Network.Change(rest == "none" ? null : Enum.Parse<Net.ConnectivityType>(rest, true)),
+                "tel" => () => StartActivity(Application.Context, new Content.Intent("android.intent.action.DIAL", Net.Uri.Parse("tel:" + rest)), (Action<Result, Content.Intent>)null),
                 _ => throw new ArgumentException("Unknown input: " + line)
             };
             // A line that names nothing on the screen is the user's mistake, not the app's crash.
@@ -145,7 +166,7 @@ namespace Android
         {
             var view = Find(id) ?? throw new ArgumentException("Nothing to type into: " + id);
             if (view is PreferenceView p) { p.Preference.UserInput(text); return; }
-            if (view is not EditText e) throw new ArgumentException(id + " takes no text");
+            if (view is not EditText e || !e.Enabled || !e.Focusable) throw new ArgumentException(id + " takes no text");
             e.RequestFocus();
             e.Text = text;
         }
@@ -165,8 +186,47 @@ namespace Android
         public static void Item(string id, int n)
         {
             if ((id == "dialog" || Find(id) == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(n); return; }
-            if (Find(id) is not AdapterView av) throw new ArgumentException("No list: " + id);
-            av.PerformItemClick(n);
+            List(id).PerformItemClick(n);
+        }
+
+        static AdapterView List(string id) => Find(id) as AdapterView ?? throw new ArgumentException("No list: " + id);
+
+        /// <summary>Turns the paged screen to the page with that title, as tapping its tab does.</summary>
+        static void SelectTab(string title)
+        {
+            foreach (var strip in Visible(Top?.ContentView).OfType<AndroidX.ViewPager.Widget.PagerTabStrip>())
+            {
+                var pages = strip.Parent is AndroidX.ViewPager.Widget.ViewPager pager ? pager.Adapter : null;
+                for (int i = 0; i < (pages?.Count ?? 0); i++)
+                    if (pages.GetPageTitle(i) == title) { strip.SelectTab(i); return; }
+            }
+            throw new ArgumentException("No tab " + title);
+        }
+
+        /// <summary>A finger stroke across the middle of the view.</summary>
+        static void Draw(View view)
+        {
+            float w = view.Width, h = view.Height;
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, w / 4, h / 2));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, w / 2, h / 3));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, w * 3 / 4, h / 2));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, w * 3 / 4, h / 2));
+        }
+
+        /// <summary>Answers the app's last request to another app: the camera writes the picture FILE where the app
+        /// asked, a picker returns FILE; or the other app is cancelled.</summary>
+        static void Answer(string how)
+        {
+            var sent = Intents.LastOrDefault(x => x.WantsResult) ?? throw new ArgumentException("No request to answer");
+            if (how == "cancel") { sent.Answer(Result.Canceled); return; }
+            if (!how.StartsWith("ok ")) throw new ArgumentException("answer ok FILE or answer cancel");
+            var file = System.IO.Path.GetFullPath(how.Substring(3));
+            if (sent.Intent.GetParcelableExtra(Provider.MediaStore.ExtraOutput) is Net.Uri output)
+            {
+                System.IO.File.Copy(file, output.Scheme == "file" ? output.Path : AndroidX.Core.Content.FileProvider.GetFileForUri(output).AbsolutePath, true);
+                sent.Answer(Result.Ok);
+            }
+            else sent.Answer(Result.Ok, new Content.Intent().SetData(Net.Uri.FromFile(new Java.IO.File(file))));
         }
 
         public static void PressDialog(string button)
