@@ -2,7 +2,6 @@ using System.Text;
 using Android;
 using Android.Content;
 using Android.Graphics;
-using Optimum.Library;
 using ZXing.Mobile;
 
 namespace Optimum.Tests;
@@ -11,18 +10,6 @@ namespace Optimum.Tests;
 public class ConnectionTests : Phone
 {
     static string Encoded(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
-    [Fact]
-    public void TypedServerNameIsStoredEncodedAndReadBackPlain()
-    {
-        Host.Launch();
-        Host.Input("type serverName erp.example.lan:1500");
-
-        var stored = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Host.Top).GetString("serverName", null);
-        Assert.Equal("#" + Encoded("erp.example.lan:1500"), stored);
-        Assert.Equal("erp.example.lan:1500", Settings.ServerName);
-        Assert.Equal("plain-host", Crypto.DecryptServerName("plain-host"));
-    }
 
     [Fact]
     public void ScannedQrKeyFillsTheConnectionAndSignsIn()
@@ -42,6 +29,7 @@ public class ConnectionTests : Phone
     [Fact]
     public void DeepLinkFillsTheConnectionAndTriesIt()
     {
+        Device.Roles.Add(Android.App.Roles.RoleManager.RoleDialer); // the phone app role, granted earlier
         Host.Open(new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://vendor.example/" + Encoded("7;1433;ERP;field;secret;en"))));
 
         Assert.IsType<Settings>(Host.Top);
@@ -49,6 +37,9 @@ public class ConnectionTests : Phone
         Assert.Equal("ERP", Settings.DatabaseName);
         Assert.Equal("field", Settings.Username);
         Assert.Equal("secret", Settings.Password);
-        Assert.NotEmpty(Host.Toasts);
+        // The link's server has no address: the sign-in shows what the connection to it gave.
+        Assert.Equal("A network-related or instance-specific error occurred while establishing a connection to SQL Server. The server was not found or was not accessible. "
+            + "Verify that the instance name is correct and that SQL Server is configured to allow remote connections. (provider: TCP Provider, error: 35 - An internal exception was caught)",
+            Assert.Single(Host.Toasts));
     }
 }

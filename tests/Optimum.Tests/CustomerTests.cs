@@ -94,6 +94,26 @@ public class CustomerTests : Phone
         Assert.Equal("1 1 1 8", string.Join(" ", Sql("select T1.No, T1.StcRcpTypeId, T2.StoreId, convert(int, T2.Quantity) from StcRcpVouchers T1 join StcRcpVchArticles T2 on T2.StcRcpVoucherId = T1.Id").Single()));
     }
 
+    [Fact]
+    public void DalnedexSaleConfectioneryInvoicesTheScannedBoxesToTheCustomer()
+    {
+        Open("dalnedex", "Transactions", "Sale confectionery", Articles + @"
+            update Articles set SlsUntPrice = 2.5, VatTariff = 0.21
+            insert into Articles (Id, Code, Name, FllName, MeasureId, ArtGroupId, SlsUntPrice, VatTariff) values (2, 'A2', 'Cake', 'Honey cake', 1, 1, 4, 0.21)
+            insert into ArtBarCodes (BarCode, ArticleId, Quantity, Main) values ('4770000000038', 2, 1, 1)
+            insert into CstGroups (Id, Name) values (1, 'Retail')
+            insert into Companies (Id, Code, Name, CstGroupId) values (1, 'C1', 'Acme Ltd', 1)");
+        Type("Customer company", "C1");
+        Page(1);
+        Scan("4770000000014", "4770000000038", "4770000000014");
+        Host.Input("tap Save");
+        Assert.StartsWith("Nuskanuotų dėžučių skaičius: 3.", ((Android.App.AlertDialog)Host.TopDialog).Message);
+        Host.Input("dialog Yes");
+
+        Assert.Equal("Invoice saved successfully.", Host.Toasts.Last());
+        Assert.Equal(new[] { "1 1 1 2 2.5 6.05", "1 2 1 1 4 4.84" }, Sql("select T1.CstCompanyId, T2.ArticleId, T2.StoreId, convert(int, T2.Quantity), convert(float, T2.UntPrice), convert(float, T2.ExtPrice) from Invoices T1 join InvArticles T2 on T2.InvoiceId = T1.Id order by T2.ArticleId").Select(r => string.Join(" ", r)));
+    }
+
     [Theory]
     [InlineData("Transfer raws to production", "5 6")]
     [InlineData("Transfer raws to store", "6 5")]
