@@ -1,7 +1,7 @@
 // Start: does the phone launcher's part for the app on the stand-in Android host. It starts the
 // activity marked MainLauncher with HOME as the app's data folder, shows the screen as text, then
-// reads input lines (tap ID, type ID TEXT, item ID N, dialog BUTTON, back, quit) and shows the
-// screen after each. It adds nothing to the app.
+// reads input lines (what the user, the scanner, other apps and the phone do: see Host.Input; quit
+// ends) and shows the screen after each. It adds nothing to the app.
 using System.Reflection;
 using Android;
 
