@@ -1,9 +1,9 @@
--- Stand-in for SQL Server: the ERP database that the app reads and writes (tables, views, types, functions, procedures), plain.
+-- Stand-in for SQL Server: the ERP database that the app reads and writes (types, tables, triggers, functions, procedures), plain.
 --
--- Made from the app's own SQL in src/ (shared/SQLSERVER.md). Run once, as the owner, when the database is made; one
+-- Made from the app's own SQL in src/ (what it queries, writes and calls). Run once, as the owner, when the database is made; one
 -- batch per part between "go" lines. Tables start empty: seed.sql (or a test) puts the rows in.
 --
--- Forms used: create type ... from, create table, create view, inline functions (one return), procedures.
+-- Forms used: create type ... from, create table, create trigger, scalar and inline table functions (one return), procedures.
 -- Ids are int; tables whose rows the app or a procedure inserts without an Id have identity(1,1).
 -- Dates (dtDate) are date: the time is cut off; every other date and time is datetime. Discount, VatTariff and Margin are fractions 0..1 with 4 decimals (the app shows
 -- them as percentages with FractionDigits - 2 decimals). XFields are xml holding a plain list of <Name>value</Name>
@@ -1893,24 +1893,13 @@ begin
 end
 go
 
--- Ends a clocking at @EndDtTime (null: now). @Finished 1 (stop): the employee's schedule of the operation that the
--- clocking worked off (the earliest open one) is done as well; 0 (pause): the schedules stay open.
+-- Ends a clocking at @EndDtTime (null: now). @Finished is 1 on stop and 0 on pause; either way the schedules stay as
+-- they are (the app closes them with spWrkOprSchDone).
 create procedure spWrkOprClcDone @WrkOprClockingId dtWrkOprClockingId, @EndDtTime dtDtTime, @Finished bit as
 begin
-	declare @WorkId dtDocumentId, @SequenceNo dtSequenceNo, @EmployeeId dtEmployeeId
-
-	select @WorkId = WorkId, @SequenceNo = SequenceNo, @EmployeeId = EmployeeId
-	from WrkOprClockings
-	where Id = @WrkOprClockingId
-
 	update WrkOprClockings
 	set EndDtTime = isnull(@EndDtTime, getdate()), Done = 1
 	where Id = @WrkOprClockingId
-
-	if @Finished = 1
-		update WrkOprSchedules
-		set Done = 1
-		where Id = (select min(Id) from WrkOprSchedules where WorkId = @WorkId and SequenceNo = @SequenceNo and EmployeeId = @EmployeeId and Done = 0)
 end
 go
 
@@ -3170,7 +3159,7 @@ end
 go
 
 -- The order's articles (#UnloadedArticles) are unloaded to its customer from the order's store (the van): the order's
--- invoice, at the order's prices, with the stock taken out.
+-- invoice, at the order's prices (a line's ExtPrice is the order line's for the quantity unloaded), with the stock taken out.
 create procedure spUnloadByOrder_Execute @OrderId dtDocumentId as
 begin
 	declare @No dtDocumentNo, @InvoiceId dtDocumentId, @StoreId dtStoreId, @EmployeeId dtEmployeeId
@@ -3202,8 +3191,9 @@ begin
 	from Invoices
 	where No = @No
 
-	insert into InvArticles (InvoiceId, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff)
-	select @InvoiceId, T1.ArticleId, @StoreId, @OrderId, sum(T1.Quantity), max(T2.UntPrice), max(T2.Discount), max(T2.VatTariff)
+	insert into InvArticles (InvoiceId, ArticleId, StoreId, OrderId, Quantity, UntPrice, Discount, VatTariff, ExtPrice)
+	select @InvoiceId, T1.ArticleId, @StoreId, @OrderId, sum(T1.Quantity), max(T2.UntPrice), max(T2.Discount), max(T2.VatTariff),
+		round(sum(T1.Quantity) * max(T2.ExtPrice) / max(T2.Quantity), 2)
 	from #StockMoves T1
 		left join OrdArticles T2 on T2.OrderId = @OrderId and T2.ArticleId = T1.ArticleId
 	group by T1.ArticleId

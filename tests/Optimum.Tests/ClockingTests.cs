@@ -66,8 +66,14 @@ public class ClockingTests : Phone
 
         ListRows.Tap(0, Resource.Id.stop);
         Assert.Equal("Is job VW Golf LKA 123 service operation Brake pads completely done?", ((Android.App.AlertDialog)Host.TopDialog).Message);
-        Host.Input("dialog Yes");
+        // No closes the clocking and leaves both schedules open; started again (the running row), Yes closes them.
+        Host.Input("dialog No");
         Assert.Equal(new object[] { true }, Sql("select Done from WrkOprClockings where SequenceNo = 20").Single());
+        Assert.Equal(0, Cell("select count(*) from WrkOprSchedules where SequenceNo = 20 and Done = 1"));
+        ListRows.Tap(0, Resource.Id.start);
+        ListRows.Tap(Enabled(0, Resource.Id.stop) ? 0 : 1, Resource.Id.stop);
+        Host.Input("dialog Yes");
+        Assert.Equal(0, Cell("select count(*) from WrkOprClockings where SequenceNo = 20 and Done = 0"));
         Assert.Equal(2, Cell("select count(*) from WrkOprSchedules where SequenceNo = 20 and Done = 1"));
         Assert.DoesNotContain("Brake pads", Host.Screen());
         Assert.Empty(Host.Crashes);

@@ -153,7 +153,7 @@ public class CustomerTests : Phone
             insert into Stores (Id, FllCode, Name, EmployeeId) values (8, 'VAN', 'Van', 7)
             insert into Companies (Id, Code, Name) values (1, 'C1', 'Acme Ltd')
             insert into Orders (No, Date, CstCompanyId, StoreId, DlvAddress) values ('ORD-1', convert(date, getdate()), 1, 8, 'Main st. 1')
-            insert into OrdArticles (OrderId, ArticleId, Quantity, UntPrice) values (1, 1, 3, 2.5)
+            insert into OrdArticles (OrderId, ArticleId, Quantity, UntPrice, ExtPrice) values (1, 1, 3, 2.5, 7.5)
             insert into Stock (ArticleId, StoreId, Quantity) values (1, 1, 10)");
         Host.Input("tap Save");
         Host.Input("tap ORD-1");
@@ -172,7 +172,7 @@ public class CustomerTests : Phone
         Assert.StartsWith("Surinktos prekės arba jų kiekiai neatitinka dokumento.", ((Android.App.AlertDialog)Host.TopDialog).Message);
         Host.Input("dialog Yes");
         Assert.DoesNotContain("ORD-1", Host.Screen());
-        Assert.Equal("C1 1 8 2 2.5", string.Join(" ", Sql("select T3.Code, T2.ArticleId, T2.StoreId, convert(int, T2.Quantity), convert(float, T2.UntPrice) from Invoices T1 join InvArticles T2 on T2.InvoiceId = T1.Id join Companies T3 on T3.Id = T1.CstCompanyId where T2.OrderId = 1").Single()));
+        Assert.Equal("C1 1 8 2 2.5 5", string.Join(" ", Sql("select T3.Code, T2.ArticleId, T2.StoreId, convert(int, T2.Quantity), convert(float, T2.UntPrice), convert(float, T2.ExtPrice) from Invoices T1 join InvArticles T2 on T2.InvoiceId = T1.Id join Companies T3 on T3.Id = T1.CstCompanyId where T2.OrderId = 1").Single()));
 
         OpenFromMenu("Transactions", "Return to store");
         Assert.Contains("#0 4770000000014 | 0 / 1 | A1 - White paint", Host.Screen());
