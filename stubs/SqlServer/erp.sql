@@ -3080,6 +3080,11 @@ begin
 	set Quantity = Quantity + (select sum(Quantity) from #StockMoves where ArticleId = Stock.ArticleId)
 	where StoreId = @DstStoreId
 		and ArticleId in (select ArticleId from #StockMoves)
+
+	-- Stock holds what is on hand: a store's emptied article goes (the van's return lists every row as a quantity).
+	delete from Stock
+	where Quantity = 0
+		and ArticleId in (select ArticleId from #StockMoves)
 end
 go
 

@@ -200,7 +200,10 @@ public class CustomerTests : Phone
         Host.Input("tap Save");
         Assert.Equal("Sandėlio perkėlimo orderis įrašytas sėkmingai.", Host.Toasts.Last());
         Assert.Equal(new[] { "1 8 3", "8 1 1" }, Sql("select SrcStoreId, DstStoreId, convert(int, Quantity) from StcTrnVchArticles order by StcTrnVoucherId").Select(r => string.Join(" ", r)));
-        Assert.Equal(new[] { "1 8", "8 0" }, Sql("select StoreId, convert(int, Quantity) from Stock order by StoreId").Select(r => string.Join(" ", r)));
+        Assert.Equal(new[] { "1 8" }, Sql("select StoreId, convert(int, Quantity) from Stock order by StoreId").Select(r => string.Join(" ", r)));
+        // The emptied van has nothing left to return.
+        OpenFromMenu("Transactions", "Return to store");
+        Assert.Empty(Host.Crashes);
     }
 
     [Theory]

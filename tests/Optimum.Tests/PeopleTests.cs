@@ -1,6 +1,5 @@
 using Android;
 using Android.Content;
-using AndroidX.AppCompat.Widget;
 
 namespace Optimum.Tests;
 
@@ -33,11 +32,7 @@ public class PeopleTests : Phone
         Host.Input("tap " + menuItem);
     }
 
-    static void Search(string text)
-    {
-        Host.Input("tap Search");
-        Host.Run(() => ((SearchView)Host.Top.OptionsMenu.All().First(i => i.ActionView is SearchView).ActionView).SetQuery(text, false));
-    }
+    static void Search(string text) => Host.Input("type Search " + text);
 
     /// <summary>The phone contact's data values (name, numbers, note...) as the contacts provider holds them.</summary>
     static List<string> PhoneContact(string note)

@@ -129,7 +129,7 @@ public class WorkflowTests : Phone
 
         // As on a phone, the screen is made after the tap's handler returns, and its constructor refuses.
         Assert.IsType<SqliteBrowse>(Host.Top);
-        Assert.Contains(Host.Crashes, x => x.InnerException?.Message == "Can not execute specified task from this context.");
+        Assert.Contains(Host.Crashes, x => x.Message == "Can not execute specified task from this context.");
     }
 
     [Fact]

@@ -141,7 +141,8 @@ namespace Android
         static void Execute(Action action)
         {
             try { action(); }
-            catch (Exception e) { Crashes.Add(e); }
+            // What the app threw, not the stand-in's reflection wrapper around it (an activity's constructor).
+            catch (Exception e) { Crashes.Add(e is TargetInvocationException { InnerException: { } inner } ? inner : e); }
         }
 
         // ---- activities ----

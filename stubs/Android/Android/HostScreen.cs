@@ -8,6 +8,7 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
+using AndroidX.AppCompat.Widget;
 using AndroidX.Preference;
 
 namespace Android
@@ -28,7 +29,7 @@ namespace Android
             {
                 var bar = (a as AppCompatActivity)?.SupportActionBar?.DescribeState() ?? a.Title;
                 sb.AppendLine($"== {a.GetType().FullName}" + (string.IsNullOrEmpty(bar) ? "" : $" \"{bar}\""));
-                var items = a.OptionsMenu?.Items.Where(x => x.IsVisible).Select(x => x.Title).ToList();
+                var items = a.OptionsMenu?.Items.Where(x => x.IsVisible).Select(x => x.Title + (x.ActionView is SearchView { Query.Length: > 0 } sv ? $" [{sv.Query}]" : "")).ToList();
                 if (items?.Count > 0) sb.AppendLine("menu: " + string.Join(" | ", items));
                 if (OpenMenu != null) sb.AppendLine("open menu: " + string.Join(" | ", OpenMenu.Items.Where(x => x.IsVisible).Select(x => x.Title)));
                 if (a.ContentView != null) Describe(sb, a.ContentView, 1);
@@ -64,9 +65,9 @@ namespace Android
                 sb.AppendLine();
                 depth++;
             }
-            if (v is AdapterView av)
+            if (v is AdapterView || v is AutoCompleteTextView { IsPopupShowing: true })
             {
-                var items = av.ItemViews();
+                var items = (v as AdapterView)?.ItemViews() ?? ((AutoCompleteTextView)v).ItemViews().ToList();
                 for (int i = 0; i < items.Count; i++)
                 {
                     var texts = items[i].SelfAndDescendants().Where(x => x.IsShown).Select(x => x.DescribeState()).Where(x => !string.IsNullOrEmpty(x));
@@ -164,6 +165,13 @@ namespace Android
 
         public static void Type(string id, string text)
         {
+            // A menu item's search box: tapping it opens the box, the user types the query.
+            if (Top?.OptionsMenu?.All().FirstOrDefault(x => x.IsVisible && x.Title == id && x.ActionView is SearchView) is { } search)
+            {
+                search.ExpandActionView();
+                ((SearchView)search.ActionView).SetQuery(text, false);
+                return;
+            }
             var view = Find(id) ?? throw new ArgumentException("Nothing to type into: " + id);
             if (view is PreferenceView p) { p.Preference.UserInput(text); return; }
             if (view is not EditText e || !e.Enabled || !e.Focusable) throw new ArgumentException(id + " takes no text");
@@ -186,6 +194,7 @@ namespace Android
         public static void Item(string id, int n)
         {
             if ((id == "dialog" || Find(id) == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(n); return; }
+            if (Find(id) is AutoCompleteTextView { IsPopupShowing: true } box) { box.PerformCompletion(n); return; }
             List(id).PerformItemClick(n);
         }
 
