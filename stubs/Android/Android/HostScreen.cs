@@ -1,5 +1,6 @@
-// The stand-in host's screen and input: shows what the phone shows as text, and takes the user's
-// taps, typing, list picks, dialog buttons and Back, as a launcher program or a test gives them.
+// The stand-in host's screen and input: shows what the phone shows as text, and takes, as a launcher
+// program or a test gives them, the user's taps, typing, presses, strokes and Back, the scanner's keys
+// and the camera's pictures, other apps' answers, and what the phone itself does (calls, sync, network).
 using System;
 using System.Collections.Generic;
 using System.Linq;
