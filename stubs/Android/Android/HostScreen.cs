@@ -58,7 +58,7 @@ namespace Android
             if (v.Visibility != ViewStates.Visible) return;
             var state = v.DescribeState();
             var name = IdName(v) ?? (v as PreferenceView)?.Preference.Key;
-            bool group = v is ViewGroup;
+            bool group = v is ViewGroup and not AdapterView;
             if (!group || name != null || state != null)
             {
                 sb.Append(new string(' ', depth * 2)).Append(name ?? "-").Append(' ').Append(v.GetType().Name);
@@ -92,15 +92,20 @@ namespace Android
             if (TopDialog?.ContentView != null) roots.Add(TopDialog.ContentView);
             if (Top?.ContentView != null) roots.Add(Top.ContentView);
             var views = roots.SelectMany(Visible).ToList();
-            var hash = id.LastIndexOf('#');
-            int n = hash > 0 && int.TryParse(id.Substring(hash + 1), out n) ? n : -1;
-            if (n >= 0) id = id.Substring(0, hash); else n = 0;
+            (id, var n) = Nth(id);
             var names = new Func<View, bool>[]
             {
                 v => IdName(v) == id, v => v is PreferenceView p && (p.Preference.Key == id || p.Preference.Title == id),
                 v => v is TextView t && t.Text == id, v => v.DescribeState() == id, v => IdName(v) == null && v.GetType().Name == id
             };
             return names.Select(named => views.Where(named).ToList()).FirstOrDefault(x => x.Count > 0)?.ElementAtOrDefault(n);
+        }
+
+        /// <summary>ID#N: ID and N; a plain ID is its first (0).</summary>
+        static (string id, int n) Nth(string id)
+        {
+            var hash = id.LastIndexOf('#');
+            return hash > 0 && int.TryParse(id.Substring(hash + 1), out var n) ? (id.Substring(0, hash), n) : (id, 0);
         }
 
         /// <summary>One line of input: what the user does (tap ID, type ID TEXT, item ID N, long ID [N], check ID N, tab TITLE,
@@ -145,7 +150,8 @@ namespace Android
             var view = Find(id);
             if (view == null)
             {
-                var item = menu.FirstOrDefault(x => x.IsVisible && (x.Title == id || x.ItemId.ToString() == id))
+                var (title, n) = Nth(id);
+                var item = menu.Where(x => x.IsVisible && (x.Title == title || x.ItemId.ToString() == title)).ElementAtOrDefault(n)
                     ?? throw new ArgumentException("Nothing to tap: " + id);
                 TapMenuItem(item);
                 return;

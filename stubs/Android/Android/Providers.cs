@@ -47,8 +47,11 @@ namespace Android.Content
             RemovePeriodicSync(account, authority, extras);
             Device.Sync.Periodic.Add(new Device.Sync.PeriodicSync(account, authority, extras, pollFrequency));
         }
-        public static void RemovePeriodicSync(Account account, string authority, Bundle extras) =>
+        public static void RemovePeriodicSync(Account account, string authority, Bundle extras)
+        {
+            if (account == null) throw new ArgumentException("account must not be null");
             Device.Sync.Periodic.RemoveAll(p => Equals(p.Account, account) && p.Authority == authority);
+        }
         public static void RequestSync(Account account, string authority, Bundle extras) =>
             Device.Sync.Requested.Add(new Device.Sync.PeriodicSync(account, authority, extras, 0));
     }
