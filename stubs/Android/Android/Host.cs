@@ -191,17 +191,16 @@ namespace Android
             {
                 var existing = Activities.Last(a => a.GetType() == type);
                 foreach (var a in Activities.Skip(Activities.IndexOf(existing) + 1).ToList()) Close(a, false);
-                // Without SingleTop (flag or launch mode) Android finishes the instance and creates a new one.
+                // Without SingleTop (flag or launch mode) Android finishes the instance and creates a new one below.
                 if ((intent.Flags & ActivityFlags.SingleTop) == 0 && type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode is null or Content.PM.LaunchMode.Multiple)
-                {
                     Close(existing, false);
-                    Start(from, type, intent, onResult);
+                else
+                {
+                    existing.Intent = intent;
+                    existing.PerformNewIntent(intent);
+                    if (!existing.IsResumed) { existing.PerformRestart(); existing.PerformStart(); existing.PerformResume(); }
                     return;
                 }
-                existing.Intent = intent;
-                existing.PerformNewIntent(intent);
-                if (!existing.IsResumed) { existing.PerformRestart(); existing.PerformStart(); existing.PerformResume(); }
-                return;
             }
             var activity = (Activity)Activator.CreateInstance(type, true);
             activity.Intent = intent;

@@ -200,12 +200,13 @@ namespace Android
 
         public static void Item(string id, int n)
         {
-            if ((id == "dialog" || Find(id) == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(n); return; }
-            if (Find(id) is AutoCompleteTextView { IsPopupShowing: true } box) { box.PerformCompletion(n); return; }
-            List(id).PerformItemClick(n);
+            var view = Find(id);
+            if ((id == "dialog" || view == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(n); return; }
+            if (view is AutoCompleteTextView { IsPopupShowing: true } box) { box.PerformCompletion(n); return; }
+            List(id, view).PerformItemClick(n);
         }
 
-        static AdapterView List(string id) => Find(id) as AdapterView ?? throw new ArgumentException("No list: " + id);
+        static AdapterView List(string id, View view = null) => (view ?? Find(id)) as AdapterView ?? throw new ArgumentException("No list: " + id);
 
         /// <summary>Turns the paged screen to the page with that title, as tapping its tab does.</summary>
         static void SelectTab(string title)
