@@ -57,12 +57,15 @@ public class ClockingTests : Phone
         Assert.Equal((false, true, true, true), (Enabled(0, Resource.Id.start), Enabled(0, Resource.Id.pause), Enabled(0, Resource.Id.stop), Enabled(0, Resource.Id.call)));
         Assert.Equal((true, false, false), (Enabled(1, Resource.Id.start), Enabled(1, Resource.Id.stop), Enabled(1, Resource.Id.call)));
 
+        // A started operation stands by its clocking's start (now), so its row is found by its text.
         ListRows.Tap(1, Resource.Id.start);
         Assert.Equal(new object[] { 7, false }, Sql("select EmployeeId, Done from WrkOprClockings where SequenceNo = 10").Single());
-        Assert.Equal((false, true), (Enabled(1, Resource.Id.start), Enabled(1, Resource.Id.pause)));
-        ListRows.Tap(1, Resource.Id.pause);
+        var oil = ListRows.Row("Oil change");
+        Assert.Equal((false, true), (Enabled(oil, Resource.Id.start), Enabled(oil, Resource.Id.pause)));
+        ListRows.Tap(oil, Resource.Id.pause);
         Assert.Equal(new object[] { true, false }, Sql("select T1.Done, T2.Done from WrkOprClockings T1 join WrkOprSchedules T2 on T2.SequenceNo = T1.SequenceNo where T1.SequenceNo = 10").Single());
-        Assert.Equal((true, false), (Enabled(1, Resource.Id.start), Enabled(1, Resource.Id.pause)));
+        oil = ListRows.Row("Oil change");
+        Assert.Equal((true, false), (Enabled(oil, Resource.Id.start), Enabled(oil, Resource.Id.pause)));
 
         ListRows.Tap(0, Resource.Id.stop);
         Assert.Equal("Is job VW Golf LKA 123 service operation Brake pads completely done?", ((Android.App.AlertDialog)Host.TopDialog).Message);
@@ -71,7 +74,7 @@ public class ClockingTests : Phone
         Assert.Equal(new object[] { true }, Sql("select Done from WrkOprClockings where SequenceNo = 20").Single());
         Assert.Equal(0, Cell("select count(*) from WrkOprSchedules where SequenceNo = 20 and Done = 1"));
         ListRows.Tap(0, Resource.Id.start);
-        ListRows.Tap(Enabled(0, Resource.Id.stop) ? 0 : 1, Resource.Id.stop);
+        ListRows.Tap(ListRows.Row("Brake pads"), Resource.Id.stop);
         Host.Input("dialog Yes");
         Assert.Equal(0, Cell("select count(*) from WrkOprClockings where SequenceNo = 20 and Done = 0"));
         Assert.Equal(2, Cell("select count(*) from WrkOprSchedules where SequenceNo = 20 and Done = 1"));
@@ -104,6 +107,8 @@ static class ListRows
     public static View Button(int row, int id) => List().ItemViews()[row].FindViewById(id);
     public static void Tap(int row, int id) => Host.Run(() => Button(row, id).PerformClick());
     public static void LongPress(int row) => Host.Run(() => List().PerformItemLongClick(row));
+    /// <summary>The first row (from 0) that shows the text.</summary>
+    public static int Row(string text) => List().ItemViews().ToList().FindIndex(v => v.SelfAndDescendants().OfType<TextView>().Any(t => t.Text?.Contains(text) == true));
 
     /// <summary>Types into the editor that follows the label (its nth, from 0), as the user does; the next field's focus commits it.</summary>
     public static void Enter(string label, string text, int nth = 0) => Host.Run(() =>

@@ -65,9 +65,11 @@ public class TripTests : Phone
         Host.Input("tap Save");
 
         Assert.Equal(new object[] { false, 7 }, Sql("select Done, DrvEmployeeId from Trips where Purpose = 'Customer visit'").Single());
-        Assert.Matches(@"#1 .* \| Customer visit\s+#2 .* \| Trade fair", Host.Screen());
+        // The new trip starts now: before or after today's 08:00 trip by the hour, before the trade fair in two days.
+        var visit = ListRows.Row("Customer visit");
+        Assert.InRange(visit, 0, ListRows.Row("Trade fair") - 1);
 
-        ListRows.LongPress(1);
+        ListRows.LongPress(visit);
         Host.Input("tap ( ) Edit");
         Assert.Equal(Library.EditFormMode.Edit, Assert.IsType<Cnt.Trips.Edit>(Host.Top).Mode);
         ListRows.Enter("Done", "Yes");
