@@ -10,7 +10,7 @@ public class ClockingTests : Phone
     /// <summary>
     /// Job W-1 of process 601 with three operations for employee 7: oil change scheduled today at 9:00, brake pads
     /// scheduled today at 8:00 and clocked since then, tyre change scheduled in four days; Anna (8) has a task in the
-    /// job's process. Then the phone signs in and opens Clocking from the menu.
+    /// job's process; the car's owner is Lina Motors. Then the phone signs in and opens Clocking from the menu.
     /// </summary>
     void OpenClocking(string more = "")
     {
@@ -23,6 +23,7 @@ public class ClockingTests : Phone
             update GrgSettings set ClnProcedureId = 12
             insert into Processes (Id, ProcedureId, Description, Status, Priority) values (601, 13, 'VW Golf LKA 123 service', 0, 1)
             insert into Tasks (Id, ProcessId, PrcTaskId, EmployeeId, Assigned, InsDtTime) values (1101, 601, 41, 8, 1, getdate())
+            insert into Companies (Id, Name) values (1, 'Lina Motors')
             insert into Works (Id, No, ProcessId, CstCompanyId, RegistrationNo) values (1, 'W-1', 601, 1, 'LKA 123')
             insert into Operations (Id, Name, ColorId) values (1, 'Oil change', -1), (2, 'Brake pads', -1), (3, 'Tyre change', -1)
             insert into WrkOperations (WorkId, SequenceNo, OperationId, Duration) values (1, 10, 1, 90), (1, 20, 2, 60), (1, 30, 3, 120)
@@ -79,6 +80,19 @@ public class ClockingTests : Phone
         Assert.Equal(0, Cell("select count(*) from WrkOprClockings where SequenceNo = 20 and Done = 0"));
         Assert.Equal(2, Cell("select count(*) from WrkOprSchedules where SequenceNo = 20 and Done = 1"));
         Assert.DoesNotContain("Brake pads", Host.Screen());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
+    public void ARowOpensItsJobsDetail()
+    {
+        OpenClocking();
+        Host.Input("tap Oil change");
+
+        Assert.IsType<Grg.Detail>(Host.Top);
+        var general = Host.Screen();
+        Assert.Contains("EditText: VW Golf LKA 123 service", general);
+        Assert.Contains("EditText: Lina Motors", general);
         Assert.Empty(Host.Crashes);
     }
 
