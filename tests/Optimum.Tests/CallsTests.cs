@@ -34,9 +34,6 @@ public class CallsTests : CallerPhone
         Assert.Contains("#3 Mantas", screen);
         Assert.DoesNotContain("#4", screen);
 
-        Host.Run(() => ListRows.List().ItemViews()[1].FindViewById(Resource.Id.Call).PerformClick());
-        Assert.Equal(Intent.ActionCall, Host.Intents.Last().Intent.Action);
-        Assert.Equal("tel:+37061000301", Host.Intents.Last().Intent.Data.ToString());
         Host.Run(() => ListRows.List().PerformItemLongClick(3));
         Host.Input("tap Send SMS");
         Assert.Equal("sms:+37069999999", Host.Intents.Last().Intent.Data.ToString());
@@ -49,6 +46,10 @@ public class CallsTests : CallerPhone
             Assert.Contains(name, Host.Screen());
             Host.Input("back");
         }
+        // The call back goes last: its screen stays on top while the app is the phone app.
+        Host.Run(() => ListRows.List().ItemViews()[1].FindViewById(Resource.Id.Call).PerformClick());
+        Assert.Equal(Intent.ActionCall, Host.Intents.Last().Intent.Action);
+        Assert.Equal("tel:+37061000301", Host.Intents.Last().Intent.Data.ToString());
         Assert.Empty(Host.Crashes);
     }
 

@@ -38,7 +38,7 @@ public class CustomerTests : Phone
     }
 
     /// <summary>Types into the text box that follows the label, as the user does, and leaves it.</summary>
-    static void Type(string label, string text) => Host.Run(() => { var box = Box(label); box.RequestFocus(); box.Text = text; box.ClearFocus(); });
+    static void Type(string label, string text) => Host.Run(() => { var box = Box(label); box.RequestFocus(); box.Text = text; });
 
     /// <summary>Turns the screen's pager to page n, as the user swipes.</summary>
     static void Page(int n) => Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AndroidX.ViewPager.Widget.ViewPager>().First().CurrentItem = n);

@@ -30,7 +30,7 @@ public class MenuTests : Phone
         Assert.Contains("Employees", drawer);
         Assert.DoesNotContain("Companies", drawer);
         Assert.Matches(@"#\d+ Transactions\s+#\d+ Insert new order", drawer);
-        Assert.Matches(@"#\d+ Other\s*$", drawer);
+        Assert.Matches(@"#\d+ Other(\n|$)(?!\s+#\d)", drawer);
 
         Host.Input("tap Contact persons");
         Assert.IsType<Trd.CntPersons.SqliteBrowse>(Assert.Single(Host.Activities));

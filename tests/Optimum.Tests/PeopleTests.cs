@@ -53,16 +53,19 @@ public class PeopleTests : Phone
         Assert.Matches(@"#0 Jonas Kazlauskas \| Nordic Tools \| Director\s+#1 Ona Petraite \| Baltic Parts \| Buyer", Host.Screen());
         Search("baltic");
         Assert.Single(ListRows.List().ItemViews());
-        ListRows.Tap(0, Resource.Id.btnCall);
-        var call = Host.Intents.Last().Intent;
-        Assert.Equal((Intent.ActionCall, "tel:+37061000302"), (call.Action, call.Data.ToString()));
-        Assert.Equal(new[] { "Ona Petraite", "+37052000302", "+37061000302", "ona@example.com", "Baltic Parts" }, PhoneContact("CntPersonId=2").Take(5));
 
         Host.Input("tap Ona Petraite");
         Assert.IsType<Trd.CntPersons.Detail>(Host.Top);
         Assert.Matches(@"Full name\s+- EditText: Ona Petraite\s+(- View\s+)?- TextView: Company\s+- EditText: Baltic Parts", Host.Screen());
         Page(1);
         Assert.Contains("EditText: ona@example.com", Host.Screen());
+
+        // The call goes last: its screen stays on top while the app is the phone app.
+        Host.Input("back");
+        ListRows.Tap(ListRows.Row("Ona Petraite"), Resource.Id.btnCall);
+        var call = Host.Intents.Last().Intent;
+        Assert.Equal((Intent.ActionCall, "tel:+37061000302"), (call.Action, call.Data.ToString()));
+        Assert.Equal(new[] { "+37052000302", "+37061000302", "Baltic Parts", "CntPersonId=2", "Ona Petraite", "ona@example.com" }, PhoneContact("CntPersonId=2").Order(StringComparer.Ordinal));
         Assert.Empty(Host.Crashes);
     }
 
@@ -118,9 +121,6 @@ public class PeopleTests : Phone
         Search("klaipeda");
         Assert.Single(ListRows.List().ItemViews());
         Search("");
-        ListRows.Tap(0, Resource.Id.call);
-        Assert.Equal("tel:+37061000201", Host.Intents.Last().Intent.Data.ToString());
-        Assert.Empty(Device.Contacts.Data.Rows);
 
         Host.Input("tap Baltic Parts");
         Assert.IsType<Trd.Companies.Detail>(Host.Top);
@@ -130,6 +130,11 @@ public class PeopleTests : Phone
         var debt = Host.Screen();
         Assert.Matches(@"Debt\s+- EditText: \(D\) 221.00 \(EUR\)\s+(- View\s+)?- TextView: Customer overdue\s+- EditText: \(D\) 121.00 \(EUR\)", debt);
         Assert.Contains("Supplier debt\n        - EditText: 0.00 (EUR)", debt);
+
+        Host.Input("back");
+        ListRows.Tap(0, Resource.Id.call);
+        Assert.Equal("tel:+37061000201", Host.Intents.Last().Intent.Data.ToString());
+        Assert.Empty(Device.Contacts.Data.Rows);
         Assert.Empty(Host.Crashes);
     }
 
@@ -142,14 +147,16 @@ public class PeopleTests : Phone
         Assert.Matches(@"#0 Jonas Field \| Technician\s+#1 Tomas Wrench \| Mechanic", Host.Screen());
         Search("mechanic");
         Assert.Single(ListRows.List().ItemViews());
-        ListRows.Tap(0, Resource.Id.call);
-        Assert.Equal("tel:+37061000012", Host.Intents.Last().Intent.Data.ToString());
-        Assert.Contains("Tomas Wrench", PhoneContact("EmployeeId=12"));
 
         Host.Input("tap Tomas Wrench");
         Assert.IsType<Org.Employees.Detail>(Host.Top);
         Assert.Contains("EditText: tomas", Host.Screen());
         Assert.Contains("EditText: Mechanic", Host.Screen());
+
+        Host.Input("back");
+        ListRows.Tap(ListRows.Row("Tomas Wrench"), Resource.Id.call);
+        Assert.Equal("tel:+37061000012", Host.Intents.Last().Intent.Data.ToString());
+        Assert.Contains("Tomas Wrench", PhoneContact("EmployeeId=12"));
         Assert.Empty(Host.Crashes);
     }
 }

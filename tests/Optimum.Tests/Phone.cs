@@ -64,6 +64,9 @@ public abstract class Phone : IDisposable
         // A new process speaks the phone's language, whatever the last one was set to.
         Host.Run(() => Library.Language.SetUiLanguage(Library.Language.Default), quietMs: 0);
         Library.Language.SetUiLanguage(Library.Language.Default);
+        Mbl.PhoneService.AllCalls = new();
+        typeof(Mbl.PhoneService).GetProperty(nameof(Mbl.PhoneService.OngoingCall)).SetValue(null, null);
+        Mbl.PhoneService.activity = null;
         ((Library.Server)typeof(Settings).GetField("_server", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Disconnect();
         foreach (var f in typeof(Settings).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             if (f.Name.StartsWith("_") && !f.IsInitOnly && f.FieldType != typeof(Library.Server))

@@ -96,7 +96,7 @@ public class StartTests : Phone
         var sent = Assert.Single(Host.Intents).Intent;
         Assert.Equal(Intent.ActionCall, sent.Action);
         Assert.Equal("tel:+37060000001", sent.Data.ToString());
-        Assert.Empty(Host.Activities);
+        Assert.IsType<Mbl.CallInfo>(Assert.Single(Host.Activities));
     }
 
     [Fact]

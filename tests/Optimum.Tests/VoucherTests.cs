@@ -30,7 +30,7 @@ public class VoucherTests : ArticlePhone
         Enter("Customer", "C1");
         Assert.Equal("The customer's debt 105.00 exceeds its debt limit 100.00.", ((Android.App.AlertDialog)Host.TopDialog).Message);
         Host.Input("dialog OK");
-        Enter("Active", "Yes");
+        ListRows.Enter("Active", "Yes");
         SelectTab(1);
         CameraScan("14770000000011");
         Scan("4770000000021");
@@ -86,7 +86,7 @@ public class VoucherTests : ArticlePhone
         Assert.Equal(new[] { "PUR | Purchase" }, Items());
         Host.Input("tap PUR");
         Assert.Equal("Purchase", Field("Stock receipt type").Text);
-        Enter("Store", "VAN");
+        ListRows.Enter("Store", "VAN");
         SelectTab(1);
         CameraScan("14770000000011");
         Scan("4770000000014");
@@ -134,7 +134,7 @@ public class VoucherTests : ArticlePhone
         OpenFromMenu("Transactions", "Insert new stock transfer voucher");
         Assert.Equal(new[] { "MAIN", "MAIN" }, new[] { "Source store", "Destination store" }.Select(l => Field(l).Text));
         Enter("Destination store", "Van");
-        Enter("Notes", "To the van");
+        ListRows.Enter("Notes", "To the van");
         SelectTab(1);
         Scan("4770000000014");
         Scan("4770000000014");

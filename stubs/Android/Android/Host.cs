@@ -149,11 +149,16 @@ namespace Android
         /// <summary>Starts the activity marked MainLauncher, as the phone's launcher does.</summary>
         public static Activity Launch(Intent intent = null)
         {
+            Run(() => StartLauncher(intent));
+            return Top;
+        }
+
+        static void StartLauncher(Intent intent)
+        {
             var type = App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             intent ??= new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
             intent.Component = new ComponentName(Application.Context, type);
-            Run(() => StartActivity(Application.Context, intent, (Action<Result, Intent>)null));
-            return Top;
+            StartActivity(Application.Context, intent, (Action<Result, Intent>)null);
         }
 
         /// <summary>Opens an intent from outside the app (a link, a dial request), as the system would.</summary>
@@ -174,6 +179,9 @@ namespace Android
             {
                 Intents.Add(new Sent(from, intent, onResult));
                 if (onResult != null && IsDialerRequest(intent)) AskDefaultDialer(from);
+                // Telecom places a call to a tel: number; while the app is the phone app, its in-call service shows it.
+                if (intent.Action == Intent.ActionCall && intent.Data?.Scheme == "tel" && Device.Roles.Contains(Android.App.Roles.RoleManager.RoleDialer))
+                    Device.Phone.Dial(intent.Data.SchemeSpecificPart);
                 return;
             }
             // As on Android, the new activity comes up on a later turn of the UI thread, after the caller's code has run.

@@ -1,6 +1,7 @@
 // The stand-in host's screen and input: shows what the phone shows as text, and takes, as a launcher
-// program or a test gives them, the user's taps, typing, presses, strokes and Back, the scanner's keys
-// and the camera's pictures, other apps' answers, and what the phone itself does (calls, sync, network).
+// program or a test gives them, the user's taps, typing, presses, strokes, pulls, Back, notification taps
+// and the app's icon, the scanner's keys and the camera's pictures, other apps' answers, and what the phone
+// itself does (calls, sync, network).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +21,7 @@ namespace Android
 
         static string IdName(View v) => v.Id > 0 ? Content.Res.Resources.System.IdName(v.Id) : null;
 
-        /// <summary>The screen as text: the activity on top, its views, the open dialog, and new toasts, intents and crashes.</summary>
+        /// <summary>The screen as text: the activity on top, its views, the open dialog, the shown notifications, and new toasts, intents and crashes.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder();
@@ -46,6 +47,7 @@ namespace Android
                 }
                 if (d.ContentView != null) Describe(sb, d.ContentView, 1);
             }
+            foreach (var n in Device.Notifications.Shown) sb.AppendLine("notification " + n);
             foreach (var t in Toasts.Skip(toastsShown)) sb.AppendLine("toast: " + t);
             foreach (var s in Intents.Skip(intentsShown)) sb.AppendLine("sent: " + s.Intent);
             foreach (var c in Crashes.Skip(crashesShown)) sb.AppendLine("crash: " + c.GetType().Name + ": " + c.Message);
@@ -109,8 +111,9 @@ namespace Android
         }
 
         /// <summary>One line of input: what the user does (tap ID, type ID TEXT, item ID N, long ID [N], check ID N, tab TITLE,
-        /// dialog BUTTON, draw ID, back), the scanner and camera see (keys TEXT, scan FILE), other apps answer (answer ok FILE,
-        /// answer cancel) and the phone does (ring NUMBER, hangup, sync, network wifi|mobile|none, tel NUMBER).</summary>
+        /// dialog BUTTON, draw ID, back, pull [ID], notification N [ACTION], launch), the scanner and camera see (keys TEXT, scan FILE),
+        /// other apps answer (answer ok FILE, answer cancel) and the phone does (ring NUMBER, hangup, pickup, sync,
+        /// network wifi|mobile|none, tel NUMBER).</summary>
         public static void Input(string line)
         {
             var parts = line.Trim().Split(' ', 2);
@@ -128,11 +131,16 @@ namespace Android
                 "dialog" => () => PressDialog(rest),
                 "draw" => () => Draw(Find(rest) ?? throw new ArgumentException("Nothing to draw on: " + rest)),
                 "back" => Back,
+                "pull" => () => Pull(rest),
+                "notification" => () => TapNotification(t[0], t.Length > 1 ? t[1] : null),
+                "launch" => () => { if (Top == null) StartLauncher(null); },
                 "keys" => () => Keys(System.Text.RegularExpressions.Regex.Unescape(rest)),
                 "scan" => () => ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(System.IO.Path.GetFullPath(rest)),
                 "answer" => () => Answer(rest),
                 "ring" => () => Device.Phone.Ring(rest),
                 "hangup" => () => (Device.Phone.Calls.LastOrDefault() ?? throw new ArgumentException("No call")).SetState(Telecom.CallState.Disconnected),
+                "pickup" => () => (Device.Phone.Calls.LastOrDefault(c => c.State is Telecom.CallState.Connecting or Telecom.CallState.Dialing)
+                    ?? throw new ArgumentException("No call is dialing")).SetState(Telecom.CallState.Active),
                 "sync" => () => Device.Sync.Perform(),
                 "network" => () => Device.Network.Change(rest == "none" ? null : Enum.Parse<Net.ConnectivityType>(rest, true)),
                 "tel" => () => StartActivity(Application.Context, new Content.Intent("android.intent.action.DIAL", Net.Uri.Parse("tel:" + rest)), (Action<Result, Content.Intent>)null),
@@ -218,6 +226,24 @@ namespace Android
                     if (pages.GetPageTitle(i) == title) { strip.SelectTab(i); return; }
             }
             throw new ArgumentException("No tab " + title);
+        }
+
+        /// <summary>Pulls the shown list (the one that holds ID, else the first) down from its top, as the user does to refresh it.</summary>
+        static void Pull(string id)
+        {
+            var inside = id.Length == 0 ? null : Find(id) ?? throw new ArgumentException("Nothing to pull: " + id);
+            var layout = Visible(Top?.ContentView).OfType<AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout>()
+                .FirstOrDefault(l => inside == null || l.SelfAndDescendants().Contains(inside)) ?? throw new ArgumentException("No list to pull");
+            layout.PullToRefresh();
+        }
+
+        /// <summary>Taps the shown notification N, or its action button with that title, as the notification shade does.</summary>
+        static void TapNotification(string n, string action)
+        {
+            var posted = Device.Notifications.Shown.LastOrDefault(x => x.Id.ToString() == n) ?? throw new ArgumentException("No notification " + n);
+            if (action == null) Device.Notifications.Tap(posted.Id, posted.Tag);
+            else if (posted.Notification.Actions.Any(a => a.Title == action)) Device.Notifications.TapAction(posted.Id, action, posted.Tag);
+            else throw new ArgumentException("Notification " + n + " has no action " + action);
         }
 
         /// <summary>A finger stroke across the middle of the view.</summary>

@@ -199,10 +199,10 @@ namespace Android.Widget
         public T Adapter { get => (T)RawAdapter; set => RawAdapter = value; }
     }
 
-    /// <summary>Nothing scrolls here: the host sees every item.</summary>
+    /// <summary>Nothing scrolls here: the host sees every item. As on the phone, a list takes focus in touch mode.</summary>
     public abstract partial class AbsListView : AdapterView<IListAdapter>
     {
-        protected AbsListView(Context context) : base(context) { }
+        protected AbsListView(Context context) : base(context) { FocusableInTouchMode = true; }
         public void SmoothScrollToPosition(int position) { }
         public void SetSelection(int position) { }
 

@@ -132,6 +132,10 @@ namespace AndroidX.ViewPager.Widget
             if (item == current) return;
             current = item;
             if (item < items.Count) { adapter.StartUpdate(this); adapter.SetPrimaryItem(this, item, items[item]); adapter.FinishUpdate(this); }
+            // As on the phone, focus held on the page turned away goes to the first view of the new page that takes focus in touch mode.
+            var page = item < items.Count ? Children.FirstOrDefault(c => adapter.IsViewFromObject(c, items[item])) : null;
+            if (HasFocus && page != null && !page.HasFocus)
+                page.SelfAndDescendants().FirstOrDefault(v => v.Focusable && v.FocusableInTouchMode && v.Enabled && v.IsShown)?.RequestFocus();
             PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
         }
 
