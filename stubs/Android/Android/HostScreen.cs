@@ -240,7 +240,7 @@ namespace Android
         /// <summary>Taps the shown notification N, or its action button with that title, as the notification shade does.</summary>
         static void TapNotification(string n, string action)
         {
-            var posted = Device.Notifications.Shown.LastOrDefault(x => x.Id.ToString() == n) ?? throw new ArgumentException("No notification " + n);
+            var posted = Device.Notifications.Shown.LastOrDefault(x => x.Id.ToString() == n.TrimStart('#')) ?? throw new ArgumentException("No notification " + n);
             if (action == null) Device.Notifications.Tap(posted.Id, posted.Tag);
             else if (posted.Notification.Actions.Any(a => a.Title == action)) Device.Notifications.TapAction(posted.Id, action, posted.Tag);
             else throw new ArgumentException("Notification " + n + " has no action " + action);
