@@ -37,7 +37,7 @@ public class CustomerTests : Phone
         return views.Skip(views.FindIndex(x => x is TextView t && t is not EditText && t.Text == label)).OfType<EditText>().First();
     }
 
-    /// <summary>Types into the text box that follows the label, as the user does, and leaves it.</summary>
+    /// <summary>Types into the text box that follows the label, as the user does; the next field's focus or a page turn commits it.</summary>
     static void Type(string label, string text) => Host.Run(() => { var box = Box(label); box.RequestFocus(); box.Text = text; });
 
     /// <summary>Turns the screen's pager to page n, as the user swipes.</summary>

@@ -45,6 +45,8 @@ namespace Android.Views
         public int MeasuredHeight => Height;
         public Content.Res.Resources Resources => Context?.Resources ?? Content.Res.Resources.System;
         public bool IsShown => Visibility == ViewStates.Visible && (Parent is not View p || p.IsShown);
+        /// <summary>A shown, enabled view that takes focus in touch mode, as the phone's focus search looks for.</summary>
+        internal bool TakesFocusInTouchMode => Focusable && FocusableInTouchMode && Enabled && IsShown;
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;

@@ -91,7 +91,7 @@ namespace Android.Widget
         /// <summary>Gives the focus to the next (or previous) view in the screen that takes it in touch mode.</summary>
         internal void MoveFocus(int step)
         {
-            var views = RootView.SelfAndDescendants().Where(v => v == this || v.Focusable && v.FocusableInTouchMode && v.Enabled && v.IsShown).ToList();
+            var views = RootView.SelfAndDescendants().Where(v => v == this || v.TakesFocusInTouchMode).ToList();
             views.ElementAtOrDefault(views.IndexOf(this) + step)?.RequestFocus();
         }
 

@@ -135,7 +135,7 @@ namespace AndroidX.ViewPager.Widget
             // As on the phone, focus held on the page turned away goes to the first view of the new page that takes focus in touch mode.
             var page = item < items.Count ? Children.FirstOrDefault(c => adapter.IsViewFromObject(c, items[item])) : null;
             if (HasFocus && page != null && !page.HasFocus)
-                page.SelfAndDescendants().FirstOrDefault(v => v.Focusable && v.FocusableInTouchMode && v.Enabled && v.IsShown)?.RequestFocus();
+                page.SelfAndDescendants().FirstOrDefault(v => v.TakesFocusInTouchMode)?.RequestFocus();
             PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
         }
 
