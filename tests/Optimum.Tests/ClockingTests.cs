@@ -86,13 +86,24 @@ public class ClockingTests : Phone
     [Fact]
     public void ARowOpensItsJobsDetail()
     {
-        OpenClocking();
+        OpenClocking(@"
+            insert into UsrObjects (UserId, ObjectId, VwData, VwAttachments) values ('field', 'Works', 1, 1)
+            insert into Attachments (ModuleId, ObjectId, RecordId, Name, Size) values ('Grg', 'Works', '1', 'Estimate.pdf', 2048)
+            insert into ActLog (DtTime, ObjectId, RecordId, Action, UserId) values (getdate(), 'Works', '1', 1, 'anna')");
+        var toasts = Host.Toasts.Count;
         Host.Input("tap Oil change");
 
         Assert.IsType<Grg.Detail>(Host.Top);
         var general = Host.Screen();
+        Assert.Contains("== Optimum.Grg.Detail \"Detail\"", general);
         Assert.Contains("EditText: VW Golf LKA 123 service", general);
         Assert.Contains("EditText: Lina Motors", general);
+        // The work's own attachments and history, as its detail lists them.
+        Host.Input("tab ATTACHMENTS");
+        Assert.Contains("#0 Estimate.pdf", Host.Screen());
+        Host.Input("tab HISTORY");
+        Assert.Matches(@"#0 .* \| anna", Host.Screen());
+        Assert.Equal(toasts, Host.Toasts.Count);
         Assert.Empty(Host.Crashes);
     }
 
