@@ -249,6 +249,25 @@ public class TaskTests : Phone
     }
 
     [Fact]
+    public void AfterACancelledCameraThePickedPictureIsTheOneAdded()
+    {
+        SignInWithATask(Receipts);
+        Act(0, "Add attachments");
+        var tiles = Host.Top.ContentView.SelfAndDescendants().OfType<GridView>().First().ItemViews();
+        Host.Run(() => tiles[0].PerformClick());
+        Host.Input("answer cancel");
+        var picture = Path.Combine(Home, "picked.jpg");
+        using (var stream = File.Create(picture))
+            BarcodePicture("picked").Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, stream);
+        Host.Run(() => tiles[1].PerformClick());
+        Host.Input("answer ok " + picture);
+        Host.Input("tap Save");
+
+        Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(Path.Combine(WebHosts.FilesFolder, "ERP/Wrk/Tasks/1001/Receipt.jpg")));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
     public void ProcessOpensFromItsTaskWithAllItsTasksNotesAndAttachments()
     {
         SignInWithATask(Receipts + @"

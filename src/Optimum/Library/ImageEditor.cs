@@ -127,6 +127,9 @@ namespace Optimum.Library
                             ValueModified?.Invoke(this, new EventArgs());
                         }
                     }
+                    // A cancelled camera leaves no pending photo either.
+                    else
+                        ResultPhotoFile = null;
                 }
                 catch (Exception ex)
                 {
