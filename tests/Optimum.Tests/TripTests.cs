@@ -59,15 +59,18 @@ public class TripTests : Phone
         Assert.Equal(Library.EditFormMode.InsertNew, Assert.IsType<Cnt.Trips.Edit>(Host.Top).Mode);
         Host.Input("tap Save");
         Assert.Equal("Field End has no value.", Host.Toasts.Last());
+        // Started yesterday, the new trip comes first, in the row that showed today's trip with its run and fuel.
+        ListRows.Enter("Start", Library.Tools.Format<DtTime.Editor>(DateTime.Today.AddDays(-1).AddHours(18)));
         ListRows.Enter("End", Library.Tools.Format<DtTime.Editor>(DateTime.Today.AddDays(1).AddHours(18)));
         ListRows.Enter("Done", "No");
         ListRows.Enter("Purpose", "Customer visit");
         Host.Input("tap Save");
 
         Assert.Equal(new object[] { false, 7 }, Sql("select Done, DrvEmployeeId from Trips where Purpose = 'Customer visit'").Single());
-        // The new trip starts now: before or after today's 08:00 trip by the hour, before the trade fair in two days.
         var visit = ListRows.Row("Customer visit");
-        Assert.InRange(visit, 0, ListRows.Row("Trade fair") - 1);
+        Assert.Equal(0, visit);
+        Assert.Matches(@"#0 [^\n]* \| Customer visit", Host.Screen());
+        Assert.DoesNotMatch(@"#0 [^\n]*( km| l) \|", Host.Screen());
 
         ListRows.LongPress(visit);
         Host.Input("tap ( ) Edit");

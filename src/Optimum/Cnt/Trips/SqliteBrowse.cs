@@ -101,9 +101,8 @@ namespace Optimum.Cnt.Trips {
 			view.FindViewById<TextView>(Resource.Id.dtTimeBeg).Text = Tools.Arguments("{0} {1}", Tools.Format<Date.Editor>(strDtTime), Tools.Format<Time.Editor>(strDtTime));
 			view.FindViewById<TextView>(Resource.Id.dtTimeEnd).Text = Tools.Arguments("{0} {1}", Tools.Format<Date.Editor>(endDtTime), Tools.Format<Time.Editor>(endDtTime));
 			view.FindViewById<TextView>(Resource.Id.carRegistrationNo).Text = row.CarRegistrationNo;
-			// Views are reused, so a row without a run keeps the text left by an earlier row.
-			if (Tools.HasValue(row.Run)) view.FindViewById<TextView>(Resource.Id.run).Text = Tools.Arguments("{0} {1}", row.Run, R.run);
-			if (Tools.HasValue(row.RflQuantity)) view.FindViewById<TextView>(Resource.Id.rflQuantity).Text = Tools.Arguments("{0} {1}", row.RflQuantity, R.rflQuantity);
+			view.FindViewById<TextView>(Resource.Id.run).Text = Tools.HasValue(row.Run) ? Tools.Arguments("{0} {1}", row.Run, R.run) : null;
+			view.FindViewById<TextView>(Resource.Id.rflQuantity).Text = Tools.HasValue(row.RflQuantity) ? Tools.Arguments("{0} {1}", row.RflQuantity, R.rflQuantity) : null;
 			view.FindViewById<TextView>(Resource.Id.purpose).Text = row.Purpose.ToString();
 			return view;
 		}
