@@ -75,6 +75,27 @@ public class PhoneTests : CallerPhone
     }
 
     [Fact]
+    public void CallPlacedFromTheCompaniesListEndsBackOnTheList()
+    {
+        SignedInWithCallers();
+        Host.Input("tap home");
+        Host.Input("tap Companies");
+
+        ListRows.Tap(ListRows.Row("Baltic Parts"), Resource.Id.call);
+        Assert.IsType<CallInfo>(Host.Top);
+        Host.Input("hangup");
+
+        // The list resumes while the call is saved in the background.
+        Assert.IsType<Trd.Companies.SqliteBrowse>(Host.Top);
+        Assert.Contains("Baltic Parts", Host.Screen());
+        // Each save has a connection of its own, so the two may land in either order.
+        var calls = ReportedCalls(2);
+        Assert.Contains("field +37046000201 201 - -", calls);
+        Assert.Contains("field - - - -", calls);
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
     public void SecondCallWhileTalkingShowsOnTheCallScreenAndItsHangUpRejectsIt()
     {
         SignedInWithCallers();

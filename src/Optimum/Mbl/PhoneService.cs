@@ -578,7 +578,8 @@ namespace Optimum.Mbl
         Contact.Insert(displayName, companyName, functionName, mobileNo, phoneNo, eMail, notes);
     }
 
-    // Sends the call data to the server on a background thread only when a network is connected.
+    // Sends the call data to the server on a background thread only when a network is connected,
+    // over a connection of its own: the screens' connection is used on the UI thread meanwhile.
     // Errors are swallowed, so the call itself is never held up.
     static void SaveCallInfo(
       string incommingNumber,
@@ -593,6 +594,9 @@ namespace Optimum.Mbl
         try
         {
           if (Settings.NetworkConnected)
+          {
+            var server = new Library.Server();
+            server.Connect(Settings.ServerName, Settings.DatabaseName, Settings.Username, Settings.Password);
             Library.Tools.Execute(
               Library.Tools.Arguments(
                 "spSetCallInfo {0}, {1}, {2}, {3}",
@@ -601,8 +605,10 @@ namespace Optimum.Mbl
                 Library.Tools.ToSql(cntPersonId),
                 Library.Tools.ToSql(employeeId)
               )
-              , Settings.Server
+              , server
             );
+            server.Disconnect();
+          }
         }
         catch
         {
