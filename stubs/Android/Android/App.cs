@@ -82,7 +82,9 @@ namespace Android.App
         internal void PerformCreate(Bundle state) => OnCreate(state);
         internal virtual void PerformStart() => OnStart();
         internal void PerformPostCreate(Bundle state) => OnPostCreate(state);
-        internal virtual void PerformResume() { IsResumed = true; OnResume(); OnPostResume(); InvalidateOptionsMenu(); }
+        // The options menu is made when the activity first shows, and stays across pause and resume; the app remakes it
+        // with InvalidateOptionsMenu (asked while not shown, it is remade when the activity shows again).
+        internal virtual void PerformResume() { IsResumed = true; OnResume(); OnPostResume(); if (optionsMenu == null || menuInvalidated) InvalidateOptionsMenu(); }
         internal virtual void PerformPause() { IsResumed = false; OnPause(); }
         internal void PerformStop() => OnStop();
         internal virtual void PerformDestroy() { IsDestroyed = true; OnDestroy(); }
@@ -110,9 +112,11 @@ namespace Android.App
         // On the UI thread the action runs at once; from another thread it is posted.
         public void RunOnUiThread(Action action) { if (Host.OnUiThread) action(); else Host.Post(action); }
         public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
+        bool menuInvalidated;
         public void InvalidateOptionsMenu()
         {
-            if (!IsResumed || IsFinishing) return;
+            menuInvalidated = !IsResumed || IsFinishing;
+            if (menuInvalidated) return;
             optionsMenu = new Menu(this);
             if (OnCreateOptionsMenu(optionsMenu)) { DispatchOptionsMenu(optionsMenu); OnPrepareOptionsMenu(optionsMenu); }
         }

@@ -115,7 +115,7 @@ namespace Android
                 while (DateTime.UtcNow < until)
                 {
                     while (queue.TryDequeue(out var next)) Execute(next);
-                    // A user waits while a progress spinner shows: the app is working in the background.
+                    // A user waits while a progress spinner shows or a pulled list refreshes: the app is working in the background.
                     if (!posted.Wait(quietMs) && !Busy) break;
                 }
                 Execute(LayOut);
@@ -136,7 +136,8 @@ namespace Android
                 v.Layout(0, 0, screen.Width, screen.Height);
         }
 
-        static bool Busy => Dialogs.Any(d => d.IsShowing && d.ContentView?.SelfAndDescendants().Any(v => v is Widget.ProgressBar) == true);
+        static bool Busy => Dialogs.Any(d => d.IsShowing && d.ContentView?.SelfAndDescendants().Any(v => v is Widget.ProgressBar) == true)
+            || Visible(Top?.ContentView).OfType<AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout>().Any(l => l.Refreshing);
 
         static void Execute(Action action)
         {

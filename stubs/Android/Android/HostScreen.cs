@@ -86,14 +86,14 @@ namespace Android
             root == null || root.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
             : new[] { root }.Concat(root is ViewGroup g ? g.Children.ToList().SelectMany(Visible) : Enumerable.Empty<View>());
 
+        /// <summary>What the user's touches reach: an open dialog takes them all, as a modal dialog does; else the activity on top.</summary>
+        static View Touched => TopDialog != null ? TopDialog.ContentView : Top?.ContentView;
+
         /// <summary>The view the user means by ID: its id name, a preference key, the text it shows, or for a view
-        /// without id name its type; the open dialog first. ID#N is the Nth (from 0) of the shown views ID names.</summary>
+        /// without id name its type; while a dialog is open, in the dialog only. ID#N is the Nth (from 0) of the shown views ID names.</summary>
         public static View Find(string id)
         {
-            var roots = new List<View>();
-            if (TopDialog?.ContentView != null) roots.Add(TopDialog.ContentView);
-            if (Top?.ContentView != null) roots.Add(Top.ContentView);
-            var views = roots.SelectMany(Visible).ToList();
+            var views = Visible(Touched).ToList();
             (id, var n) = Nth(id);
             var names = new Func<View, bool>[]
             {
@@ -125,8 +125,8 @@ namespace Android
                 "tap" => () => Tap(rest),
                 "type" => () => Type(t[0], t.Length > 1 ? t[1] : ""),
                 "item" => () => Item(t[0], int.Parse(t[1])),
-                "long" => () => { if (t.Length > 1) List(t[0]).PerformItemLongClick(int.Parse(t[1])); else (Find(rest) ?? throw new ArgumentException("Nothing to press: " + rest)).PerformLongClick(); },
-                "check" => () => List(t[0]).ItemViews()[int.Parse(t[1])].SelfAndDescendants().OfType<CompoundButton>().First().PerformClick(),
+                "long" => () => { if (t.Length > 1) List(t[0]).PerformItemLongClick(Row(List(t[0]), int.Parse(t[1]))); else (Find(rest) ?? throw new ArgumentException("Nothing to press: " + rest)).PerformLongClick(); },
+                "check" => () => List(t[0]).ItemViews()[Row(List(t[0]), int.Parse(t[1]))].SelfAndDescendants().OfType<CompoundButton>().First().PerformClick(),
                 "tab" => () => SelectTab(rest),
                 "dialog" => () => PressDialog(rest),
                 "draw" => () => Draw(Find(rest) ?? throw new ArgumentException("Nothing to draw on: " + rest)),
@@ -146,15 +146,17 @@ namespace Android
                 "tel" => () => StartActivity(Application.Context, new Content.Intent("android.intent.action.DIAL", Net.Uri.Parse("tel:" + rest)), (Action<Result, Content.Intent>)null),
                 _ => throw new ArgumentException("Unknown input: " + line)
             };
-            // A line that names nothing on the screen is the user's mistake, not the app's crash.
-            Run(() => { try { input(); } catch (ArgumentException e) when (e.TargetSite?.DeclaringType == typeof(Host)) { wrong = e; } });
+            // A line that names nothing on the screen, or what is not there, is the user's mistake, not the app's crash:
+            // what Host throws, in its own methods or in the lambdas above.
+            Run(() => { try { input(); } catch (ArgumentException e) when (e.TargetSite?.DeclaringType is { } type && (type == typeof(Host) || type.DeclaringType == typeof(Host))) { wrong = e; } });
             if (wrong != null) throw wrong;
         }
 
         public static void Tap(string id)
         {
-            if (id == "home" && Top is AppCompatActivity ac && ac.SupportActionBar?.TapHome() == true) return;
-            var menu = (OpenMenu?.All() ?? Enumerable.Empty<MenuItem>()).Concat(Top?.OptionsMenu?.All() ?? Enumerable.Empty<MenuItem>());
+            if (id == "home" && TopDialog == null && Top is AppCompatActivity ac && ac.SupportActionBar?.TapHome() == true) return;
+            var menu = TopDialog != null ? Enumerable.Empty<MenuItem>()
+                : (OpenMenu?.All() ?? Enumerable.Empty<MenuItem>()).Concat(Top?.OptionsMenu?.All() ?? Enumerable.Empty<MenuItem>());
             var view = Find(id);
             if (view == null)
             {
@@ -181,7 +183,7 @@ namespace Android
         public static void Type(string id, string text)
         {
             // A menu item's search box: tapping it opens the box, the user types the query.
-            if (Top?.OptionsMenu?.All().FirstOrDefault(x => x.IsVisible && x.Title == id && x.ActionView is SearchView) is { } search)
+            if (TopDialog == null && Top?.OptionsMenu?.All().FirstOrDefault(x => x.IsVisible && x.Title == id && x.ActionView is SearchView) is { } search)
             {
                 search.ExpandActionView();
                 ((SearchView)search.ActionView).SetQuery(text, false);
@@ -209,17 +211,22 @@ namespace Android
         public static void Item(string id, int n)
         {
             var view = Find(id);
-            if ((id == "dialog" || view == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(n); return; }
-            if (view is AutoCompleteTextView { IsPopupShowing: true } box) { box.PerformCompletion(n); return; }
-            List(id, view).PerformItemClick(n);
+            if ((id == "dialog" || view == null) && TopDialog is AlertDialog ad && ad.Items.Count > 0) { ad.PressItem(Row(ad.Items.Count, n)); return; }
+            if (view is AutoCompleteTextView { IsPopupShowing: true } box) { box.PerformCompletion(Row(box.ItemViews().Count(), n)); return; }
+            var list = List(id, view);
+            list.PerformItemClick(Row(list, n));
         }
 
         static AdapterView List(string id, View view = null) => (view ?? Find(id)) as AdapterView ?? throw new ArgumentException("No list: " + id);
 
+        /// <summary>Item n of the shown items: a phone's user can touch no other.</summary>
+        static int Row(AdapterView list, int n) => Row(list.ItemViews().Count, n);
+        static int Row(int count, int n) => n >= 0 && n < count ? n : throw new ArgumentException($"No item {n}: {count} shown");
+
         /// <summary>Turns the paged screen to the page with that title, as tapping its tab does.</summary>
         static void SelectTab(string title)
         {
-            foreach (var strip in Visible(Top?.ContentView).OfType<AndroidX.ViewPager.Widget.PagerTabStrip>())
+            foreach (var strip in Visible(Touched).OfType<AndroidX.ViewPager.Widget.PagerTabStrip>())
             {
                 var pages = strip.Parent is AndroidX.ViewPager.Widget.ViewPager pager ? pager.Adapter : null;
                 for (int i = 0; i < (pages?.Count ?? 0); i++)
@@ -232,7 +239,7 @@ namespace Android
         static void Pull(string id)
         {
             var inside = id.Length == 0 ? null : Find(id) ?? throw new ArgumentException("Nothing to pull: " + id);
-            var layout = Visible(Top?.ContentView).OfType<AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout>()
+            var layout = Visible(Touched).OfType<AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout>()
                 .FirstOrDefault(l => inside == null || l.SelfAndDescendants().Contains(inside)) ?? throw new ArgumentException("No list to pull");
             layout.PullToRefresh();
         }
@@ -264,6 +271,7 @@ namespace Android
             if (how == "cancel") { sent.Answer(Result.Canceled); return; }
             if (!how.StartsWith("ok ")) throw new ArgumentException("answer ok FILE or answer cancel");
             var file = System.IO.Path.GetFullPath(how.Substring(3));
+            if (!System.IO.File.Exists(file)) throw new ArgumentException("No file " + file);
             if (sent.Intent.GetParcelableExtra(Provider.MediaStore.ExtraOutput) is Net.Uri output)
             {
                 System.IO.File.Copy(file, output.Scheme == "file" ? output.Path : AndroidX.Core.Content.FileProvider.GetFileForUri(output).AbsolutePath, true);

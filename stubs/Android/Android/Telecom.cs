@@ -182,16 +182,18 @@ namespace Android
                 }
             }
 
-            /// <summary>Hands a call to the app's in-call service, as Telecom does when a call starts.</summary>
+            /// <summary>A call starts: Telecom hands it to the app's in-call service while the app is the default phone app
+            /// (Android.Device.Roles); else it rings on the phone's own dialer and only goes to the call log when it ends.</summary>
             public static Telecom.Call Add(Telecom.Call call)
             {
                 Calls.Add(call);
+                if (!Roles.Contains(App.Roles.RoleManager.RoleDialer)) return call;
                 var s = InCallService;
                 OnUiThread(() => s.Add(call));
                 return call;
             }
 
-            /// <summary>A call comes in from the number: it rings and goes to the app's in-call service.</summary>
+            /// <summary>A call comes in from the number: it rings, on the app's call screen while the app is the phone app.</summary>
             public static Telecom.Call Ring(string number, string callerDisplayName = null) => Add(Telecom.Call.Incoming(number, callerDisplayName));
             /// <summary>The phone places a call to the number through the app's in-call service.</summary>
             public static Telecom.Call Dial(string number) => Add(Telecom.Call.Outgoing(number));
