@@ -16,8 +16,8 @@ namespace Optimum.Grg.Works
             return new List<Library.DetailPage>
             {
                 new General(),
-                new Library.AttachmentsDetailPage(),
-                new Library.ActLogDetailPage(),
+                new Library.AttachmentsDetailPage("Grg", "Works"),
+                new Library.ActLogDetailPage("Works"),
             };
         }
 
