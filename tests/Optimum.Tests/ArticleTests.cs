@@ -90,6 +90,19 @@ public class ArticleTests : ArticlePhone
     }
 
     [Fact]
+    public void PullingTheCollectedListKeepsTheScansMergedOnMainCodesWithTheirLocations()
+    {
+        SignInWithArticles("insert into StcLevels (ArticleId, StoreId, Location) values (101, 1, 'R01')");
+        OpenFromMenu("Articles", "Collect articles");
+        Scan("14770000000011");
+        Scan("4770000000014");
+
+        Host.Input("pull");
+        Assert.Equal(new[] { $"4770000000014 | R01 | 13 | [1]+1 | {Water}" }, Items());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
     public void UnknownBarCodeIsAssignedToTheChosenArticleOnTheServerAndCountedUnderItsMainCode()
     {
         SignInWithArticles("insert into UsrObjects (UserId, ObjectId, VwData) values ('field', 'Mbl.AssignBarCode', 1)");

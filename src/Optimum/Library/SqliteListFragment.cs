@@ -121,8 +121,8 @@ namespace Optimum.Library
                 var task = Task.Factory.StartNew(() =>
                 {
                     // Exceptions inside the task are not caught here, so if the refresh fails the
-                    // spinner is never stopped.
-                    Refresh();
+                    // spinner is never stopped. The hosting activity's refresh rebuilds the rows.
+                    ((IRefresh)Activity).Refresh();
 
                     Activity.RunOnUiThread(delegate
                     {
