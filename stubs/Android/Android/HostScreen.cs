@@ -135,7 +135,7 @@ namespace Android
                 "notification" => () => TapNotification(t[0], t.Length > 1 ? t[1] : null),
                 "launch" => () => { if (Top == null) StartLauncher(null); },
                 "keys" => () => Keys(System.Text.RegularExpressions.Regex.Unescape(rest)),
-                "scan" => () => ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(System.IO.Path.GetFullPath(rest)),
+                "scan" => () => { var file = System.IO.Path.GetFullPath(rest); ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(System.IO.File.Exists(file) ? file : throw new ArgumentException("No file " + file)); },
                 "answer" => () => Answer(rest),
                 "ring" => () => Device.Phone.Ring(rest),
                 "hangup" => () => (Device.Phone.Calls.LastOrDefault() ?? throw new ArgumentException("No call")).SetState(Telecom.CallState.Disconnected),

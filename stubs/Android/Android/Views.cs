@@ -550,7 +550,8 @@ namespace Android.Views
         public IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener) { expandListener = listener; return this; }
         public IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener listener) { clickListener = listener; return this; }
         public bool ExpandActionView() { if (expandListener == null || expandListener.OnMenuItemActionExpand(this)) IsActionViewExpanded = true; return true; }
-        public bool CollapseActionView() { if (expandListener == null || expandListener.OnMenuItemActionCollapse(this)) IsActionViewExpanded = false; return true; }
+        // A search view whose item collapses is emptied, as on a phone.
+        public bool CollapseActionView() { if (expandListener == null || expandListener.OnMenuItemActionCollapse(this)) { IsActionViewExpanded = false; (ActionView as AndroidX.AppCompat.Widget.SearchView)?.SetQuery("", false); } return true; }
         internal bool InvokeClickListener() => clickListener != null && clickListener.OnMenuItemClick(this);
     }
 
