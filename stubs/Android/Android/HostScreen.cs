@@ -135,7 +135,7 @@ namespace Android
                 "notification" => () => TapNotification(t[0], t.Length > 1 ? t[1] : null),
                 "launch" => () => { if (Top == null) StartLauncher(null); },
                 "keys" => () => Keys(System.Text.RegularExpressions.Regex.Unescape(rest)),
-                "scan" => () => { var file = System.IO.Path.GetFullPath(rest); ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(System.IO.File.Exists(file) ? file : throw new ArgumentException("No file " + file)); },
+                "scan" => () => ZXing.Mobile.MobileBarcodeScanner.ShowToCamera(ExistingFile(rest)),
                 "answer" => () => Answer(rest),
                 "ring" => () => Device.Phone.Ring(rest),
                 "hangup" => () => (Device.Phone.Calls.LastOrDefault() ?? throw new ArgumentException("No call")).SetState(Telecom.CallState.Disconnected),
@@ -263,6 +263,13 @@ namespace Android
             view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, w * 3 / 4, h / 2));
         }
 
+        /// <summary>The full path of the file that a line names; a file that is not there is the user's mistake.</summary>
+        static string ExistingFile(string name)
+        {
+            var file = System.IO.Path.GetFullPath(name);
+            return System.IO.File.Exists(file) ? file : throw new ArgumentException("No file " + file);
+        }
+
         /// <summary>Answers the app's last request to another app: the camera writes the picture FILE where the app
         /// asked, a picker returns FILE; or the other app is cancelled.</summary>
         static void Answer(string how)
@@ -270,8 +277,7 @@ namespace Android
             var sent = Intents.LastOrDefault(x => x.WantsResult) ?? throw new ArgumentException("No request to answer");
             if (how == "cancel") { sent.Answer(Result.Canceled); return; }
             if (!how.StartsWith("ok ")) throw new ArgumentException("answer ok FILE or answer cancel");
-            var file = System.IO.Path.GetFullPath(how.Substring(3));
-            if (!System.IO.File.Exists(file)) throw new ArgumentException("No file " + file);
+            var file = ExistingFile(how.Substring(3));
             if (sent.Intent.GetParcelableExtra(Provider.MediaStore.ExtraOutput) is Net.Uri output)
             {
                 System.IO.File.Copy(file, output.Scheme == "file" ? output.Path : AndroidX.Core.Content.FileProvider.GetFileForUri(output).AbsolutePath, true);
