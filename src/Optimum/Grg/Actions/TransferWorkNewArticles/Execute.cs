@@ -137,12 +137,13 @@ namespace Optimum.Grg.Actions.TransferWorkNewArticles
 						delete #TrnWrkArticles
 
 					insert into #TrnWrkArticles (ArticleId, Quantity)
-					select T2.ArticleId, T1.Quantity
+					select T2.ArticleId, sum(T1.Quantity)
 					from BarCodes T1
 						join ArtBarCodes T2 on T2.BarCode = T1.BarCode
 					where T1.UserId = suser_sname()
 						and T1.Quantity > 0
 						{2}
+					group by T2.ArticleId
 
 					execute spTrnWrkArticles {0}, {1}, 1
 				end try
