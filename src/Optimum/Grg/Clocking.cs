@@ -113,7 +113,7 @@ namespace Optimum.Grg
 			// anything else as a date.
 			if (dtTime != null && dtTime.Value.Date == DateTime.Today)
 				txtDate.Text = R.today;
-			else if (dtTime.Value.Date >= firstDayOfWeek && dtTime.Value.Date <= lastDayOfWeek)
+			else if (dtTime != null && dtTime.Value.Date >= firstDayOfWeek && dtTime.Value.Date <= lastDayOfWeek)
 			{
 				if (dtTime.Value.DayOfWeek == DayOfWeek.Monday)
 					txtDate.Text = R.Monday;
