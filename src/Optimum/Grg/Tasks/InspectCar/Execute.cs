@@ -196,7 +196,7 @@ namespace Optimum.Grg.Tasks.InspectCar
 			string result = Tools.Arguments(@"
 with QPrevious1 (WorkId, TaskId, RowNo, InsDtTime) as
 (
-	select T4.Id, T5.Id, row_number() over(order by T5.ExcDtTime desc), T2.InsDtTime
+	select T4.Id, T5.Id, row_number() over(order by T5.ExcDtTime desc), T5.InsDtTime
 	from Works T1
 		join Tasks T2 on T2.ProcessId = T1.ProcessId
 		join PrcTasks T3 on T3.Id = T2.PrcTaskId
@@ -270,6 +270,8 @@ order by T1.Name
 			if (rows != null)
 				foreach (DataRow row in rows)
 				{
+					if (!Tools.ToInt(row["InpItemId"]).HasValue)
+						continue;
 					Java.IO.File file = Settings.GetNewTemporaryFile(row["Name"].ToString());
 					Library.Attachment attachment = new Library.Attachment(row);
 					attachment.Download(new FileInfo(file.AbsolutePath));
@@ -482,7 +484,7 @@ order by T1.Name
 					prevView.Background = states;
 					prevView.SetPadding(padding, padding, padding, padding);
 					prevView.Clickable = true;
-					// The previous-inspection box keeps the position it was built for, and the
+					// The previous-inspection box keeps the position of the row it shows, and the
 					// click handler reads it back from Tag.
 					prevView.Tag = position;
 					prevView.Click += PrvInspect_Click;
@@ -505,12 +507,14 @@ order by T1.Name
 					itemView.AddView(prevView);
 				}
 				Grg_Tasks_InspectCar_Row inpItem = this[position];
+				itemView.FindViewById<GridLayout>(8).Tag = position;
 				// Cur name, code and notes
 				TextView textView = itemView.FindViewById<TextView>(2);
 				textView.Text = inpItem.Name;
 				textView = itemView.FindViewById<TextView>(3);
 				textView.Text = inpItem.Code;
 				textView = itemView.FindViewById<TextView>(4);
+				textView.Visibility = ViewStates.Visible;
 				if (inpItem.Notes.HasValue())
 					textView.Text = inpItem.Notes;
 				else
@@ -542,7 +546,7 @@ order by T1.Name
 				else
 					iconView.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.ic_add_24px, null));
 				// Prv rating
-				if ((LinearLayout)view == null)
+				if ((LinearLayout)view == null || ((Execute)Activity).previousTaskId.HasValue)
 				{
 					ImageView prvIcon = itemView.FindViewById<ImageView>(9);
 					if (inpItem.PrvRating != 3)
@@ -574,9 +578,13 @@ order by T1.Name
 					iconView = itemView.FindViewById<ImageView>(11);
 					if (inpItem != null && inpItem.PrvNotes.HasValue())
 						iconView.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.ic_notes_24px, null));
+					else
+						iconView.SetImageDrawable(null);
 					iconView = itemView.FindViewById<ImageView>(12);
 					if (inpItem != null && inpItem.PrvPhotosCount != 0)
 						iconView.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.ic_add_a_photo_24px, null));
+					else
+						iconView.SetImageDrawable(null);
 					GridLayout prvView = itemView.FindViewById<GridLayout>(8);
 					// With no previous task, the previous-inspection box is emptied and its
 					// padding is removed.
