@@ -380,7 +380,7 @@ internal class AttachmentsDetailPage : DetailPage
 				{
 					string sqlId = Tools.ToSql(((DetailActivity)Activity).Id);
 					string[] info = Activity.GetType().FullName.Split('.');
-					Attachment attachment = new Attachment(info[1], info[2], sqlId, nameController.Value + "." + pictureName.Split('/').Last().Split('.')[1]);
+					Attachment attachment = new Attachment(info[1], info[2], sqlId, nameController.Value + Path.GetExtension(pictureName));
 					Tools.RunLongAction(Activity,
 						() => attachment.Upload(new FileInfo(pictureName)),
 						() =>
@@ -403,6 +403,7 @@ internal class AttachmentsDetailPage : DetailPage
 			catch (Exception ex)
 			{
 				Messaging.ShowError(ex);
+				tcs.TrySetResult(false);
 			}
 		}));
 		return tcs.Task;
