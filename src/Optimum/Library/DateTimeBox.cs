@@ -279,7 +279,7 @@ namespace Optimum.Library
         {
             // Seconds and fractions are dropped, so 10:15:42 parses as 10:15:00, matching the
             // setter's truncation.
-            if (DateTime.TryParse(Box.Text, out DateTime result))
+            if (DateTime.TryParse(Box.Text, CultureInfo.CurrentUICulture, DateTimeStyles.None, out DateTime result))
                 return new DateTime(result.Year, result.Month, result.Day, result.Hour, result.Minute, 0);
             else
                 return null;
