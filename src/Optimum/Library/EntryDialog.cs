@@ -111,14 +111,8 @@ namespace Optimum.Library {
 				okTitle = _okTitle;
 				okHandler = _okHandler;
 				cancelHandler = _cancelHandler;
-				// The statics are cleared once copied so they hold no references after the dialog
-				// opens. A later recreation of this activity then reads nulls.
-				_title = null;
-				_iconId = null;
-				_entries = null;
-				_okTitle = null;
-				_okHandler = null;
-				_cancelHandler = null;
+				// The statics are kept until the dialog finishes, so a recreation of this activity
+				// reads the same values again.
 				editors = new List<EditorFragment>();
 				SetFinishOnTouchOutside(false);
 				SetContentView(Resource.Layout.EntryDialog);
@@ -155,6 +149,24 @@ namespace Optimum.Library {
 				Entry entry = entries.Where(x => !x.Editor.ReadOnly && x.Editor is TextBox).FirstOrDefault();
 				if(entry != null)
 					entry.Editor.View.RequestFocus();
+			}
+			catch(Exception ex) {
+				Messaging.ShowError(ex);
+			}
+		}
+
+		protected override void OnDestroy() {
+			try {
+				// The statics are cleared once the dialog finishes, unless a later Show replaced them.
+				if(IsFinishing && ReferenceEquals(_okHandler, okHandler)) {
+					_title = null;
+					_iconId = null;
+					_entries = null;
+					_okTitle = null;
+					_okHandler = null;
+					_cancelHandler = null;
+				}
+				base.OnDestroy();
 			}
 			catch(Exception ex) {
 				Messaging.ShowError(ex);
