@@ -475,9 +475,17 @@ namespace Optimum.Library
                 else
                     if (uri!.Authority!.Equals("com.android.providers.downloads.documents"))
                     {
-                        // Download document ids are parsed as numbers; an id that is not numeric
-                        // throws FormatException.
-                        return GetDataColumn(context, ContentUris.WithAppendedId(Uri.Parse("content://downloads/public_downloads"), long.Parse(DocumentsContract.GetDocumentId(uri)!)), null, null);
+                        // Download document ids are either "raw:" paths, plain numbers looked up in
+                        // public downloads, or other ids resolved through the document URI itself.
+                        string id = DocumentsContract.GetDocumentId(uri)!;
+
+                        if (id.StartsWith("raw:", StringComparison.Ordinal))
+                            return id.Substring(4);
+
+                        if (long.TryParse(id, out long downloadId))
+                            return GetDataColumn(context, ContentUris.WithAppendedId(Uri.Parse("content://downloads/public_downloads"), downloadId), null, null);
+
+                        return GetDataColumn(context, uri, null, null);
                     }
                     else
                         if (uri!.Authority!.Equals("com.android.providers.media.documents"))
