@@ -18,8 +18,8 @@ namespace Optimum.Library {
 
 		/// <summary>
 		/// Splits a quantity into whole packings and remainder; with packing 12, 30 gives "[2]+6"
-		/// and 24 gives "[2]". Returns null for zero quantity, a packing of 1 (or none) or fewer
-		/// than one packing.
+		/// and 24 gives "[2]". Returns null for zero quantity, a packing of 0 or 1 (or none) or
+		/// fewer than one packing.
 		/// </summary>
 		public static string Format(decimal? pckQuantity, decimal? quantity) {
 			decimal pq = pckQuantity ?? 1.0m;
@@ -27,7 +27,7 @@ namespace Optimum.Library {
 			if (quantityFormat == null)
 				SetFormats();
 
-			if (quantity != null) {
+			if (quantity != null && pq != 0) {
 				decimal fpq = Math.Floor((decimal)quantity / pq);
 				decimal mpq = (decimal)quantity % pq;
 
