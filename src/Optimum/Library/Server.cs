@@ -72,15 +72,16 @@ public class Server
 
 			// Pooling is off, so Close really ends the session and the next Open makes a fresh
 			// login.
-			connection.ConnectionString =
-				  $@"Server=tcp:{parsedServerName};"
-				+ $@"Initial Catalog={parsedDatabaseName};"
-				+ $@"User ID={username};"
-				+ $@"Password={password};"
-				+ $@"Pooling=False;"
-				+ $@"Connection Timeout={ConnectionTimeout};"
-				+ $@"TrustServerCertificate=false;"
-				+ $@"Encrypt=true;";
+			var csb = new SqlConnectionStringBuilder();
+			csb.DataSource = $@"tcp:{parsedServerName}";
+			csb.InitialCatalog = parsedDatabaseName;
+			csb.UserID = username;
+			csb.Password = password;
+			csb.Pooling = false;
+			csb.ConnectTimeout = ConnectionTimeout;
+			csb.TrustServerCertificate = false;
+			csb["Encrypt"] = "true";
+			connection.ConnectionString = csb.ConnectionString;
 
 			connection.Open();
 
