@@ -77,9 +77,11 @@ abstract class SqlAdapter : BaseAdapter<DataRowView>
 
 			if (_filterText.HasValue())
 			{
-				// Doubling single quotes keeps the text inside the DataView literal; the column
-				// names are inserted without brackets.
-				string escapedFilterText = _filterText.Replace("'", "''");
+				// Doubling single quotes keeps the text inside the DataView literal, and wildcards and
+				// brackets in brackets match as typed; the column names are inserted without brackets.
+				string escapedFilterText = string.Concat(_filterText.Select(c =>
+					c == '[' || c == ']' || c == '*' || c == '%' ? "[" + c + "]"
+					: c == '\'' ? "''" : c.ToString()));
 				foreach (var searchColumn in searchColumns)
 					rowFilter += $@" or {searchColumn} like '%{escapedFilterText}%'";
 				// Drops the leading " or ". If the table has no string columns, there is nothing
