@@ -203,6 +203,11 @@ namespace Optimum.Library
         /// </summary>
         private class MySqliteListFragment : SqliteListFragment<R>
         {
+            /// <summary>
+            /// Where used for picking, kept for when the view is created again
+            /// </summary>
+            Func<R, bool> pickWhere;
+
             public MySqliteListFragment(bool divider) : base(divider)
             {
             }
@@ -234,8 +239,12 @@ namespace Optimum.Library
                     // after one use so it does not apply to a later pick screen.
                     if(Activity.CallingActivity!=null)
                     {
-                        Where = (Func<R, bool>)Tools.LastSqliteIdEditorWhere;
-                        Tools.LastSqliteIdEditorWhere = null;
+                        if(Tools.LastSqliteIdEditorWhere != null)
+                        {
+                            pickWhere = (Func<R, bool>)Tools.LastSqliteIdEditorWhere;
+                            Tools.LastSqliteIdEditorWhere = null;
+                        }
+                        Where = pickWhere;
                     }
                 }
                 catch(Exception error)
