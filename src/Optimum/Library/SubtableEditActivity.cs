@@ -58,6 +58,7 @@ namespace Optimum.Library
         /// </summary>
         protected override void OnResume()
         {
+            bool resumed = false;
             try
             {
                 string title;
@@ -71,7 +72,7 @@ namespace Optimum.Library
                 if (!Tools.HasValue(title))
                     throw new ArgumentNullException("title");
                 // InsertNew needs a null row, and any other mode needs a row; a broken rule is
-                // shown as an error, and the page then skips base.OnResume.
+                // shown as an error, and the page still runs base.OnResume.
                 if (mode == EditFormMode.InsertNew && row != null)
                     throw new ArgumentException("mode == EditFormMode.InsertNew && row != null");
                 if (mode != EditFormMode.InsertNew && row == null)
@@ -80,11 +81,14 @@ namespace Optimum.Library
                 Row = row;
                 Mode = mode;
 
+                resumed = true;
                 base.OnResume();
                 CustomTitle(title);
             }
             catch (Exception error)
             {
+                if (!resumed)
+                    base.OnResume();
                 Messaging.ShowError(error);
             }
         }
