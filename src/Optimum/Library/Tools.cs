@@ -305,12 +305,12 @@ namespace Optimum.Library
 
             int width = options.OutWidth;
             int height = options.OutHeight;
-            // The sample size starts at 2 and grows in steps of 2 until both sides fit, so the
+            // The sample size starts at 2 and doubles until both sides fit, so the
             // image is always decoded at half size or less, even when it is already smaller than
             // maxDimension. Example: 4000x3000 with maxDimension 1024 gives 4 (1000x750).
             int sampleSize = 2;
             while (width / sampleSize > maxDimension || height / sampleSize > maxDimension)
-                sampleSize += 2;
+                sampleSize *= 2;
 
             options.InJustDecodeBounds = false;
             options.InSampleSize = sampleSize;
