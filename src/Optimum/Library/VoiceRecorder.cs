@@ -639,6 +639,7 @@ namespace Optimum.Library
                 if (content.absolutePath.HasValue())
                 {
                     new Java.IO.File(content.absolutePath).Delete();
+                    content.absolutePath = null;
                     content.chronometer.Base = SystemClock.ElapsedRealtime();
                     content.button.SetImageResource(Resource.Drawable.ic_action_mic_96);
                     content.button.Tag = Resource.Drawable.ic_action_mic_96;
@@ -747,10 +748,19 @@ namespace Optimum.Library
                             if (recorder != null)
                             {
                                 // Stop throws if the recorder captured no data. The catch reports
-                                // the error, but the recorder is then left unreleased.
-                                recorder.Stop();
-                                recorder.Release();
-                                recorder = null;
+                                // the error, and the recorder is released either way.
+                                try
+                                {
+                                    recorder.Stop();
+                                }
+                                finally
+                                {
+                                    recorder.Release();
+                                    recorder = null;
+                                    button.SetImageResource(Resource.Drawable.ic_action_mic_96);
+                                    button.Tag = Resource.Drawable.ic_action_mic_96;
+                                    chronometer.Stop();
+                                }
                             }
                             button.SetImageResource(Resource.Drawable.ic_action_mic_96);
                             button.Tag = Resource.Drawable.ic_action_mic_96;
