@@ -1075,6 +1075,8 @@ namespace Optimum
 			{
 				try
 				{
+					if (key == PreferenceKeys.ScanSuffix)
+						_scanSuffix = null;
 					if (key != null)
 					{
 						if ((key == PreferenceKeys.ServerName || key == PreferenceKeys.DatabaseName || key == PreferenceKeys.Username)
