@@ -169,6 +169,8 @@ namespace Optimum.Trd.Actions.CollectArticles
 				Settings.Sqlite.DropTable<Trd_Actions_CollectArticles_Articles_Row>();
 				Settings.Sqlite.CreateTable<Trd_Actions_CollectArticles_Articles_Row>();
 				Settings.Sqlite.InsertAll(rows);
+				string lastName = lastRow?.Name;
+				lastRow = lastName == null ? null : Settings.Sqlite.Table<Trd_Actions_CollectArticles_Articles_Row>().AsEnumerable().Where(x => x.Name == lastName).FirstOrDefault();
 				Articles articles = general.articles;
 				articles.Refresh(false);
 				for (int i = 0; i < articles.Count; i++)
@@ -377,6 +379,7 @@ namespace Optimum.Trd.Actions.CollectArticles
 							Settings.Sqlite.Insert(row);
 						}
 					}
+					lastQuantity = quantity;
 					articles.Refresh(false);
 					for (int i = 0; i < articles.Count; i++)
 						if (articles[i].Name == lastRow?.Name)
