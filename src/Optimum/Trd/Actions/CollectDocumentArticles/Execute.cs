@@ -13,6 +13,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using ZXing.Mobile;
 
 namespace Optimum.Trd.Actions.CollectDocumentArticles
@@ -299,6 +300,10 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
                 Settings.Sqlite.DropTable<Trd_Actions_CollectDocumentArticles_Articles_Row>();
                 Settings.Sqlite.CreateTable<Trd_Actions_CollectDocumentArticles_Articles_Row>();
                 Settings.Sqlite.InsertAll(row);
+
+                var previousRow = lastRow;
+                if (previousRow != null)
+                    lastRow = Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_Articles_Row>().AsEnumerable().Where(x => previousRow.BarCode.HasValue() ? x.BarCode == previousRow.BarCode : x.FllName == previousRow.FllName).FirstOrDefault();
 
                 var articles = general.articles;
                 articles.Refresh(false);
@@ -766,6 +771,8 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 						}
                     }
 
+                    lastQuantity = clcQuantity;
+
                     articles = general.articles;
                     articles.Refresh(false);
 
@@ -976,7 +983,9 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
                             throw;
                         }
                     },
-                    cts.Token
+                    cts.Token,
+                    TaskContinuationOptions.None,
+                    TaskScheduler.FromCurrentSynchronizationContext()
                 );
             }
             catch (Exception exception)
