@@ -346,7 +346,9 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 								throw;
 							}
 						},
-						cts.Token
+						cts.Token,
+						System.Threading.Tasks.TaskContinuationOptions.None,
+						System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()
 					);
 			}
 			catch (Exception err)
@@ -463,9 +465,8 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 				{
 					if (cstCompanyId.HasValue)
 					{
-						// The date is passed as text in the current UI culture's short date
-						// pattern.
-						var row = Settings.Server.GetDataRow(Tools.Arguments("spTrdDflSlsConditions {0}, {1}, 1, null, null, null, null", DateTime.Now.ToString(System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern).ToSql(), cstCompanyId.SqlValue));
+						// Today's date is passed as a SQL date value.
+						var row = Settings.Server.GetDataRow(Tools.Arguments("spTrdDflSlsConditions {0}, {1}, 1, null, null, null, null", DateTime.Today.ToSql(), cstCompanyId.SqlValue));
 
 						if (row["Notes"].ToString().HasValue())
 							this.notes.Value = row["Notes"].ToString();
