@@ -14,6 +14,7 @@ using Optimum.Trd;
 using ZXing;
 using System.Data;
 using System.Threading;
+using System.Threading.Tasks;
 using Optimum.Library.Data;
 using Java.Lang;
 using Exception = System.Exception;
@@ -499,7 +500,7 @@ namespace Optimum.Trd.Actions.InsertNewStockExpenditureVoucher
 							source.Cancel();
 							throw;
 						}
-					}, source.Token);
+					}, source.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 			catch (System.Exception ex)
 			{
