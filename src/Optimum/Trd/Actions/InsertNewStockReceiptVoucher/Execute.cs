@@ -16,6 +16,7 @@ using ZXing.Mobile;
 using ZXing;
 using Android.Media;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Optimum.Trd.Actions.InsertNewStockReceiptVoucher
 {
@@ -476,7 +477,7 @@ namespace Optimum.Trd.Actions.InsertNewStockReceiptVoucher
 						cts.Cancel();
 						throw;
 					}
-				}, cts.Token);
+				}, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 			catch (Exception ex)
 			{
