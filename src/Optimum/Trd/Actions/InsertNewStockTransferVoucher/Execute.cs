@@ -260,7 +260,7 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
                         cts.Cancel();
                         throw;
                     }
-                }, cts.Token);
+                }, cts.Token, System.Threading.Tasks.TaskContinuationOptions.None, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
             }
             catch (Exception ex)
             {
