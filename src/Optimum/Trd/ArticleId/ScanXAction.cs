@@ -58,7 +58,7 @@ class ScanXAction : XAction
 						cts.Cancel();
 						throw;
 					}
-				}, cts.Token);
+				}, cts.Token, System.Threading.Tasks.TaskContinuationOptions.None, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
 		}
 		catch(Exception ex)
 		{
