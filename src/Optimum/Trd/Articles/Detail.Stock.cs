@@ -39,10 +39,10 @@ partial class Detail
 			Q2 (StoreId, Delivered) as
 			(
 				select T2.StoreId, sum(T3.Quantity)
-				from OrdArticles T1
-					join Orders T2 on T2.Id = T1.OrderId and T2.Active = 1
-					join InvArticles T3 on T3.OrderId = T1.OrderId and T3.ArticleId = T1.ArticleId
-				where T1.ArticleId = {0}
+				from Orders T2
+					join InvArticles T3 on T3.OrderId = T2.Id
+				where T2.Active = 1 and T3.ArticleId = {0}
+					and exists (select 1 from OrdArticles T1 where T1.OrderId = T2.Id and T1.ArticleId = {0})
 				group by T2.StoreId
 			)
 			select T3.FllCode StrFllCode, T3.Name StrName, T1.Quantity,
