@@ -244,10 +244,12 @@ namespace Optimum.Wrk.Processes
 					}
 				}
 
-				// When no task has a file or a placeholder, sqlFiles stays null and the list is
-				// not re-queried. SqlAttachments needs a non-empty QFiles body.
-				if (Tools.HasValue(sqlFiles))
-					list.SetSql(SqlAttachments());
+				// When no task has a file or a placeholder, sqlFiles gets a select that yields zero
+				// rows, so the list is still re-queried. SqlAttachments needs a non-empty QFiles body.
+				if (!Tools.HasValue(sqlFiles))
+					sqlFiles = "select null TaskId, null ModuleId, null ObjectId, null Name, null SizeKb, null Url, null DtTime, null UserId, null AttachmentId, null cDtTime where 0 = 1";
+
+				list.SetSql(SqlAttachments());
 		    }
 
 			/// <summary>
