@@ -6,6 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.Graphics;
 using Android.Media;
 using Android.OS;
@@ -162,8 +163,8 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
 				", SqlArticles);
 
         // Row Id and Name are replaced by the server's RowNo and RowNo + 1000000, so the local Ids
-        // change on every Refresh. Any row object held from before, lastRow included, no longer
-        // matches a stored row by key.
+        // change on every Refresh. Any row object held from before no longer matches a stored row
+        // by key, so lastRow is looked up again after the table is refilled.
         IEnumerable<Wrk_Tasks_CollectArticles_Articles_Row> rows = Tools.GetDataTable(sql, Settings.Server).Rows.OfType<DataRow>().AsEnumerable().
             Select(x => new Wrk_Tasks_CollectArticles_Articles_Row
             {
@@ -184,6 +185,8 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
             Settings.Sqlite.DropTable<Wrk_Tasks_CollectArticles_Articles_Row>();
             Settings.Sqlite.CreateTable<Wrk_Tasks_CollectArticles_Articles_Row>(CreateFlags.None);
             Settings.Sqlite.InsertAll(rows, true);
+            if (lastRow != null)
+                lastRow = Settings.Sqlite.Table<Wrk_Tasks_CollectArticles_Articles_Row>().AsEnumerable().FirstOrDefault(x => Tools.HasValue(lastRow.BarCode) ? x.BarCode == lastRow.BarCode : x.FllName == lastRow.FllName);
             Articles articles = collect.articles;
             articles.Refresh(false);
 
@@ -482,8 +485,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
     {
         try
         {
-            // lastRow must still be the stored row. After a Refresh its Id no longer matches any
-            // stored row.
+            // lastRow must still be the stored row. Refresh looks it up again after renumbering.
             lastRow.ClcQuantity = lastRow.ClcQuantity - lastQuantity + quantity * sign;
             lastQuantity = quantity * sign;
             if (lastRow.ClcQuantity == 0 && lastRow.DcmQuantity == 0)
@@ -534,8 +536,8 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
         {
             CancellationTokenSource cts = new();
 
-            // The continuation runs on a thread-pool thread, so InsertArticle there touches the
-            // list and database off the UI thread. Errors inside it are rethrown and reach the
+            // The continuation runs on the calling UI context, so InsertArticle there touches the
+            // list and database on the UI thread. Errors inside it are rethrown and reach the
             // outer catch through await.
             await Scanner.Scan(new ZXing.Mobile.MobileBarcodeScanningOptions { PureBarcode = true }).ContinueWith(t =>
             {
@@ -552,7 +554,7 @@ abstract class Execute : Optimum.Wrk.Tasks.Execute, IRefresh
                     cts.Cancel();
                     throw;
                 }
-            }, cts.Token);
+            }, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }
         catch (Exception exception)
         {
