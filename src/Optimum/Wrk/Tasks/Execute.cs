@@ -533,7 +533,7 @@ namespace Optimum.Wrk.Tasks
 					root.Id = InitialId;
 					result.AddView(root);
 
-					var transaction = Activity.SupportFragmentManager.BeginTransaction();
+					var transaction = ChildFragmentManager.BeginTransaction();
 
 					if (groupSeparator != null)
 						transaction.Add(InitialId, groupSeparator);
@@ -605,7 +605,7 @@ namespace Optimum.Wrk.Tasks
 					// is attached to an activity.
 					if (parent.StandardRouting && Activity?.SupportFragmentManager != null)
 					{
-						var transaction = Activity.SupportFragmentManager.BeginTransaction();
+						var transaction = ChildFragmentManager.BeginTransaction();
 
 						if (value)
 						{
