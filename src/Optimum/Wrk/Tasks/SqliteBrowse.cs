@@ -133,7 +133,7 @@ namespace Optimum.Wrk.Tasks
 		public override bool OnKeyDown(Keycode keyCode, KeyEvent e)
 		{
 			// Keys from a hardware scanner are collected until the suffix key arrives. The buffer
-			// is cleared even when the search fails. Every key is reported as handled.
+			// is cleared even when the search fails. Other keys are passed to the base class.
 			if (Settings.IsBarCodeCharacter((char)e.UnicodeChar))
 				barCode += e.DisplayLabel;
 			else if (Settings.IsBarCodeSuffix((char)e.UnicodeChar))
@@ -145,6 +145,8 @@ namespace Optimum.Wrk.Tasks
 				catch (Exception exception) { Messaging.ShowError(exception); }
 				finally { barCode = string.Empty; }
 			}
+			else
+				return base.OnKeyDown(keyCode, e);
 			return true;
 		}
 
@@ -380,7 +382,7 @@ namespace Optimum.Wrk.Tasks
 						}
 					}
 					catch (Exception) { cts.Cancel(); throw; }
-				}, cts.Token);
+				}, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 			catch (Exception exception) { Messaging.ShowError(exception); }
 		}
