@@ -12,6 +12,7 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 	using System.Data;
 	using System.Linq;
 	using System.Threading;
+	using System.Threading.Tasks;
 	using Xamarin.Essentials;
 	using InsertNewOrderStrings = Optimum.Trd.Actions.InsertNewOrder.R;
 	using ZXing.Mobile;
@@ -173,7 +174,7 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 				var avlQuantities = Tools.GetDataTable(@$"
 					with Q1 (ArticleId, ExpQuantity) as
 					(
-						select T1.ArticleId, T1.Quantity - sum(isnull(T2.Quantity, 0))
+						select T1.ArticleId, T1.Quantity - sum(case when T3.Id is not null then isnull(T2.Quantity, 0) else 0 end)
 						from StrExpArticles T1								
 							left join StcExpVchArticles T2 on T2.StoreId = T1.StoreId and T2.ArticleId = T1.ArticleId
 							left join StcExpVouchers T3 on T3.Id = T2.StcExpVoucherId and T3.Date >= datefromparts(year(dateadd(month, -isnull(T1.Expires, 1), getdate())), month(dateadd(month, -isnull(T1.Expires, 1), getdate())), 1)
@@ -427,7 +428,7 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 						cts.Cancel();
 						throw;
 					}
-				}, cts.Token);
+				}, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 			catch (Exception e)
 			{
