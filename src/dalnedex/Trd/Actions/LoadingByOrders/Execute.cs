@@ -172,7 +172,7 @@ namespace dalnedex.Trd.Actions.LoadingByOrders
 							select T1.ArticleId, sum(T1.Quantity), max(T3.Location)
 							from OrdArticles T1
 								join Orders T2 on T2.Id = T1.OrderId
-								left join StcLevels T3 on T3.ArticleId = T1.ArticleId and T3.StoreId = T2.StoreId
+								left join (select ArticleId, StoreId, max(Location) Location from StcLevels group by ArticleId, StoreId) T3 on T3.ArticleId = T1.ArticleId and T3.StoreId = T2.StoreId
 							where T1.OrderId = {0}
 							group by T1.ArticleId
 						),
