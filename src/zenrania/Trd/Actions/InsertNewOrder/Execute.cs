@@ -32,10 +32,13 @@ namespace zenrania.Trd.Actions.InsertNewOrder
 				general.cstCompanyId.Value = csId;
 				general.cstCompanyId.Enabled = false;
 				general.cntPersonId.Enabled = false;
-				general.projectId.Value = Optimum.Library.Tools.ToInt(empDr["ProjectId"]);
-				general.projectId.Enabled = false;
-				general.departmentId.Value = Optimum.Library.Tools.ToInt(empDr["DepartmentId"]);
-				general.departmentId.Enabled = false;
+				if (empDr != null)
+				{
+					general.projectId.Value = Optimum.Library.Tools.ToInt(empDr["ProjectId"]);
+					general.projectId.Enabled = false;
+					general.departmentId.Value = Optimum.Library.Tools.ToInt(empDr["DepartmentId"]);
+					general.departmentId.Enabled = false;
+				}
 				general.storeId.Value = whId;
 				general.storeId.Enabled = false;
 				general.active.Value = true;
