@@ -34,6 +34,8 @@ namespace zentevan.Trd.Actions.CollectDocumentArticles
 		{
 			base.ValidateSave();
 
+			_validateHandler?.Invoke(this);
+
 			//---------------------------------------------------------------------------------------------------------
 			if (Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_DocumentsList_Row>().AsEnumerable().Where(x => x.Checked == 1).Select(x => x.No).Distinct().Count() > 1)
 				throw new Exception(R.xMarked_more_than_one_document);
@@ -55,9 +57,8 @@ namespace zentevan.Trd.Actions.CollectDocumentArticles
 				int? type = null;
 				string no = string.Empty;
 
-				// This list is not deduplicated. Two checked rows of the same document give Count
-				// 2, and the title then falls back to the base title with no type or number.
-				var nos = Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_DocumentsList_Row>().AsEnumerable().Where(x => x.Checked == 1).Select(x => x.No).ToList();
+				// This list is deduplicated, so checked rows of the same document give Count 1.
+				var nos = Settings.Sqlite.Table<Trd_Actions_CollectDocumentArticles_DocumentsList_Row>().AsEnumerable().Where(x => x.Checked == 1).Select(x => x.No).Distinct().ToList();
 
 				if (nos.Count == 1)
 				{
