@@ -741,9 +741,9 @@ end catch
 					view.FindViewById<TextView>(Resource.Id.name).Text = Tools.ToStr(dr["Name"]);
 					view.FindViewById<TextView>(Resource.Id.sizeKb).Text = Tools.Arguments("{0} ({1})", dr["SizeKb"], R.kb);
 					// DtTime comes from a left join and can be null for files with no log entry,
-					// and .Value then throws.
-					view.FindViewById<TextView>(Resource.Id.date).Text = Tools.ToDateTime(dr["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);
-					view.FindViewById<TextView>(Resource.Id.time).Text = Tools.ToDateTime(dr["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern);
+					// and the date and time are then left blank.
+					view.FindViewById<TextView>(Resource.Id.date).Text = Tools.ToDateTime(dr["DtTime"])?.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);
+					view.FindViewById<TextView>(Resource.Id.time).Text = Tools.ToDateTime(dr["DtTime"])?.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern);
 					view.FindViewById<TextView>(Resource.Id.userId).Text = Tools.ToStr(dr["UserId"]);
 
 					return view;
