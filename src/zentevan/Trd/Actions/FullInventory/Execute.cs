@@ -64,8 +64,10 @@ namespace zentevan.Trd.Actions.FullInventory
                     barCode = string.Empty;
                 }
             }
-            // Every key is reported as handled, so scanner keys do not reach other views.
-            return true;
+            // Scanner keys are reported as handled, so they do not reach other views.
+            if (Settings.IsBarCodeCharacter((char)e.UnicodeChar) || Settings.IsBarCodeSuffix((char)e.UnicodeChar))
+                return true;
+            return base.OnKeyDown(keyCode, e);
         }
 
         protected override System.Collections.Generic.List<Page> CreatePages()
@@ -196,7 +198,7 @@ namespace zentevan.Trd.Actions.FullInventory
 							create table #Start_FullInventory
 							(
 								ArticleId dtArticleId not null,
-								Quantity dtArticleId not null
+								Quantity dtQuantity not null
 							)
 						else
 							delete #Start_FullInventory
@@ -430,6 +432,7 @@ namespace zentevan.Trd.Actions.FullInventory
                             Settings.Sqlite.Insert(row);
                         }
                     }
+                    lastQuantity = articleQuantity;
                     articles.Refresh(false);
                     for (var i = 0; i < articles.Count; i++)
                         if (articles[i].Name == lastRow?.Name) {
