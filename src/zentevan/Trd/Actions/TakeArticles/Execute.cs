@@ -14,6 +14,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using ZXing.Mobile;
 using CollectArticlesExecute = Optimum.Trd.Actions.CollectArticles.Execute;
 
@@ -147,6 +148,13 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 			Settings.Sqlite.CreateTable<CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row>();
 
 			Settings.Sqlite.InsertAll(rows, true);
+
+			if (lastRow != null)
+			{
+				string lastName = lastRow.Name;
+				lastRow = Settings.Sqlite.Table<CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row>().AsEnumerable()
+							.Where(x => x.Name == lastName).FirstOrDefault();
+			}
 
 			Articles articles = general.articles;
 			articles.Refresh(false);
@@ -522,7 +530,7 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 				var newLocation = article.Location;
 
 				// The server-side multiplier for this bar code replaces lastQuantity; lastQuantity
-				// itself keeps the unmultiplied amount used by the first pass.
+				// keeps the unmultiplied amount of the first pass until the rows below are adjusted.
 				_quantity = Sign * quantity * article.Quantity;
 				pckQuantity = article.PckQuantity;
 
@@ -591,6 +599,8 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 						Settings.Sqlite.Insert(row);
 					}
 				}
+
+				lastQuantity = _quantity;
 
 				articles.Refresh(false);
 
@@ -689,7 +699,7 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 
 					throw;
 				}
-			}, cts.Token);
+			}, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 		catch (Exception exc)
 		{
