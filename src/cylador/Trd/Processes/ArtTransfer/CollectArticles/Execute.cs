@@ -147,11 +147,12 @@ namespace cylador.Trd.Processes.ArtTransfer.CollectArticles
 						having sum(Quantity) <> 0
 
 						insert into #ArtTransferCollectArticles(ArticleId, Quantity)
-						select T2.ArticleId, T1.Quantity
+						select T2.ArticleId, sum(T1.Quantity)
 						from BarCodes T1
 							join ArtBarCodes T2 on T2.BarCode = T1.BarCode
 						where T1.UserId = suser_sname()
 							and T1.Quantity > 0
+						group by T2.ArticleId
 
 						execute spGetDflEmployee @RspEmployeeId output
 
