@@ -157,9 +157,9 @@ namespace Optimum.Library
 
         private DateTime? ParseText()
         {
-            // Parsing uses the current culture and drops any time part, so "3/4/2024 15:00"
-            // becomes midnight of that date.
-            if (DateTime.TryParse(Box.Text, out DateTime date)) return new DateTime(date.Year, date.Month, date.Day);
+            // Parsing uses the UI culture that formats the text and drops any time part, so
+            // "3/4/2024 15:00" becomes midnight of that date.
+            if (DateTime.TryParse(Box.Text, CultureInfo.CurrentUICulture, DateTimeStyles.None, out DateTime date)) return new DateTime(date.Year, date.Month, date.Day);
             return null;
         }
 

@@ -168,8 +168,9 @@ namespace Optimum.Library
 
 		private DateTime? ParseText()
 		{
-			// Uses the current culture; any date part is ignored and unparseable text yields null.
-			if (DateTime.TryParse(Box.Text, out var parsed))
+			// Uses the UI culture that formats the text; any date part is ignored and unparseable
+			// text yields null.
+			if (DateTime.TryParse(Box.Text, CultureInfo.CurrentUICulture, DateTimeStyles.None, out var parsed))
 				return new DateTime(1900, 1, 1, parsed.Hour, parsed.Minute, 0);
 			else
 				return null;
