@@ -153,8 +153,10 @@ internal class AttachmentsDetailPage : DetailPage
 			var r = this[position];
 			view.FindViewById<Android.Widget.TextView>(Resource.Id.FileNameTextView).Text = Tools.ToStr(r["Name"]);
 			view.FindViewById<Android.Widget.TextView>(Resource.Id.SizeLabel).Text = Tools.Arguments("{0} ({1})", r["SizeKb"], Resx.Optimum.Library.AttachmentsDetailPage.kb);
-			view.FindViewById<Android.Widget.TextView>(Resource.Id.DateTextView).Text = Tools.ToDateTime(r["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);
-			view.FindViewById<Android.Widget.TextView>(Resource.Id.TimeTextView).Text = Tools.ToDateTime(r["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern);
+			// DtTime comes from a left join and is null for a file with no log entry; the date and
+			// time are then left blank.
+			view.FindViewById<Android.Widget.TextView>(Resource.Id.DateTextView).Text = Tools.ToDateTime(r["DtTime"])?.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);
+			view.FindViewById<Android.Widget.TextView>(Resource.Id.TimeTextView).Text = Tools.ToDateTime(r["DtTime"])?.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern);
 			view.FindViewById<Android.Widget.TextView>(Resource.Id.UserIdTextView).Text = Tools.ToStr(r["UserId"]);
 
 			//return

@@ -642,8 +642,8 @@ where T3.Id = {0}
 					if (row["SizeKb"] != DBNull.Value)
 					{
 						textViewSizeKb.Text = Tools.Arguments("{0} ({1})", row["SizeKb"], "Kb");
-						textViewDate.Text = Tools.ToDateTime(row["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);
-						textViewTime.Text = Tools.ToDateTime(row["DtTime"]).Value.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern);
+						textViewDate.Text = Tools.ToDateTime(row["DtTime"])?.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern);
+						textViewTime.Text = Tools.ToDateTime(row["DtTime"])?.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern);
 						textViewUserId.Text = row["UserId"].ToString();
 					}
 					else
