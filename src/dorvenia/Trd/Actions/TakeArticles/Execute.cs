@@ -12,6 +12,7 @@ using System.Linq;
 using System.Collections.Generic;
 using ZXing.Mobile;
 using System.Threading;
+using System.Threading.Tasks;
 using SQLite;
 using System.Text;
 using dorvenia.Trd;
@@ -47,7 +48,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 		public override bool OnKeyDown (Keycode keyCode, KeyEvent e)
 		{
 			// Key presses build the barcode one character at a time; the suffix character ends the
-			// code and submits it. Returning true consumes every key.
+			// code and submits it. Scanner keys are consumed; other keys go to the base class.
 			if (Settings.IsBarCodeCharacter ((char) e.UnicodeChar))
 				barCode += e.DisplayLabel;
 			else if (Settings.IsBarCodeSuffix ((char) e.UnicodeChar))
@@ -66,6 +67,8 @@ namespace dorvenia.Trd.Actions.TakeArticles
 					barCode = string.Empty;
 				}
 			}
+			else
+				return base.OnKeyDown (keyCode, e);
 
 			return true;
 		}
@@ -142,12 +145,15 @@ namespace dorvenia.Trd.Actions.TakeArticles
 			// collected data.
 			if (rows != null && rows.Any ())
 			{
-				// The table is rebuilt from server totals; the Id values change, so any held
-				// lastRow no longer matches by Id, only by Name.
+				// The table is rebuilt from server totals; the Id values change, so the held
+				// lastRow is looked up again by Name.
 				Settings.Sqlite.DropTable <Optimum.Trd.Actions.CollectArticles.Execute.Trd_Actions_CollectArticles_Articles_Row> ();
 				Settings.Sqlite.CreateTable <Optimum.Trd.Actions.CollectArticles.Execute.Trd_Actions_CollectArticles_Articles_Row> ();
 				
 				Settings.Sqlite.InsertAll (rows);
+
+				string lastName = lastRow?.Name;
+				lastRow = lastName == null ? null : Settings.Sqlite.Table <Optimum.Trd.Actions.CollectArticles.Execute.Trd_Actions_CollectArticles_Articles_Row> ().AsEnumerable ().Where (x => x.Name == lastName).FirstOrDefault ();
 
 				var list = general.articles;
 
@@ -566,6 +572,8 @@ namespace dorvenia.Trd.Actions.TakeArticles
 						}
 					}
 
+					lastQuantity = quantityNew;
+
 					list.Refresh (false);
 
 					for (int i = 0; i < list.Count; i++)
@@ -634,7 +642,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 			{	
 				var cts = new CancellationTokenSource ();
 
-				// The continuation runs off the UI thread after the camera scan finishes; errors
+				// The continuation runs on the UI thread after the camera scan finishes; errors
 				// are rethrown so the outer catch shows them.
 				await Scanner.Scan (new MobileBarcodeScanningOptions { PureBarcode = true })
 					.ContinueWith (t =>
@@ -652,7 +660,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 							cts.Cancel ();
 							throw;
 						}
-					}, cts.Token);
+					}, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext ());
 			}
 			catch (Exception error)
 			{
