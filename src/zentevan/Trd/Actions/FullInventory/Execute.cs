@@ -4,6 +4,7 @@ using System.Data;
 using System.Text;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.Views;
@@ -141,6 +142,9 @@ namespace zentevan.Trd.Actions.FullInventory
                 Settings.Sqlite.DropTable<ArticlesRow>();
                 Settings.Sqlite.CreateTable<ArticlesRow>();
                 Settings.Sqlite.InsertAll(arts);
+                // The rebuilt rows have new ids, so the last scanned row is looked up again by name.
+                string lastName = lastRow?.Name;
+                lastRow = lastName == null ? null : Settings.Sqlite.Table<ArticlesRow>().AsEnumerable().Where(x => x.Name == lastName).FirstOrDefault();
                 var articles = general.articles;
                 articles.Refresh(false);
                 // Keeps the last scanned article in view after the reload.
@@ -522,7 +526,7 @@ namespace zentevan.Trd.Actions.FullInventory
                         cts.Cancel();
                         throw;
                     }
-                }, cts.Token);
+                }, cts.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
             }
             catch (Exception ex)
             {
