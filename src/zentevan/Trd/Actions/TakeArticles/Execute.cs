@@ -67,9 +67,10 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 			}
 		}
 
-		// Returning true consumes every key, including ones that are neither bar code characters
-		// nor the suffix.
-		return true;
+		// Scanner keys are reported as handled, so they do not reach other views.
+		if (Settings.IsBarCodeCharacter((char)e.UnicodeChar) || Settings.IsBarCodeSuffix((char)e.UnicodeChar))
+			return true;
+		return base.OnKeyDown(keyCode, e);
 	}
 
 	protected override List<Page> CreatePages()
