@@ -139,18 +139,16 @@ namespace dalnedex.Trd.Actions.UnloadByOrder
 							select T1.ArticleId, sum(T1.Quantity), max(T3.Location)
 							from OrdArticles T1
 								join Orders T2 on T2.Id = T1.OrderId
-								left join StcLevels T3 on T3.ArticleId = T1.ArticleId and T3.StoreId = T2.StoreId
+								left join (select ArticleId, StoreId, max(Location) Location from StcLevels group by ArticleId, StoreId) T3 on T3.ArticleId = T1.ArticleId and T3.StoreId = T2.StoreId
 							where T1.OrderId = {0}
 							group by T1.ArticleId
 						),
 						Q2 (ArticleId, Delivered) as
 						(
-							select T1.ArticleId, sum(T3.Quantity)
-							from OrdArticles T1
-								join Orders T2 on T2.Id = T1.OrderId
-								join InvArticles T3 on T3.OrderId = T1.OrderId and T3.ArticleId = T1.ArticleId
-							where T1.OrderId = {0}
-							group by T1.ArticleId
+							select ArticleId, sum(Quantity)
+							from InvArticles
+							where OrderId = {0}
+							group by ArticleId
 						)
 						select T1.ArticleId, T1.Ordered - isnull(T2.Delivered, 0) Quantity, T1.Location
 						from Q1 T1
