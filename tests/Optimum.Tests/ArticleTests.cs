@@ -103,6 +103,24 @@ public class ArticleTests : ArticlePhone
     }
 
     [Fact]
+    public void TheLastScanStaysEditableOnItsOwnRowAfterThePullRenumbersTheList()
+    {
+        SignInWithArticles();
+        OpenFromMenu("Articles", "Collect articles");
+        Scan("4770000000021");
+        Scan("4770000000014");
+        Host.Input("pull");
+
+        Host.Run(() => Host.Top.ContentView.SelfAndDescendants().OfType<AdapterView>().First().PerformItemLongClick(0));
+        Host.Input("tap Edit last quantity");
+        Enter("Quantity", "5");
+        Host.Input("tap Save");
+
+        Assert.Equal(new[] { $"4770000000014 | 5 | {Water}", $"4770000000021 | 1 | {Juice}" }, Items());
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
     public void UnknownBarCodeIsAssignedToTheChosenArticleOnTheServerAndCountedUnderItsMainCode()
     {
         SignInWithArticles("insert into UsrObjects (UserId, ObjectId, VwData) values ('field', 'Mbl.AssignBarCode', 1)");
