@@ -55,6 +55,18 @@ public class StartTests : Phone
     }
 
     [Fact]
+    public void SignInTakesAPasswordWithASemicolon()
+    {
+        Basics();
+        Sql("update Logins set Password = 'se;cret' where Name = 'field'");
+
+        SignIn("se;cret");
+
+        Assert.IsType<Wrk.Tasks.SqliteBrowse>(Assert.Single(Host.Activities));
+        Assert.Empty(Host.Crashes);
+    }
+
+    [Fact]
     public void SyncedStartReopensTheLastMenuScreen()
     {
         Basics();
