@@ -294,7 +294,10 @@ public class CustomerTests : Phone
         Host.Input("tap Save");
         Assert.Equal("Prekės A1 - White paint viršytas galimas nurašymo kiekis.", Host.Toasts.Last());
 
-        Sql("update StrExpArticles set Quantity = 5");
+        // An expense voucher from before the limit's window takes nothing from it.
+        Sql(@"update StrExpArticles set Quantity = 5
+            insert into StcExpVouchers (No, Date) values ('SEV-1', dateadd(year, -1, getdate()))
+            insert into StcExpVchArticles (StcExpVoucherId, ArticleId, StoreId, Quantity) values (1, 1, 1, 4)");
         Host.Input("tap Save");
         Assert.Equal("Order saved successfully.", Host.Toasts.Last());
         Assert.IsType<brirorix.Trd.Actions.InsertNewOrder.Execute>(Host.Top);
