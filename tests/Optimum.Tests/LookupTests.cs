@@ -27,6 +27,7 @@ public class LookupTests : ArticlePhone
 
     [Theory]
     [InlineData("Articles", "Set article location", "", "Prekė", "", "juice", "Apple juice 1 l", "Measure: pcs")]
+    [InlineData("Articles", "Set article location", "", "Prekė", "update Articles set FllName = 'Water [1*6] 50%' where Id = 101", "[1*6] 50%", "Water [1*6] 50%", "Measure: pcs")]
     [InlineData("Transactions", "Insert new stock receipt voucher", "", "Store", "", "van", "VAN", "Name: Van store")]
     [InlineData("Transactions", "Insert new stock receipt voucher", "", "Stock receipt type", "insert into StcRcpTypes (Id, FllCode, Name) values (1, 'PUR', 'Purchase'), (2, 'PRD', 'Production')", "prod", "Production", "Full code: PRD")]
     [InlineData("Transactions", "Insert new stock expenditure voucher", "", "Stock expenditure type", "insert into StcExpTypes (Id, FllCode, Name) values (1, 'SCR', 'Scrap'), (2, 'SMP', 'Samples')", "sampl", "Samples", "Full code: SMP")]
