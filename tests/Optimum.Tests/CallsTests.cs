@@ -6,7 +6,7 @@ using CallType = Android.Provider.CallType;
 
 namespace Optimum.Tests;
 
-/// <summary>Jobs 19 and 20: the missed calls list (Mbl.MissedCalls.Browse) and the caller details (Mbl.DetailInfo).</summary>
+/// <summary>The missed calls list (Mbl.MissedCalls.Browse) and the caller details (Mbl.DetailInfo).</summary>
 public class CallsTests : CallerPhone
 {
     [Fact]

@@ -4,7 +4,7 @@ using Android.Widget;
 
 namespace Optimum.Tests;
 
-/// <summary>Job 17: the garage-job clocking list (Grg.Clocking) from the main menu.</summary>
+/// <summary>The garage-job clocking list (Grg.Clocking) from the main menu.</summary>
 public class ClockingTests : Phone
 {
     /// <summary>

@@ -4,7 +4,7 @@ using Android.Widget;
 namespace Optimum.Tests;
 
 /// <summary>
-/// The jobs that customer menus add (58-74): each opens from its customer's menu (DbaSettings.CustomContentKey names the
+/// The jobs that customer menus add: each opens from its customer's menu (DbaSettings.CustomContentKey names the
 /// customer), takes scans looked up on the server, and saves through its procedures into the server's tables.
 /// </summary>
 public class CustomerTests : Phone

@@ -5,7 +5,7 @@ using Optimum.Wrk.Tasks;
 
 namespace Optimum.Tests;
 
-/// <summary>Jobs 75-77: the entry dialog, and the signature and voice fields of a task's attachments with their own screens.</summary>
+/// <summary>The entry dialog, and the signature and voice fields of a task's attachments with their own screens.</summary>
 public class EditorTests : Phone
 {
     /// <summary>A task synced from the server with its signature and voice-note attachment slots; its attachments open from the task list.</summary>

@@ -3,7 +3,7 @@ using Optimum.Library;
 
 namespace Optimum.Tests;
 
-/// <summary>Job 2: the main menu in the drawer of every screen, as the user's permissions and the customer namespaces on the server make it.</summary>
+/// <summary>The main menu in the drawer of every screen, as the user's permissions and the customer namespaces on the server make it.</summary>
 public class MenuTests : Phone
 {
     [Fact]

@@ -3,7 +3,7 @@ using Android.Content;
 
 namespace Optimum.Tests;
 
-/// <summary>Jobs 21-23: the contact persons, companies and employees lists from the main menu, their details and edits.</summary>
+/// <summary>The contact persons, companies and employees lists from the main menu, their details and edits.</summary>
 public class PeopleTests : Phone
 {
     /// <summary>

@@ -41,7 +41,7 @@ public abstract class CallerPhone : Phone
     }
 }
 
-/// <summary>Job 8: the app as the phone's default phone app, calls handed to its in-call service by the phone.</summary>
+/// <summary>The app as the phone's default phone app, calls handed to its in-call service by the phone.</summary>
 public class PhoneTests : CallerPhone
 {
     [Fact]

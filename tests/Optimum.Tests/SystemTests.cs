@@ -8,7 +8,7 @@ using SqlServer;
 
 namespace Optimum.Tests;
 
-/// <summary>Jobs 4-7: the update check, the account sync, the network receiver and the file provider, as a signed-in phone starts them.</summary>
+/// <summary>The update check, the account sync, the network receiver and the file provider, as a signed-in phone starts them.</summary>
 public class SystemTests : Phone, IDisposable
 {
     static readonly Account account = new(Settings.Account, Settings.AccountType);

@@ -5,7 +5,7 @@ using AndroidX.ViewPager.Widget;
 
 namespace Optimum.Tests;
 
-/// <summary>The task list (job 9), the actions its long-press menu opens (10-15), and the process view (16).</summary>
+/// <summary>The task list, the actions its long-press menu opens, and the process view.</summary>
 public class TaskTests : Phone
 {
     /// <summary>

@@ -2,7 +2,7 @@ using Android;
 
 namespace Optimum.Tests;
 
-/// <summary>Job 18: the car trips list (Cnt.Trips) from the main menu, its detail and its edit screen.</summary>
+/// <summary>The car trips list (Cnt.Trips) from the main menu, its detail and its edit screen.</summary>
 public class TripTests : Phone
 {
     /// <summary>

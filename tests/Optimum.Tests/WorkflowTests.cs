@@ -6,7 +6,7 @@ using Optimum.Wrk.Tasks;
 namespace Optimum.Tests;
 
 /// <summary>
-/// Workflow steps (jobs 46-57): each opens from the task list for a synced task whose process step names the step's
+/// Workflow steps: each opens from the task list for a synced task whose process step names the step's
 /// namespace, loads its data from the server, and Save runs the base task execution with the step's own procedure; the
 /// process moves on, refusals show as the program's message, and texts and mails reach the gateway and SMTP stand-ins.
 /// </summary>
