@@ -418,8 +418,8 @@ namespace Optimum.Library {
 					Count = allOptions.Count()
 				};
 
-				// Calls the base PublishResults, not this override, so options is not replaced
-				// here.
+				// The base helper hands the text on to this override, so options is replaced by
+				// the full list here.
 				base.PublishResults(string.Empty, results);
 			}
 		}
