@@ -288,10 +288,10 @@ namespace Optimum.Library
         private int GetDays(int year, int month)
         {
             // Gregorian leap-year rule: 2000 is a leap year, 1900 is not, and 2024 is.
-            bool visokosny = ((((year % 4) != 0) || ((year % 100) == 0)) && ((year % 400) != 0) ? false : true);
+            bool isLeapYear = ((((year % 4) != 0) || ((year % 100) == 0)) && ((year % 400) != 0) ? false : true);
 
             if (month == 2)
-                return visokosny ? 29 : 28;
+                return isLeapYear ? 29 : 28;
             else if (month == 4 || month == 6 || month == 9 || month == 11)
                 return 30;
             else

@@ -157,13 +157,13 @@ namespace Optimum.Library
             else
                 picker.Value = (int)Math.Round(currentValue.Value, 0, MidpointRounding.AwayFromZero);
 
-            LinearLayout cliente = new LinearLayout(Activity);
-            cliente.SetGravity(GravityFlags.CenterHorizontal);
-            cliente.AddView(picker);
+            LinearLayout pickerLayout = new LinearLayout(Activity);
+            pickerLayout.SetGravity(GravityFlags.CenterHorizontal);
+            pickerLayout.AddView(picker);
 
             Android.App.AlertDialog dialog = new Android.App.AlertDialog.Builder(Activity).Create();
             dialog.SetCanceledOnTouchOutside(true);
-            dialog.SetView(cliente);
+            dialog.SetView(pickerLayout);
             dialog.SetButton(Texts.save, (a, c) =>
             {
                 try

@@ -196,13 +196,13 @@ namespace Optimum.Mbl
 
         // Where is lazy, so the removal below evaluates the filter again for each item; items that
         // reach Disconnected in between are also removed.
-        var _remivable = AllCalls.Where(x => x.State.Value == CallState.Disconnected);
-        if (_remivable != null)
+        var disconnectedCalls = AllCalls.Where(x => x.State.Value == CallState.Disconnected);
+        if (disconnectedCalls != null)
         {
-          foreach (var removable in _remivable)
+          foreach (var removable in disconnectedCalls)
             if (removable.Call != null && removable.Callback != null)
               call.UnregisterCallback(removable.Callback);
-          AllCalls.RemoveAll(x => _remivable.Contains(x));
+          AllCalls.RemoveAll(x => disconnectedCalls.Contains(x));
         }
         if (AllCalls.Count == 0)
           FinishCallInfo();

@@ -349,8 +349,8 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
         {
             try
             {
-                int slash = barcode.IndexOf('-');
-                if ((slash > 0) && Settings.TrdTrnTypes.Contains(barcode.Substring(0, slash)))
+                int dashIndex = barcode.IndexOf('-');
+                if ((dashIndex > 0) && Settings.TrdTrnTypes.Contains(barcode.Substring(0, dashIndex)))
                 {
                     // Focus is moved to the type field before it is set, likely so its change
                     // handler runs with the editor active; the handler also re-filters the company
@@ -359,8 +359,8 @@ namespace Optimum.Trd.Actions.CollectDocumentArticles
 
                     // The position of the prefix in TrdTrnTypes is taken as the DocumentType
                     // value, so that list must keep the same order as the enumeration.
-                    general.documentType.Value = Settings.TrdTrnTypes.IndexOf(barcode.Substring(0, slash));
-                    general.documentNo.Value = barcode.Substring(slash + 1, barcode.Length - (slash + 1));
+                    general.documentType.Value = Settings.TrdTrnTypes.IndexOf(barcode.Substring(0, dashIndex));
+                    general.documentNo.Value = barcode.Substring(dashIndex + 1, barcode.Length - (dashIndex + 1));
 
                     string sql;
 

@@ -375,7 +375,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 		protected virtual void InsertArticle (string barCode, decimal quantity)
 		{
 			string name, location;
-			decimal lastQuantityNew = 1, quantityNew;
+			decimal pckQuantity = 1, quantityNew;
 			
 			quantityNew = 0;
 			// lastQuantity holds the signed amount of this scan so UpdateLastArticle can undo it
@@ -439,7 +439,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 					{
 						Name = barCode,
 						Quantity = lastQuantity,
-						PckQuantity = lastQuantityNew
+						PckQuantity = pckQuantity
 					};
 
 					Settings.Sqlite.Insert (lastRow);
@@ -511,7 +511,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 					// Server pass: quantity is scaled by the barcode's pack multiplier. Example:
 					// Sign 1, quantity 1 and multiplier 12 give 12 units on the main barcode row.
 					quantityNew = Sign * quantity * data.Quantity;
-					lastQuantityNew = data.PckQuantity;
+					pckQuantity = data.PckQuantity;
 					lastArticle = Settings.Sqlite.Table <Optimum.Trd.Actions.CollectArticles.Execute.Trd_Actions_CollectArticles_Articles_Row> ().AsEnumerable ().Where (x => x.Name == data.BarCode).FirstOrDefault ();
 				
 					if (lastArticle != null)
@@ -522,7 +522,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 						// added lastQuantity to this row, so it is subtracted to avoid counting it
 						// twice; for another code nothing was added here yet.
 						lastArticle.Quantity += quantityNew - (barCode != data.BarCode ? 0 : lastQuantity);
-						lastArticle.PckQuantity = lastQuantityNew;
+						lastArticle.PckQuantity = pckQuantity;
 						lastRow = lastArticle;
 
 						if (lastRow.Quantity == 0)
@@ -537,7 +537,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 							Name = data.BarCode,
 							FllName = name,
 							Quantity = quantityNew,
-							PckQuantity = lastQuantityNew,
+							PckQuantity = pckQuantity,
 							Location = location
 						};
 
@@ -565,7 +565,7 @@ namespace dorvenia.Trd.Actions.TakeArticles
 							{
 								Name = barCode,
 								Quantity = -lastQuantity,
-								PckQuantity = lastQuantityNew,
+								PckQuantity = pckQuantity,
 							};
 
 							Settings.Sqlite.Insert (lastArticle);

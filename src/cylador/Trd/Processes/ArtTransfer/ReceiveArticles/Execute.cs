@@ -105,7 +105,7 @@ class Execute : Optimum.Wrk.Tasks.CollectArticles.Execute
 		// Union over ArticleQuantities adds every row, because the class does not override
 		// equality. Each article's ordered, collected and scanned amounts are then summed per name
 		// and barcode. For example, ordered 5, collected 5 and scanned 4 gives one group of 5/5/4.
-		var chr_QuantitiesGroups = ordQuantities.Union(clcQuantities).Union(rcvQuantities).GroupBy(x => new { x.ArtFllName, x.BarCode }).Select(g => new
+		var quantityGroups = ordQuantities.Union(clcQuantities).Union(rcvQuantities).GroupBy(x => new { x.ArtFllName, x.BarCode }).Select(g => new
 		{
 			g.Key.ArtFllName,
 			g.Key.BarCode,
@@ -115,12 +115,12 @@ class Execute : Optimum.Wrk.Tasks.CollectArticles.Execute
 		});
 		// A group with no article name can only come from a scanned row whose barcode has no
 		// article, so saving stops and names that barcode.
-		var chr_IncorrectBarCode = chr_QuantitiesGroups.FirstOrDefault(x => !Tools.HasValue(x.ArtFllName));
-		if (chr_IncorrectBarCode != null)
-			throw new Exception(Tools.Arguments("Prekės, kurios brūkšninis kodas {0}, duomenų bazėje nėra.", chr_IncorrectBarCode.BarCode));
+		var unknownBarCodeGroup = quantityGroups.FirstOrDefault(x => !Tools.HasValue(x.ArtFllName));
+		if (unknownBarCodeGroup != null)
+			throw new Exception(Tools.Arguments("Prekės, kurios brūkšninis kodas {0}, duomenų bazėje nėra.", unknownBarCodeGroup.BarCode));
 		// Any difference among ordered, collected and scanned counts as a mismatch. This decides
 		// both the route and whether the SMS is sent.
-		mismatchesExist = chr_QuantitiesGroups.Where(x => x.OrdQuantity != x.ClcQuantity || x.ClcQuantity != x.RcvQuantity).Any();
+		mismatchesExist = quantityGroups.Where(x => x.OrdQuantity != x.ClcQuantity || x.ClcQuantity != x.RcvQuantity).Any();
 		// The mismatch route takes precedence. Without mismatches, a transfer that has an OrderId
 		// takes the customer-order route, and any other transfer takes the plain route.
 		var route = mismatchesExist ? GetRoute(MismatchesExistRouteName, SearchBy.RouteName) :
@@ -140,7 +140,7 @@ class Execute : Optimum.Wrk.Tasks.CollectArticles.Execute
 			", Tools.ToSql(route.DstPrcTaskId!.Value.Id), route.DlnDtTime.SqlValue, route.EmployeeId.SqlValue, route.Notes.SqlValue), Settings.Server);
 		// Only a difference between scanned and collected asks the user to confirm. An
 		// ordered-versus-collected difference changes the route without a prompt.
-		if (chr_QuantitiesGroups.Any(x => x.RcvQuantity != x.ClcQuantity))
+		if (quantityGroups.Any(x => x.RcvQuantity != x.ClcQuantity))
 			Messaging.ShowWarningQuestion(R.mArticles_list_have_inaccuracy, this, Save2);
 		else
 			Save2();
