@@ -307,9 +307,9 @@ namespace Optimum
 			try
 			{
 				var result = base.OnCreateOptionsMenu(menu);
-				var barCodeImportanceMenuItem = menu.Add(0, 1, 0, Resx.Optimum.Settings.scanWithDeviceCamera);
-				barCodeImportanceMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.barcode, null));
-				barCodeImportanceMenuItem.SetShowAsAction(ShowAsAction.Always | ShowAsAction.CollapseActionView);
+				var scanMenuItem = menu.Add(0, 1, 0, Resx.Optimum.Settings.scanWithDeviceCamera);
+				scanMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.barcode, null));
+				scanMenuItem.SetShowAsAction(ShowAsAction.Always | ShowAsAction.CollapseActionView);
 				var saveMenuItem = menu.Add(0, 0, 0, Library.Texts.save);
 				saveMenuItem.SetIcon(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.save, null));
 				saveMenuItem.SetShowAsAction(ShowAsAction.Always | ShowAsAction.CollapseActionView);

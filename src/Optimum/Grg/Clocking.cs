@@ -345,7 +345,7 @@ namespace Optimum.Grg
 				{
 					// The procedure returns the new task id. Photos are attached to that id, so
 					// uploads only run after the call was recorded.
-					int? prcOperationId = Tools.ToInt(Tools.GetDataCell(Tools.Arguments(@"
+					int? taskId = Tools.ToInt(Tools.GetDataCell(Tools.Arguments(@"
 						begin try
 							declare @TaskId dtTaskId
 
@@ -360,8 +360,8 @@ namespace Optimum.Grg
 
 					foreach (string filePath in dialogPhotos.Value)
 					{
-						FileInfo fI = new FileInfo(filePath);
-						new FileToUpload { Name = fI.Name, FileInfo = fI }.Upload(prcOperationId.Value.ToString());
+						FileInfo fileInfo = new FileInfo(filePath);
+						new FileToUpload { Name = fileInfo.Name, FileInfo = fileInfo }.Upload(taskId.Value.ToString());
 					}
 					Refresh();
 				}, null);

@@ -522,9 +522,9 @@ abstract class BaseActivity : AppCompatActivity
                 else
                 {
                     // Separators use about 3 dp of vertical padding instead of 10.
-                    int dp5 = Tools.Dp2Px(context.Resources, 3);
-                    if (Tools.HasValue(menuItem.Category)) convertView.SetPadding(dp10 * 3, dp5, dp10, dp5);
-                    else convertView.SetPadding(dp10, dp5, dp10, dp5);
+                    int dp3 = Tools.Dp2Px(context.Resources, 3);
+                    if (Tools.HasValue(menuItem.Category)) convertView.SetPadding(dp10 * 3, dp3, dp10, dp3);
+                    else convertView.SetPadding(dp10, dp3, dp10, dp3);
                     convertView.SetBackgroundResource(Resource.Color.MenuItemBackgroundSubItem);
                     // A separator consumes its own taps, so they never reach ChildClick.
                     convertView.Clickable = true;

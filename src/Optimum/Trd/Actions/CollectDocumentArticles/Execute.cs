@@ -1411,11 +1411,11 @@ from Q2
 
             private void InsertCollectedQuantity(Int32 position)
             {
-                Int32 sign = 1;
+                Int32 defaultQuantity = 1;
                 {
                 var row = this[position];
                 var activity = (Execute)Activity;
-                var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = sign };
+                var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = defaultQuantity };
 
                 // InsertArticle(Decimal) reads the code from here; both dialog closings clear it.
                 activity.barCode = row.BarCode;
@@ -1459,13 +1459,13 @@ from Q2
             /// </summary>
             private void AssignBarCode(Int32 position)
             {
-                Int32 sign = 1;
+                Int32 defaultQuantity = 1;
                 if (this[position].BarCode.HasValue())
                 {
                     ((Execute)Activity).barCode = this[position].BarCode;
 
                     var articleId = new Optimum.Trd.ArticleId.Editor(R.article);
-                    var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = sign };
+                    var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = defaultQuantity };
 
                     EntryDialog.Show
                     (

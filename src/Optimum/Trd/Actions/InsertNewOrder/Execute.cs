@@ -551,7 +551,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 			protected override void SetData()
 			{
 				// A new line starts with quantity 1.
-				int pckQty = 1;
+				int defaultQuantity = 1;
 
 				if (Row != null)
 				{
@@ -567,7 +567,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 					general.notes.Value = Row.Notes;
 				}
 				else
-					general.quantity.Value = pckQty;
+					general.quantity.Value = defaultQuantity;
 			}
 
 			/// <summary>

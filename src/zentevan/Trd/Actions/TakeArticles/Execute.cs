@@ -894,13 +894,13 @@ internal partial class Execute : PageActivity, ISave, IRefresh
 
 		private void EditTotalQuantity(int position)
 		{
-			int sign = 1;
+			int defaultQuantity = 1;
 
 			{
 				CollectArticlesExecute.Trd_Actions_CollectArticles_Articles_Row article = this[position];
 				var activity = (Execute)Activity;
 
-				var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = sign };
+				var quantity = new Optimum.Trd.Quantity.Editor(R.quantity) { Value = defaultQuantity };
 
 				// The row's bar code is put into the scanner buffer so the dialog adds its
 				// quantity as a new scan; cancelling clears the buffer.
