@@ -36,10 +36,10 @@ namespace Optimum.Library {
 					if (result.ResultCode == Tools.ToInt(Android.App.Result.Ok)) {
 						_value = ParseId(result.Data.GetIntExtra("Id", -1));
 						if (_value != null) {
-							((TextView)Box).Text = _value.Name;
+							Box.Text = _value.Name;
 							BackColor = Tools.ToColor(_value.Color);
 						} else {
-							((TextView)Box).Text = string.Empty;
+							Box.Text = string.Empty;
 							BackColor = null;
 						}
 						if (ValueChanged != null)
@@ -65,7 +65,7 @@ namespace Optimum.Library {
 			try {
 				view = base.OnCreateView(inflater, container, savedInstanceState);
 				if(HasValue) {
-					((TextView)Box).Text = _value.Name;
+					Box.Text = _value.Name;
 					BackColor = Tools.ToColor(_value.Color);
 				}
 			}
@@ -86,10 +86,10 @@ namespace Optimum.Library {
 					// clears the box and opens the browse screen.
 					IdValue value = ParseText();
 					if (value != null) {
-						((TextView)Box).Text = value.Name;
+						Box.Text = value.Name;
 						BackColor = Tools.ToColor(value.Color);
 					} else {
-						((TextView)Box).Text = string.Empty;
+						Box.Text = string.Empty;
 						BackColor = null;
 					}
 					// IdValue equality compares Id only, so a renamed record with the same Id
@@ -189,10 +189,10 @@ namespace Optimum.Library {
 					// Box is null before the view exists. OnCreateView shows the value later.
 					if(Box != null) {
 						if (v != null) {
-							((TextView)Box).Text = v.Name;
+							Box.Text = v.Name;
 							BackColor = Tools.ToColor(v.Color);
 						} else {
-							((TextView)Box).Text = string.Empty;
+							Box.Text = string.Empty;
 							BackColor = null;
 						}
 					}

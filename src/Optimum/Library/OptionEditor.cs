@@ -340,7 +340,7 @@ namespace Optimum.Library {
 			public override View GetView(int position, View view, ViewGroup parent) {
 				try {
 					if (view == null)
-						view = ((Android.App.Activity)this.parent.Activity).LayoutInflater.Inflate(Android.Resource.Layout.SimpleSpinnerDropDownItem, null);
+						view = this.parent.Activity.LayoutInflater.Inflate(Android.Resource.Layout.SimpleSpinnerDropDownItem, null);
 
 					int vpadding = Tools.Dp2Px(this.parent.Resources, 13);
 					TextView textView = view.FindViewById<TextView>(Android.Resource.Id.Text1);

@@ -77,7 +77,7 @@ namespace Optimum.Cnt.Cars
                 {
                     // Recycled row views are reused; a new one is inflated only when the list has
                     // none to give.
-                    view ??= ((Activity)Activity).LayoutInflater.Inflate(Resource.Layout.grg_cars_norm_row, null);
+                    view ??= Activity.LayoutInflater.Inflate(Resource.Layout.grg_cars_norm_row, null);
 
                     DataRowView row = this[position];
 

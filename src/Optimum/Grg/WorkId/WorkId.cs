@@ -58,7 +58,7 @@ namespace Optimum.Grg.WorkId
 
         public void Clear()
         {
-            ((TextView)Box).Text = string.Empty;
+            Box.Text = string.Empty;
         }
     }
 

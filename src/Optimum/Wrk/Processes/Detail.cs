@@ -619,7 +619,7 @@ where T3.Id = {0}
 					TextView textViewTime = convertView.FindViewById<TextView>(Resource.Id.textViewTime);
 					TextView textViewUserId = convertView.FindViewById<TextView>(Resource.Id.textViewUserId);
 
-					var drawableOutline = ResourcesCompat.GetDrawable(((Context)context).Resources, Resource.Drawable.page_outline, null);
+					var drawableOutline = ResourcesCompat.GetDrawable(context.Resources, Resource.Drawable.page_outline, null);
 					StateListDrawable drawable = new StateListDrawable();
 					// Only the pressed state shows the outline. The empty state set added
 					// afterwards matches every other state, so it must come last.
@@ -685,7 +685,7 @@ where T3.Id = {0}
 
 					convertView.FindViewById<ImageView>(Resource.Id.imageView).SetImageResource(isExpanded ? Resource.Drawable.left : Resource.Drawable.chevron);
                     TextView textView = convertView.FindViewById<TextView>(Resource.Id.textView);
-                    var drawableOutline = ResourcesCompat.GetDrawable(((Context)context).Resources, Resource.Drawable.page_outline, null);
+                    var drawableOutline = ResourcesCompat.GetDrawable(context.Resources, Resource.Drawable.page_outline, null);
                     StateListDrawable drawable = new StateListDrawable();
                     drawable.AddState(new int[] { Android.Resource.Attribute.StatePressed }, drawableOutline);
 
@@ -700,7 +700,7 @@ where T3.Id = {0}
 
                     convertView.FindViewById<LinearLayout>(Resource.Id.linearLayout).Background = drawable;
                     // 8 dp converted to pixels for the current screen density.
-                    var size = Optimum.Library.Tools.Dp2Px(((Context)context).Resources, 8);
+                    var size = Optimum.Library.Tools.Dp2Px(context.Resources, 8);
                     convertView.FindViewById<LinearLayout>(Resource.Id.linearLayout).SetPadding(size, size, size, size);
 					textView.Text = row["PrcTskCode"].ToString() + " - " + row["Name"].ToString();
 					textView.SetTextColor(Colors.GroupSeparatorText.ToAndroid());

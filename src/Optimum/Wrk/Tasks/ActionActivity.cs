@@ -132,7 +132,7 @@ namespace Optimum.Wrk.Tasks
 					// Custom parameters load only for Execute or for subclasses outside this
 					// namespace. AddNotes and AddAttachments skip them.
 					if (type == typeof(Execute) || (type.Namespace != typeof(ActionActivity).Namespace))
-						SetParameterValues((int)Tools.ToInt(row["PrcTaskId"]).Value);
+						SetParameterValues(Tools.ToInt(row["PrcTaskId"]).Value);
 				}
 				else
 					throw new RecordNotFoundException();

@@ -45,7 +45,7 @@ namespace Optimum.Wrk.Tasks
 				{
 					// An inflated view is reused when the list passes one back. Every field is
 					// overwritten below, so no stale text remains.
-					if (view == null) view = ((Activity)this.Activity).LayoutInflater.Inflate(Resource.Layout.Tasks_Detail_Notes_Item, null);
+					if (view == null) view = this.Activity.LayoutInflater.Inflate(Resource.Layout.Tasks_Detail_Notes_Item, null);
 					DataRowView rwView = this[position];
 					// Date and time come from the same value and use the user's UI culture
 					// patterns. A null DtTime would throw on Value.

@@ -546,7 +546,7 @@ order by T1.Name
 				else
 					iconView.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.ic_add_24px, null));
 				// Prv rating
-				if ((LinearLayout)view == null || ((Execute)Activity).previousTaskId.HasValue)
+				if (view == null || ((Execute)Activity).previousTaskId.HasValue)
 				{
 					ImageView prvIcon = itemView.FindViewById<ImageView>(9);
 					if (inpItem.PrvRating != 3)

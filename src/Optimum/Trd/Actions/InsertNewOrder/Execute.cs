@@ -492,7 +492,7 @@ namespace Optimum.Trd.Actions.InsertNewOrder
 			protected override Android.Views.View GetListItemView(int position, Android.Views.View view, Android.Views.ViewGroup parent)
 			{
 				if (view == null)
-					view = (this.Activity as Android.App.Activity).LayoutInflater.Inflate(Resource.Layout.ordarticlepage_item, null);
+					view = this.Activity.LayoutInflater.Inflate(Resource.Layout.ordarticlepage_item, null);
 
 				Trd_Actions_InsertNewOrder_Execute_Articles_Row row = this[position];
 

@@ -19,7 +19,7 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
 
             protected override Views::View GetListItemView(int position, Views::View view, Views::ViewGroup parent)
             {
-                if (view == null) view = ((Actions::Activity)Activity).LayoutInflater.Inflate(Resource.Layout.list_item_50, null);
+                if (view == null) view = Activity.LayoutInflater.Inflate(Resource.Layout.list_item_50, null);
 
                 var row = this[position];
 

@@ -196,7 +196,7 @@ namespace vallato.Trd.Processes.ArtTransfer
 					if (view == null)
 						view = Activity.LayoutInflater.Inflate(Resource.Layout.ExcArticle, null);
 
-					dr = (System.Data.DataRowView)this[position];
+					dr = this[position];
 
 					tv = view.FindViewById<Android.Widget.TextView>(Resource.Id.ArtBarCode);
 					tv.Text = Tools.ToStr(dr["ArtBarCode"]);

@@ -109,7 +109,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 			protected override Android.Views.View GetListItemView(int position, Android.Views.View view, Android.Views.ViewGroup parent)
 			{
 				if (view == null)
-					view = ((Activity)Activity).LayoutInflater.Inflate(Resource.Layout.srv_articles_item, null);
+					view = Activity.LayoutInflater.Inflate(Resource.Layout.srv_articles_item, null);
 				var row = this[position];
 				var txtName = view.FindViewById<TextView>(Resource.Id.txtName);
 				txtName.Text = Tools.ToStr(row.Name);
@@ -416,7 +416,7 @@ namespace daltanix.Trd.Processes.Service.EndJob
 				protected override Android.Views.View GetListItemView(int position, Android.Views.View view, Android.Views.ViewGroup parent)
 				{
 					if (view == null)
-						view = ((Activity)Activity).LayoutInflater.Inflate(Resource.Layout.srv_history_item, null);
+						view = Activity.LayoutInflater.Inflate(Resource.Layout.srv_history_item, null);
 					var row = this[position];
 					var txtDtTime = view.FindViewById<TextView>(Resource.Id.txtDtTime);
 					// The date is shown in the short pattern of the current UI culture. A null
