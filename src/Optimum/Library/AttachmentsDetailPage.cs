@@ -192,8 +192,8 @@ internal class AttachmentsDetailPage : DetailPage
 				   Android.Net.Uri uri;
 				   // From API 24, a file URI cannot be handed to another app, so a FileProvider
 				   // content URI is used. The read grant flag above lets the viewer open it.
-				   if ((int)Settings.AndroidVersion >= 24)
-					   uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, "lt.optimum.fileprovider", tempFilePath);
+				   if (Settings.AndroidVersion >= Sdk.N)
+					   uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Settings.FileProviderAuthority, tempFilePath);
 				   else
 					   uri = Android.Net.Uri.FromFile(tempFilePath);
 
@@ -280,8 +280,8 @@ internal class AttachmentsDetailPage : DetailPage
 		pictureFile = new Java.IO.File(storageDir, name);
 
 		Android.Content.Intent pictureIntent = new Android.Content.Intent(Android.Provider.MediaStore.ActionImageCapture);
-		if ((int)Settings.AndroidVersion >= 24)
-			pictureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, "lt.optimum.fileprovider", pictureFile));
+		if (Settings.AndroidVersion >= Sdk.N)
+			pictureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Settings.FileProviderAuthority, pictureFile));
 		else
 			pictureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, Android.Net.Uri.FromFile(pictureFile));
 
@@ -297,7 +297,7 @@ internal class AttachmentsDetailPage : DetailPage
 
 		// Multiple selection is requested only on API 18 and above. Older pickers always return a
 		// single Data URI.
-		if ((int)Settings.AndroidVersion >= 18)
+		if (Settings.AndroidVersion >= Sdk.Jb2)
 			intent.PutExtra(Android.Content.Intent.ExtraAllowMultiple, true);
 		addAttachmentResultLauncher.Launch(intent);
 	}

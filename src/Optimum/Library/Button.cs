@@ -20,10 +20,10 @@ class Button : Android.Widget.Button
         Focusable = false;
         GradientDrawable pressedBackground = new();
         pressedBackground.SetColor(Tools.ToAndroid(Colors.ButtonBackgroundPressed));
-        pressedBackground.SetCornerRadius(Tools.Dp2Px(Resources, 7));
+        pressedBackground.SetCornerRadius(Tools.Dp2Px(Resources, Tools.CornerRadiusDP));
         GradientDrawable normalBackground = new();
         normalBackground.SetColor(Tools.ToAndroid(Colors.ButtonBackgroundDefault));
-        normalBackground.SetCornerRadius(Tools.Dp2Px(Resources, 7));
+        normalBackground.SetCornerRadius(Tools.Dp2Px(Resources, Tools.CornerRadiusDP));
         StateListDrawable stateList = new();
         // The pressed state must be added before the empty catch-all state, because the first
         // matching state wins.

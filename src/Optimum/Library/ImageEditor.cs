@@ -265,7 +265,7 @@ namespace Optimum.Library
             if (Box is not null)
             {
                 GradientDrawable shape = new GradientDrawable();
-                shape.SetCornerRadius(Tools.Dp2Px(Resources, 7));
+                shape.SetCornerRadius(Tools.Dp2Px(Resources, Tools.CornerRadiusDP));
                 // The colour depends on HasValue, which is why the Value setter calls this after
                 // every change.
                 shape.SetColor(GetDefaultBackColor(BackColor, Compact, Enabled, ReadOnly, Optional, HasValue).ToAndroid());
@@ -420,7 +420,7 @@ namespace Optimum.Library
                 Intent intent = new Intent(MediaStore.ActionImageCapture);
 
                 if (Settings.AndroidVersion >= Sdk.N)
-                    intent.PutExtra(MediaStore.ExtraOutput, FileProvider.GetUriForFile(Application.Context, "lt.optimum.fileprovider", ResultPhotoFile));
+                    intent.PutExtra(MediaStore.ExtraOutput, FileProvider.GetUriForFile(Application.Context, Settings.FileProviderAuthority, ResultPhotoFile));
                 else
                     intent.PutExtra(MediaStore.ExtraOutput, Uri.FromFile(ResultPhotoFile));
 

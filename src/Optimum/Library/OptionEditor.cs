@@ -183,7 +183,7 @@ namespace Optimum.Library {
 		protected void SetBackColor() {
 			if (Box != null) {
 				GradientDrawable d = new GradientDrawable();
-				d.SetCornerRadius(Tools.Dp2Px(Resources, 7));
+				d.SetCornerRadius(Tools.Dp2Px(Resources, Tools.CornerRadiusDP));
 				d.SetColor(GetDefaultBackColor(BackColor, Compact, Enabled, ReadOnly, Optional, Box.Text.HasValue()).ToAndroid());
 				Box.Background = d;
 

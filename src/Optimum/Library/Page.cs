@@ -117,9 +117,9 @@ namespace Optimum.Library {
 				if (overflowActions.Any()) {
 					ISubMenu subMenu;
 
-					var actionsItem = menu.FindItem(99);
+					var actionsItem = menu.FindItem(BaseActivity.OverflowItemId);
 					if (actionsItem == null) {
-						subMenu = menu.AddSubMenu(0, 99, 99, Resx.Optimum.Library.BaseActivity.actions);
+						subMenu = menu.AddSubMenu(0, BaseActivity.OverflowItemId, BaseActivity.OverflowItemId, Resx.Optimum.Library.BaseActivity.actions);
 						subMenu.SetIcon(ResourcesCompat.GetDrawable(Resources, Resource.Drawable.ic_action_overflow, null));
 						subMenu.Item.SetShowAsAction(ShowAsAction.Always);
 					} else

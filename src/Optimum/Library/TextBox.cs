@@ -158,7 +158,7 @@ namespace Optimum.Library
 			if (Box != null)
 			{
 				GradientDrawable gb = new GradientDrawable();
-				gb.SetCornerRadius(Tools.Dp2Px(Resources, 7));
+				gb.SetCornerRadius(Tools.Dp2Px(Resources, Tools.CornerRadiusDP));
 				gb.SetColor(Tools.ToAndroid(GetDefaultBackColor(BackColor, Compact, Enabled, ReadOnly, Optional, Tools.HasValue(Box.Text))));
 				Box.Background = gb;
 

@@ -255,7 +255,7 @@ namespace Optimum.Library
             if (Box != null)
             {
                 GradientDrawable roundedCorner = new GradientDrawable();
-                roundedCorner.SetCornerRadius(Tools.Dp2Px(Resources, 7));
+                roundedCorner.SetCornerRadius(Tools.Dp2Px(Resources, Tools.CornerRadiusDP));
                 roundedCorner.SetColor((int)GetDefaultBackColor(BackColor, Compact, Enabled, ReadOnly, Optional, HasValue).ToAndroid());
                 Box.Background = roundedCorner;
             }
@@ -415,7 +415,7 @@ namespace Optimum.Library
                 Intent intent = new Intent(Intent.ActionGetContent) { };
                 var mimeType = Tools.HasValue(extension) ? MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension.Replace(".", "")) : null;
                 intent.SetType(mimeType ?? "audio/*");
-                if ((int)Settings.AndroidVersion >= 18)
+                if (Settings.AndroidVersion >= Sdk.Jb2)
                     intent.PutExtra(Intent.ExtraAllowMultiple, true);
                 addAttachmentResultLauncher.Launch(intent);
             }

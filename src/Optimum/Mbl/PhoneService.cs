@@ -297,7 +297,7 @@ namespace Optimum.Mbl
       SendBroadcast(new Intent("FinishCallInfo"));
     }
 
-    const int notificationId = 4;
+    const int notificationId = Settings.Notification.CallNotificationId;
     public override void OnDestroy()
     {
       try
@@ -361,7 +361,7 @@ namespace Optimum.Mbl
         ? AndroidX.Core.App.NotificationCompat.CallStyle.ForIncomingCall(caller, declineCallPendingIntent, acceptCallPendingIntent)
         : AndroidX.Core.App.NotificationCompat.CallStyle.ForOngoingCall(caller, declineCallPendingIntent);
 
-      var notification = new AndroidX.Core.App.NotificationCompat.Builder(context, "OptimumCallChannel")
+      var notification = new AndroidX.Core.App.NotificationCompat.Builder(context, Settings.Notification.CallChannelId)
         .SetSmallIcon(2131165304)
         .SetContentText(text)
         .SetFullScreenIntent(fullScreenIntent, true)
@@ -375,9 +375,9 @@ namespace Optimum.Mbl
       var notificationManager = AndroidX.Core.App.NotificationManagerCompat.From(context);
       // Channels exist from API level 26; the channel is created once with low importance and then
       // reused.
-      if ((int)Settings.AndroidVersion >= 26 && notificationManager.GetNotificationChannel("OptimumCallChannel") == null)
+      if (Settings.AndroidVersion >= Library.AndroidVersion.Oreo && notificationManager.GetNotificationChannel(Settings.Notification.CallChannelId) == null)
       {
-        var channel = new NotificationChannel("OptimumCallChannel", "OptimumCall", NotificationImportance.Low);
+        var channel = new NotificationChannel(Settings.Notification.CallChannelId, Settings.Notification.CallChannelName, NotificationImportance.Low);
         notificationManager.CreateNotificationChannel(channel);
       }
       notificationManager.Notify(notificationId, notification);

@@ -23,7 +23,7 @@ namespace Optimum.Mbl.MissedCalls
 				// Reload before clearing the notification so the list already shows the calls it
 				// announced.
 				Refresh(false);
-				((Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService)).Cancel(3);
+				((Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService)).Cancel(Settings.Notification.MissedCallsNotificationId);
 				Instance = this;
 			}
 			catch (Exception e)
@@ -357,7 +357,7 @@ namespace Optimum.Mbl.MissedCalls
 			// is refreshed instead.
 			if (missedCallsRecords.Any() && Instance == null)
 			{
-				var notification = new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context, "OptimumChannel")
+				var notification = new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context, Settings.Notification.ChannelId)
 					.SetSmallIcon(Resource.Drawable.icon)
 					.SetTicker(Library.Tools.Arguments(R.mMissed_calls_0, missedCallsRecords.Count()))
 					.SetContentTitle(Library.Tools.Arguments(R.mMissed_calls_0, missedCallsRecords.Count()))
@@ -370,16 +370,16 @@ namespace Optimum.Mbl.MissedCalls
 				Android.App.NotificationManager notificationManager = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
 				// Notification channels exist from API 26. The channel is created once and reused
 				// by id.
-				if ((int)Settings.AndroidVersion >= 26 && notificationManager.GetNotificationChannel("OptimumChannel") == null)
+				if (Settings.AndroidVersion >= Library.AndroidVersion.Oreo && notificationManager.GetNotificationChannel(Settings.Notification.ChannelId) == null)
 				{
-					var mChannel = new Android.App.NotificationChannel("OptimumChannel", "Optimum", Android.App.NotificationImportance.High);
+					var mChannel = new Android.App.NotificationChannel(Settings.Notification.ChannelId, Settings.Notification.ChannelName, Android.App.NotificationImportance.High);
 
 					notificationManager.CreateNotificationChannel(mChannel);
 				}
 				// Notification id 3 is shared with OnResume, which clears it when the list is
 				// opened.
-				notificationManager.Cancel(3);
-				notificationManager.Notify(3, notification);
+				notificationManager.Cancel(Settings.Notification.MissedCallsNotificationId);
+				notificationManager.Notify(Settings.Notification.MissedCallsNotificationId, notification);
 			}
 
 			// Null rather than "0" when there are no missed calls.

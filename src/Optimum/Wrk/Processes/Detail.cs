@@ -504,7 +504,7 @@ where T3.Id = {0}
 									Android.Net.Uri uri;
 									
 									if (Settings.AndroidVersion >= BuildVersionCodes.N)
-										uri = GetUriForFile(Application.Context, "lt.optimum.fileprovider", file);
+										uri = GetUriForFile(Application.Context, Settings.FileProviderAuthority, file);
 									else
 										uri = Android.Net.Uri.FromFile(file);
 

@@ -541,7 +541,7 @@ end catch
 
 				if (notifications.Any())
 				{
-					var notification = new NotificationCompat.Builder(Application.Context, "OptimumChannel")
+					var notification = new NotificationCompat.Builder(Application.Context, Settings.Notification.ChannelId)
 						.SetSmallIcon(Resource.Drawable.tasks)
 						.SetTicker(Tools.Arguments(R.mNew_tasks_0, notifications.Count()))
 						.SetContentTitle(Tools.Arguments(R.mNew_tasks_0, notifications.Count()))
@@ -554,15 +554,15 @@ end catch
 
 					// On API 26 and later a notification is not shown unless its channel exists,
 					// so the channel is created on first use.
-					if ((int)Settings.AndroidVersion >= 26 && notificationManager.GetNotificationChannel("OptimumChannel") == null) //mandatory notification channel using API>=26
+					if (Settings.AndroidVersion >= Library.AndroidVersion.Oreo && notificationManager.GetNotificationChannel(Settings.Notification.ChannelId) == null) //mandatory notification channel using API>=26
 					{
-						NotificationChannel notificationChannel = new NotificationChannel("OptimumChannel", "Optimum", Android.App.NotificationImportance.High);
+						NotificationChannel notificationChannel = new NotificationChannel(Settings.Notification.ChannelId, Settings.Notification.ChannelName, Android.App.NotificationImportance.High);
 						notificationManager.CreateNotificationChannel(notificationChannel);
 					}
 					// Notification id 1 is reused, so at most one new-tasks notification is shown,
 					// always carrying the latest count.
-					notificationManager.Cancel(1);
-					notificationManager.Notify(1, notification);
+					notificationManager.Cancel(Settings.Notification.TaskNotificationId);
+					notificationManager.Notify(Settings.Notification.TaskNotificationId, notification);
 				}
 
 				Settings.TasksCounts = newTasksGroup.Any() ? Tools.Arguments("{0}/{1}", notifications.Count(), newTasksGroup.Count()) : null;
@@ -575,7 +575,7 @@ end catch
 
 		private void CleanTaskNotifications()
 		{
-			((NotificationManager)Application.Context.GetSystemService(Application.NotificationService)).Cancel(1);
+			((NotificationManager)Application.Context.GetSystemService(Application.NotificationService)).Cancel(Settings.Notification.TaskNotificationId);
 			var rows = Settings.Sqlite.Table<Wrk_Tasks_Row>().Where(x => x.Notifications == 1);
 			if (rows.Any())
 			{

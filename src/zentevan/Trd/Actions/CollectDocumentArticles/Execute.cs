@@ -579,7 +579,7 @@ end catch
 				Intent takePictureIntent = new Intent(Android.Provider.MediaStore.ActionImageCapture);
 
 				if(Settings.AndroidVersion >= BuildVersionCodes.N)
-					takePictureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, "lt.optimum.fileprovider", pictureFile));
+					takePictureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Settings.FileProviderAuthority, pictureFile));
 				else
 					takePictureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, Android.Net.Uri.FromFile(pictureFile));
 
@@ -776,7 +776,7 @@ end catch
 						Android.Net.Uri file;
 
 						if(Settings.AndroidVersion >= BuildVersionCodes.N)
-							file = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, "lt.optimum.fileprovider", tempFile);
+							file = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Settings.FileProviderAuthority, tempFile);
 						else
 							file = Android.Net.Uri.FromFile(tempFile);
 
