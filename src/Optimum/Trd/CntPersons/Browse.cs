@@ -48,10 +48,10 @@ namespace Optimum.Trd.CntPersons
 
 		protected override View GetListItemView(int position, View view, ViewGroup parent)
 		{
-			var insert = view == null;
+			var isNewView = view == null;
 			// Recycled views keep their click handler, so it is attached only when the view is
 			// first inflated; attaching it again would fire one call per attachment.
-			if (insert) view = LayoutInflater.Inflate(Resource.Layout.CntPersonListItem, null);
+			if (isNewView) view = LayoutInflater.Inflate(Resource.Layout.CntPersonListItem, null);
 
 			DataRowView row = this[position];
 			LinearLayout ll = view.FindViewById<LinearLayout>(Resource.Id.line);
@@ -87,7 +87,7 @@ namespace Optimum.Trd.CntPersons
 			ImageButton ibCall = view.FindViewById<ImageButton>(Resource.Id.btnCall);
 			ibCall.Visibility = Tools.HasValue(Tools.ToStr(row["Phone"])) || Tools.HasValue(Tools.ToStr(row["Mobile"])) ? ViewStates.Visible : ViewStates.Gone;
 			ibCall.SetTag(Resource.Id.btnCall, position);
-			if (insert) ibCall.Click += new EventHandler(call_Click);
+			if (isNewView) ibCall.Click += new EventHandler(call_Click);
 
 			return view;
 		}

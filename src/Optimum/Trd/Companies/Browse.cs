@@ -46,7 +46,7 @@ namespace Optimum.Trd.Companies
 		{
 			// Click handlers are attached only when the view is first inflated, so reused views do
 			// not collect duplicate handlers.
-			bool evts = view is null;
+			bool isNewView = view is null;
 
 			// View
 			if (view == null)
@@ -83,7 +83,7 @@ namespace Optimum.Trd.Companies
 			// The call button shows only when there is a phone or a mobile number.
 			call.Visibility = item["Phone"].ToStr().HasValue() || item["Mobile"].ToStr().HasValue() ? ViewStates.Visible : ViewStates.Gone;
 			call.SetTag(Resource.Id.ListItem_CallImageButton, position);
-			if (evts)
+			if (isNewView)
 				call.Click += call_Click;
 
 

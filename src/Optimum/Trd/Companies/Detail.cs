@@ -199,9 +199,9 @@ internal class Detail : DetailActivity
       {
         // A null view means the row is freshly inflated, not recycled; the click handler is
         // attached only then, so recycled rows never get a second handler.
-        var clickLsn = view == null; // first time
+        var isNewView = view == null; // first time
 
-        if (clickLsn)
+        if (isNewView)
           view = Activity.LayoutInflater.Inflate(Resource.Layout.Cnt_Person, null);
 
         var row = this[position];
@@ -232,7 +232,7 @@ internal class Detail : DetailActivity
         // The tag is rewritten on every bind because recycled views move between positions; the
         // click handler reads the row through it.
         call.SetTag(Resource.Id.call, position);
-        if (clickLsn)
+        if (isNewView)
           call.Click += call_Click;
 
         return view;
@@ -314,9 +314,9 @@ internal class Detail : DetailActivity
       {
         // A null view means the row is freshly inflated; the click handler is attached only then,
         // so recycled rows never register it twice.
-        var clickLsn = view == null; // first time
+        var isNewView = view == null; // first time
 
-        if (clickLsn)
+        if (isNewView)
           view = Activity.LayoutInflater.Inflate(Resource.Layout.Org_Employee, null);
 
         var row = this[position];
@@ -327,7 +327,7 @@ internal class Detail : DetailActivity
         // Rewritten on every bind because recycled views change position; the click handler finds
         // its row through this tag.
         call.SetTag(Resource.Id.call, position);
-        if (clickLsn)
+        if (isNewView)
           call.Click += call_Click;
 
         return view;

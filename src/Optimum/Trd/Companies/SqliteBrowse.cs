@@ -48,8 +48,8 @@ namespace Optimum.Trd.Companies {
 		protected override View GetListItemView(int position, View view, ViewGroup parent) {
 			// Rows are recycled, so the click handler is attached only when the view is first
 			// inflated; attaching it again would place several calls per tap.
-			bool init = (view == null);
-			if (init) view = LayoutInflater.Inflate(Resource.Layout.CompanyCall, null);
+			bool isNewView = (view == null);
+			if (isNewView) view = LayoutInflater.Inflate(Resource.Layout.CompanyCall, null);
 			Trd_Companies_Row mRow = this[position];
 			LinearLayout mPanel1 = view.FindViewById<LinearLayout>(Resource.Id.panel1);
 			Color color = Color.White;
@@ -75,7 +75,7 @@ namespace Optimum.Trd.Companies {
 			// The company id travels on the button tag because the recycled button's handler
 			// cannot capture a row.
 			mCall.SetTag(Resource.Id.call, mRow.Id);
-			if (init) mCall.Click += call_Click;
+			if (isNewView) mCall.Click += call_Click;
 			return view;
 		}
 		//

@@ -208,12 +208,12 @@ namespace Optimum.Wrk.Tasks
 				", 
 				id.SqlValue);
 
-			var reader = Tools.GetDataRow(sql, Settings.Server);
+			var taskRow = Tools.GetDataRow(sql, Settings.Server);
 
 			// When the task row is missing, the screen fails with RecordNotFoundException before
 			// any route defaults are loaded.
-			if (reader != null)
-				executionPage.excDuration.Value = Tools.ToDecimal(reader["SchDuration"]);
+			if (taskRow != null)
+				executionPage.excDuration.Value = Tools.ToDecimal(taskRow["SchDuration"]);
 			else
 				throw new RecordNotFoundException();
 

@@ -67,10 +67,10 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
             {
                 // Title, row and mode come from the list page's current state on the parent
                 // activity.
-                var activity = GetActivity<Execute>().articles;
-                title = activity.CurrentTitle;
-                row = activity.CurrentRow;
-                mode = activity.CurrentMode;
+                var articlesPage = GetActivity<Execute>().articles;
+                title = articlesPage.CurrentTitle;
+                row = articlesPage.CurrentRow;
+                mode = articlesPage.CurrentMode;
             }
 
             protected override void SetData()

@@ -42,13 +42,13 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
                     {
                         try
                         {
-                            string xStr;
+                            string parsedBarCode;
                             decimal? quantity;
 
                             // The scanned text may carry a quantity; without one the article
                             // counts once.
-                            Settings.ParseQuantityBarCode(barCode, out xStr, out quantity);
-                            InsertArticle(xStr, quantity ?? 1);
+                            Settings.ParseQuantityBarCode(barCode, out parsedBarCode, out quantity);
+                            InsertArticle(parsedBarCode, quantity ?? 1);
                         }
                         catch (Exception ex)
                         {
@@ -99,11 +99,11 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
         {
             base.ProcessSave();
 
-            var xStr = "";
+            var sqlInsertArticles = "";
             // Each local line becomes one insert into the temporary table; the batch is spliced
             // into the server script below, after that table is created.
             foreach (var r in Settings.Sqlite.Table<Trd_Actions_InsertNewStockTransferVoucher_Execute_Articles_Row>().AsEnumerable())
-                xStr +=
+                sqlInsertArticles +=
                     Tools.Arguments(@"
 						insert into #StcTrnVchArticles
 							(
@@ -163,7 +163,7 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
 				begin catch
 					execute spErrHandler
 				end catch
-			", general.notes.SqlValue, xStr), Settings.Server);
+			", general.notes.SqlValue, sqlInsertArticles), Settings.Server);
         }
 
         protected override void ProcessLongSaveSuccess()
@@ -248,11 +248,11 @@ namespace Optimum.Trd.Actions.InsertNewStockTransferVoucher
                         {
                             Player.Start();
 
-                            string xStr;
+                            string parsedBarCode;
                             decimal? quantity;
 
-                            Settings.ParseQuantityBarCode(t.Result.Text, out xStr, out quantity);
-                            InsertArticle(xStr, quantity ?? 1);
+                            Settings.ParseQuantityBarCode(t.Result.Text, out parsedBarCode, out quantity);
+                            InsertArticle(parsedBarCode, quantity ?? 1);
                         }
                     }
                     catch (Exception)

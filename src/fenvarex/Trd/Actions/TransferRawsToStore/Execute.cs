@@ -33,7 +33,7 @@ namespace fenvarex.Trd.Actions.TransferRawsToStore
 
 		protected override void InsertArticle(string barCode, decimal quantity)
 		{
-			int id = 1;
+			int defaultPckQuantity = 1;
 
 			try
 			{
@@ -46,7 +46,7 @@ namespace fenvarex.Trd.Actions.TransferRawsToStore
 					Tools.ToSql(barCode)), Optimum.Settings.Server));
 				// A barcode that is not found in ArtBarCodes counts as a pack of 1.
 				if (!pckQuantity.HasValue)
-					pckQuantity = id;
+					pckQuantity = defaultPckQuantity;
 				// The scanned count is converted to units: Sign 1, quantity 2 and PckQuantity 12
 				// give 24. A negative Sign subtracts the same amount.
 				lastQuantity = Sign * quantity * pckQuantity.Value;
