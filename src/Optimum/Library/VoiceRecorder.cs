@@ -745,26 +745,20 @@ namespace Optimum.Library
                         }
                         else
                         {
-                            if (recorder != null)
+                            // Stop throws if the recorder captured no data. The catch reports
+                            // the error, and the recorder and the button are reset either way.
+                            try
                             {
-                                // Stop throws if the recorder captured no data. The catch reports
-                                // the error, and the recorder is released either way.
-                                try
-                                {
-                                    recorder.Stop();
-                                }
-                                finally
-                                {
-                                    recorder.Release();
-                                    recorder = null;
-                                    button.SetImageResource(Resource.Drawable.ic_action_mic_96);
-                                    button.Tag = Resource.Drawable.ic_action_mic_96;
-                                    chronometer.Stop();
-                                }
+                                recorder?.Stop();
                             }
-                            button.SetImageResource(Resource.Drawable.ic_action_mic_96);
-                            button.Tag = Resource.Drawable.ic_action_mic_96;
-                            chronometer.Stop();
+                            finally
+                            {
+                                recorder?.Release();
+                                recorder = null;
+                                button.SetImageResource(Resource.Drawable.ic_action_mic_96);
+                                button.Tag = Resource.Drawable.ic_action_mic_96;
+                                chronometer.Stop();
+                            }
                         }
                     }
                     catch (Exception ex)
