@@ -1502,8 +1502,8 @@ namespace Optimum
 		public static int GetLatestApkVersion()
 		{
 			var timeout = TimeSpan.FromSeconds(10);
-			var binding = new BasicHttpBinding { CloseTimeout = timeout, OpenTimeout = timeout, ReceiveTimeout = timeout, SendTimeout = timeout };
-			var endpointAddress = new EndpointAddress("http://ws.vendor.example/OptimumWS/DbaService.asmx?WSDL");
+			var binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport) { CloseTimeout = timeout, OpenTimeout = timeout, ReceiveTimeout = timeout, SendTimeout = timeout };
+			var endpointAddress = new EndpointAddress("https://ws.vendor.example/OptimumWS/DbaService.asmx?WSDL");
 			var client = new DbaService.DbaServiceSoapClient(binding, endpointAddress);
 			var user = new DbaService.User { UserName = DbaSettings.WebUsername, Password = DbaSettings.WebPassword };
 			return client.GetApkVersion(user);

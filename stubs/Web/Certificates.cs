@@ -1,4 +1,4 @@
-// Stand-in for the certificates of the SMS gateway and the SMTP server: self-signed, made once in the folder.
+// Stand-in for the certificates of the SMS gateway, the vendor's web service and the SMTP server: self-signed, made once in the folder.
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;

@@ -1,4 +1,4 @@
-// Stand-in for the web hosts the app reaches: one HTTP port that is the app's proxy (vendor service, APK, SMS gateway over CONNECT) and the file store, and an SMTP port.
+// Stand-in for the web hosts the app reaches: one HTTP port that is the app's proxy (APK; vendor service and SMS gateway over CONNECT) and the file store, and an SMTP port.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Security;
@@ -32,6 +32,7 @@ public sealed class WebStandIn : IDisposable
 {
     private readonly TcpListener listener;
     private readonly X509Certificate2 gatewayCertificate;
+    private readonly X509Certificate2 vendorCertificate;
     private readonly VendorService vendor;
     private readonly FileStore files;
     private readonly SmsGateway sms;
@@ -49,8 +50,8 @@ public sealed class WebStandIn : IDisposable
     public string ProxyUrl => $"http://127.0.0.1:{Port}";
     /// <summary>The address for the FilesUrl setting.</summary>
     public string FilesUrl => $"http://localhost:{Port}{FileStore.UrlPath}";
-    /// <summary>FOLDER/gateway.pem (sms.baltneta.lt) and FOLDER/smtp.pem (localhost, 127.0.0.1): what the
-    /// app's SSL_CERT_FILE bundle must hold.</summary>
+    /// <summary>FOLDER/gateway.pem (sms.baltneta.lt), FOLDER/vendor.pem (ws.vendor.example) and FOLDER/smtp.pem
+    /// (localhost, 127.0.0.1): what the app's SSL_CERT_FILE bundle must hold.</summary>
     public IReadOnlyList<string> PemPaths { get; }
     public string SmsFolder => Path.Combine(Folder, "sms");
     public string MailFolder => Path.Combine(Folder, "mail");
@@ -62,8 +63,9 @@ public sealed class WebStandIn : IDisposable
         Directory.CreateDirectory(Folder);
         Options = options;
         gatewayCertificate = Certificates.Load(Folder, "gateway", SmsGateway.Host);
+        vendorCertificate = Certificates.Load(Folder, "vendor", VendorService.ServiceHost);
         X509Certificate2 smtpCertificate = Certificates.Load(Folder, "smtp", "localhost", IPAddress.Loopback);
-        PemPaths = new[] { Path.Combine(Folder, "gateway.pem"), Path.Combine(Folder, "smtp.pem") };
+        PemPaths = new[] { Path.Combine(Folder, "gateway.pem"), Path.Combine(Folder, "vendor.pem"), Path.Combine(Folder, "smtp.pem") };
         vendor = new VendorService(options);
         files = new FileStore(Folder, options);
         sms = new SmsGateway(Folder, options);
@@ -153,17 +155,18 @@ public sealed class WebStandIn : IDisposable
                 return;
             if (request.Method == "CONNECT")
             {
-                if (tunnelHost == null && request.Target.Equals(SmsGateway.Host + ":443", StringComparison.OrdinalIgnoreCase))
+                string host = request.Target.EndsWith(":443") ? request.Target[..^4].ToLowerInvariant() : null;
+                if (tunnelHost == null && (host == SmsGateway.Host || host == VendorService.ServiceHost))
                 {
                     stream.Write("HTTP/1.1 200 Connection established\r\n\r\n"u8);
                     stream.Flush();
                     using var tls = new SslStream(stream, true);
                     tls.AuthenticateAsServer(new SslServerAuthenticationOptions
                     {
-                        ServerCertificate = gatewayCertificate,
+                        ServerCertificate = host == SmsGateway.Host ? gatewayCertificate : vendorCertificate,
                         ApplicationProtocols = new List<SslApplicationProtocol> { SslApplicationProtocol.Http11 },
                     });
-                    Serve(tls, SmsGateway.Host);
+                    Serve(tls, host);
                     return;
                 }
                 HttpAnswer.Plain(502).Write(stream, true);
@@ -184,10 +187,12 @@ public sealed class WebStandIn : IDisposable
         }
     }
 
-    /// <summary>By host: through the tunnel, the gateway; an absolute http:// address (a proxied
-    /// request), the vendor's hosts or this machine; a plain path, this machine's file store.</summary>
+    /// <summary>By host: through the tunnel, the gateway or the vendor's web service; an absolute http://
+    /// address (a proxied request), the vendor's download or this machine; a plain path, this machine's file store.</summary>
     private HttpAnswer Route(HttpRequest request, string tunnelHost)
     {
+        if (tunnelHost == VendorService.ServiceHost)
+            return vendor.Soap(request, request.Target.Split('?')[0]);
         if (tunnelHost != null)
             return sms.Handle(request, request.Target);
         if (!request.Target.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
@@ -196,8 +201,6 @@ public sealed class WebStandIn : IDisposable
         if (!Uri.TryCreate(request.Target, UriKind.Absolute, out Uri uri))
             return HttpAnswer.Plain(400);
         string host = uri.Host.ToLowerInvariant();
-        if (host == VendorService.ServiceHost)
-            return vendor.Soap(request, uri.AbsolutePath);
         if (host == VendorService.DownloadHost)
             return vendor.Download(request, uri.AbsolutePath);
         if ((host == "localhost" || host == "127.0.0.1") && uri.Port == Port)
