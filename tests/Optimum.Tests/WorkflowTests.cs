@@ -228,14 +228,18 @@ public class WorkflowTests : Phone
         EshopOrder(rows: @"
             update PrcTskParameters set Value = 'Order {OrderNo} is ready at {PckUpAddress}.' where PrcTaskId = 23 and Name = 'SmsMessageTemplate'
             update PrcTskParameters set Value = 'Order {OrderNo}' where PrcTaskId = 23 and Name = 'EMailSubjectTemplate'
-            update PrcTskParameters set Value = 'Your order {OrderNo} waits for you.' where PrcTaskId = 23 and Name = 'EMailMessageTemplate'");
+            update PrcTskParameters set Value = 'Your order {OrderNo} waits for you.' where PrcTaskId = 23 and Name = 'EMailMessageTemplate'
+            update PrcTskParameters set Value = 'Order {OrderNo} is reserved.' where PrcTaskId = 22 and Name = 'SmsMessageTemplate'");
         Execute(1001);
         Host.Input("tap Save");
         Execute(1002);
+        var beforeReserve = Texts();
         Host.Input("tap Save");
         Assert.Equal("Task has not been completed because not all order articles have been reserved.", Host.Toasts.Last());
+        Assert.Empty(Texts().Except(beforeReserve));
         Sql("insert into Stock (ArticleId, StoreId, Quantity) values (1, 1, 5)");
         Host.Input("tap Save");
+        Assert.EndsWith("Order E-100 is reserved.", Assert.Single(Texts().Except(beforeReserve)));
         Assert.Equal("1 2 2", string.Join(" ", Sql("select T2.SrcStoreId, T2.DstStoreId, convert(int, T2.Quantity) from OrdManagements T1 join StcTrnVchArticles T2 on T2.StcTrnVoucherId = T1.RsrStcTrnVoucherId").Single()));
 
         Execute(1003);
@@ -301,9 +305,10 @@ public class WorkflowTests : Phone
 
         Execute(1002);
         Assert.Contains("Store | MAIN", Texts(Host.Top));
+        texts = Texts();
         Host.Input("tap Save");
         Assert.Equal("1 1 1 2", string.Join(" ", Sql("select T1.No, T2.ArticleId, T2.StoreId, convert(int, T2.Quantity) from Returnings T1 join RtrArticles T2 on T2.ReturningId = T1.Id join RtrManagements T3 on T3.ReturningId = T1.Id").Single()));
-        Assert.EndsWith("\n\nReturning 1 of order E-100 is checked.", Texts().Last());
+        Assert.EndsWith("\n\nReturning 1 of order E-100 is checked.", Assert.Single(Texts().Except(texts)));
     }
 
     /// <summary>An article transfer (process 501) of two units of article 1 from store 1 to store 2 for order ORD-1, with

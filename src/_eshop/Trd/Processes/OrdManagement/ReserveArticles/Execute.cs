@@ -26,14 +26,19 @@ namespace _eshop.Trd.Processes.OrdManagement.ReserveArticles
         {
             base.ProcessSave();
 
-            bool? Executed = Tools.ToBool(Tools.GetDataCell(
-                Tools.Arguments(@"select Executed from Tasks where Id = {0}", id.SqlValue), Optimum.Settings.Server
-            ));
-
-            // A null Executed value would throw here as well, since Value is read without a check.
-            if (!Executed.Value)
+            if (!Executed)
                 throw new Exception(R.mTask_has_not_been_complete_because_not_all_order_articles_have_been_reserved);
         }
+
+        // The customer is told of the order only once every article is reserved.
+        protected override void SendSmsMessage() { if (Executed) base.SendSmsMessage(); }
+
+        protected override void SendEMailMessage() { if (Executed) base.SendEMailMessage(); }
+
+        // A null Executed value would throw here as well, since Value is read without a check.
+        private bool Executed => Tools.ToBool(Tools.GetDataCell(
+            Tools.Arguments(@"select Executed from Tasks where Id = {0}", id.SqlValue), Optimum.Settings.Server
+        )).Value;
 
         /// <summary>
         /// The base save runs only when every article was reserved, so an incomplete reservation
