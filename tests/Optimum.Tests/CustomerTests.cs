@@ -294,14 +294,17 @@ public class CustomerTests : Phone
         Host.Input("tap Save");
         Assert.Equal("Prekės A1 - White paint viršytas galimas nurašymo kiekis.", Host.Toasts.Last());
 
-        // An expense voucher from before the limit's window takes nothing from it.
+        // An expense voucher from before the limit's window takes nothing from it, nor does an order invoiced in two parts.
         Sql(@"update StrExpArticles set Quantity = 5
             insert into StcExpVouchers (No, Date) values ('SEV-1', dateadd(year, -1, getdate()))
-            insert into StcExpVchArticles (StcExpVoucherId, ArticleId, StoreId, Quantity) values (1, 1, 1, 4)");
+            insert into StcExpVchArticles (StcExpVoucherId, ArticleId, StoreId, Quantity) values (1, 1, 1, 4)
+            insert into Orders (No, Date, CstCompanyId, StoreId) values ('OLD-1', getdate(), 1, 1)
+            insert into OrdArticles (OrderId, ArticleId, Quantity) values (1, 1, 3)
+            insert into InvArticles (InvoiceId, ArticleId, OrderId, Quantity) values (1, 1, 1, 1), (2, 1, 1, 2)");
         Host.Input("tap Save");
         Assert.Equal("Order saved successfully.", Host.Toasts.Last());
         Assert.IsType<brirorix.Trd.Actions.InsertNewOrder.Execute>(Host.Top);
-        Assert.Equal("1 1 3", string.Join(" ", Sql("select T1.CstCompanyId, T1.StoreId, convert(int, T2.Quantity) from Orders T1 join OrdArticles T2 on T2.OrderId = T1.Id").Single()));
+        Assert.Equal("1 1 3", string.Join(" ", Sql("select T1.CstCompanyId, T1.StoreId, convert(int, T2.Quantity) from Orders T1 join OrdArticles T2 on T2.OrderId = T1.Id where T1.No <> 'OLD-1'").Single()));
         Assert.Equal("7 1 7.5", string.Join(" ", Sql("select T1.EmployeeId, T1.DepartmentId, convert(float, T1.Amount) from OrdInterests T1").Single()));
     }
 

@@ -187,8 +187,7 @@ namespace brirorix.Trd.Actions.InsertNewOrder
 						from OrdArticles T1
 							join Orders T2 on T2.Id = T1.OrderId
 							join StrExpArticles T3 on T3.StoreId = T2.StoreId and T3.ArticleId = T1.ArticleId
-							left join InvArticles T4 on T4.OrderId = T1.OrderId and T4.ArticleId = T1.ArticleId
-							left join Invoices T5 on T5.Id = T4.InvoiceId
+							left join (select OrderId, ArticleId, sum(Quantity) Quantity from InvArticles group by OrderId, ArticleId) T4 on T4.OrderId = T1.OrderId and T4.ArticleId = T1.ArticleId
 						where T2.Date >= datefromparts(year(dateadd(month, -isnull(T3.Expires, 1), getdate())), month(dateadd(month, -isnull(T3.Expires, 1), getdate())), 1)
 							and T2.StoreId = {general.storeId.SqlValue}
 							and T2.Active = 1
